@@ -1,0 +1,71 @@
+using System;
+using System.Xml;
+using GalvoMex;
+
+namespace ELROVAN.AutomationManager.ObjectModel.Variables
+{
+    /// <summary>
+    ///     Defines a <see cref="AbstractVariable" /> interface
+    /// </summary>
+    public abstract class AbstractVariable<T> where T : VariableValue, new()
+    {
+        private VariableValue _value;
+
+        /// <summary>
+        ///     The Variable XML Node
+        /// </summary>
+        protected XmlNode Xml { get; private set; }
+
+        /// <summary>
+        ///     Variable Value in a global context
+        /// </summary>
+        public Guid Guid
+        {
+            get
+            {
+                return Xml != null ? Xml.GetGuidNodeValue("VariableGlobalID") : Guid.Empty;
+            }
+        }
+
+        /// <summary>
+        ///     Variable Value
+        /// </summary>
+        public VariableValue Value
+        {
+            get
+            {
+                return this._value;
+            }
+            set
+            {
+                if (value != null)
+                {
+                    var xmlDoc = this.Xml.OwnerDocument;
+                    if (xmlDoc != null)
+                    {
+                        if (this._value != null && this._value.Xml != null)
+                        {
+                            this.Xml.ReplaceChild(this.Xml.OwnerDocument.ImportNode(value.Xml, true),
+                                this._value.Xml);
+                        }
+                        else
+                        {
+                            this.Xml.AppendChild(this.Xml.OwnerDocument.ImportNode(value.Xml, true));
+                        }
+                    }
+                    this._value = value;
+                }
+            }
+        }
+
+        /// <summary>
+        ///     Default Constructor
+        /// </summary>
+        protected AbstractVariable(XmlNode xml)
+        {
+            this.Xml = xml;
+            this._value = (VariableValue) VariableValue.Create<T>(this.Xml.SelectSingleNode("Value"));
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace ELROVAN.AutomationManager.Common.TimedExecution
+{
+  internal class TimedTaskList : List<TimedTask>
+  {
+    public TimedTaskList()
+    {
+    }
+  }
+}

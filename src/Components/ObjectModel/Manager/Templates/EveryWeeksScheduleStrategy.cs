@@ -1,0 +1,46 @@
+using System;
+using ELROVAN.AutomationManager.DataAccess.Time;
+
+namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
+{
+    /// <summary>
+    /// Based on a RecurringSchedule template, this strategy will execute every X weeks.
+    /// </summary>
+    public class EveryWeeksScheduleStrategy : RescheduleStrategy
+    {
+        /// <summary>
+        /// Gets or sets the interval.
+        /// </summary>
+        /// <value>The interval.</value>
+        private int Interval { get; set; }
+
+        /// <summary>
+        /// Gets or sets the time of day.
+        /// </summary>
+        /// <value>The time of day.</value>
+        private TimeSpan TimeOfDay { get; set; }
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EveryWeeksScheduleStrategy"/> class.
+        /// </summary>
+        /// <param name="schedule">The schedule.</param>
+        public EveryWeeksScheduleStrategy( RecurringSchedule schedule )
+        {
+            this.Interval = schedule.Interval;
+            this.TimeOfDay = schedule.Time;
+        }
+
+        /// <summary>
+        /// Gets the new Schedule date time.
+        /// </summary>
+        /// <param name="isFirst">if set to <c>true</c> [is first].</param>
+        /// <param name="currentDateTime">The current date time.</param>
+        /// <param name="previousScheduleDateTime">The previous Schedule date time.</param>
+        /// <returns></returns>
+        protected override DateTime GetNewScheduleDateTime( bool isFirst, DateTime currentDateTime, DateTime previousScheduleDateTime )
+        {
+            var newDate = isFirst ? previousScheduleDateTime : previousScheduleDateTime.AddDays( 7 * this.Interval );
+            return new DateTime( newDate.Year, newDate.Month, newDate.Day, this.TimeOfDay.Hours, this.TimeOfDay.Minutes, 0 );
+        }
+    }
+}

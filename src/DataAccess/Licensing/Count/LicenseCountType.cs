@@ -1,0 +1,10 @@
+namespace ELROVAN.AutomationManager.Licensing.Count
+{
+    public enum LicenseCountType
+    {
+        Unknown = 0,
+        Regular = 1,
+        OEMCSC = 2,
+        Complimentary = 3
+    }
+}

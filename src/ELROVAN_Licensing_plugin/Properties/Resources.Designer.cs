@@ -1,0 +1,74 @@
+namespace ELROVAN.AutomationManager.Licensing.Properties
+{
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "4.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    internal class Resources
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        private static global::System.Globalization.CultureInfo resourceCulture;
+
+        internal Resources()
+        {
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (object.ReferenceEquals(resourceMan, null))
+                {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ELROVAN.AutomationManager.Licensing.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture
+        {
+            get
+            {
+                return resourceCulture;
+            }
+            set
+            {
+                resourceCulture = value;
+            }
+        }
+
+        internal static string Activated
+        {
+            get
+            {
+                return ResourceManager.GetString("Activated", resourceCulture);
+            }
+        }
+
+        internal static string Expired
+        {
+            get
+            {
+                return ResourceManager.GetString("Expired", resourceCulture);
+            }
+        }
+
+        internal static string Invalid
+        {
+            get
+            {
+                return ResourceManager.GetString("Invalid", resourceCulture);
+            }
+        }
+
+        internal static string NotActivated
+        {
+            get
+            {
+                return ResourceManager.GetString("NotActivated", resourceCulture);
+            }
+        }
+    }
+}

@@ -1,0 +1,4 @@
+namespace ELROVAN.AutomationManager.Common.ProgressReporting
+{
+    public delegate bool FileProgressCallback(object sender, FileProgress rp);
+}

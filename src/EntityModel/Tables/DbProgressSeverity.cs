@@ -1,0 +1,8 @@
+namespace ELROVAN.AutomationManager.DataAccess.Tables
+{
+    public enum DbProgressSeverity
+    {
+        Info = 0,
+        Error = 1,
+    }
+}

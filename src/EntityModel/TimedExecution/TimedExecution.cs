@@ -1,0 +1,4 @@
+namespace ELROVAN.AutomationManager.Common.TimedExecution
+{
+    public delegate void TimedExecution(TimedExecutionArgs executionArgs);
+}

@@ -1,0 +1,8 @@
+namespace ELROVAN.AutomationManager.Common.TimedExecution
+{
+    public enum TimedExecutionReasonType
+    {
+        TIMER,
+        UNLOADING
+    }
+}

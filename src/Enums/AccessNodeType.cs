@@ -1,0 +1,42 @@
+namespace ELROVAN.AutomationManager.Enums
+{
+    public enum AccessNodeType
+    {
+        Unknown,
+        Root,
+        GetReady,
+        Datastore,
+        Security,
+        Settings,
+        GlobalSettings,
+        CustomProperties,
+        AuditTrail,
+        Setup,
+        Configuration,
+        Information,
+        Components,
+        Licensing,
+        Connectors,
+        Consoles,
+        Dispatchers,
+        Agents,
+        Teams,
+        TeamFolders,
+        Set,
+        Modules,
+        ModuleFolders,
+        Resources, 
+        ResourceFolders,
+        Projects,
+        ProjectFolders,
+        Go,
+        Runbooks,
+        RunbookFolders,
+        Scheduling,
+        Activity,
+        History,
+        Logins,
+        Roles,
+        AddOns
+    }
+}

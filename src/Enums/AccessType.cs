@@ -1,0 +1,13 @@
+namespace ELROVAN.AutomationManager.Enums
+{
+    public enum AccessType
+    {
+        Unset = -1,
+        None = 1,                       //Do not show
+        Deny = 2,                       //Grayed out
+        Read = 3,                       //Read-only
+        Write = 4,                      //Modify
+        Unchecked = 5                   //Entrance to check by ui subroutines (authorization)
+    }
+
+}

@@ -1,0 +1,10 @@
+namespace ELROVAN.AutomationManager.Enums
+{
+    public enum AgentJobStatusResult
+    {
+        Failed          = 0,
+        NotActive       = 1,
+        Abort           = 2,    
+        OK              = 3,
+    }
+}

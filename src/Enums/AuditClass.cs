@@ -1,0 +1,45 @@
+namespace ELROVAN.AutomationManager.Enums
+{
+    public enum AuditClass
+    {
+        Resource = 1,
+        ResourceFolder = 2,
+        Module = 3,
+        ModuleFolder = 4,
+        Project = 5,
+        ProjectFolder = 6,
+        Team = 7,
+        AgentComponent = 8,
+        ConsoleComponent = 9,
+        DispatcherComponent = 10,
+        WisdomAccount = 11,
+        Datastore = 12,
+        ELROVANLicense = 13,
+        Scheduling = 14,
+        CurrentActivity = 15,
+        History = 16,
+        Jobs = 17,
+        SecurityRole = 18,
+        Component = 19,
+        GlobalSetting = 20,
+        AuditTrail = 21,
+        CustomPropertyCategory = 22,
+        CustomProperty = 23,
+        ModuleParameter = 24,
+        ProjectParameter = 25,
+        Information = 26,
+        CustomPropertyAgent = 27,
+        CustomPropertyTeam = 28,
+        AgentSnapshotDetected = 29,
+        RunBook = 30,
+        RunBookFolder = 31,
+        RunBookParameter = 32,
+        Connector = 33,
+        Trust = 34,
+        TeamFolder = 35,
+        AmLoginPwdSecurity = 36,    // LoginPwdSecurity
+        TaskVisibility = 37,
+        AddOns = 38,
+        RossIntegration = 39
+    }
+}

@@ -1,0 +1,9 @@
+namespace ELROVAN.AutomationManager.Enums
+{
+    public enum ClientStateType
+    {
+        Offline,
+        Busy,
+        Idle,
+    }
+}

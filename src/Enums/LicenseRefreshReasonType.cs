@@ -1,0 +1,11 @@
+namespace ELROVAN.AutomationManager.Enums
+{
+    public enum LicenseRefreshReasonType
+    {
+        Start = 0,
+        AgentChanged,
+        ConnectorChanged,
+        LicenseChanged,
+        Timer
+    }
+}

@@ -1,0 +1,12 @@
+using Newtonsoft.Json;
+
+using ELROVAN.AutomationManager.Common.Security.Encrypto;
+using ELROVAN.AutomationManager.DataAccess;
+using ELROVAN.AutomationManager.DataAccess.Tables;
+using ELROVAN.DataAccess.DbClient;
+using ELROVAN.AutomationManager.ObjectModel;
+
+namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
+{
+    public delegate void DispatcherPushCommunicationPortChangedEventHandler(object sender, int newValue);
+}

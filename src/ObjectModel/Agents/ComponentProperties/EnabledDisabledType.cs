@@ -1,0 +1,9 @@
+namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
+{
+    public enum EnabledDisabledType
+    {
+        ENABLED,
+        DISABLED,
+        GLOBAL
+    }
+}

@@ -1,0 +1,4 @@
+namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
+{
+    public delegate void PushCommunicationStatisticsHandler(int value);
+}

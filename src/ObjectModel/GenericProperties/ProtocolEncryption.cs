@@ -1,0 +1,10 @@
+namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
+{
+
+    public enum ProtocolEncryption
+    {
+        Dispatcher = 0,
+        Force = 1,
+        Disabled = 2
+    }
+}

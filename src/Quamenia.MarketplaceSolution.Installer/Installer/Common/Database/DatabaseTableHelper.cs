@@ -1,0 +1,139 @@
+using GalvoMex;
+using ELROVAN.DataAccess;
+using System;
+
+namespace ELROVAN.AutomationManager.DataAccess
+{
+    public class DatabaseTableHelper
+    {
+        public static string MapCommandText(DbType dbType, string commandText)
+        {
+            string result = commandText;
+            try
+            {
+                switch (dbType)
+                {
+                     case DbType.MYSQL:
+                        commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
+                        commandText = commandText.Replace("(1, 1)", "");
+                        commandText = commandText.Replace("getdate()", "current_timestamp");
+                        commandText = commandText.Replace("Default ''", "Default NULL");
+                        commandText = commandText.Replace("ON [PRIMARY]", "");
+                        commandText = commandText.Replace("decimal", "DECIMAL");
+                        commandText = commandText.Replace("numeric", "DECIMAL");
+                        commandText = commandText.Replace("money", "DECIMAL");
+                        commandText = commandText.Replace("WITH (NOLOCK)", "");
+                        commandText = commandText.Replace("nvarchar", "NVARCHAR");
+                        commandText = commandText.Replace("float", "FLOAT");
+                        commandText = commandText.Replace("varchar", "VARCHAR");
+                        commandText = commandText.Replace("bit", "BIT");
+                        commandText = commandText.Replace("[", "");
+                        commandText = commandText.Replace("]", "");
+                        commandText = commandText.Replace("''", "NULL");
+                        commandText = commandText.Replace("XML", "TEXT");
+                        commandText = commandText.Replace("datetime", "DATETIME");
+                        if (commandText.StartsWith("create table"))
+                        {
+                            if (commandText.Contains("MSSQL_QUERY"))
+                            {
+                                if (!commandText.Contains("mssql_query"))
+                                {
+                                    if (!commandText.Contains("MSSQL_QUERYX"))
+                                    {
+                                        commandText = commandText.Replace("mssql_queryx", "MSSQL_QUERY");
+                                    }
+                                }
+                            }
+                        }
+                        break;
+                    case DbType.DB2:
+                        commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
+                        commandText = commandText.Replace("(1, 1)", "");
+                        commandText = commandText.Replace("getdate()", "");
+                        commandText = commandText.Replace("Default ''", "");
+                        commandText = commandText.Replace("ON [PRIMARY]", "");
+                        commandText = commandText.Replace("decimal", "FLOAT");
+                        commandText = commandText.Replace("numeric", "NUMERIC");
+                        commandText = commandText.Replace("money", "DECIMAL(19,4)");
+                        commandText = commandText.Replace("WITH (NOLOCK)", "");
+                        commandText = commandText.Replace("nvarchar", "VARGRAPHIC");
+                        commandText = commandText.Replace("float", "REAL");
+                        commandText = commandText.Replace("varchar", "VARCHAR");
+                        commandText = commandText.Replace("bit", "SMALLINT");
+                        commandText = commandText.Replace("[", "");
+                        commandText = commandText.Replace("]", "");
+                        commandText = commandText.Replace("''", "NULL");
+                        commandText = commandText.Replace("XML", "CLOB");
+                        commandText = commandText.Replace("datetime", "CHAR(10)");
+                        commandText = commandText.Replace("CHAR(10)", "{CHAR10}");
+                        commandText = commandText.Replace("CHAR", "GRAPHIC");
+                        commandText = commandText.Replace("{CHAR10}", "CHAR(10)");
+
+                        if (commandText.StartsWith("create table"))
+                        {
+                            if (commandText.Contains("MSSQL_QUERY"))
+                            {
+                                if (!commandText.Contains("mssql_query"))
+                                {
+                                    if (!commandText.Contains("MSSQL_QUERYX"))
+                                    {
+                                        commandText = commandText.Replace("mssql_queryx", "MSSQL_QUERY");
+                                    }
+                                }
+                            }
+                        }
+                        break;
+                    case DbType.ORACLE:
+                        commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
+                        commandText = commandText.Replace("(1, 1)", "");
+                        commandText = commandText.Replace("getdate()", "");
+                        commandText = commandText.Replace("Default ''", "");
+                        commandText = commandText.Replace("ON [PRIMARY]", "");
+                        commandText = commandText.Replace("decimal", "FLOAT");
+                        commandText = commandText.Replace("numeric", "FLOAT");
+                        commandText = commandText.Replace("money", "FLOAT");
+                        commandText = commandText.Replace("WITH (NOLOCK)", "");
+                        commandText = commandText.Replace("nvarchar", "NVARCHAR2");
+                        commandText = commandText.Replace("float", "FLOAT");
+                        commandText = commandText.Replace("varchar", "VARCHAR2");
+                        commandText = commandText.Replace("bit", "BOOLEAN");
+                        commandText = commandText.Replace("[", "\"");
+                        commandText = commandText.Replace("]", "\"");
+                        commandText = commandText.Replace("''", "NULL");
+                        commandText = commandText.Replace("XML", "CLOB");
+                        commandText = commandText.Replace("datetime", "TIMESTAMP (4)");
+
+                        break;
+                    default:
+                        commandText = commandText.Replace("INT IDENTITY(1,1)", "INT PRIMARY KEY IDENTITY(1,1) NOT NULL");
+                        commandText = commandText.Replace("(1, 1)", "(1,1)");
+                        commandText = commandText.Replace("getdate()", "current_timestamp");
+                        commandText = commandText.Replace("Default ''", "Default NULL");
+                        commandText = commandText.Replace("ON [PRIMARY]", "ON PRIMARY");
+                        commandText = commandText.Replace("decimal", "decimal");
+                        commandText = commandText.Replace("numeric", "decimal");
+                        commandText = commandText.Replace("money", "decimal");
+                        commandText = commandText.Replace("WITH (NOLOCK)", "WITH(NOLOCK)");
+                        commandText = commandText.Replace("nvarchar", "nvarchar");
+                        commandText = commandText.Replace("float", "real");
+                        commandText = commandText.Replace("varchar", "VARCHAR");
+                        commandText = commandText.Replace("bit", "bit");
+                        commandText = commandText.Replace("[", "");
+                        commandText = commandText.Replace("]", "");
+                        commandText = commandText.Replace("''", "NULL");
+                        commandText = commandText.Replace("XML", "TEXT");
+                        commandText = commandText.Replace("datetime", "datetime2(4)");
+                        break;
+                }
+
+                result = commandText;
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex);
+            }
+
+            return result;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ELROVAN.AutomationManager.Common.Security.Encrypto
+{
+    /// <summary>
+    /// Base class for cryptokeys
+    /// </summary>
+    public class CryptoKeyBase
+    {
+        public Enums.CryptoType MyCryptoAlgorithmType { get; set; }
+    }
+}

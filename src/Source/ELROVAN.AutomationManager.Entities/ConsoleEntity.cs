@@ -1,0 +1,10 @@
+namespace ELROVAN.AutomationManager.Entities.Components
+{
+    public class ConsoleEntity : ComponentEntity
+    {        
+        public ConsoleEntity()
+            : base()
+            {
+            }
+    }
+}

@@ -1,0 +1,250 @@
+using ELROVAN.AutomationManager.Entities.Components;
+using GalvoMex;
+using GalvoMex.DataAccess;
+using ELROVAN.DataAccess;
+using ELROVAN.DataAccess.DbClient;
+using ELROVAN.DataAccess.Datastore;
+using ELROVAN.Licensing.Helper;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Xml;
+
+namespace ELROVAN.AutomationManager.DataAccess.Components
+{
+  public static partial class AgentDataAccess
+  {
+    public static Result TryGetDeploymentStatus(IDbClient dbClient, Guid agentId, out bool isRegistered, out bool isNewAgent, out string firstDispatcher, out Guid communicationGUID)
+    {
+      Result result = (Result) null;
+      isRegistered = false;
+      isNewAgent = false;
+      firstDispatcher = (string) null;
+      communicationGUID = Guid.Empty;
+      IDataReader reader = (IDataReader) null;
+      try
+      {
+        using (IDbCommand command = dbClient.GetCommand())
+        {
+          string str = "SELECT AG.CommunicationGUID, AG.Description, AGD.DeploymentXML FROM tblAgent AS AG LEFT JOIN tblAgentDeployment AS AGD ON AG.ID = AGD.AgentID WHERE{" + LicenseHelper.GetLicBoundaryString(dbClient) + "} (AG.ID = @AgentId)";
+          command.CommandType = CommandType.Text;
+          command.CommandText = str;
+          command.AddParameterWithValue("AgentId", (object) agentId);
+          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          {
+            XmlDocument xmlDocument = (XmlDocument) null;
+            if (reader.Read())
+            {
+              isRegistered = true;
+              xmlDocument = reader.GetXmlDocument("DeploymentXML");
+              communicationGUID = reader.GetGuid("CommunicationGUID");
+              result = (Result) new DataOKResult(1);
+            }
+            else
+              isNewAgent = true;
+            reader.Close();
+            if (xmlDocument != null && xmlDocument.DocumentElement != null)
+            {
+              if (XmlOperations.NodeExist(xmlDocument.DocumentElement, "agentIP/Offline"))
+                isNewAgent = true;
+              firstDispatcher = XmlOperations.GetNodeValue((XmlNode) xmlDocument.DocumentElement, "agentDispatchers/first");
+            }
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        result = (Result) new FailedResult(ex);
+        ExceptionHandler.HandleException(ex);
+      }
+      finally
+      {
+        dbClient.CloseReader(ref reader);
+      }
+      return result;
+    }
+
+    public static Result TryGetBoundary(IDbClient dbClient, Guid agentId, out string boundary)
+    {
+      Result result = (Result) null;
+      boundary = string.Empty;
+      IDataReader reader = (IDataReader) null;
+      try
+      {
+        using (IDbCommand command = dbClient.GetCommand())
+        {
+          string str = "SELECT LB.Boundary FROM tblAgent AS AG INNER JOIN tblLicenseBoundary AS LB ON{" + LicenseHelper.GetLicBoundaryString(dbClient) + "} AG.license_id = LB.license_id AND AG.boundaryID = LB.id WHERE ( AG.[ID] = @AgentId)";
+          command.CommandType = CommandType.Text;
+          command.CommandText = str;
+          command.AddParameterWithValue("AgentId", (object) agentId);
+          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          {
+            if (reader.Read())
+            {
+              boundary = reader.GetString("Boundary");
+              result = (Result) new DataOKResult(1);
+            }
+            reader.Close();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        result = (Result) new FailedResult(ex);
+        ExceptionHandler.HandleException(ex);
+      }
+      finally
+      {
+        dbClient.CloseReader(ref reader);
+      }
+      return result;
+    }
+
+    public static Result TryGetPrimaryTeamId(Guid agentId, out Guid primaryTeamId)
+    {
+      IDbClient dbClient = (IDbClient) null;
+      primaryTeamId = Guid.Empty;
+      Result result1;
+      try
+      {
+        Result result2 = ClientPool.TryGetClient(out dbClient);
+        if (!(bool) result2)
+          return result2;
+        result1 = AgentDataAccess.TryGetPrimaryTeamId(dbClient, agentId, out primaryTeamId);
+      }
+      catch (Exception ex)
+      {
+        ExceptionHandler.HandleException(ex);
+        Result result3 = (Result) new FailedResult(ex);
+        result1 = result3;
+        return result1;
+      }
+      finally
+      {
+        ClientPool.ReturnClient(ref dbClient);
+      }
+      return result1;
+    }
+
+    public static Result TryGetPrimaryTeamId(IDbClient dbClient, Guid agentId, out Guid primaryTeamId)
+    {
+      Result result = (Result) null;
+      primaryTeamId = Guid.Empty;
+      IDataReader reader = (IDataReader) null;
+      try
+      {
+        using (IDbCommand command = dbClient.GetCommand())
+        {
+          command.CommandType = CommandType.Text;
+          command.CommandText = "SELECT [primaryTeamID] FROM [tblAgent] WHERE [ID] = @AgentId";
+          command.AddParameterWithValue("AgentId", (object) agentId);
+          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          {
+            result = (Result) new DataOKResult(0);
+            while (reader.Read())
+            {
+              if (!reader.IsDBNull("primaryTeamID") && !reader.IsDBNull("license_id"))
+              {
+                primaryTeamId = reader.GetGuid("primaryTeamID");
+                result = (Result) new DataOKResult(1);
+                break;
+              }
+            }
+            reader.Close();
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        result = (Result) new FailedResult(ex);
+        ExceptionHandler.HandleException(ex);
+      }
+      finally
+      {
+        dbClient.CloseReader(ref reader);
+      }
+      return result;
+    }
+
+    public static Result TryGetTeams(IDbClient dbClient, Guid agentId, out List<TeamEntity> teams)
+    {
+      Result result = (Result) null;
+      teams = (List<TeamEntity>) null;
+      IDataReader reader = (IDataReader) null;
+      try
+      {
+        using (IDbCommand command = dbClient.GetCommand())
+        {
+          command.CommandType = CommandType.Text;
+          command.CommandText = "\r\n                SELECT T.[ID], T.[name], T.[description], T.[isGlobal], T.[isStandard], T.[data], T.[createdByID] \r\n                FROM [tblAgentDispatcher] AS AD \r\n                    LEFT JOIN [tblTeam] AS T \r\n                    ON AD.[dispatcherID] = T.[ID] \r\n                WHERE \r\n                    AD.[agentID] = @AgentId";
+          command.AddParameterWithValue("AgentId", (object) agentId);
+          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          {
+            teams = new List<TeamEntity>();
+            while (reader.Read())
+            {
+              TeamEntity teamEntity = new TeamEntity(reader.GetGuid("ID"), reader.GetString("name"), reader.GetString("description"), reader.GetBoolean("isGlobal", false), reader.GetBoolean("isStandard", false), reader.GetBlob("data"), reader.GetGuid("createdByID"));
+              teams.Add(teamEntity);
+            }
+            reader.Close();
+            result = (Result) new DataOKResult(teams.Count);
+          }
+        }
+      }
+      catch (Exception ex)
+      {
+        result = (Result) new FailedResult(ex);
+        ExceptionHandler.HandleException(ex);
+      }
+      finally
+      {
+        dbClient.CloseReader(ref reader);
+      }
+      return result;
+    }
+
+    public static Result TrySetPrimaryTeam(IDbClient dbClient, Guid agentId, Guid primaryTeamId)
+    {
+      Result result = (Result) null;
+      try
+      {
+        using (IDbCommand command = dbClient.GetCommand())
+        {
+          command.CommandType = CommandType.Text;
+          command.CommandText = "UPDATE [tblAgent] SET [primaryTeamID] = @PrimaryTeamId, [dbVer] = [dbVer] + 1 WHERE [ID] = @AgentId";
+          command.AddParameterWithValue("PrimaryTeamId", (object) primaryTeamId);
+          command.AddParameterWithValue("AgentId", (object) agentId);
+          result = dbClient.TryExecute(command, true);
+        }
+      }
+      catch (Exception ex)
+      {
+        result = (Result) new FailedResult(ex);
+        ExceptionHandler.HandleException(ex);
+      }
+      return result;
+    }
+
+    public static Result TryClearPrimaryTeam(IDbClient dbClient, Guid agentId, Guid currentPrimaryTeamId)
+    {
+      Result result = (Result) null;
+      try
+      {
+        using (IDbCommand command = dbClient.GetCommand())
+        {
+          command.CommandType = CommandType.Text;
+          command.CommandText = "UPDATE [tblAgent] SET [primaryTeamID] = null, [dbVer] = [dbVer] + 1 WHERE [ID] = @AgentId AND ([primaryTeamID] = @PrimaryTeamId)";
+          command.AddParameterWithValue("PrimaryTeamId", (object) currentPrimaryTeamId);
+          command.AddParameterWithValue("AgentId", (object) agentId);
+          result = dbClient.TryExecute(command, true);
+        }
+      }
+      catch (Exception ex)
+      {
+        result = (Result) new FailedResult(ex);
+        ExceptionHandler.HandleException(ex);
+      }
+      return result;
+    }
+  }
+}
