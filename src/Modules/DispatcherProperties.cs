@@ -6,7 +6,7 @@ using ELROVAN.AutomationManager.Entities.Components;
 using ELROVAN.AutomationManager.ObjectModel.ComponentProperties.Logic;
 using GalvoMex;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 
 namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
 {

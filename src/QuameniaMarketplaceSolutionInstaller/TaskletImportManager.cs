@@ -6,7 +6,7 @@ using ELROVAN.AutomationManager.Updater.Shared;
 using ELROVAN.AutomationManager.Updater.TaskletUploader;
 using GalvoMex;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -28,7 +28,7 @@ using ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.ZLib;
 using GuidExtensionMethods = GalvoMex.GuidExtensionMethods;
 using JobStatusType = ELROVAN.AutomationManager.Enums.JobStatusType;

@@ -8,7 +8,7 @@ using System.IO;
 using ELROVAN.AutomationManager.Tasklets;
 using ELROVAN.AutomationManager.Entities.Tasklets;
 using ELROVAN.AutomationManager.DataAccess.Tasklets;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using GalvoMex;
 using GalvoMex.UI;
 using ELROVAN.ZLib;

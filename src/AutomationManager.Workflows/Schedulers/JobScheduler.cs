@@ -5,7 +5,7 @@ using ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 
 namespace ELROVAN.AutomationManager.Workflows.Schedulers
 {

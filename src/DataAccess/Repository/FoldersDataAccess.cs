@@ -6,7 +6,7 @@ using ELROVAN.AutomationManager.Enums;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 
 namespace ELROVAN.AutomationManager.DataAccess.Repository

@@ -7,7 +7,7 @@ using ELROVAN.AutomationManager.Entities.Security;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 using DbType = ELROVAN.DataAccess.DbType;
 

@@ -4,7 +4,7 @@ using ELROVAN.AutomationManager.Enums;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using System;
 using System.Collections.Generic;
 

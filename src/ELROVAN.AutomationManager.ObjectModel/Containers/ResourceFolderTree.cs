@@ -5,7 +5,7 @@ using ELROVAN.AutomationManager.Entities.Jobs;
 using ELROVAN.AutomationManager.Enums;
 using GalvoMex;
 using GalvoMex.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 
 namespace ELROVAN.AutomationManager.ObjectModel.Containers

@@ -13,7 +13,7 @@ using ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -3,7 +3,7 @@ using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.Licensing.Helper;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using ELROVAN.AutomationManager.Enums;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using GalvoMex.Helpers;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 
 namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs

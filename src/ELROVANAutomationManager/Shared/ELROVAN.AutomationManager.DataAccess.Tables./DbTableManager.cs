@@ -9,7 +9,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
     using GalvoMex.Reflection;
     using ELROVAN.DataAccess;
     using ELROVAN.DataAccess.DbClient;
-    using ELROVAN.DataAccess.Datastore;
+    using static ELROVAN.DataAccess.Datastore;
     using ELROVAN.AutomationManager.DataAccess.Tables.DataConverters;
     using System.Collections.Generic;
     using System.Data;

@@ -9,7 +9,7 @@ namespace ELROVAN.AutomationManager.DataAccess {
    using GalvoMex.DataAccess;
    using ELROVAN.DataAccess;
    using ELROVAN.DataAccess.DbClient;
-   using ELROVAN.DataAccess.Datastore;
+   using static ELROVAN.DataAccess.Datastore;
 
    using System.Data;
 

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Data;
 using GalvoMex;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 
 namespace ELROVAN.AutomationManager.DataAccess.Repository
 {

@@ -6,7 +6,7 @@ using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 
 namespace ELROVAN.AutomationManager.DataAccess.Repository
 {

@@ -7,7 +7,7 @@ using ELROVAN.AutomationManager.Entities.Security;
 using ELROVAN.AutomationManager.ObjectModel.ComponentProperties;
 using GalvoMex;
 using GalvoMex.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 using ELROVAN.OperatingSystem.Utils;
 

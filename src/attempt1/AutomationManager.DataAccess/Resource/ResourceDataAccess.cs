@@ -3,7 +3,7 @@ using System.Globalization;
 using ELROVAN.AutomationManager.Entities.Resources;
 using GalvoMex;
 using ELROVAN.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using GalvoMex.DataAccess;
 
 namespace ELROVAN.AutomationManager.DataAccess.Repository

@@ -24,7 +24,7 @@ using GalvoMex;
 using GalvoMex.DataAccess;
 using GalvoMex.DataAccess.CommandTextEscaping.Javascript;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient.Exceptions;
 
 namespace ELROVAN.AutomationManager.Workflows

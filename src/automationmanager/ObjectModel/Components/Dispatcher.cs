@@ -4,7 +4,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
     using GalvoMex.DataAccess;
     using DataAccess.Common;
     using DataAccess.Components;
-    using ELROVAN.DataAccess.Datastore;
+    using static ELROVAN.DataAccess.Datastore;
     using ELROVAN.DataAccess.DbClient;
     using Entities;
     using Entities.Communication;

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using GalvoMex.Extensions;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 using ELROVAN.AutomationManager.Enums;
 using ELROVAN.AutomationManager.DataAccess.Jobs;

@@ -3,7 +3,7 @@ using ELROVAN.AutomationManager.Entities.Jobs;
 using ELROVAN.AutomationManager.Enums;
 using GalvoMex;
 using GalvoMex.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 using System;
 using System.Xml;

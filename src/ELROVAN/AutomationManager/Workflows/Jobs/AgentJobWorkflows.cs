@@ -9,7 +9,7 @@ using ELROVAN.AutomationManager.Enums;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 
 namespace ELROVAN.AutomationManager.Workflows
 {

@@ -2,7 +2,7 @@ using ELROVAN.AutomationManager.Entities.Licenses;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 using System;
 using System.Collections.Generic;

@@ -1,7 +1,7 @@
 using System;
 using GalvoMex;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates;
 
 namespace ELROVAN.AutomationManager.Workflows.Schedulers

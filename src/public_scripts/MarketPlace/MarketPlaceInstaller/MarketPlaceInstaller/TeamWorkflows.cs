@@ -15,7 +15,7 @@ using ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.AutomationManager.Cache;
 namespace ELROVAN.AutomationManager.Workflows
 {

@@ -2,7 +2,7 @@ using ELROVAN.AutomationManager.Entities.Repository;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess;
-using ELROVAN.DataAccess.Datastore;
+using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.DataAccess.DbClient;
 using ELROVAN.DataAccess.Repository;
 using System;
