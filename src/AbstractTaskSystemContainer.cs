@@ -68,7 +68,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
         {
 
             string value;
-            string valueEncrypted = string.Empty;
+            bool valueEncrypted = false;
             bool resolveParents = false;
 
             // set the initial value to the expression

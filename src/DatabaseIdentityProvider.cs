@@ -33,7 +33,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Identification
         {
             get
             {
-                return String.Format("SELECT {1},{2} FROM {0} WITH (NOLOCK)" +
+                return String.Format("SELECT {1},{2} FROM {0}" +
                     " WHERE {1} = @ComponentId" +
                     " ORDER BY dtmCreationDate ASC", TableName, IDFieldName, UniqueFieldName);
             }
@@ -43,7 +43,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Identification
         {
             get
             {
-                return String.Format("SELECT {1},{2} FROM {0} WITH (NOLOCK)" +
+                return String.Format("SELECT {1} AS componentId,{2} FROM {0}" +
                     " WHERE {2} = @ComponentId" +
                     " ORDER BY dtmCreationDate ASC", TableName, IDFieldName, UniqueFieldName);
             }

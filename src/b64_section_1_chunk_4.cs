@@ -476,6 +476,125 @@ internal struct jj
     {
         public int ard, are;
     }
+/// <summary>
+/// Tables and Huffman tree building of the <see cref="jm"/> inflater (the deflate length/distance tables).
+/// </summary>
+internal static class je
+    {
+        /// <summary>Order in which the code lengths of the code length alphabet are stored.</summary>
+        internal static readonly int[] apy = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
+
+        /// <summary>Base lengths and extra bits of the length symbols 257..285.</summary>
+        private static readonly int[] aqd = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258 };
+        private static readonly int[] aqe = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0 };
+
+        /// <summary>Base distances and extra bits of the distance symbols 0..29.</summary>
+        internal static readonly int[] aqb = { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
+        internal static readonly int[] aqc = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
+
+        /// <summary>The fixed literal/length and distance trees.</summary>
+        internal static readonly jl apx = aqh(aqf(FixedLengths(288)), aqf(FixedLengths(30)));
+
+        private static int[] FixedLengths(int count)
+        {
+            int[] lengths = new int[count];
+            for (int symbol = 0; symbol < count; symbol++)
+            {
+                lengths[symbol] = count == 30 ? 5 : symbol < 144 ? 8 : symbol < 256 ? 9 : symbol < 280 ? 7 : 8;
+            }
+            return lengths;
+        }
+
+        internal static void aqk(int symbol, out int baseLength, out int extraBits)
+        {
+            baseLength = aqd[symbol - 257];
+            extraBits = aqe[symbol - 257];
+        }
+
+        /// <summary>Makes the canonical codes for the given code lengths.</summary>
+        internal static jj[] aqf(int[] lengths)
+        {
+            jj[] codes = new jj[lengths.Length];
+            for (int symbol = 0; symbol < lengths.Length; symbol++)
+            {
+                codes[symbol].are = lengths[symbol];
+            }
+            aqg(codes);
+            return codes;
+        }
+
+        /// <summary>Assigns the canonical code (ard) of every symbol from its length (are).</summary>
+        internal static void aqg(jj[] codes)
+        {
+            int maxBits = 0;
+            for (int symbol = 0; symbol < codes.Length; symbol++)
+            {
+                maxBits = System.Math.Max(maxBits, codes[symbol].are);
+            }
+            int[] count = new int[maxBits + 1];
+            for (int symbol = 0; symbol < codes.Length; symbol++)
+            {
+                if (codes[symbol].are > 0)
+                {
+                    count[codes[symbol].are]++;
+                }
+            }
+            int[] next = new int[maxBits + 1];
+            int code = 0;
+            for (int bits = 1; bits <= maxBits; bits++)
+            {
+                code = (code + count[bits - 1]) << 1;
+                next[bits] = code;
+            }
+            for (int symbol = 0; symbol < codes.Length; symbol++)
+            {
+                if (codes[symbol].are > 0)
+                {
+                    codes[symbol].ard = next[codes[symbol].are]++;
+                }
+            }
+        }
+
+        internal static jl aqh(jj[] literalCodes, jj[] distanceCodes)
+        {
+            return new jl { ark = aqi(literalCodes), arl = aqi(distanceCodes) };
+        }
+
+        /// <summary>Builds the decoding tree: ari follows a 0 bit, arj a 1 bit (most significant code bit first).</summary>
+        internal static jk aqi(jj[] codes)
+        {
+            jk root = new jk { arf = true };
+            for (int symbol = 0; symbol < codes.Length; symbol++)
+            {
+                int length = codes[symbol].are;
+                if (length == 0)
+                {
+                    continue;
+                }
+                jk node = root;
+                for (int bit = length - 1; bit >= 0; bit--)
+                {
+                    bool one = ((codes[symbol].ard >> bit) & 1) != 0;
+                    jk child = one ? node.arj : node.ari;
+                    if (child == null)
+                    {
+                        child = new jk { arf = bit > 0 };
+                        if (one)
+                        {
+                            node.arj = child;
+                        }
+                        else
+                        {
+                            node.ari = child;
+                        }
+                    }
+                    node = child;
+                }
+                node.arh = (ushort)symbol;
+            }
+            return root;
+        }
+    }
 namespace ELROVAN.AutomationManager.Cache
 {
     public interface IExternalCachedDataProvider

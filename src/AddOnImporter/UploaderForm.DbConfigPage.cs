@@ -22,13 +22,18 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
 			InitializeComponent();
 			Banner.Title = AddOnImporter.Properties.Resources.DbConfig_Title;
 			Banner.Subtitle = AddOnImporter.Properties.Resources.DbConfig_SubTitle;
-			databaseConfig1.ConnectionSettings = ConnectionSettings.FromRegistry(Config.ConsoleRegistryKey, DataAccessHelper.ConsoleEncryptionKeyProvider);
+			databaseConfig1.ConnectionSettings = ELROVAN.AutomationManager.DataAccess.ConnectionSettings.FromRegistry(Config.ConsoleRegistryKey, DataAccessHelper.ConsoleEncryptionKeyProvider);
 		}
 
 		private void DbConfigPage_SetActive(object sender, CancelEventArgs e)
 		{
 			SetWizardButtons(WizardButtons.Back | WizardButtons.Next);
 		}
+		private void DbConfigPage_WizardNext(object sender, WizardPageEventArgs e)
+		{
+			e.Cancel = !ValidateDatastore();
+		}
+
 		private bool ValidateDatastore()
 		{
 			bool retVal = false;

@@ -211,5 +211,50 @@ namespace ELROVAN.AutomationManager.DataAccess.Properties {
                 return ResourceManager.GetString("WrongELROVANWisdomVersion", resourceCulture);
             }
         }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Microsoft SQL Server.
+        /// </summary>
+        internal static string Consts_DBMSSQLSERVER {
+            get {
+                return ResourceManager.GetString("Consts_DBMSSQLSERVER", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to MySQL.
+        /// </summary>
+        internal static string Consts_DBMYSQL {
+            get {
+                return ResourceManager.GetString("Consts_DBMYSQL", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to DB2.
+        /// </summary>
+        internal static string Consts_DBDB2 {
+            get {
+                return ResourceManager.GetString("Consts_DBDB2", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to Oracle.
+        /// </summary>
+        internal static string Consts_DBORACLE {
+            get {
+                return ResourceManager.GetString("Consts_DBORACLE", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        ///   Looks up a localized string similar to {0} {1} - Database Configuration (version {2}).
+        /// </summary>
+        internal static string Form_Title {
+            get {
+                return ResourceManager.GetString("Form_Title", resourceCulture);
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Threading;
 using GalvoMex;
 
 namespace ELROVAN.AutomationManager.Common
@@ -45,6 +46,39 @@ namespace ELROVAN.AutomationManager.Common
       }
 
       return timeSegment;
+    }
+
+    /// <summary>
+    /// Counts the bytes just sent; once a segment's share of bytes is sent, sleeps for the rest of the segment.
+    /// </summary>
+    /// <param name="bytes">The number of bytes sent.</param>
+    public void Throttle(int bytes)
+    {
+      if (Segment == null)
+      {
+        return;
+      }
+
+      var elapsed = _timer.ElapsedMilliseconds - SegmentStart;
+      if (elapsed >= Segment.Lenght)
+      {
+        // A new segment begins.
+        BytesSend = 0;
+        SegmentStart = _timer.ElapsedMilliseconds;
+        elapsed = 0;
+      }
+
+      BytesSend += bytes;
+      if (BytesSend >= Segment.TotalBytes)
+      {
+        if (elapsed < Segment.Lenght)
+        {
+          Thread.Sleep((int)(Segment.Lenght - elapsed));
+        }
+
+        BytesSend -= Segment.TotalBytes;
+        SegmentStart = _timer.ElapsedMilliseconds;
+      }
     }
 
     public static int DetermineMaxSpeed(int agentSpeed, int dispatcherSpeed)

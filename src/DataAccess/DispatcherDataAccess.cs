@@ -29,7 +29,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         {
             get 
             {
-                if (EncryptionKeyProvider.Instance.CryptoType == global::ELROVAN.AutomationManager.Enums.CryptoType.AES256)
+                if (EncryptionKeyProvider.Instance.CryptoType == global::ELROVAN.AutomationManager.Enums.CryptoType.Aes256)
                     return true;
                 return false;
             }
@@ -45,7 +45,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                                         Guid dispatcherId,
                                         out DispatcherEntity dispatcherEntity)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
             dispatcherEntity = null;
 
             IDataReader reader = null;
@@ -54,8 +54,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 using (IDbCommand command = dbClient.GetCommand())
                 {
                     command.CommandType = CommandType.Text;
-                    command.AddParameterWithValue(it.aoj(33037), dispatcherId);
-                    command.CommandText = it.aoj(33085);
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
+                    command.CommandText = "SELECT Name, Domain, Version FROM Dispatchers WHERE ID = @dispatcherID";
                     result = dbClient.TryExecuteReader(command, out reader);
 
                     if (result)
@@ -65,9 +65,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                             dispatcherEntity = new DispatcherEntity();
 
                             dispatcherEntity.IdentityInfo = new IdentityInfo(dispatcherId);
-                            dispatcherEntity.Name = reader.GetString(it.aoj(23180));
-                            dispatcherEntity.Domain = reader.GetString(it.aoj(41412));
-                            dispatcherEntity.Version = reader.GetString(it.aoj(18935));
+                            dispatcherEntity.Name = reader.GetString("Name");
+                            dispatcherEntity.Domain = reader.GetString("Domain");
+                            dispatcherEntity.Version = reader.GetString("Version");
 
                             result = new DataOKResult(1);
                         }
@@ -100,7 +100,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetList(out DispatcherList dispatcherList)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
             dispatcherList = null;
 
             IDbClient dbClient = null;
@@ -131,13 +131,13 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetList(IDbClient dbClient, out DispatcherList dispatcherList)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
             dispatcherList = null;
 
             IDataReader reader = null;
             try
             {
-                string query = it.aoj(33178) + 17 + it.aoj(32801);
+                string query = "SELECT Name, IPAddress, ID, Status, Roles FROM Dispatchers WHERE SystemType <> " + 17 + " ORDER BY Name";
 
                 using (IDbCommand command = dbClient.GetCommand())
                 {
@@ -151,11 +151,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                         while (reader.Read())
                         {
-                            string name = reader.GetString(it.aoj(23180));
-                            string version = reader.GetString(it.aoj(32894));
-                            Guid id = reader.GetGuid(it.aoj(32888));
-                            int type = reader.GetInt(it.aoj(1637));
-                            int os = reader.GetInt(it.aoj(32875));
+                            string name = reader.GetString("Name");
+                            string version = reader.GetString("IPAddress");
+                            Guid id = reader.GetGuid("ID");
+                            int type = reader.GetInt("Status");
+                            int os = reader.GetInt("Roles");
 
                             DispatcherListEntity entity = new DispatcherListEntity(name, version, id, type, os);
                             dispatcherList.Add(entity);
@@ -185,7 +185,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetDispatchersWithRole(IDbClient dbClient, DispatcherRoleType role, out DispatcherList dispatcherList)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
             dispatcherList = null;
 
             IDataReader reader = null;
@@ -195,22 +195,22 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 switch (dbClient.Type)
                 {
                     case global::ELROVAN.DataAccess.DbType.ORACLE:
-                        currentDbDateTimeFnct = it.aoj(32912);
+                        currentDbDateTimeFnct = "CURRENT_TIMESTAMP";
                         break;
                     case global::ELROVAN.DataAccess.DbType.DB2:
-                        currentDbDateTimeFnct = it.aoj(32912);
+                        currentDbDateTimeFnct = "CURRENT_TIMESTAMP";
                         break;
                     default:
-                        currentDbDateTimeFnct = it.aoj(32947);
+                        currentDbDateTimeFnct = "GETUTCDATE()";
                         break;
                 }
 
-                string query = string.Format(it.aoj(32982), currentDbDateTimeFnct);
+                string query = string.Format("SELECT Name, IPAddress, ID, Status, Roles, LastUpdated, {0} AS CurrentUTCDateTime FROM Dispatchers WHERE (Roles & @role) = @role", currentDbDateTimeFnct);
                 
                 using (IDbCommand command = dbClient.GetCommand())
                 {
                     command.CommandType = CommandType.Text;
-                    command.AddParameterWithValue(it.aoj(33617), Convert.ToInt32(role));
+                    command.AddParameterWithValue("@role", Convert.ToInt32(role));
                     command.CommandText = query;
 
                     result = dbClient.TryExecuteReader(command, out reader);
@@ -223,18 +223,18 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                         while (reader.Read())
                         {
-                            string name = reader.GetString(it.aoj(23180));
-                            string version = reader.GetString(it.aoj(32894));
-                            Guid id = reader.GetGuid(it.aoj(32888));
-                            int type = reader.GetInt(it.aoj(1637));
-                            int os = reader.GetInt(it.aoj(32875));
+                            string name = reader.GetString("Name");
+                            string version = reader.GetString("IPAddress");
+                            Guid id = reader.GetGuid("ID");
+                            int type = reader.GetInt("Status");
+                            int os = reader.GetInt("Roles");
 
                             DispatcherListEntity entity = new DispatcherListEntity(name, version, id, type, os);
 
                             if (entity.Online == true)
                             {
-                                DateTime updated = reader.GetDateTime(it.aoj(41006));
-                                now = reader.GetDateTime(it.aoj(60218));
+                                DateTime updated = reader.GetDateTime("LastUpdated");
+                                now = reader.GetDateTime("CurrentUTCDateTime");
                                 diff = now.Subtract(updated);
 
                                 if (diff.TotalMinutes > 5)
@@ -274,7 +274,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result IsRoleAssignedToDispatcher(IDbClient dbClient, DispatcherRoleType role, Guid dispatcherGuid, out bool isAssigned)
         {
-            Result result = EmptyResult.Empty;
+            Result result = new DataOKResult(0);
             isAssigned = false;
             
             IDataReader reader = null;
@@ -284,23 +284,23 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 switch (dbClient.Type)
                 {
                     case global::ELROVAN.DataAccess.DbType.ORACLE:
-                        currentDbDateTimeFnct = it.aoj(32912);
+                        currentDbDateTimeFnct = "CURRENT_TIMESTAMP";
                         break;
                     case global::ELROVAN.DataAccess.DbType.DB2:
-                        currentDbDateTimeFnct = it.aoj(32912);
+                        currentDbDateTimeFnct = "CURRENT_TIMESTAMP";
                         break;
                     default:
-                        currentDbDateTimeFnct = it.aoj(32947);
+                        currentDbDateTimeFnct = "GETUTCDATE()";
                         break;
                 }
 
-                string query = string.Format(it.aoj(33627), currentDbDateTimeFnct);
+                string query = string.Format("SELECT ID, LastUpdated, {0} AS CurrentUTCDateTime FROM Dispatchers WHERE ID = @dispatcherGuid AND (Roles & @role) = @role", currentDbDateTimeFnct);
 
                 using (IDbCommand command = dbClient.GetCommand())
                 {
                     command.CommandType = CommandType.Text;
-                    command.AddParameterWithValue(it.aoj(33617), Convert.ToInt32(role));
-                    command.AddParameterWithValue(it.aoj(33716), dispatcherGuid);
+                    command.AddParameterWithValue("@role", Convert.ToInt32(role));
+                    command.AddParameterWithValue("@dispatcherGuid", dispatcherGuid);
                     command.CommandText = query;
 
                     result = dbClient.TryExecuteReader(command, out reader);
@@ -339,7 +339,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetDispatcherProperties(IDbClient dbClient, Guid dispatcherId, Guid currentUpdateGuid, out PropertiesEntity properties)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
             properties = null;
 
             IDataReader reader = null;
@@ -347,14 +347,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             {
                 using (IDbCommand command = dbClient.GetCommand())
                 {
-                    string query = it.aoj(33720);
+                    string query = "SELECT Properties, UpdateGuid FROM Dispatchers WHERE ID = @dispatcherID";
 
                     command.CommandType = CommandType.Text;
-                    command.AddParameterWithValue(it.aoj(33037), dispatcherId);
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
                     if (currentUpdateGuid.IsValid())
                     {
-                        query += it.aoj(33339);
-                        command.AddParameterWithValue(it.aoj(45706), currentUpdateGuid);
+                        query += " AND UpdateGuid <> @updateGuid";
+                        command.AddParameterWithValue("@updateGuid", currentUpdateGuid);
                     }
 
                     command.CommandText = query;
@@ -367,8 +367,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                             properties = new PropertiesEntity
                             {
                                 OwnerID = dispatcherId,
-                                PropertiesXml = reader.GetBlob(it.aoj(8804)),
-                                UpdateGuid = reader.GetGuid(it.aoj(41546))
+                                PropertiesXml = reader.GetBlob("Properties"),
+                                UpdateGuid = reader.GetGuid("UpdateGuid")
                             };
                         }
                         else
@@ -405,7 +405,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             DispatcherEntity dispatcherEntity,
             NetworkInterfaceInfo netInfo)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -413,26 +413,26 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.AddParameterWithValue(it.aoj(40012), dispatcherEntity.IdentityInfo.ComponentId);
-                    command.AddParameterWithValue(it.aoj(47449), dbClient.PrepareSQL(dispatcherEntity.Name, 50));
-                    command.AddParameterWithValue(it.aoj(47839), dbClient.PrepareSQL(dispatcherEntity.Domain, 50));
-                    command.AddParameterWithValue(it.aoj(47479), dbClient.PrepareSQL(dispatcherEntity.OSInfo.OSName, 100));
-                    command.AddParameterWithValue(it.aoj(47470), dbClient.PrepareSQL(dispatcherEntity.OSInfo.Version, 50));
-                    command.AddParameterWithValue(it.aoj(47800), dbClient.PrepareSQL(dispatcherEntity.OSInfo.ServicePack, 50));
-                    command.AddParameterWithValue(it.aoj(47514), dispatcherEntity.OSInfo.Language);
-                    command.AddParameterWithValue(it.aoj(47427), dispatcherEntity.SystemInfo.Info);
-                    command.AddParameterWithValue(it.aoj(47787), (int)dispatcherEntity.SystemInfo.SystemType);
-                    command.AddParameterWithValue(it.aoj(47870), 0);
-                    command.AddParameterWithValue(it.aoj(5205), 1);
-                    command.AddParameterWithValue(it.aoj(47509), dbClient.PrepareSQL(dispatcherEntity.Version, 50));
-                    command.AddParameterWithValue(it.aoj(40026), dbClient.PrepareSQL(netInfo.IPAddresses.ToString(255), 255));
-                    command.AddParameterWithValue(it.aoj(39976), dbClient.ProtocolEncryption);
-                    command.AddParameterWithValue(it.aoj(46391), dbClient.PrepareSQL(dispatcherEntity.IdentityInfo.UniqueId, 255));
-                    command.AddParameterWithValue(it.aoj(33346), netInfo.ToBytes());
-                    command.AddParameterWithValue(it.aoj(40006), 1);
-                    command.AddParameterWithValue(it.aoj(46376), dispatcherEntity.OSInfo.DotNetReleaseNumber);
+                    command.AddParameterWithValue("@componentID", dispatcherEntity.IdentityInfo.ComponentId);
+                    command.AddParameterWithValue("@dispatcherName", dbClient.PrepareSQL(dispatcherEntity.Name, 50));
+                    command.AddParameterWithValue("@domain", dbClient.PrepareSQL(dispatcherEntity.Domain, 50));
+                    command.AddParameterWithValue("@osName", dbClient.PrepareSQL(dispatcherEntity.OSInfo.OSName, 100));
+                    command.AddParameterWithValue("@osMajorVer", dbClient.PrepareSQL(dispatcherEntity.OSInfo.Version, 50));
+                    command.AddParameterWithValue("@servicePack", dbClient.PrepareSQL(dispatcherEntity.OSInfo.ServicePack, 50));
+                    command.AddParameterWithValue("@langID", dispatcherEntity.OSInfo.Language);
+                    command.AddParameterWithValue("@systemInfo", dispatcherEntity.SystemInfo.Info);
+                    command.AddParameterWithValue("@systemType", (int)dispatcherEntity.SystemInfo.SystemType);
+                    command.AddParameterWithValue("@validated", 0);
+                    command.AddParameterWithValue("@status", 1);
+                    command.AddParameterWithValue("@version", dbClient.PrepareSQL(dispatcherEntity.Version, 50));
+                    command.AddParameterWithValue("@ipAddress", dbClient.PrepareSQL(netInfo.IPAddresses.ToString(255), 255));
+                    command.AddParameterWithValue("@isSslUsed", dbClient.ProtocolEncryption);
+                    command.AddParameterWithValue("@machineID", dbClient.PrepareSQL(dispatcherEntity.IdentityInfo.UniqueId, 255));
+                    command.AddParameterWithValue("@netInfo", netInfo.ToBytes());
+                    command.AddParameterWithValue("@isActive", 1);
+                    command.AddParameterWithValue("@dotNetReleaseNumber", dispatcherEntity.OSInfo.DotNetReleaseNumber);
 
-                    command.CommandText = it.aoj(33355);
+                    command.CommandText = "UPDATE Dispatchers SET Name = @dispatcherName, Domain = @domain, OSName = @osName, OSVersion = @osMajorVer, ServicePack = @servicePack, Language = @langID, SystemInfo = @systemInfo, SystemType = @systemType, Validated = @validated, Status = @status, Version = @version, IPAddress = @ipAddress, IsSslUsed = @isSslUsed, MachineID = @machineID, NetInfo = @netInfo, IsActive = @isActive, DotNetRelease = @dotNetReleaseNumber, LastUpdated = GETUTCDATE() WHERE ID = @componentID";
                     
                     result = dbClient.TryExecute(command, true);
                 }
@@ -454,7 +454,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             DispatcherEntity dispatcherEntity,
             NetworkInterfaceInfo netInfo)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -462,31 +462,31 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.AddParameterWithValue(it.aoj(40012), dispatcherEntity.IdentityInfo.ComponentId);
-                    command.AddParameterWithValue(it.aoj(47449), dbClient.PrepareSQL(dispatcherEntity.Name, 50));
-                    command.AddParameterWithValue(it.aoj(47839), dbClient.PrepareSQL(dispatcherEntity.Domain, 50));
-                    command.AddParameterWithValue(it.aoj(47479), dbClient.PrepareSQL(dispatcherEntity.OSInfo.OSName, 100));
-                    command.AddParameterWithValue(it.aoj(47470), dbClient.PrepareSQL(dispatcherEntity.OSInfo.Version, 50));
-                    command.AddParameterWithValue(it.aoj(47800), dbClient.PrepareSQL(dispatcherEntity.OSInfo.ServicePack, 50));
-                    command.AddParameterWithValue(it.aoj(47514), dispatcherEntity.OSInfo.Language);
-                    command.AddParameterWithValue(it.aoj(47427), dispatcherEntity.SystemInfo.Info);
-                    command.AddParameterWithValue(it.aoj(47787), (int)dispatcherEntity.SystemInfo.SystemType);
-                    command.AddParameterWithValue(it.aoj(47870), 0);
-                    command.AddParameterWithValue(it.aoj(5205), 1);
-                    command.AddParameterWithValue(it.aoj(40062), 0);
-                    command.AddParameterWithValue(it.aoj(40046), 0);
-                    command.AddParameterWithValue(it.aoj(47509), dbClient.PrepareSQL(dispatcherEntity.Version, 50));
-                    command.AddParameterWithValue(it.aoj(40026), dbClient.PrepareSQL(netInfo.IPAddresses.ToString(255), 255));
-                    command.AddParameterWithValue(it.aoj(39976), dbClient.ProtocolEncryption);
-                    command.AddParameterWithValue(it.aoj(46391), dbClient.PrepareSQL(dispatcherEntity.IdentityInfo.UniqueId, 255));
-                    command.AddParameterWithValue(it.aoj(33346), netInfo.ToBytes());
-                    command.AddParameterWithValue(it.aoj(46357), DefaultProtocolEncryptionEnabled ? 1 : 0);
-                    command.AddParameterWithValue(it.aoj(46397), dbClient.PrepareSQL(string.Empty, 0));
-                    command.AddParameterWithValue(it.aoj(46343), dbClient.PrepareSQL(string.Empty, 0));
-                    command.AddParameterWithValue(it.aoj(40006), 1);
-                    command.AddParameterWithValue(it.aoj(46376), dispatcherEntity.OSInfo.DotNetReleaseNumber);
+                    command.AddParameterWithValue("@componentID", dispatcherEntity.IdentityInfo.ComponentId);
+                    command.AddParameterWithValue("@dispatcherName", dbClient.PrepareSQL(dispatcherEntity.Name, 50));
+                    command.AddParameterWithValue("@domain", dbClient.PrepareSQL(dispatcherEntity.Domain, 50));
+                    command.AddParameterWithValue("@osName", dbClient.PrepareSQL(dispatcherEntity.OSInfo.OSName, 100));
+                    command.AddParameterWithValue("@osMajorVer", dbClient.PrepareSQL(dispatcherEntity.OSInfo.Version, 50));
+                    command.AddParameterWithValue("@servicePack", dbClient.PrepareSQL(dispatcherEntity.OSInfo.ServicePack, 50));
+                    command.AddParameterWithValue("@langID", dispatcherEntity.OSInfo.Language);
+                    command.AddParameterWithValue("@systemInfo", dispatcherEntity.SystemInfo.Info);
+                    command.AddParameterWithValue("@systemType", (int)dispatcherEntity.SystemInfo.SystemType);
+                    command.AddParameterWithValue("@validated", 0);
+                    command.AddParameterWithValue("@status", 1);
+                    command.AddParameterWithValue("@cacheSize", 0);
+                    command.AddParameterWithValue("@freeCacheSpace", 0);
+                    command.AddParameterWithValue("@version", dbClient.PrepareSQL(dispatcherEntity.Version, 50));
+                    command.AddParameterWithValue("@ipAddress", dbClient.PrepareSQL(netInfo.IPAddresses.ToString(255), 255));
+                    command.AddParameterWithValue("@isSslUsed", dbClient.ProtocolEncryption);
+                    command.AddParameterWithValue("@machineID", dbClient.PrepareSQL(dispatcherEntity.IdentityInfo.UniqueId, 255));
+                    command.AddParameterWithValue("@netInfo", netInfo.ToBytes());
+                    command.AddParameterWithValue("@protocolEncryption", DefaultProtocolEncryptionEnabled ? 1 : 0);
+                    command.AddParameterWithValue("@osMinorVer", dbClient.PrepareSQL(string.Empty, 0));
+                    command.AddParameterWithValue("@osBuildVer", dbClient.PrepareSQL(string.Empty, 0));
+                    command.AddParameterWithValue("@isActive", 1);
+                    command.AddParameterWithValue("@dotNetReleaseNumber", dispatcherEntity.OSInfo.DotNetReleaseNumber);
 
-                    command.CommandText = it.aoj(40085);
+                    command.CommandText = "INSERT INTO Dispatchers (ID, Name, Domain, OSName, OSVersion, ServicePack, Language, SystemInfo, SystemType, Validated, Status, CacheSize, FreeCacheSpace, Version, IPAddress, IsSslUsed, MachineID, NetInfo, ProtocolEncryption, OSMinorVersion, OSBuildVersion, IsActive, DotNetRelease, Roles, WTCOffset, LastUpdated) VALUES (@componentID, @dispatcherName, @domain, @osName, @osMajorVer, @servicePack, @langID, @systemInfo, @systemType, @validated, @status, @cacheSize, @freeCacheSpace, @version, @ipAddress, @isSslUsed, @machineID, @netInfo, @protocolEncryption, @osMinorVer, @osBuildVer, @isActive, @dotNetReleaseNumber, 0, 0, GETUTCDATE())";
                     result = dbClient.TryExecute(command, true);
                 }
             }
@@ -506,7 +506,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryDelete(IDbClient dbClient, Guid dispatcherId)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -514,8 +514,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.CommandText = it.aoj(39177);
-                    command.AddParameterWithValue(it.aoj(40012), dispatcherId);
+                    command.CommandText = "DELETE FROM Dispatchers WHERE ID = @componentID";
+                    command.AddParameterWithValue("@componentID", dispatcherId);
                     result = dbClient.TryExecute(command, true);
                 }
             }
@@ -535,7 +535,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <param name="dispatcherId"></param>
         public static Result TryLogoff(IDbClient dbClient, Guid dispatcherId)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -543,8 +543,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.CommandText = it.aoj(39241);
-                    command.AddParameterWithValue(it.aoj(33037), dispatcherId);
+                    command.CommandText = "UPDATE Dispatchers SET Status = 0 WHERE ID = @dispatcherID";
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
                     result = dbClient.TryExecute(command, true);
                 }
             }
@@ -565,7 +565,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryCheckIsOnline(IDbClient dbClient, Guid dispatcherId, out bool online)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
             online = false;
 
             IDataReader reader = null;
@@ -575,17 +575,17 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.CommandText = it.aoj(39375);
-                    command.AddParameterWithValue(it.aoj(33037), dispatcherId);
+                    command.CommandText = "SELECT Status, LastUpdated, GETUTCDATE() AS CurrentUTCDateTime FROM Dispatchers WHERE ID = @dispatcherID";
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
                     result = dbClient.TryExecuteReader(command, out reader);
                     if (result)
                     {
                         if (reader.Read())
                         {
-                            if (reader.GetInt(it.aoj(1637)) > 0)
+                            if (reader.GetInt("Status") > 0)
                             {
-                                DateTime updated = reader.GetDateTime(it.aoj(41006));
-                                DateTime now = reader.GetDateTime(it.aoj(60218));
+                                DateTime updated = reader.GetDateTime("LastUpdated");
+                                DateTime now = reader.GetDateTime("CurrentUTCDateTime");
                                 TimeSpan diff = now.Subtract(updated);
 
                                 if (diff.TotalMinutes <= 5)
@@ -628,7 +628,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             NetworkInterfaceInfo netInfo,
             ConnectionInfo connectionInfo)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -653,10 +653,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.CommandText = it.aoj(38982);
-                    command.AddParameterWithValue(it.aoj(33037), dispatcherId);
-                    command.AddParameterWithValue(it.aoj(5205), newStatus);
-                    command.AddParameterWithValue(it.aoj(33346), netbytes);
+                    command.CommandText = "UPDATE Dispatchers SET Status = @status, NetInfo = @netInfo, LastUpdated = GETUTCDATE() WHERE ID = @dispatcherID";
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
+                    command.AddParameterWithValue("@status", newStatus);
+                    command.AddParameterWithValue("@netInfo", netbytes);
                     result = dbClient.TryExecute(command, true);
                 }
             }
@@ -677,7 +677,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetStatus(IDbClient dbClient, Guid dispactherId, out int status)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
             status = -1;
 
             IDataReader reader = null;
@@ -686,15 +686,15 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 using (IDbCommand command = dbClient.GetCommand())
                 {
                     command.CommandType = CommandType.Text;
-                    command.AddParameterWithValue(it.aoj(33037), dispactherId);
-                    command.CommandText = it.aoj(39106);
+                    command.AddParameterWithValue("@dispatcherID", dispactherId);
+                    command.CommandText = "SELECT Status FROM Dispatchers WHERE ID = @dispatcherID";
                     result = dbClient.TryExecuteReader(command, out reader);
 
                     if (result)
                     {
                         if (reader.Read())
                         {
-                            status = reader.GetInt(it.aoj(1637));
+                            status = reader.GetInt("Status");
                             result = new DataOKResult(1);
                         }
                         reader.Close();
@@ -723,7 +723,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryUpdateWtcOffset(IDbClient dbClient, Guid dispatcherId, int wtcOffset)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -731,9 +731,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.CommandText = it.aoj(39844);
-                    command.AddParameterWithValue(it.aoj(33037), dispatcherId);
-                    command.AddParameterWithValue(it.aoj(39451), wtcOffset);
+                    command.CommandText = "UPDATE Dispatchers SET WTCOffset = @wtcOffset WHERE ID = @dispatcherID";
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
+                    command.AddParameterWithValue("@wtcOffset", wtcOffset);
                     result = dbClient.TryExecute(command, true);
                 }
             }
@@ -755,7 +755,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryUpdateProtocolEncryption(IDbClient dbClient, Guid dispatcherId, bool hasEncryption)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -763,9 +763,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = CommandType.Text;
 
-                    command.CommandText = it.aoj(39438);
-                    command.AddParameterWithValue(it.aoj(33037), dispatcherId);
-                    command.AddParameterWithValue(it.aoj(46357), hasEncryption);
+                    command.CommandText = "UPDATE Dispatchers SET ProtocolEncryption = @protocolEncryption WHERE ID = @dispatcherID";
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
+                    command.AddParameterWithValue("@protocolEncryption", hasEncryption);
                     result = dbClient.TryExecute(command, true);
                 }
             }
@@ -792,7 +792,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
             lastTelemetrySend = DateTime.MinValue;
 
-            ELROVANDiagnostics.TraceInfo(it.aoj(39535));
+            ELROVANDiagnostics.TraceInfo("Getting the time the telemetry was last sent");
                         
             try
             {
@@ -802,15 +802,15 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     using (IDbCommand command = dbClient.GetCommand())
                     {
                         command.CommandType = CommandType.Text;
-                        command.CommandText = it.aoj(39555);
-                        command.AddParameterWithValue(it.aoj(39622), SettingType.TELEMETRY_COLLECTOR);
+                        command.CommandText = "SELECT Data1 FROM Setting WHERE SettingType = @SettingType";
+                        command.AddParameterWithValue("@SettingType", SettingType.TELEMETRY_COLLECTOR);
                         result = dbClient.TryExecuteReader(command, out reader);
 
                         if (result)
                         {
                             if (reader.Read())
                             {
-                                byte[] value = reader.GetImage(it.aoj(8575));
+                                byte[] value = reader.GetImage("Data1");
                                 if (value != null)
                                 {
                                     if (DateTime.TryParse(Encoding.Unicode.GetString(value), out lastTelemetrySend) == false)
@@ -860,14 +860,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
             try
             {
-                ELROVANDiagnostics.Trace(it.aoj(39631));
+                ELROVANDiagnostics.Trace("Setting the time the telemetry was last sent to now");
                 
                 using (IDbCommand command = dbClient.GetCommand())
                 {
                     command.CommandType = CommandType.Text;
-                    command.CommandText = it.aoj(38162);
-                    command.AddParameterWithValue(it.aoj(39657), Encoding.Unicode.GetBytes(DateTime.UtcNow.ToString()));
-                    command.AddParameterWithValue(it.aoj(39622), SettingType.TELEMETRY_COLLECTOR);
+                    command.CommandText = "UPDATE Setting SET Data1 = @Data1 WHERE SettingType = @SettingType";
+                    command.AddParameterWithValue("@Data1", Encoding.Unicode.GetBytes(DateTime.UtcNow.ToString()));
+                    command.AddParameterWithValue("@SettingType", SettingType.TELEMETRY_COLLECTOR);
 
                     result = dbClient.TryExecute(command, true);
                 }
@@ -889,7 +889,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TrySetAsRoleServiceProvider(IDbClient dbClient, Guid dispatcherId, string oldValue, SettingType roleService, bool settingExists)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
@@ -898,10 +898,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     using (IDbCommand command = dbClient.GetCommand())
                     {
                         command.CommandType = CommandType.Text;
-                        command.AddParameterWithValue(it.aoj(38229), dispatcherId.ToELROVANString());
-                        command.AddParameterWithValue(it.aoj(36659), roleService);
-                        command.AddParameterWithValue(it.aoj(38328), oldValue);
-                        command.CommandText = it.aoj(38235);
+                        command.AddParameterWithValue("@Value", dispatcherId.ToELROVANString());
+                        command.AddParameterWithValue("@settingType", roleService);
+                        command.AddParameterWithValue("@OldValue", oldValue);
+                        command.CommandText = "UPDATE Setting SET Value = @Value WHERE SettingType = @settingType AND Value = @OldValue";
 
                         result = dbClient.TryExecute(command, true);
                     }
@@ -911,11 +911,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     using (IDbCommand command = dbClient.GetCommand())
                     {
                         command.CommandType = CommandType.Text;
-                        command.AddParameterWithValue(it.aoj(38318), Guid.Empty);
-                        command.AddParameterWithValue(it.aoj(36659), roleService);
-                        command.AddParameterWithValue(it.aoj(9971), dispatcherId.ToELROVANString());
-                        command.AddParameterWithValue(it.aoj(35435), Guid.NewGuid());
-                        command.CommandText = it.aoj(38312);
+                        command.AddParameterWithValue("@Target", Guid.Empty);
+                        command.AddParameterWithValue("@settingType", roleService);
+                        command.AddParameterWithValue("@Value", dispatcherId.ToELROVANString());
+                        command.AddParameterWithValue("@RowGuid", Guid.NewGuid());
+                        command.CommandText = "INSERT INTO Setting (Target, SettingType, Value, RowGuid) VALUES (@Target, @settingType, @Value, @RowGuid)";
                         result = dbClient.TryExecute(command, true);
                     }
                 }
@@ -939,17 +939,17 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryUnSetAsRoleServiceProvider(IDbClient dbClient, Guid dispatcherId, SettingType roleService, SettingType trigger)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
                 using (IDbCommand command = dbClient.GetCommand())
                 {
                     command.CommandType = CommandType.Text;
-                    command.AddParameterWithValue(it.aoj(38229), string.Empty);
-                    command.AddParameterWithValue(it.aoj(36659), roleService);
-                    command.AddParameterWithValue(it.aoj(38328), dispatcherId.ToELROVANString());
-                    command.CommandText = it.aoj(38235);
+                    command.AddParameterWithValue("@Value", string.Empty);
+                    command.AddParameterWithValue("@settingType", roleService);
+                    command.AddParameterWithValue("@OldValue", dispatcherId.ToELROVANString());
+                    command.CommandText = "UPDATE Setting SET Value = @Value WHERE SettingType = @settingType AND Value = @OldValue";
                     result = dbClient.TryExecute(command, true);
 
                     if (result.HasRecordsAffected)
@@ -971,6 +971,32 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         }
 
         /// <summary>
+        /// Saves the size of the dispatcher's resource cache and the free space left for it.
+        /// </summary>
+        public static Result TrySetCacheSize(IDbClient dbClient, Guid dispatcherId, int currentCacheSize, long freeCacheSpace)
+        {
+            Result result = new FailedResult("Not executed");
+            try
+            {
+                using (IDbCommand command = dbClient.GetCommand())
+                {
+                    command.CommandType = CommandType.Text;
+                    command.CommandText = "UPDATE Dispatchers SET CacheSize = @cacheSize, FreeCacheSpace = @freeCacheSpace WHERE ID = @dispatcherID";
+                    command.AddParameterWithValue("@dispatcherID", dispatcherId);
+                    command.AddParameterWithValue("@cacheSize", currentCacheSize);
+                    command.AddParameterWithValue("@freeCacheSpace", freeCacheSpace);
+                    result = dbClient.TryExecute(command, true);
+                }
+            }
+            catch (Exception exc)
+            {
+                result = new FailedResult(exc);
+                ExceptionHandler.HandleException(exc);
+            }
+            return result;
+        }
+
+        /// <summary>
         /// Checks if any of the dispatchers is still listed as active
         /// </summary>
         /// <param name="dbClient"></param>
@@ -979,12 +1005,12 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryCheckActive(IDbClient dbClient, int interval, DbIntervalType intervalType)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             try
             {
-                string dateDiffFunction = dbClient.GetUTCDateDiffSql(it.aoj(41006), DbOperatorType.GreaterThan, interval, intervalType);
-                string query = it.aoj(37938) + dateDiffFunction;
+                string dateDiffFunction = dbClient.GetUTCDateDiffSql("LastUpdated", DbOperatorType.GreaterThan, interval, intervalType);
+                string query = "UPDATE Dispatchers SET Status = 0 WHERE Status = 1 AND " + dateDiffFunction;
 
                 using (IDbCommand command = dbClient.GetCommand())
                 {
@@ -1015,7 +1041,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetTelemetryList(IDbClient dbClient, out DispatchersTelemetryEntity telemetry)
         {
-            Result result = Result.NotOKResult;
+            Result result = new FailedResult("Not executed");
 
             telemetry = null;
 
@@ -1024,7 +1050,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             {
                 using (IDbCommand command = dbClient.GetCommand())
                 {
-                    string query = it.aoj(38007);
+                    string query = "SELECT Version, OSVersion, DotNetRelease, OSName FROM Dispatchers";
 
                     command.CommandType = CommandType.Text;
                     command.CommandText = query;
@@ -1037,10 +1063,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                         {
                             var dispatcher = new ComponentTelemetry
                                                  {
-                                                     Version = reader.GetString(it.aoj(18935)),
-                                                     OSVersion = reader.GetString(it.aoj(42543)),
-                                                     DotNetRelease = reader.GetInt(it.aoj(42576)),
-                                                     OSName = reader.GetString(it.aoj(42561)),
+                                                     Version = reader.GetString("Version"),
+                                                     OSVersion = reader.GetString("OSVersion"),
+                                                     DotNetRelease = reader.GetInt("DotNetRelease"),
+                                                     OSName = reader.GetString("OSName"),
                                                      Type = TelemetryComponentType.Dispatcher
                                                  };
 

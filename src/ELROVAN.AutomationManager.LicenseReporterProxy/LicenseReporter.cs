@@ -187,6 +187,59 @@ namespace ELROVAN.AutomationManager.LicenseReporterProxy {
             return result;
         }
 
+        /// <summary>
+        /// Reads back a usage report request stored by <see cref="GetDefaultUsageReportRequest"/>.
+        /// </summary>
+        /// <param name="request">The stored request (JSON)</param>
+        /// <param name="productSiteId">Product site ID of the request</param>
+        /// <param name="factDate">Date of the reported fact</param>
+        /// <param name="productSentDate">Date the product sent the report</param>
+        /// <param name="summary">Summary information</param>
+        /// <param name="licenseKeys">Reported license keys</param>
+        /// <param name="dbLevel">Database level</param>
+        /// <param name="productVersion">Product version</param>
+        /// <param name="period">Period</param>
+        /// <param name="json">Raw JSON of the usage data</param>
+        public static Result GetExportReportData(string request, out Guid productSiteId, out DateTime factDate, out DateTime productSentDate, out string summary,
+            out IEnumerable<string> licenseKeys, out int dbLevel, out string productVersion, out string period, out string json) {
+            productSiteId = Guid.Empty;
+            factDate = DateTime.MinValue;
+            productSentDate = DateTime.MinValue;
+            summary = string.Empty;
+            licenseKeys = new List<string>();
+            dbLevel = 0;
+            productVersion = string.Empty;
+            period = string.Empty;
+            json = string.Empty;
+            Result result;
+            try {
+                var usageRequest = string.IsNullOrEmpty(request) ? null : JsonConvert.DeserializeObject<UsageReportRequest>(request);
+                if (usageRequest == null) {
+                    result = new FailedResult("NoUsageReportAvailable");
+                } else {
+                    productSiteId = usageRequest.ProductSiteId;
+                    factDate = usageRequest.FactDate;
+                    productSentDate = usageRequest.ProductSentDate;
+                    summary = usageRequest.Summary;
+                    var keys = new List<string>();
+                    if (usageRequest.Licenses != null) {
+                        foreach (var license in usageRequest.Licenses) {
+                            keys.Add(license.Key);
+                        }
+                    }
+                    licenseKeys = keys;
+                    dbLevel = usageRequest.ProductDatabaseLevel;
+                    productVersion = usageRequest.ProductVersion;
+                    period = usageRequest.DogTag;
+                    json = usageRequest.DecodedData;
+                    result = Result.OKResult;
+                }
+            } catch (Exception ex) {
+                result = new FailedResult(ex);
+            }
+            return result;
+        }
+
         private Result GetAccessToken(string url, SecureString clientId, SecureString clientSecret) {
             Result result;
             try {

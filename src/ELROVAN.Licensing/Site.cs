@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using GalvoMex;
 using ELROVAN.Licensing.Properties;
 
 namespace ELROVAN.Licensing

@@ -77,7 +77,7 @@ namespace ELROVAN.AutomationManager.Common.Security.Encrypto
             // test header is just something to paste between encrypted strings to make it easier to spot them, but is 
             // not needed for the deserialization. Note that you must update this to keep the right length for the
             // headercode !
-            Size = Common.Resources.TEST_HEADER.Length + 2 + 5 + 3 + 1 + 3 + EncryptionMethod.ToString().Length + 1;
+            Size = ENCRYPTION_HEADER_PREFIX.Length + Common.Resources.TEST_HEADER.Length + 6 + 2 + 5 + 1 + 7 + EncryptionMethod.ToString().Length + 1;
 
             return string.Format(Common.Resources.TEST_HEADER +  "{{size={0};ver={1};crypt={2}}}", Size, Version, EncryptionMethod.ToString().ToLowerInvariant());
         }

@@ -10,4 +10,13 @@ namespace ELROVAN.AutomationManager.Enums
         Unchecked = 5                   //Entrance to check by ui subroutines (authorization)
     }
 
+    public static class AccessTypeExtensions
+    {
+        /// <summary>True when the node may be shown and read (read-only or modify).</summary>
+        public static bool HasAccess(this AccessType access)
+        {
+            return access == AccessType.Read || access == AccessType.Write;
+        }
+    }
+
 }

@@ -6,5 +6,7 @@ namespace ELROVAN.AutomationManager.Enums
         NotActive       = 1,
         Abort           = 2,    
         OK              = 3,
+        Active          = 4,
+        Finished        = 5,
     }
 }

@@ -5,5 +5,6 @@ namespace ELROVAN.AutomationManager.Enums
         Offline,
         Busy,
         Idle,
+        Online = Idle,
     }
 }

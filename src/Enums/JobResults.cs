@@ -10,6 +10,7 @@ namespace ELROVAN.AutomationManager.Enums
 
     public enum JobResultsStatusType
     {
+        NoSelection = -1,
         Actual = 0,
         ActualAndObsolete = 1,
         Obsolete = 2
@@ -27,6 +28,7 @@ namespace ELROVAN.AutomationManager.Enums
         Agents = 0,
         AllAgents = 1,
         TeamJobs = 2,
-        TeamMembers = 3
+        TeamMembers = 3,
+        All = AllAgents
     }
 }

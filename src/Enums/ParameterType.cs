@@ -8,5 +8,6 @@ namespace ELROVAN.AutomationManager.Enums
         OptionListMultiSelect = 3,
         TextMultiline = 4,
         Password = 5,
+        File = 6,
     }
 }

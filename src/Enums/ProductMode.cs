@@ -5,5 +5,6 @@ namespace ELROVAN.AutomationManager.Enums
         Unknown = -1,
         Full = 0,
         PoSh = 1,
+        Undefined = Unknown,
     }
 }

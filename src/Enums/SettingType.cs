@@ -67,6 +67,7 @@ namespace ELROVAN.AutomationManager.Enums
         RESLICENSE_EVALMODE,
         PUBLICACCESSPASSWORD,
         TELEMETRY_COLLECTOR,
-        EDITIONCHANGEDGUID
+        EDITIONCHANGEDGUID,
+        ALL_TRIGGERS
     }
 }

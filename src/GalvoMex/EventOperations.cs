@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 
 namespace GalvoMex
 {
@@ -43,6 +44,39 @@ namespace GalvoMex
             catch
             {
                 // ignored
+            }
+        }
+
+        /// <summary>
+        ///     Raises the event for each subscriber, on the subscriber's own thread when it is an
+        ///     <see cref="ISynchronizeInvoke" /> (e.g. a control) that requires it. A failing subscriber does not stop the others.
+        /// </summary>
+        /// <typeparam name="T">Type of event argument</typeparam>
+        public static void InvokeOnCallerThread<T>(EventHandler<T> handler, object sender, T args) where T : EventArgs
+        {
+            if (handler == null)
+            {
+                return;
+            }
+
+            foreach (EventHandler<T> _Subscriber in handler.GetInvocationList())
+            {
+                try
+                {
+                    var _Synchronizer = _Subscriber.Target as ISynchronizeInvoke;
+                    if (_Synchronizer != null && _Synchronizer.InvokeRequired)
+                    {
+                        _Synchronizer.Invoke(_Subscriber, new[] { sender, args });
+                    }
+                    else
+                    {
+                        _Subscriber(sender, args);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ExceptionHandler.HandleException(ex);
+                }
             }
         }
     }

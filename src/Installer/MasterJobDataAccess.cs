@@ -42,7 +42,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     {
                         sb = new StringBuilder(dbClient.GetTopSelectSql(100, MasterJobDbTable.C_GUID,
                             ActiveMasterJobDbTable.TableName,
-                            $"Status IN ({JobStatusHelper.FinishedStateSql})",
+                            $"Status IN {JobStatusHelper.FinishedStateSql}",
                             $"Status,LastModified", string.Empty));
                     }
                     else
@@ -50,7 +50,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         sb = new StringBuilder("SELECT DISTINCT MasterJob.Guid ");
 
                         sb.Append($"FROM {ActiveMasterJobDbTable.TableName} MasterJob " +
-                            $"WHERE Status IN ({JobStatusHelper.FinishedStateSql}) ");
+                            $"WHERE Status IN {JobStatusHelper.FinishedStateSql} ");
 
                         sb.Append("");
                     }
@@ -58,7 +58,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     cmd.CommandText = sb.ToString();
 
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
-                    if (result.Success)
+                    if (result.IsOk)
                     {
                         while (dataReader.Read())
                         {
@@ -74,7 +74,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     }
                 }
 
-                if (result.Success)
+                if (result.IsOk)
                     result = new DataOKResult(masterJobIds.Count);
             }
             catch (Exception ex)
@@ -87,7 +87,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 dbClient.CloseReader(ref dataReader);
             }
 
-            if (!result.Success)
+            if (!result.IsOk)
             {
                 masterJobIds = null;
             }
@@ -111,14 +111,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                 if (history)
                 {
-                    sb = new StringBuilder($" WHERE NOT EXISTS (SELECT 1 FROM {ActiveMasterJobDbTable.TableName} WHERE {MasterJobDbTable.TableName}.Guid = {ActiveMasterJobDbTable.TableName}.Guid)");
+                    sb = new StringBuilder($"NOT EXISTS (SELECT 1 FROM {ActiveMasterJobDbTable.TableName} WHERE {MasterJobDbTable.TableName}.Guid = {ActiveMasterJobDbTable.TableName}.Guid)");
                 }
                 else
                 {
-                    sb = new StringBuilder(" WHERE 1 = 1");
+                    sb = new StringBuilder("1 = 1");
                 }
                 sb.Append("");
-                sb.AppendFormat(" AND Status IN ({0})", JobStatusHelper.FinishedStateSql);
+                sb.AppendFormat(" AND Status IN {0}", JobStatusHelper.FinishedStateSql);
 
                 using (var cmd = dbClient.GetCommand())
                 {
@@ -199,7 +199,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
 
-                    if (result.Success)
+                    if (result.IsOk)
                     {
                         List<Guid> subtasks = new List<Guid>();
 
@@ -255,7 +255,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     cmd.CommandText = String.Format("SELECT Guid from {1} where ParentMasterjob = '{0:B}'", masterJobGuid, history ? MasterJobDbTable.TableName : ActiveMasterJobDbTable.TableName);
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
 
-                    if (result.Success)
+                    if (result.IsOk)
                     {
                         var masterJobs = new List<Guid>();
                         while (dataReader.Read())
@@ -390,7 +390,7 @@ AND LastModified > @newerThanDate";
 
 
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
-                    if (!result.Success)
+                    if (!result.IsOk)
                     {
                         return result;
                     }

@@ -13,7 +13,7 @@ namespace PackageManager
 {
     public partial class Package
     {
-        public static readonly string RUNTIME_LICENSE = OBF.R.Cm(81226);
+        public static readonly string RUNTIME_LICENSE = "";
         public static bool IsConnector { get; set; }
         public static bool IsSamples { get; set; }
         public static bool IsBuildingBlock { get; set; }
@@ -42,7 +42,7 @@ namespace PackageManager
             IsBuildingBlock = false;
         }
 
-        public Package(Stream resourceStream) : this(resourceStream, OBF.R.Cm(28022))
+        public Package(Stream resourceStream) : this(resourceStream, "")
         {
             if (this._resourceStream != null)
             {
@@ -58,11 +58,11 @@ namespace PackageManager
             }
 
             ZIPFile zipFile;
-            if (name == OBF.R.Cm(28053))
+            if (name == "*")
             {
                 zipFile = this.Archive.Files.FirstOrDefault((i) => !string.IsNullOrEmpty(i.CompressedName));
             }
-            else if ((new Regex(OBF.R.Cm(69883))).IsMatch(name) && name != OBF.R.Cm(70417))
+            else if ((new Regex(@"\.xml$")).IsMatch(name) && name != "[Content_Types].xml")
             {
                 zipFile = this.Archive.Files.FirstOrDefault((i) => i.CompressedName.Contains(name));
             }
@@ -81,7 +81,7 @@ namespace PackageManager
                 this.Archive.Scan();
             }
 
-            string name = this.Archive.Files.Where(i => i.CompressedName.Contains(OBF.R.Cm(70574))).FirstOrDefault()?.CompressedName;
+            string name = this.Archive.Files.Where(i => i.CompressedName.Contains(".nuspec")).FirstOrDefault()?.CompressedName;
             if (name == null)
             {
                 return null;
@@ -91,16 +91,16 @@ namespace PackageManager
             string path = Path.Combine(this.WorkingFolder, name);
             this.Contents = new XmlDocument();
             this.Contents.Load(path);
-            this.PackageName = this.Contents.GetElementsByTagName(OBF.R.Cm(64570))[0].InnerText;
-            this.PackageVersion = this.Contents.GetElementsByTagName(OBF.R.Cm(97283))[0].InnerText;
-            XmlNodeList contents = this.Contents.GetElementsByTagName(OBF.R.Cm(70413));
+            this.PackageName = this.Contents.GetElementsByTagName("id")[0].InnerText;
+            this.PackageVersion = this.Contents.GetElementsByTagName("version")[0].InnerText;
+            XmlNodeList contents = this.Contents.GetElementsByTagName("packageType");
             string[] strArray = new string[contents.Count];
             for (int index2 = 0; index2 < contents.Count; ++index2)
             {
                 XmlAttributeCollection attributes = contents[index2].Attributes;
                 if (attributes != null)
                 {
-                    XmlAttribute xmlAttribute = attributes[OBF.R.Cm(97590)];
+                    XmlAttribute xmlAttribute = attributes["name"];
                     strArray[index2] = xmlAttribute.Value;
                 }
             }
@@ -111,8 +111,8 @@ namespace PackageManager
             string version = string.Empty;
             try
             {
-                string versionNode = XmlOperations.GetNodeValue(Contents.DocumentElement, OBF.R.Cm(97283));
-                version = XmlOperations.GetNodeValue(Contents.DocumentElement, OBF.R.Cm(81161), versionNode);
+                string versionNode = XmlOperations.GetNodeValue(Contents.DocumentElement, "version");
+                version = XmlOperations.GetNodeValue(Contents.DocumentElement, "fileversion", versionNode);
             }
             catch (Exception ex)
             {
@@ -141,8 +141,8 @@ namespace PackageManager
         {
             try
             {
-                Archive.Extract(OBF.R.Cm(28007));
-                string path = Path.Combine(WorkingFolder, OBF.R.Cm(28007));
+                Archive.Extract("package.xml");
+                string path = Path.Combine(WorkingFolder, "package.xml");
                 Contents = new XmlDocument();
                 Contents.Load(path);
             }
@@ -172,10 +172,10 @@ namespace PackageManager
                     isNewExtractionFolder = true;
                 }
                 Archive.ExtractToPath = tempFolder;
-                Archive.ExcludedFiles = OBF.R.Cm(70461);
+                Archive.ExcludedFiles = "[Content_Types].xml|_rels/*|package/*|*.nuspec";
                 Archive.RecurseSubdirectories = true;
                 Archive.OverwriteFiles = true;
-                Archive.Extract(IsSamples ? OBF.R.Cm(70514) : OBF.R.Cm(70478));
+                Archive.Extract(IsSamples ? "samples/*" : "content/*");
 
                 this.FixNugetNames(tempFolder);
 
@@ -217,7 +217,7 @@ namespace PackageManager
             DirectoryInfo dir = new DirectoryInfo(sourceDirName);
             if (!dir.Exists)
             {
-                throw new DirectoryNotFoundException(OBF.R.Cm(70520) + sourceDirName);
+                throw new DirectoryNotFoundException("Source directory does not exist or could not be found: " + sourceDirName);
             }
 
             DirectoryInfo[] dirs = dir.GetDirectories();
@@ -250,13 +250,13 @@ namespace PackageManager
             DirectoryInfo dir = new DirectoryInfo(sourceDirName);
             if (!dir.Exists)
             {
-                throw new DirectoryNotFoundException(OBF.R.Cm(70520) + sourceDirName);
+                throw new DirectoryNotFoundException("Source directory does not exist or could not be found: " + sourceDirName);
             }
-            DirectoryInfo[] dirs = dir.GetDirectories(OBF.R.Cm(77558), SearchOption.AllDirectories);
+            DirectoryInfo[] dirs = dir.GetDirectories("*", SearchOption.AllDirectories);
             Array.Reverse(dirs);
             foreach (DirectoryInfo subdir in dirs)
             {
-                System.Diagnostics.Process[] instances = System.Diagnostics.Process.GetProcessesByName(OBF.R.Cm(70576));
+                System.Diagnostics.Process[] instances = System.Diagnostics.Process.GetProcessesByName("explorer");
                 for (int iter = 0; iter < instances.Length; iter++)
                 {
                     System.Diagnostics.Process instance = instances[iter];
@@ -276,9 +276,9 @@ namespace PackageManager
             DirectoryInfo dir = new DirectoryInfo(sourceDirName);
             if (!dir.Exists)
             {
-                throw new DirectoryNotFoundException(OBF.R.Cm(70520) + sourceDirName);
+                throw new DirectoryNotFoundException("Source directory does not exist or could not be found: " + sourceDirName);
             }
-            return dir.GetDirectories(OBF.R.Cm(77558), SearchOption.AllDirectories).Any();
+            return dir.GetDirectories("*", SearchOption.AllDirectories).Any();
         }
 
         public List<PackageFileInfo> GetTaskletFiles()
@@ -288,7 +288,7 @@ namespace PackageManager
             {
                 if (Contents.DocumentElement != null)
                 {
-                    node = Contents.DocumentElement.SelectSingleNode(OBF.R.Cm(97702));
+                    node = Contents.DocumentElement.SelectSingleNode("payload");
                 }
             }
 
@@ -298,11 +298,11 @@ namespace PackageManager
         public string GetExtractionFolder()
         {
             string desktop = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            string path    = PackageName + OBF.R.Cm(70585) + PackageVersion;
-            string path1   = Path.Combine(desktop, OBF.R.Cm(70567), path);
-            PackageExtractionPath = path1.Replace(OBF.R.Cm(9972), OBF.R.Cm(27454)); 
+            string path    = PackageName + "_" + PackageVersion;
+            string path1   = Path.Combine(desktop, "Quamenia Marketplace", path);
+            PackageExtractionPath = path1.Replace("/", Path.DirectorySeparatorChar.ToString()); 
 
-            return path1.Replace(OBF.R.Cm(9972), OBF.R.Cm(27454));
+            return path1.Replace("/", Path.DirectorySeparatorChar.ToString());
         }
 
         public List<PackageFileInfo> GetContentFiles()
@@ -312,7 +312,7 @@ namespace PackageManager
             {
                 if (Contents.DocumentElement != null)
                 {
-                    node = Contents.DocumentElement.SelectSingleNode(OBF.R.Cm(81196));
+                    node = Contents.DocumentElement.SelectSingleNode("files");
                 }
             }
 
@@ -327,23 +327,23 @@ namespace PackageManager
                 try
                 {
 
-                    XmlNodeList fileNodes = filesNode.SelectNodes(OBF.R.Cm(81237));
+                    XmlNodeList fileNodes = filesNode.SelectNodes("file");
                     if (fileNodes != null)
                     {
                         foreach (XmlNode fileNode in fileNodes)
                         {
-                            string sourcePath = XmlOperations.GetNodeValue(fileNode, OBF.R.Cm(97590));
+                            string sourcePath = XmlOperations.GetNodeValue(fileNode, "name");
                             if (!string.IsNullOrEmpty(sourcePath))
                             {
                                 PackageFileInfo pf = new PackageFileInfo
                                                      {
                                                          Info            = new FileInfo(Path.Combine(WorkingFolder, sourcePath)),
-                                                         DestinationPath = XmlOperations.GetNodeValue(fileNode, OBF.R.Cm(14800)),
-                                                         CRC             = XmlOperations.GetNodeValue(fileNode, OBF.R.Cm(81246)),
-                                                         Version         = XmlOperations.GetNodeValue(fileNode, OBF.R.Cm(97283)),
-                                                         Length          = XmlOperations.GetLongNodeValue(fileNode, OBF.R.Cm(81242)),
-                                                         Type            = XmlOperations.GetEnumNodeValue(fileNode, OBF.R.Cm(81221), ComponentFileType.Unknown),
-                                                         TimeStamp       = XmlOperations.GetNodeValue(fileNode, OBF.R.Cm(74980))
+                                                         DestinationPath = XmlOperations.GetNodeValue(fileNode, "destinationpath"),
+                                                         CRC             = XmlOperations.GetNodeValue(fileNode, "crc32"),
+                                                         Version         = XmlOperations.GetNodeValue(fileNode, "version"),
+                                                         Length          = XmlOperations.GetLongNodeValue(fileNode, "size"),
+                                                         Type            = XmlOperations.GetEnumNodeValue(fileNode, "component", ComponentFileType.Unknown),
+                                                         TimeStamp       = XmlOperations.GetNodeValue(fileNode, "timestamp")
                                                      };
                                 Archive.Extract(sourcePath);
                                 if (pf.Type != ComponentFileType.Other)

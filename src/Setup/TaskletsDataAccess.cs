@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using DbType = System.Data.DbType;
 using System.Linq;
 using System.Xml;
 
@@ -316,6 +317,16 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
 			dbClient.CloseReader(ref reader);
 			
 			return result;
+		}
+		
+		public static Result TryDeleteTasklet(IDbClient dbClient, Guid taskletIdentifier)
+		{
+			using(IDbCommand cmd = dbClient.GetCommand())
+			{
+				cmd.CommandText = "DELETE FROM customActionTasklets WHERE identifier = @identifier";
+				cmd.AddParameterWithValue("@identifier", taskletIdentifier);
+				return dbClient.TryExecute(cmd, true);
+			}
 		}
 		
 		static Result TryInsertTasklet(IDbClient dbClient, TaskletEntity tasklet)

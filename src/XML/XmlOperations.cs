@@ -353,7 +353,7 @@ namespace GalvoMex
             throw new ArgumentOutOfRangeException("encodingType");
         }
 
-        public static string GetNodeValue(XmlNode parentNode, string xpath, string defaultValue)
+        public static string GetNodeValue(this XmlNode parentNode, string xpath, string defaultValue)
         {
             string value = defaultValue;
 
@@ -375,12 +375,12 @@ namespace GalvoMex
             return value;
         }
 
-        public static string GetNodeValue(XmlNode parentNode, string name)
+        public static string GetNodeValue(this XmlNode parentNode, string name)
         {
             return GetNodeValue(parentNode, name, string.Empty);
         }
 
-        public static XmlNode CreateNode(XmlNode parentNode, string name, string value)
+        public static XmlNode CreateNode(this XmlNode parentNode, string name, string value)
         {
             XmlNode node = null;
 
@@ -399,7 +399,7 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode CreateNode(XmlNode parentNode, string name)
+        public static XmlNode CreateNode(this XmlNode parentNode, string name)
         {
             XmlNode node = null;
 
@@ -422,7 +422,7 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode SetNodeValue(XmlNode parentNode, string name, string value)
+        public static XmlNode SetNodeValue(this XmlNode parentNode, string name, string value)
         {
             XmlNode node = null;
 
@@ -471,7 +471,7 @@ namespace GalvoMex
             return resultNode;
         }
 
-        public static bool RemoveNode(XmlNode parentNode, string name)
+        public static bool RemoveNode(this XmlNode parentNode, string name)
         {
             bool result = false;
 
@@ -495,12 +495,12 @@ namespace GalvoMex
             return result;
         }
 
-        public static string GetAttributeValue(XmlNode parentNode, string name)
+        public static string GetAttributeValue(this XmlNode parentNode, string name)
         {
             return GetAttributeValue(parentNode, name, string.Empty);
         }
 
-        public static string GetAttributeValue(XmlNode parentNode, string name, string defaultValue)
+        public static string GetAttributeValue(this XmlNode parentNode, string name, string defaultValue)
         {
             string value = defaultValue;
 
@@ -523,7 +523,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateAttribute(XmlNode parentNode, string name, string value)
+        public static XmlAttribute CreateAttribute(this XmlNode parentNode, string name, string value)
         {
             XmlAttribute attribute = null;
 
@@ -544,7 +544,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute CreateAttribute(XmlNode parentNode, string name)
+        public static XmlAttribute CreateAttribute(this XmlNode parentNode, string name)
         {
             XmlAttribute attribute = null;
 
@@ -560,7 +560,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetAttributeValue(XmlNode parentNode, string name, string value)
+        public static XmlAttribute SetAttributeValue(this XmlNode parentNode, string name, string value)
         {
             XmlAttribute attribute = null;
 
@@ -582,7 +582,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static bool RemoveAttribute(XmlNode parentNode, string name)
+        public static bool RemoveAttribute(this XmlNode parentNode, string name)
         {
             bool result = false;
 
@@ -604,12 +604,12 @@ namespace GalvoMex
             return result;
         }
 
-        public static int GetIntAttributeValue(XmlNode parentNode, string name)
+        public static int GetIntAttributeValue(this XmlNode parentNode, string name)
         {
             return GetIntAttributeValue(parentNode, name, 0);
         }
 
-        public static int GetIntAttributeValue(XmlNode parentNode, string name, int defaultValue)
+        public static int GetIntAttributeValue(this XmlNode parentNode, string name, int defaultValue)
         {
             int value = defaultValue;
 
@@ -626,7 +626,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateIntAttribute(XmlNode parentNode, string name, int value)
+        public static XmlAttribute CreateIntAttribute(this XmlNode parentNode, string name, int value)
         {
             XmlAttribute attribute = null;
 
@@ -642,7 +642,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetIntAttributeValue(XmlNode parentNode, string name, int value)
+        public static XmlAttribute SetIntAttributeValue(this XmlNode parentNode, string name, int value)
         {
             XmlAttribute attribute = null;
 
@@ -658,12 +658,12 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static long GetLongAttributeValue(XmlNode parentNode, string name)
+        public static long GetLongAttributeValue(this XmlNode parentNode, string name)
         {
             return GetLongAttributeValue(parentNode, name, 0);
         }
 
-        public static long GetLongAttributeValue(XmlNode parentNode, string name, long defaultValue)
+        public static long GetLongAttributeValue(this XmlNode parentNode, string name, long defaultValue)
         {
             long value = defaultValue;
 
@@ -680,7 +680,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateLongAttribute(XmlNode parentNode, string name, long value)
+        public static XmlAttribute CreateLongAttribute(this XmlNode parentNode, string name, long value)
         {
             XmlAttribute attribute = null;
 
@@ -696,7 +696,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetLongAttributeValue(XmlNode parentNode, string name, long value)
+        public static XmlAttribute SetLongAttributeValue(this XmlNode parentNode, string name, long value)
         {
             XmlAttribute attribute = null;
 
@@ -712,12 +712,12 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static double GetDoubleAttributeValue(XmlNode parentNode, string name)
+        public static double GetDoubleAttributeValue(this XmlNode parentNode, string name)
         {
             return GetDoubleAttributeValue(parentNode, name, 0);
         }
 
-        public static double GetDoubleAttributeValue(XmlNode parentNode, string name, double defaultValue)
+        public static double GetDoubleAttributeValue(this XmlNode parentNode, string name, double defaultValue)
         {
             double value = defaultValue;
 
@@ -734,7 +734,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateDoubleAttribute(XmlNode parentNode, string name, double value)
+        public static XmlAttribute CreateDoubleAttribute(this XmlNode parentNode, string name, double value)
         {
             XmlAttribute attribute = null;
 
@@ -750,7 +750,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetDoubleAttributeValue(XmlNode parentNode, string name, double value)
+        public static XmlAttribute SetDoubleAttributeValue(this XmlNode parentNode, string name, double value)
         {
             XmlAttribute attribute = null;
 
@@ -766,7 +766,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static T GetEnumAttributeValue<T>(XmlNode parentNode, string name, T defaultValue, bool strict = false) where T : struct
+        public static T GetEnumAttributeValue<T>(this XmlNode parentNode, string name, T defaultValue, bool strict = false) where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException(StringResources.MustBeEnum);
@@ -791,7 +791,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateEnumAttribute<T>(XmlNode parentNode, string name, T value) where T : struct
+        public static XmlAttribute CreateEnumAttribute<T>(this XmlNode parentNode, string name, T value) where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException(StringResources.MustBeEnum);
@@ -810,7 +810,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetEnumAttributeValue<T>(XmlNode parentNode, string name, T value) where T : struct
+        public static XmlAttribute SetEnumAttributeValue<T>(this XmlNode parentNode, string name, T value) where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException(StringResources.MustBeEnum);
@@ -829,7 +829,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlNode CreateEnumNode<T>(XmlNode parentNode, string name, T value) where T : struct
+        public static XmlNode CreateEnumNode<T>(this XmlNode parentNode, string name, T value) where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException(StringResources.MustBeEnum);
@@ -837,7 +837,7 @@ namespace GalvoMex
             return CreateIntNode(parentNode, name, Convert.ToInt32(value));
         }
 
-        public static XmlNode SetEnumNodeValue<T>(XmlNode parentNode, string name, T value) where T : struct
+        public static XmlNode SetEnumNodeValue<T>(this XmlNode parentNode, string name, T value) where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException(StringResources.MustBeEnum);
@@ -845,7 +845,7 @@ namespace GalvoMex
             return SetIntNodeValue(parentNode, name, Convert.ToInt32(value));
         }
 
-        public static T GetEnumNodeValue<T>(XmlNode parentNode, string name, T defaultValue, bool strict = false) where T : struct
+        public static T GetEnumNodeValue<T>(this XmlNode parentNode, string name, T defaultValue, bool strict = false) where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException(StringResources.MustBeEnum);
@@ -870,7 +870,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static T GetEnumNodeValueFromStringNode<T>(XmlNode parentNode, string name, T defaultValue, bool strict = false) where T : struct
+        public static T GetEnumNodeValueFromStringNode<T>(this XmlNode parentNode, string name, T defaultValue, bool strict = false) where T : struct
         {
             T value = defaultValue;
 
@@ -886,12 +886,12 @@ namespace GalvoMex
             return value;
         }
 
-        public static int GetIntNodeValue(XmlNode parentNode, string name)
+        public static int GetIntNodeValue(this XmlNode parentNode, string name)
         {
             return GetIntNodeValue(parentNode, name, 0);
         }
 
-        public static int GetIntNodeValue(XmlNode parentNode, string name, int defaultValue)
+        public static int GetIntNodeValue(this XmlNode parentNode, string name, int defaultValue)
         {
             int value = defaultValue;
 
@@ -908,7 +908,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlNode CreateIntNode(XmlNode parentNode, string name, int value)
+        public static XmlNode CreateIntNode(this XmlNode parentNode, string name, int value)
         {
             XmlNode node = null;
 
@@ -924,12 +924,12 @@ namespace GalvoMex
             return node;
         }
 
-        public static long GetLongNodeValue(XmlNode parentNode, string name)
+        public static long GetLongNodeValue(this XmlNode parentNode, string name)
         {
             return GetLongNodeValue(parentNode, name, 0);
         }
 
-        public static long GetLongNodeValue(XmlNode parentNode, string name, long defaultValue)
+        public static long GetLongNodeValue(this XmlNode parentNode, string name, long defaultValue)
         {
             long value = defaultValue;
 
@@ -946,7 +946,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlNode CreateLongNode(XmlNode parentNode, string name, long value)
+        public static XmlNode CreateLongNode(this XmlNode parentNode, string name, long value)
         {
             XmlNode node = null;
 
@@ -962,12 +962,12 @@ namespace GalvoMex
             return node;
         }
 
-        public static double GetDoubleNodeValue(XmlNode parentNode, string name)
+        public static double GetDoubleNodeValue(this XmlNode parentNode, string name)
         {
             return GetDoubleNodeValue(parentNode, name, 0);
         }
 
-        public static double GetDoubleNodeValue(XmlNode parentNode, string name, double defaultValue)
+        public static double GetDoubleNodeValue(this XmlNode parentNode, string name, double defaultValue)
         {
             double value = defaultValue;
 
@@ -984,7 +984,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlNode SetIntNodeValue(XmlNode parentNode, string name, int value)
+        public static XmlNode SetIntNodeValue(this XmlNode parentNode, string name, int value)
         {
             XmlNode node = null;
 
@@ -1000,7 +1000,7 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode SetLongNodeValue(XmlNode parentNode, string name, long value)
+        public static XmlNode SetLongNodeValue(this XmlNode parentNode, string name, long value)
         {
             XmlNode node = null;
 
@@ -1016,7 +1016,7 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode CreateDoubleNode(XmlNode parentNode, string name, double value)
+        public static XmlNode CreateDoubleNode(this XmlNode parentNode, string name, double value)
         {
             XmlNode node = null;
 
@@ -1032,7 +1032,7 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode SetDoubleNodeValue(XmlNode parentNode, string name, double value)
+        public static XmlNode SetDoubleNodeValue(this XmlNode parentNode, string name, double value)
         {
             XmlNode node = null;
 
@@ -1048,12 +1048,12 @@ namespace GalvoMex
             return node;
         }
 
-        public static Guid GetGuidNodeValue(XmlNode parentNode, string name)
+        public static Guid GetGuidNodeValue(this XmlNode parentNode, string name)
         {
             return GetGuidNodeValue(parentNode, name, Guid.Empty);
         }
 
-        public static Guid GetGuidNodeValue(XmlNode parentNode, string name, Guid defaultValue)
+        public static Guid GetGuidNodeValue(this XmlNode parentNode, string name, Guid defaultValue)
         {
             Guid value = defaultValue;
 
@@ -1069,7 +1069,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlNode CreateGuidNode(XmlNode parentNode, string name, Guid value)
+        public static XmlNode CreateGuidNode(this XmlNode parentNode, string name, Guid value)
         {
             XmlNode node = null;
 
@@ -1085,7 +1085,7 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode SetGuidNodeValue(XmlNode parentNode, string name, Guid value)
+        public static XmlNode SetGuidNodeValue(this XmlNode parentNode, string name, Guid value)
         {
             XmlNode node = null;
 
@@ -1101,12 +1101,12 @@ namespace GalvoMex
             return node;
         }
 
-        public static Guid GetGuidAttributeValue(XmlNode parentNode, string name)
+        public static Guid GetGuidAttributeValue(this XmlNode parentNode, string name)
         {
             return GetGuidAttributeValue(parentNode, name, Guid.Empty);
         }
 
-        public static Guid GetGuidAttributeValue(XmlNode parentNode, string name, Guid defaultValue)
+        public static Guid GetGuidAttributeValue(this XmlNode parentNode, string name, Guid defaultValue)
         {
             Guid value = defaultValue;
 
@@ -1122,7 +1122,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateGuidAttribute(XmlNode parentNode, string name, Guid value)
+        public static XmlAttribute CreateGuidAttribute(this XmlNode parentNode, string name, Guid value)
         {
             XmlAttribute attribute = null;
 
@@ -1138,7 +1138,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetGuidAttributeValue(XmlNode parentNode, string name, Guid value)
+        public static XmlAttribute SetGuidAttributeValue(this XmlNode parentNode, string name, Guid value)
         {
             XmlAttribute attribute = null;
 
@@ -1154,12 +1154,12 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static bool GetBoolNodeValue(XmlNode parentNode, string name, bool defaultValue)
+        public static bool GetBoolNodeValue(this XmlNode parentNode, string name, bool defaultValue)
         {
             return GetBoolNodeValue(parentNode, name, defaultValue, out _);
         }
 
-        public static bool GetBoolNodeValue(XmlNode parentNode, string name, bool defaultValue, out ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
+        public static bool GetBoolNodeValue(this XmlNode parentNode, string name, bool defaultValue, out ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
         {
             bool value = defaultValue;
 
@@ -1177,12 +1177,12 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlNode CreateBoolNode(XmlNode parentNode, string name, bool value)
+        public static XmlNode CreateBoolNode(this XmlNode parentNode, string name, bool value)
         {
             return CreateBoolNode(parentNode, name, value, ExtensionMethods.BooleanStringRepresentation.YesNo);
         }
 
-        public static XmlNode CreateBoolNode(XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
+        public static XmlNode CreateBoolNode(this XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
         {
             XmlNode node = null;
 
@@ -1198,12 +1198,12 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode SetBoolNodeValue(XmlNode parentNode, string name, bool value)
+        public static XmlNode SetBoolNodeValue(this XmlNode parentNode, string name, bool value)
         {
             return SetBoolNodeValue(parentNode, name, value, ExtensionMethods.BooleanStringRepresentation.YesNo);
         }
 
-        public static XmlNode SetBoolNodeValue(XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
+        public static XmlNode SetBoolNodeValue(this XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
         {
             XmlNode node = null;
 
@@ -1219,12 +1219,12 @@ namespace GalvoMex
             return node;
         }
 
-        public static bool GetBoolAttributeValue(XmlNode parentNode, string name, bool defaultValue)
+        public static bool GetBoolAttributeValue(this XmlNode parentNode, string name, bool defaultValue)
         {
             return GetBoolAttributeValue(parentNode, name, defaultValue, out _);
         }
 
-        public static bool GetBoolAttributeValue(XmlNode parentNode, string name, bool defaultValue, out ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
+        public static bool GetBoolAttributeValue(this XmlNode parentNode, string name, bool defaultValue, out ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
         {
             bool value = defaultValue;
 
@@ -1242,12 +1242,12 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateBoolAttribute(XmlNode parentNode, string name, bool value)
+        public static XmlAttribute CreateBoolAttribute(this XmlNode parentNode, string name, bool value)
         {
             return CreateBoolAttribute(parentNode, name, value, ExtensionMethods.BooleanStringRepresentation.YesNo);
         }
 
-        public static XmlAttribute CreateBoolAttribute(XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
+        public static XmlAttribute CreateBoolAttribute(this XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
         {
             XmlAttribute attribute = null;
 
@@ -1263,12 +1263,12 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetBoolAttributeValue(XmlNode parentNode, string name, bool value)
+        public static XmlAttribute SetBoolAttributeValue(this XmlNode parentNode, string name, bool value)
         {
             return SetBoolAttributeValue(parentNode, name, value, ExtensionMethods.BooleanStringRepresentation.YesNo);
         }
 
-        public static XmlAttribute SetBoolAttributeValue(XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
+        public static XmlAttribute SetBoolAttributeValue(this XmlNode parentNode, string name, bool value, ExtensionMethods.BooleanStringRepresentation booleanStringRepresentation)
         {
             XmlAttribute attribute = null;
 
@@ -1284,12 +1284,12 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static DateTime GetDateTimeNodeValue(XmlNode parentNode, string name)
+        public static DateTime GetDateTimeNodeValue(this XmlNode parentNode, string name)
         {
             return GetDateTimeNodeValue(parentNode, name, DateTime.MinValue);
         }
 
-        public static DateTime GetDateTimeNodeValue(XmlNode parentNode, string name, DateTime defaultValue)
+        public static DateTime GetDateTimeNodeValue(this XmlNode parentNode, string name, DateTime defaultValue)
         {
             DateTime value = defaultValue;
 
@@ -1305,7 +1305,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlNode CreateDateTimeNode(XmlNode parentNode, string name, DateTime value)
+        public static XmlNode CreateDateTimeNode(this XmlNode parentNode, string name, DateTime value)
         {
             XmlNode node = null;
 
@@ -1321,7 +1321,7 @@ namespace GalvoMex
             return node;
         }
 
-        public static XmlNode SetDateTimeNodeValue(XmlNode parentNode, string name, DateTime value)
+        public static XmlNode SetDateTimeNodeValue(this XmlNode parentNode, string name, DateTime value)
         {
             XmlNode node = null;
 
@@ -1337,12 +1337,12 @@ namespace GalvoMex
             return node;
         }
 
-        public static DateTime GetDateTimeAttributeValue(XmlNode parentNode, string name)
+        public static DateTime GetDateTimeAttributeValue(this XmlNode parentNode, string name)
         {
             return GetDateTimeAttributeValue(parentNode, name, DateTime.MinValue);
         }
 
-        public static DateTime GetDateTimeAttributeValue(XmlNode parentNode, string name, DateTime defaultValue)
+        public static DateTime GetDateTimeAttributeValue(this XmlNode parentNode, string name, DateTime defaultValue)
         {
             DateTime value = defaultValue;
 
@@ -1358,7 +1358,7 @@ namespace GalvoMex
             return value;
         }
 
-        public static XmlAttribute CreateDateTimeAttribute(XmlNode parentNode, string name, DateTime value)
+        public static XmlAttribute CreateDateTimeAttribute(this XmlNode parentNode, string name, DateTime value)
         {
             XmlAttribute attribute = null;
 
@@ -1374,7 +1374,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static XmlAttribute SetDateTimeAttributeValue(XmlNode parentNode, string name, DateTime value)
+        public static XmlAttribute SetDateTimeAttributeValue(this XmlNode parentNode, string name, DateTime value)
         {
             XmlAttribute attribute = null;
 
@@ -1390,7 +1390,7 @@ namespace GalvoMex
             return attribute;
         }
 
-        public static bool NodeExist(XmlNode parentNode, string xpath)
+        public static bool NodeExist(this XmlNode parentNode, string xpath)
         {
             bool exist = false;
 
@@ -1410,7 +1410,7 @@ namespace GalvoMex
             return exist;
         }
 
-        public static bool AttributeExist(XmlNode parentNode, string name)
+        public static bool AttributeExist(this XmlNode parentNode, string name)
         {
             bool exist = false;
 
@@ -1467,7 +1467,7 @@ namespace GalvoMex
             return result;
         }
 
-        public static XmlNode ImportXmlNode(XmlNode parentNode, string name, XmlNode sourceNode)
+        public static XmlNode ImportXmlNode(this XmlNode parentNode, string name, XmlNode sourceNode)
         {
             XmlNode resultNode = null;
 

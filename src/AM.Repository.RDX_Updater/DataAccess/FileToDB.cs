@@ -316,7 +316,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
 
                             using (IDbCommand command = dbClient.GetCommand())
                             {
-                                command.CommandType = CommandType.Text;
+                                command.CommandType = CommandType.StoredProcedure;
 
                                 command.CommandText = "spRDXUpdateFILE";
 

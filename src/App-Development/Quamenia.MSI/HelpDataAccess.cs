@@ -29,18 +29,18 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             return _dbSupportsAddOnHelp;
         }
         public static Result TryGetFileId(IDbClient dbClient, Guid helpFileId, out Guid fileId) {
-            Result result = Result.NotOK;
+            Result result = new FailedResult("Not executed");
             fileId = Guid.Empty;
             IDataReader reader = null;
             try {
                 using (IDbCommand dbCommand = dbClient.GetCommand()) {
                     dbCommand.CommandType = CommandType.Text;
-                    dbCommand.AddParameterWithValue(it.aoj(17022), (object)helpFileId);
-                    dbCommand.CommandText = it.aoj(16992);
+                    dbCommand.AddParameterWithValue("@HelpFileGUID", (object)helpFileId);
+                    dbCommand.CommandText = "SELECT FileID FROM HelpFiles WHERE HelpFileGUID = @HelpFileGUID";
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
                     if ((bool)result) {
                         if (reader.Read()) {
-                            fileId = reader.GetGuid(it.aoj(17058));
+                            fileId = reader.GetGuid("FileID");
                             result = new DataOKResult(1);
                         }
                         reader.Close();
@@ -57,26 +57,26 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             return result;
         }
         public static Result TryGetData(IDbClient dbClient, Guid helpFileId, out HelpFileEntity helpFile) {
-            Result result = Result.NotOK;
+            Result result = new FailedResult("Not executed");
             helpFile = null;
             IDataReader reader = null;
             try {
                 using (IDbCommand dbCommand = dbClient.GetCommand()) {
                     dbCommand.CommandType = CommandType.Text;
-                    dbCommand.CommandText = it.aoj(17067);
-                    dbCommand.AddParameterWithValue(it.aoj(17022), (object)helpFileId);
+                    dbCommand.CommandText = "SELECT FileName, CRC32, DateTime, FileSize, FileID FROM HelpFiles WHERE HelpFileGUID = @HelpFileGUID";
+                    dbCommand.AddParameterWithValue("@HelpFileGUID", (object)helpFileId);
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
                     if ((bool)result) {
                         if (reader.Read()) {
                             helpFile = new HelpFileEntity();
                             helpFile.HelpFileGUID = helpFileId;
-                            helpFile.FileInfo.FileName = reader.GetString(it.aoj(23843));
-                            uint num = CRC32FromString(reader.GetString(it.aoj(23866)));
+                            helpFile.FileInfo.FileName = reader.GetString("FileName");
+                            uint num = CRC32FromString(reader.GetString("CRC32"));
                             if (num > 0U)
                                 helpFile.FileInfo.CRC32 = num;
-                            helpFile.FileInfo.DateTime = reader.GetString(it.aoj(23895)).ToDate();
-                            helpFile.FileInfo.FileSize = reader.GetLong(it.aoj(23899));
-                            helpFile.FileInfo.FileID = reader.GetGuid(it.aoj(17058));
+                            helpFile.FileInfo.DateTime = reader.GetString("DateTime").ToDate();
+                            helpFile.FileInfo.FileSize = reader.GetLong("FileSize");
+                            helpFile.FileInfo.FileID = reader.GetGuid("FileID");
                             result = new DataOKResult(1);
                         }
                         reader.Close();
@@ -128,7 +128,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             if (!(bool)result)
                 return result;
             result = null;
-            string commandText = it.aoj(23977);
+            string commandText = "INSERT INTO HelpFiles (HelpFileGUID, FileName, CRC32, DateTime, FileSize, FileID) VALUES (@HelpFileGUID, @FileName, @CRC32, @DateTime, @FileSize, @FileID)";
             using (IDbCommand command = dbClient.GetCommand())
             {
                 command.CommandText = commandText;
@@ -142,7 +142,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             if (!(bool)result)
                 return result;
             result = null;
-            string commandText = it.aoj(24140);
+            string commandText = "UPDATE HelpFiles SET FileName = @FileName, CRC32 = @CRC32, DateTime = @DateTime, FileSize = @FileSize, FileID = @FileID WHERE HelpFileGUID = @HelpFileGUID";
             using (IDbCommand command = dbClient.GetCommand())
             {
                 command.CommandText = commandText;
@@ -155,21 +155,21 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             Result result = null;
             if (!DBSupportsAddOnHelp())
                 return null;
-            string commandText = it.aoj(22557);
+            string commandText = "DELETE FROM HelpFiles WHERE HelpFileGUID = @HelpFileGUID";
             using (IDbCommand command = dbClient.GetCommand()) {
                 command.CommandText = commandText;
-                command.AddParameterWithValue(it.aoj(23975), (object)HelpFileGUID);
+                command.AddParameterWithValue("@HelpFileGUID", (object)HelpFileGUID);
                 result = dbClient.TryExecute(command, true);
             }
             return result;
         }
         private static void AddAddOnSQLSaveParameters(HelpFileEntity helpfile, IDbCommand cmd) {
-            cmd.AddParameterWithValue(it.aoj(16402), (object)helpfile.HelpFileGUID);
-            cmd.AddParameterWithValue(it.aoj(22600), (object)helpfile.FileInfo.FileName);
-            cmd.AddParameterWithValue(it.aoj(22627), (object)helpfile.FileInfo.CRC32.ToString(it.aoj(32453)));
-            cmd.AddParameterWithValue(it.aoj(22612), (object)helpfile.FileInfo.DateTime.ToString(it.aoj(22617)));
-            cmd.AddParameterWithValue(it.aoj(22633), (object)helpfile.FileInfo.FileSize.ToString());
-            cmd.AddParameterWithValue(it.aoj(22653), (object)helpfile.FileInfo.FileID);
+            cmd.AddParameterWithValue("@HelpFileGUID", (object)helpfile.HelpFileGUID);
+            cmd.AddParameterWithValue("@FileName", (object)helpfile.FileInfo.FileName);
+            cmd.AddParameterWithValue("@CRC32", (object)helpfile.FileInfo.CRC32.ToString("X8"));
+            cmd.AddParameterWithValue("@DateTime", (object)helpfile.FileInfo.DateTime.ToString("yyyyMMddHHmmss"));
+            cmd.AddParameterWithValue("@FileSize", (object)helpfile.FileInfo.FileSize.ToString());
+            cmd.AddParameterWithValue("@FileID", (object)helpfile.FileInfo.FileID);
         }
         private static Result TrySaveHelpFileBytes(IDbClient dbClient, HelpFileEntity helpfile, uint existingFileCRC) {
             Result result = null;

@@ -1534,6 +1534,20 @@ namespace ELROVAN.AutomationManager.Workflows
             return result;
         }
 
+        /// <summary>
+        /// Copies the parameters of a task into the export node.
+        /// </summary>
+        private static Result TryAddParameters(XmlNode parentNode, XmlNode parametersNode)
+        {
+            if (parametersNode == null || parentNode.OwnerDocument == null)
+            {
+                return new DataOKResult(0);
+            }
+
+            parentNode.AppendChild(parentNode.OwnerDocument.ImportNode(parametersNode, true));
+            return new DataOKResult(1);
+        }
+
         private static Result TryExportParameters(AgentJob agentJob, XmlNode parentNode)
         {
             XmlNode nd5 = null;

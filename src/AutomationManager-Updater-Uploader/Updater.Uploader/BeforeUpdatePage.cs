@@ -172,7 +172,7 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
 
         private void BeforeUpdatePage_WizardBack(object sender, ELROVAN.UI.Wizard.WizardPageEventArgs e)
         {
-            if (DataAccess.Components.AuditsDataAccess.WisdomLogin.Contains("Seth"))
+            if (ELROVAN.AutomationManager.DataAccess.Components.AuditsDataAccess.WisdomLogin.Contains("Seth"))
             {
                 e.NewPage = "ChangeFolder";
             }

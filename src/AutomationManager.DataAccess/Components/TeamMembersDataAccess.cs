@@ -36,7 +36,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsSuccessful)
+                    if (result.IsOk)
                     {
                         teamMemberships = new List<TeamMemberEntity>();
 
@@ -46,7 +46,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                             bool isExplicitMember = reader.GetBoolean(Column_ISEXPLICITMEMBER);
                             bool isEnabledMember = reader.GetBoolean(Column_ISENABLEDMEMBER);
 
-                            TeamMemberEntity teamMembership = new TeamMemberEntity(teamId, memberId, isExplicitMember, isEnabledMember);
+                            TeamMemberEntity teamMembership = new TeamMemberEntity(teamId, memberId, reader.GetBoolean(Column_ISTEAM), isExplicitMember);
 
                             teamMemberships.Add(teamMembership);
                         }
@@ -90,14 +90,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsSuccessful)
+                    if (result.IsOk)
                     {
                         if (reader.Read())
                         {
                             bool isExplicitMember = reader.GetBoolean(Column_ISEXPLICITMEMBER);
                             bool isEnabledMember = reader.GetBoolean(Column_ISENABLEDMEMBER);
 
-                            teamMembership = new TeamMemberEntity(teamId, memberId, isExplicitMember, isEnabledMember);
+                            teamMembership = new TeamMemberEntity(teamId, memberId, reader.GetBoolean(Column_ISTEAM), isExplicitMember);
                             result = new DataOKResult(1);
                         }
                         else
@@ -141,7 +141,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsSuccessful)
+                    if (result.IsOk)
                     {
                         if (reader.Read())
                         {
@@ -184,7 +184,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsSuccessful)
+                    if (result.IsOk)
                     {
                         childTeams = new List<Guid>();
 
@@ -239,7 +239,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     result = dbClient.TryExecute(dbCommand, true);
                 }
 
-                if (result.IsSuccessful && !result.HasRecordsAffected)
+                if (result.IsOk && !result.HasRecordsAffected)
                 {
                     using (IDbCommand dbCommand = dbClient.GetCommand())
                     {
@@ -254,7 +254,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                         result = dbClient.TryExecute(dbCommand, true);
 
-                        if (result.IsSuccessful)
+                        if (result.IsOk)
                         {
                             newTeamMember = true;
                         }
@@ -360,7 +360,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsSuccessful)
+                    if (result.IsOk)
                     {
                         bool teamPropertiesRetrieved = false;
 

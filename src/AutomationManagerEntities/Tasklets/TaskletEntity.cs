@@ -81,7 +81,7 @@ namespace ELROVAN.AutomationManager.Entities.Tasklets
             XmlOperations.CreateNode(flags, StringEncryption.TaskletNodeAutomator, StringEncryption.YesString);
             XmlOperations.CreateEnumNode(flags, StringEncryption.TaskletFlagsName, Flags);
             XmlOperations.CreateNode(flags, StringEncryption.TaskletDescription, Description);
-            XmlOperations.CreateBoolNode(flags, StringEncryption.TaskletEnabled, Enabled, ExtensionMethods.BooleanStringRepresentation.YesNo);
+            XmlOperations.CreateBoolNode(flags, StringEncryption.TaskletEnabled, Enabled, GalvoMex.ExtensionMethods.BooleanStringRepresentation.YesNo);
 
             // Settings data
             var settings = taskletNode.AppendChild(taskletNode.OwnerDocument.ImportNode(Settings.DocumentElement, true));

@@ -10,7 +10,7 @@ namespace ELROVAN.AutomationManager.Common.TimedExecution
     private readonly TimeSpan _interval;
     private readonly TimeSpan _preferredTimeOfDay;
     private DateTime _lastOccurence;
-    private readonly Timer _timer;
+    private readonly System.Threading.Timer _timer;
     private event EventHandler _eventHandler;
 
     public RareEvent(string eventName, TimeSpan interval, TimeSpan preferredTimeOfDay, DateTime lastOccurence)
@@ -19,7 +19,7 @@ namespace ELROVAN.AutomationManager.Common.TimedExecution
       _interval = interval;
       _preferredTimeOfDay = preferredTimeOfDay;
       _lastOccurence = lastOccurence;
-      _timer = new Timer(OnTimer, null, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2));
+      _timer = new System.Threading.Timer(OnTimer, null, TimeSpan.FromSeconds(2), TimeSpan.FromSeconds(2));
     }
 
     private void OnTimer(object state)

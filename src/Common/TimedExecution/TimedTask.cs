@@ -43,6 +43,23 @@ namespace ELROVAN.AutomationManager.Common.TimedExecution
       NextUtcDateTime = referenceTime.Add(Interval);
     }
 
+    /// <summary>
+    /// Runs the execution on a background worker, unless the previous run is still busy.
+    /// </summary>
+    public void Execute(TimedExecutionArgs args)
+    {
+      if (IsBusy || Worker != null)
+      {
+        return;
+      }
+
+      IsBusy = true;
+      Worker = new BackgroundWorker();
+      Worker.DoWork += DoWork;
+      Worker.RunWorkerCompleted += Completed;
+      Worker.RunWorkerAsync(args);
+    }
+
     private void DoWork(object sender, DoWorkEventArgs e)
     {
       IsBusy = true;

@@ -97,6 +97,23 @@ namespace ELROVAN.DataAccess.UI
 
         public IConnectionSettings ConnectionSettings
         {
+            get
+            {
+                bool useWindowsAuthentication = chkWindowsAuthentication.Checked && EnableAuthentication();
+                string databaseName = EnableDatabaseName ? GetControlText(cbDBName) : string.Empty;
+                UserSelectedConnectionSettings settings;
+                if (useWindowsAuthentication)
+                {
+                    settings = new UserSelectedConnectionSettings(GetControlText(cbDBServer), databaseName, GetDatabaseType(), GetDatabaseProtocolEncryption());
+                }
+                else
+                {
+                    System.Security.SecureString password = _passwordChanged ? txtDBPassword.Text.ToSecureString() : txtDBPassword.Tag as System.Security.SecureString;
+                    settings = new UserSelectedConnectionSettings(GetControlText(cbDBServer), databaseName, GetControlText(txtDBUser), password == null ? null : password.Copy(), GetDatabaseType(), GetDatabaseProtocolEncryption());
+                }
+                settings.RequireDatabaseName = EnableDatabaseName;
+                return settings;
+            }
             set
             {
                 if (value == null)
@@ -553,7 +570,7 @@ namespace ELROVAN.DataAccess.UI
             {
                 if (dbType == DbType.MSSQL)
                 {
-                    serverNames = SQLInfoEnumerator.EnumerateSQLServers();
+                    serverNames = ELROVAN.AutomationManager.DataAccess.UI.SqlInfoEnumerator.EnumerateSqlServers();
                 }
             }
             catch (Exception ex)
@@ -610,7 +627,7 @@ namespace ELROVAN.DataAccess.UI
 
             try
             {
-                SQLInfoEnumerator.TryEnumerateDatabases(connectionSettings, out databaseNames);
+                ELROVAN.AutomationManager.DataAccess.UI.SqlInfoEnumerator.TryEnumerateSqlServersDatabases(new ELROVAN.AutomationManager.DataAccess.ConnectionSettings(connectionSettings), out databaseNames);
             }
             catch (Exception ex)
             {

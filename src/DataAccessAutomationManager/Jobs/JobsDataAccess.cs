@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using DbType = System.Data.DbType;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
@@ -2161,5 +2162,42 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             return status;
         }
         #endregion #region JobResults
+
+        /// <summary>
+        /// Deletes the active and finished agent jobs of an agent.
+        /// </summary>
+        /// <param name="dbClient">The <see cref="IDbClient"/> to use for communication.</param>
+        /// <param name="agentId">The id of the agent.</param>
+        /// <returns>Returns a <see cref="Result"/> containing informations about possible error or success.</returns>
+        public static Result TryDeleteForAgent(IDbClient dbClient, Guid agentId)
+        {
+            if(dbClient == null)
+                throw new ArgumentNullException(Strings_ACE.ARG_DBCLIENT);
+
+            Result status = Result.OKResult;
+            try
+            {
+                foreach(string sql in new[] { Strings_ACE.SQL_DELETE_SRVJOB_FOR_AGENT, Strings_ACE.SQL_DELETE_SRVJOBHISTORY_FOR_AGENT })
+                {
+                    using(var dbcmd = dbClient.GetCommand())
+                    {
+                        dbcmd.CommandType = CommandType.Text;
+                        dbcmd.CommandText = sql;
+                        dbcmd.AddParameterWithValue(Strings_ACE.PARAM_AGENTGUID, agentId);
+
+                        status = dbClient.TryExecute(dbcmd, true);
+                    }
+                    if(!status)
+                        break;
+                }
+            }
+            catch(Exception ex)
+            {
+                status = new FailedResult(ex);
+                ExceptionHandler.HandleException(ex);
+            }
+
+            return status;
+        }
     }
 }

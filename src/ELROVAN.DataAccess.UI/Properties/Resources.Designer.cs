@@ -21,7 +21,7 @@ namespace ELROVAN.DataAccess.UI.Properties
             {
                 if ((resourceMan == null))
                 {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager(it.aoj(113286), typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("ELROVAN.DataAccess.UI.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -45,7 +45,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(113313), resourceCulture);
+                return ResourceManager.GetString("CreateButtonText", resourceCulture);
             }
         }
         
@@ -53,7 +53,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(113374), resourceCulture);
+                return ResourceManager.GetString("DatabaseAlreadyExists", resourceCulture);
             }
         }
         
@@ -61,7 +61,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(15180), resourceCulture);
+                return ResourceManager.GetString("DatabaseConfiguration", resourceCulture);
             }
         }
         
@@ -69,7 +69,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(113352), resourceCulture);
+                return ResourceManager.GetString("DatabaseCreation", resourceCulture);
             }
         }
         
@@ -77,7 +77,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(113401), resourceCulture);
+                return ResourceManager.GetString("DatabaseShouldExist", resourceCulture);
             }
         }
         
@@ -85,7 +85,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111893), resourceCulture);
+                return ResourceManager.GetString("DBServerConnectError", resourceCulture);
             }
         }
         
@@ -93,7 +93,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(15263), resourceCulture);
+                return ResourceManager.GetString("Disabled", resourceCulture);
             }
         }
         
@@ -101,7 +101,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(15236), resourceCulture);
+                return ResourceManager.GetString("Enabled", resourceCulture);
             }
         }
         
@@ -109,7 +109,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111886), resourceCulture);
+                return ResourceManager.GetString("ErrorDuringDatabaseNameValidation", resourceCulture);
             }
         }
         
@@ -117,7 +117,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111916), resourceCulture);
+                return ResourceManager.GetString("ErrorDuringLoginNameValidation", resourceCulture);
             }
         }
 
@@ -125,7 +125,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111951), resourceCulture);
+                return ResourceManager.GetString("Finished", resourceCulture);
             }
         }
         
@@ -133,7 +133,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111988), resourceCulture);
+                return ResourceManager.GetString("FinishedWithErrors", resourceCulture);
             }
         }
         
@@ -141,7 +141,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111971), resourceCulture);
+                return ResourceManager.GetString("LoginAlreadyExistsError", resourceCulture);
             }
         }
         
@@ -149,7 +149,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(112027), resourceCulture);
+                return ResourceManager.GetString("No", resourceCulture);
             }
         }
         
@@ -157,7 +157,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(15286), resourceCulture);
+                return ResourceManager.GetString("NoDatabaseNameSpecified", resourceCulture);
             }
         }
         
@@ -165,7 +165,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(15278), resourceCulture);
+                return ResourceManager.GetString("NoDatabaseServerSpecified", resourceCulture);
             }
         }
         
@@ -173,7 +173,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(112006), resourceCulture);
+                return ResourceManager.GetString("NoLocalDataFileIsProvided", resourceCulture);
             }
         }
         
@@ -181,7 +181,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(112060), resourceCulture);
+                return ResourceManager.GetString("NoLocalTransactionLogFileIsProvided", resourceCulture);
             }
         }
         
@@ -189,7 +189,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(15300), resourceCulture);
+                return ResourceManager.GetString("NoLoginAccountSpecified", resourceCulture);
             }
         }
         
@@ -197,7 +197,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(112088), resourceCulture);
+                return ResourceManager.GetString("NoOracleTablespaceSpecified", resourceCulture);
             }
         }
         
@@ -205,7 +205,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(15336), resourceCulture);
+                return ResourceManager.GetString("NotApplicable", resourceCulture);
             }
         }
         
@@ -213,7 +213,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                object obj = ResourceManager.GetObject(it.aoj(112124), resourceCulture);
+                object obj = ResourceManager.GetObject("opts_32x32", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
@@ -222,7 +222,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(112099), resourceCulture);
+                return ResourceManager.GetString("PasswordsDoNotMatch", resourceCulture);
             }
         }
         
@@ -230,7 +230,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111647), resourceCulture);
+                return ResourceManager.GetString("PleaseSpecifyANonEmptyPassword", resourceCulture);
             }
         }
         
@@ -238,7 +238,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111678), resourceCulture);
+                return ResourceManager.GetString("PleaseSpecifyANonEmptyUsername", resourceCulture);
             }
         }
         
@@ -246,7 +246,7 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111697), resourceCulture);
+                return ResourceManager.GetString("PleaseSpecifyAValidGroupName", resourceCulture);
             }
         }
         
@@ -254,7 +254,151 @@ namespace ELROVAN.DataAccess.UI.Properties
         {
             get
             {
-                return ResourceManager.GetString(it.aoj(111730), resourceCulture);
+                return ResourceManager.GetString("Yes", resourceCulture);
+            }
+        }
+        
+        internal static string SetupSummary
+        {
+            get
+            {
+                return ResourceManager.GetString("SetupSummary", resourceCulture);
+            }
+        }
+        
+        internal static string DBType
+        {
+            get
+            {
+                return ResourceManager.GetString("DBType", resourceCulture);
+            }
+        }
+        
+        internal static string DatabaseName
+        {
+            get
+            {
+                return ResourceManager.GetString("DatabaseName", resourceCulture);
+            }
+        }
+        
+        internal static string Encryption
+        {
+            get
+            {
+                return ResourceManager.GetString("Encryption", resourceCulture);
+            }
+        }
+        
+        internal static string TransactionLog
+        {
+            get
+            {
+                return ResourceManager.GetString("TransactionLog", resourceCulture);
+            }
+        }
+        
+        internal static string DatabaseFile
+        {
+            get
+            {
+                return ResourceManager.GetString("DatabaseFile", resourceCulture);
+            }
+        }
+        
+        internal static string dbDatabaseFile
+        {
+            get
+            {
+                return ResourceManager.GetString("dbDatabaseFile", resourceCulture);
+            }
+        }
+        
+        internal static string InitialSize
+        {
+            get
+            {
+                return ResourceManager.GetString("InitialSize", resourceCulture);
+            }
+        }
+        
+        internal static string AutoGrowthSize
+        {
+            get
+            {
+                return ResourceManager.GetString("AutoGrowthSize", resourceCulture);
+            }
+        }
+        
+        internal static string lblKB
+        {
+            get
+            {
+                return ResourceManager.GetString("lblKB", resourceCulture);
+            }
+        }
+        
+        internal static string lblMB
+        {
+            get
+            {
+                return ResourceManager.GetString("lblMB", resourceCulture);
+            }
+        }
+        
+        internal static string MaxDatabaseSize
+        {
+            get
+            {
+                return ResourceManager.GetString("MaxDatabaseSize", resourceCulture);
+            }
+        }
+        
+        internal static string UpTo1GB
+        {
+            get
+            {
+                return ResourceManager.GetString("UpTo1GB", resourceCulture);
+            }
+        }
+        
+        internal static string UpTo10GB
+        {
+            get
+            {
+                return ResourceManager.GetString("UpTo10GB", resourceCulture);
+            }
+        }
+        
+        internal static string DataAccessLoginInformation
+        {
+            get
+            {
+                return ResourceManager.GetString("DataAccessLoginInformation", resourceCulture);
+            }
+        }
+        
+        internal static string DataAccessUsesIntegratedSecurityAuthenticationNoUsername
+        {
+            get
+            {
+                return ResourceManager.GetString("DataAccessUsesIntegratedSecurityAuthenticationNoUsername", resourceCulture);
+            }
+        }
+        
+        internal static string DataAccessLoggedByUser
+        {
+            get
+            {
+                return ResourceManager.GetString("DataAccessLoggedByUser", resourceCulture);
+            }
+        }
+        
+        internal static string DataAccessLoggedPassword
+        {
+            get
+            {
+                return ResourceManager.GetString("DataAccessLoggedPassword", resourceCulture);
             }
         }
     }

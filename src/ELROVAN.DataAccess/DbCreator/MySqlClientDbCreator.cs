@@ -1,6 +1,6 @@
 using System;
 using GalvoMex;
-using ELROVAN.DataAccess.Core;
+using ELROVAN.DataAccess.Properties;
 
 namespace ELROVAN.DataAccess.DbClient {
   internal class MySqlClientDbCreator : DbCreator {
@@ -14,7 +14,7 @@ namespace ELROVAN.DataAccess.DbClient {
       const int DoneProgress = 100;
       const int DoneSubProgress = 16;
 
-      var result = Result.OKResult;
+      Result result = Result.OKResult;
       var curProgress = 0;
       var dbNameExists = false;
       var loginNameExists = false;

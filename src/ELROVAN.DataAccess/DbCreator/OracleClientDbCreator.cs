@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Security;
 using GalvoMex;
-using ELROVAN.DataAccess.Core;
+using ELROVAN.DataAccess.Properties;
 
 namespace ELROVAN.DataAccess.DbClient {
   internal class OracleClientDbCreator : DbCreator {
@@ -16,7 +16,7 @@ namespace ELROVAN.DataAccess.DbClient {
       const int DoneProgress = 100;
       const int DoneSubProgress = 20;
 
-      var result = Result.OKResult;
+      Result result = Result.OKResult;
 
       var curProgress = 0;
 

@@ -6,6 +6,15 @@ using System.Windows.Forms;
 namespace ELROVAN.UI.Wizard
 {
     /// <summary>
+    /// Edge of an <see cref="EtchedLine"/> along which the line is drawn.
+    /// </summary>
+    public enum EtchEdge
+    {
+        Top,
+        Bottom
+    }
+
+    /// <summary>
     /// User Control Etched Line
     /// </summary>
     public class EtchedLine : UserControl
@@ -91,6 +100,18 @@ namespace ELROVAN.UI.Wizard
             // EtchedLine
             // 
             this.Name = "EtchedLine";
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            int y = _edge == EtchEdge.Top ? 0 : Height - 2;
+            using (Pen dark = new Pen(DarkColor))
+            using (Pen light = new Pen(LightColor))
+            {
+                e.Graphics.DrawLine(dark, 0, y, Width, y);
+                e.Graphics.DrawLine(light, 0, y + 1, Width, y + 1);
+            }
         }
 
         protected override void OnResize(EventArgs e)

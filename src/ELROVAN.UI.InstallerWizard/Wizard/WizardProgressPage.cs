@@ -56,7 +56,7 @@ namespace ELROVAN.UI.Wizard
         {
             if (direction == NavigationDirection.Forward)
             {
-                GetWizard().SetCommands(SetCommands.SetCommandsActions.Lock);
+                GetWizard().SetCommands(ELROVAN.UI.SetCommands.SetCommandsActions.Lock);
 
                 lvProgress.Items.Clear();
             
@@ -136,7 +136,7 @@ namespace ELROVAN.UI.Wizard
             _bw.RunWorkerCompleted -= bw_RunWorkerCompleted;
             _bw.DoWork -= bw_DoWork;
             _bw.Dispose();
-            GetWizard().SetCommands(SetCommands.SetCommandsActions.UnLock);
+            GetWizard().SetCommands(ELROVAN.UI.SetCommands.SetCommandsActions.UnLock);
          }
 
         private System.Drawing.Point mLastPos = new System.Drawing.Point(-1, -1);
@@ -255,10 +255,10 @@ namespace ELROVAN.UI.Wizard
 
         #endregion Private Methods
 
-        private ProgressBar progressBar1;
+        protected ProgressBar progressBar1;
 
-        private ListView lvProgress;
-        private ImageList imgListProgress;
+        protected ListView lvProgress;
+        protected ImageList imgListProgress;
         #endregion Designer Code
     }
 }

@@ -742,11 +742,11 @@ namespace GalvoMex {
 		/// <typeparam name="T">The enum type to output.</typeparam>
 		/// <param name="original">The string to convert to an enum value</param>
 		/// <param name="ignoreCase"><c>True</c> to ignore case. <c>False</c> to do a case-sensitive comparison.</param>
-		/// <param name="defaultValue">The default value to use if the parse operation was not successful.</param>
+		/// <param name="enumDefault">The default value to use if the parse operation was not successful.</param>
 		/// <param name="strict">Set to <c>True</c> in order to validate that the evaluated result is actually a defined member of the enum.</param>
-		/// <returns>The evaluated enum value if <paramref name="defaultValue">default was not necessary</paramref>, otherwise <paramref name="defaultValue">the default value</paramref>.</returns>
+		/// <returns>The evaluated enum value if <paramref name="enumDefault">default was not necessary</paramref>, otherwise <paramref name="enumDefault">the default value</paramref>.</returns>
 		/// <seealso cref="ToEnum{T}(string,bool,T,bool)">Convert a string to an enum value.</seealso>
-		public static T ToEnum<T>(this string original, bool ignoreCase, T defaultValue, bool strict = false) where T : struct {
+		public static T ToEnum<T>(this string original, bool ignoreCase, T enumDefault, bool strict = false) where T : struct {
 			if (!typeof(T).IsEnum) {
 				throw new NotSupportedException("This extension method can only be used with enum types.");
 			}
@@ -754,11 +754,11 @@ namespace GalvoMex {
 			T t;
 			if (Enum.TryParse(original, ignoreCase, out t)) {
 				if (strict && !Enum.IsDefined(typeof(T), t)) {
-					t = defaultValue;
+					t = enumDefault;
 				}
 			}
 			else {
-				t = defaultValue;
+				t = enumDefault;
 			}
 
 			return t;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using GalvoMex;
 using ELROVAN.DataAccess;
@@ -49,7 +50,7 @@ namespace ELROVAN.AutomationManager.Licensing.Consumers
 
                         result = dbClient.TryExecuteReader(command, out reader);
 
-                        if (!result.Success)
+                        if (!result.IsOk)
                         {
                             break;
                         }
@@ -75,6 +76,20 @@ namespace ELROVAN.AutomationManager.Licensing.Consumers
             }
 
             return result;
+        }
+
+        public List<string> GetBoundarySQLStatements(IDbClient dbClient, float minWeight, float stepSize)
+        {
+            List<string> statements = new List<string>();
+            float maxWeight = this.ConsumerElementList.GetMaxWeight();
+
+            for (float tempWeight = minWeight; tempWeight <= maxWeight; tempWeight += stepSize)
+            {
+                string types = this.ConsumerElementList.GetTypesForWeight(tempWeight);
+                statements.Add(string.Format("SELECT [Agent].[AgentId], [Agent].[Name], [Agent].[Description], [Agent].[CatalogId], [Agent].[Name] FROM [Agent] INNER JOIN [Catalog] ON [Catalog].[CatalogId] = [Agent].[CatalogId] INNER JOIN [Product] ON [Product].[ProductId] = [Catalog].[ProductId] INNER JOIN [Edition] ON [Edition].[EditionId] = [Product].[EditionId] INNER JOIN [ConsumerType] ON [ConsumerType].[ConsumerTypeId] = [Edition].[ConsumerTypeId] WHERE [ConsumerType].[Type] IN ({0})", types));
+            }
+
+            return statements;
         }
     }
 }

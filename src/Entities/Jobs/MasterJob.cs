@@ -10,5 +10,6 @@ namespace ELROVAN.AutomationManager.Entities.Jobs
         LaunchWindowFailJob = 0x01,
         LaunchWindowOverrideWindow = 0x02,
         LaunchWindowWaitForNext = 0x04,
+        None = NoFlags,
     }
 }

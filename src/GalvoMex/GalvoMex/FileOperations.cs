@@ -15,6 +15,11 @@ namespace GalvoMex
 	/// </summary>
 	public static class FileOperations
 	{
+		/// <summary>
+		///     Leading path token (upper case) followed by the name of an <see cref="Environment.SpecialFolder"/>, see ExpandEnvironmentVariablesSpecial.
+		/// </summary>
+		public const string EnvironmentVariables = LongPath.AppDataEnvironmentVariableAllUpper;
+
 		public static string ReplaceInvalidFileNameChars(
 			string fileName,
 			// ReSharper disable once SuggestBaseTypeForParameter
@@ -199,7 +204,7 @@ namespace GalvoMex
 					waitForIdleInput,
 					out process,
 					forceRunElevated);
-				if (result.IsOK &&
+				if (result.IsOk &&
 					waitForExit)
 				{
 					exitCode = WaitForProcessExit(process);
@@ -307,7 +312,7 @@ namespace GalvoMex
 				e.HandleException();
 			}
 
-			if (result.Success == false)
+			if (result.IsOk == false)
 			{
 				if (process != null)
 				{
@@ -333,7 +338,7 @@ namespace GalvoMex
 			try
 			{
 				result = Execute(processStart, waitForIdleInput, out process);
-				if (result.IsOK &&
+				if (result.IsOk &&
 					waitForExit)
 				{
 					exitCode = WaitForProcessExit(process);

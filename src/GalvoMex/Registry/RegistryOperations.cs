@@ -80,7 +80,7 @@ namespace GalvoMex
         /// </example>
         public static string CombineKey(string key1, string key2)
         {
-            var separator = Path.DirectorySeparatorChar;
+            var separator = '\\';
             return string.Format("{0}{1}{2}", key1.TrimEnd(separator), separator, key2.TrimStart(separator)).TrimEnd(separator);
         }
 

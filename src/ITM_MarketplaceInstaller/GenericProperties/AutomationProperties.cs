@@ -296,7 +296,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
 				}
 				if (SettingExists(node, OTHER_AGENT_AUTO_UPDATE_XPATH) == true)
 				{
-					if (ELROVAN.AutomationManager.Common.ProductEdition.SettingIsSupported(it.aoj(31186)) == true)
+					if (ELROVAN.AutomationManager.Common.ProductEdition.SettingIsSupported("AgentAutoUpdate") == true)
 					{
 					    AutoUpdateAgent = XmlOperations.GetEnumNodeValueFromStringNode<AutoUpdateAgent>(node, OTHER_AGENT_AUTO_UPDATE_XPATH, AutoUpdateAgent.Enabled, false);
 					}
@@ -323,20 +323,20 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
             XmlOperations.CreateNode(rootNode, "settings");
 
 			{
-				XmlNode dispLocAutodetectPath = XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_AUTODETECT_XPATH, DispatcherDiscovery.Autodetect ? it.aoj(18749) : it.aoj(18750));
-				XmlOperations.SetAttributeValue(dispLocAutodetectPath, ISAGENTSETTING_ATTRIBUTENAME, _dispatcherDiscovery == null ? it.aoj(18750) : it.aoj(18749));
+				XmlNode dispLocAutodetectPath = XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_AUTODETECT_XPATH, DispatcherDiscovery.Autodetect ? "true" : "false");
+				XmlOperations.SetAttributeValue(dispLocAutodetectPath, ISAGENTSETTING_ATTRIBUTENAME, _dispatcherDiscovery == null ? "false" : "true");
 				if (DispatcherDiscovery.Autodetect == false)
 				{
-					XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_ADDRESSLIST_XPATH, string.Join(it.aoj(32350), DispatcherDiscovery.AddressList.Select(a => a.HostName)));
+					XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_ADDRESSLIST_XPATH, string.Join(";", DispatcherDiscovery.AddressList.Select(a => a.HostName)));
 				}
-				XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_FIRSTTRYAUTODETECT_XPATH, DispatcherDiscovery.FirstTryAutodetect ? it.aoj(18749) : it.aoj(18750));
+				XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_FIRSTTRYAUTODETECT_XPATH, DispatcherDiscovery.FirstTryAutodetect ? "true" : "false");
 			}
 
-			XmlNode dispLocCompleteListPath = XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_RETRIEVE_COMPLETE_LIST_XPATH, DispatcherLocations == DispatcherLocationType.ASK ? it.aoj(18749) : it.aoj(18750));
-			XmlOperations.SetAttributeValue(dispLocCompleteListPath, ISAGENTSETTING_ATTRIBUTENAME, _dispatcherLocations == null ? it.aoj(18750) : it.aoj(18749));
+			XmlNode dispLocCompleteListPath = XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_RETRIEVE_COMPLETE_LIST_XPATH, DispatcherLocations == DispatcherLocationType.ASK ? "true" : "false");
+			XmlOperations.SetAttributeValue(dispLocCompleteListPath, ISAGENTSETTING_ATTRIBUTENAME, _dispatcherLocations == null ? "false" : "true");
 
 			XmlNode dispLocRecoveryPath = XmlOperations.SetNodeValue(rootNode, DISPATCHER_LOCATION_RECOVERY_XPATH, DispatcherRecovery.ToString());
-			XmlOperations.SetAttributeValue(dispLocRecoveryPath, ISAGENTSETTING_ATTRIBUTENAME, _dispatcherRecovery == null ? it.aoj(18750) : it.aoj(18749));
+			XmlOperations.SetAttributeValue(dispLocRecoveryPath, ISAGENTSETTING_ATTRIBUTENAME, _dispatcherRecovery == null ? "false" : "true");
 		}
         #endregion Methods: Public
 
@@ -346,15 +346,15 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
 			XmlNode tmpNode = node.SelectSingleNode(name);
 			if (tmpNode != null)
 			{
-				if (tmpNode.InnerText == it.aoj(86087))
+				if (tmpNode.InnerText == "GLOBAL")
 				{
 					return false;
 				}
-				if (XmlOperations.AttributeExist(tmpNode, it.aoj(96606)) == false)
+				if (XmlOperations.AttributeExist(tmpNode, "useGlobalSettings") == false)
 				{
 					return true;
 				}
-				else if (XmlOperations.GetAttributeValue(tmpNode, it.aoj(96606), null) == it.aoj(18750))
+				else if (XmlOperations.GetAttributeValue(tmpNode, "useGlobalSettings", null) == "false")
 				{
 					return true;
 				}
@@ -367,19 +367,19 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
 		public override string ToString()
 		{
 			StringBuilder returnValue = new StringBuilder(1024);
-			returnValue.AppendLineFormat(it.aoj(77013), DispatcherDiscovery.Autodetect);
-			returnValue.AppendLineFormat(it.aoj(76906), string.Join(it.aoj(32396), DispatcherDiscovery.AddressList));
-			returnValue.AppendLineFormat(it.aoj(77294), DispatcherDiscovery.FirstTryAutodetect);
-			returnValue.AppendLineFormat(it.aoj(77036), DispatcherLocations);
-			returnValue.AppendLineFormat(it.aoj(76813), BandwidthThrottling);
-			returnValue.AppendLineFormat(it.aoj(77230), ProtocolEncryption);
-			returnValue.AppendLineFormat(it.aoj(77000), AgentResourceFolder);
-			returnValue.AppendLineFormat(it.aoj(76842), UpdateOfDetailedTaskResult);
-			returnValue.AppendLineFormat(it.aoj(76942), LaunchWindow is DefaultLaunchWindow == false, LaunchWindow.IsActive());
-			returnValue.AppendLineFormat(it.aoj(76919), SnapshotUsedAction);
-			returnValue.AppendLineFormat(it.aoj(77252), SnapshotSkipShutdownAndReboot);
-			returnValue.AppendLineFormat(it.aoj(77238), AutoUpdateAgent);
-			returnValue.AppendLineFormat(it.aoj(77190), ClockSync);
+			returnValue.AppendLineFormat("Autodetect dispatchers: {0}", DispatcherDiscovery.Autodetect);
+			returnValue.AppendLineFormat("Dispatcher addresses: {0}", string.Join(", ", DispatcherDiscovery.AddressList));
+			returnValue.AppendLineFormat("First try autodetect: {0}", DispatcherDiscovery.FirstTryAutodetect);
+			returnValue.AppendLineFormat("Dispatcher locations: {0}", DispatcherLocations);
+			returnValue.AppendLineFormat("Bandwidth throttling: {0}", BandwidthThrottling);
+			returnValue.AppendLineFormat("Protocol encryption: {0}", ProtocolEncryption);
+			returnValue.AppendLineFormat("Agent resource folder: {0}", AgentResourceFolder);
+			returnValue.AppendLineFormat("Update of detailed task result: {0}", UpdateOfDetailedTaskResult);
+			returnValue.AppendLineFormat("Launch window: set={0} active={1}", LaunchWindow is DefaultLaunchWindow == false, LaunchWindow.IsActive());
+			returnValue.AppendLineFormat("Snapshot used action: {0}", SnapshotUsedAction);
+			returnValue.AppendLineFormat("Snapshot skip shutdown and reboot: {0}", SnapshotSkipShutdownAndReboot);
+			returnValue.AppendLineFormat("Auto update agent: {0}", AutoUpdateAgent);
+			returnValue.AppendLineFormat("Clock sync: {0}", ClockSync);
 
 			return returnValue.ToString();
 		}

@@ -30,7 +30,7 @@ namespace ELROVAN.AutomationManager.Licensing.Count
 
         static AutomationManagerLicenseCount()
         {
-            ELROVANDiagnostics.AddCategoryAssociation(typeof(AutomationManagerLicenseCount), "");
+            ELROVANDiagnostics.AddCategoryAssociation(typeof(AutomationManagerLicenseCount), "License");
         }
 
         protected AutomationManagerLicenseCount(IAutomationManagerLicenseProvider licenseProvider, LicenseCountType type)
@@ -49,6 +49,7 @@ namespace ELROVAN.AutomationManager.Licensing.Count
             LicenseProvider = licenseProvider;
             Type = type;
             LicenseConsumers = new List<ILicenseConsumer>();
+            Boundary = string.Empty;
         }
 
         public static LicenseCount Create(IAutomationManagerLicenseProvider licenseProvider, LicenseCountType type, int count)
@@ -61,6 +62,8 @@ namespace ELROVAN.AutomationManager.Licensing.Count
                     return new OEMCSCLicenseCount(licenseProvider, count);
                 case LicenseCountType.Complimentary:
                     return new ComplimentaryLicenseCount(licenseProvider, count);
+                case LicenseCountType.Total:
+                    return new TotalLicenseCount(licenseProvider, count);
                 default:
                     return null;
             }
@@ -82,6 +85,37 @@ namespace ELROVAN.AutomationManager.Licensing.Count
             {
                 usedCount = LicenseConsumers.Sum(licenseConsumer =>
                     licenseConsumer.ConsumerElementList.Sum(element => element.UsedCount * element.Weight));
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Counts the consumers of this license count and places its boundary: "Unlimited", "Unrestricted" (all
+        /// consumers fit), "Red" (consumers but no licenses) or, from the data store, "Exclusive_" with the first
+        /// consumer name outside the licensed ones ("Grey" when none could be found).
+        /// </summary>
+        public virtual Result TryRefresh(IDbClient dbClient)
+        {
+            float usedCount;
+            Result result = TryGetUsedCount(dbClient, out usedCount);
+            if ((bool)result)
+            {
+                Used = usedCount;
+
+                if (IsUnlimited)
+                    Boundary = "Unlimited";
+                else if (Used <= Total)
+                    Boundary = "Unrestricted";
+                else if (Total == 0)
+                    Boundary = "Red";
+                else
+                {
+                    string boundary;
+                    result = TryGetBoundary(dbClient, out boundary);
+                    if ((bool)result)
+                        Boundary = boundary;
+                }
             }
 
             return result;
@@ -111,20 +145,20 @@ namespace ELROVAN.AutomationManager.Licensing.Count
                         switch (dbClient.Type)
                         {
                             case ELROVAN.DataAccess.DbType.MYSQL:
-                                command.CommandText = string.Concat(new object[] { "", LicenseHelper.GetLicBoundaryString(dbClient, ""), "", boundarySql, "", total + 1, "" });
+                                command.CommandText = string.Concat(new object[] { "SELECT ", LicenseHelper.GetLicBoundaryString(dbClient, "Name"), " FROM (SELECT Name FROM (", boundarySql, ") AS U ORDER BY Name LIMIT ", total + 1, ") AS L" });
                                 break;
                             case ELROVAN.DataAccess.DbType.DB2:
-                                command.CommandText = string.Concat(new object[] { "", LicenseHelper.GetLicBoundaryString(dbClient, ""), "", boundarySql, "", total + 1, "" });
+                                command.CommandText = string.Concat(new object[] { "SELECT ", LicenseHelper.GetLicBoundaryString(dbClient, "Name"), " FROM (SELECT Name FROM (", boundarySql, ") AS U ORDER BY Name FETCH FIRST ", total + 1, " ROWS ONLY) AS L" });
                                 break;
                             case ELROVAN.DataAccess.DbType.ORACLE:
-                                command.CommandText = string.Concat(new object[] { "", LicenseHelper.GetLicBoundaryString(dbClient, ""), "", boundarySql, "", total + 1, "" });
+                                command.CommandText = string.Concat(new object[] { "SELECT ", LicenseHelper.GetLicBoundaryString(dbClient, "Name"), " FROM (SELECT Name FROM (", boundarySql, ") U ORDER BY Name) L WHERE ROWNUM <= ", total + 1, "" });
                                 break;
                             case ELROVAN.DataAccess.DbType.MSSQLCE:
-                                string topSelect = dbClient.GetTopSelectSql(total + 1, "", string.Format("", boundarySql), "", "", "");
-                                command.CommandText = "" + LicenseHelper.GetLicBoundaryString(dbClient, "") + "" + topSelect + "";
+                                string topSelect = dbClient.GetTopSelectSql(total + 1, "Name", string.Format("({0}) AS U", boundarySql), null, "Name", null);
+                                command.CommandText = "SELECT " + LicenseHelper.GetLicBoundaryString(dbClient, "Name") + " FROM (" + topSelect + ") AS L";
                                 break;
                             default:
-                                command.CommandText = string.Concat(new object[] { "", LicenseHelper.GetLicBoundaryString(dbClient.Type, ""), "", total + 1, "", boundarySql, "" });
+                                command.CommandText = string.Concat(new object[] { "SELECT ", LicenseHelper.GetLicBoundaryString(dbClient.Type, "Name"), " FROM (SELECT TOP ", total + 1, " Name FROM (", boundarySql, ") AS U ORDER BY Name) AS L" });
                                 break;
                         }
 
@@ -132,8 +166,12 @@ namespace ELROVAN.AutomationManager.Licensing.Count
                         if ((bool)result)
                         {
                             if (reader.Read())
-                                boundary = reader.GetString("");
+                                boundary = reader.GetString("Boundary");
                             reader.Close();
+
+                            // the consumers were counted but none of them could be placed beyond the licensed ones
+                            if (string.IsNullOrEmpty(boundary))
+                                boundary = "Grey";
                         }
                     }
                     finally
@@ -169,11 +207,11 @@ namespace ELROVAN.AutomationManager.Licensing.Count
             }
 
             if (minWeight == float.MaxValue)
-                ELROVANDiagnostics.TraceCriticalWithCategory("", "", new object[0]);
+                ELROVANDiagnostics.TraceCriticalWithCategory("License", "None of the license consumers has a weight above zero.", new object[0]);
 
             float stepSize = DetermineStepSize(LicenseConsumers);
             if (stepSize == 0f)
-                ELROVANDiagnostics.TraceCriticalWithCategory("", "", new object[0]);
+                ELROVANDiagnostics.TraceCriticalWithCategory("License", "The license consumer weights have no common step size.", new object[0]);
 
             licenseCountMultiplier = 1f / stepSize;
 
@@ -183,7 +221,7 @@ namespace ELROVAN.AutomationManager.Licensing.Count
                 statements.AddRange(consumer.GetBoundarySQLStatements(null, minWeight, stepSize));
             }
 
-            return string.Join("", statements.ToArray());
+            return string.Join(" UNION ALL ", statements.ToArray());
         }
 
         private static float DetermineStepSize(IEnumerable<ILicenseConsumer> licenseConsumers)

@@ -22,6 +22,8 @@ namespace ELROVAN.AutomationManager.Licensing.Count
                     return new OEMCSCLicenseCount(LicenseProvider, count);
                 case LicenseCountType.Complimentary:
                     return new ComplimentaryLicenseCount(LicenseProvider, count);
+                case LicenseCountType.Total:
+                    return new TotalLicenseCount(LicenseProvider, count);
                 default:
                     return null;
             }

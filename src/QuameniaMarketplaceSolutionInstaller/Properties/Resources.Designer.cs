@@ -341,5 +341,35 @@ namespace AddOnImporter.Properties {
                 return ResourceManager.GetString("Welcome_Title", resourceCulture);
             }
         }
+        
+        internal static string ExtractDialogTitleBuildingblock {
+            get {
+                return ResourceManager.GetString("ExtractDialogTitleBuildingblock", resourceCulture);
+            }
+        }
+        
+        internal static string ExtractDialogTitleSamples {
+            get {
+                return ResourceManager.GetString("ExtractDialogTitleSamples", resourceCulture);
+            }
+        }
+        
+        internal static string ExtractionPathDefault {
+            get {
+                return ResourceManager.GetString("ExtractionPathDefault", resourceCulture);
+            }
+        }
+        
+        internal static string PackageSelectPage {
+            get {
+                return ResourceManager.GetString("PackageSelectPage", resourceCulture);
+            }
+        }
+        
+        internal static string PackageSelectPageTitle {
+            get {
+                return ResourceManager.GetString("PackageSelectPageTitle", resourceCulture);
+            }
+        }
     }
 }

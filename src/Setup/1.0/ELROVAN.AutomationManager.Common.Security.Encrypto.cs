@@ -23,6 +23,34 @@ namespace ELROVAN.AutomationManager.Common.Security.Encrypto
             this.CryptoType = CryptoManager.LegacyCryptoTypes.ExOnly;
         }
 
+        /// <summary>
+        /// Keys for the extended algorithm only, salted. <paramref name="useMsCompatibility"/>: the text is taken as .NET (UTF-16) characters
+        /// instead of being converted with the ANSI code page.
+        /// </summary>
+        public OldCryptoKeys(Int64 cryptKeyEx, bool useMsCompatibility)
+            : this(cryptKeyEx, true, !useMsCompatibility)
+        {
+        }
+
+        /// <summary>
+        /// Keys for the extended algorithm followed by the normal one (see the ctor above for <paramref name="useMsCompatibility"/>).
+        /// </summary>
+        public OldCryptoKeys(Int64 cryptKeyEx, string cryptKey, bool useMsCompatibility, bool useBackwardSalt)
+            : this(cryptKeyEx, cryptKey, useBackwardSalt, !useMsCompatibility, false, CryptoManager.LegacyCryptoTypes.NormalAndEx)
+        {
+        }
+
+        public OldCryptoKeys(Int64 cryptKeyEx, string cryptKey, bool salt, bool convertToAnsi, bool shortEncryption, CryptoManager.LegacyCryptoTypes cryptoType)
+        {
+            this.Salt = salt;
+            this.CryptExKey = cryptKeyEx;
+            this.CryptKey = cryptKey;
+            this.ConvertToAnsi = convertToAnsi;
+            this.ShortEncryption = shortEncryption;
+            this.MyCryptoAlgorithmType = ELROVAN.AutomationManager.Enums.CryptoType.Wisdom;
+            this.CryptoType = cryptoType;
+        }
+
         public OldCryptoKeys(string cryptKey, bool shortEncryption)
         {
             this.CryptKey = cryptKey;

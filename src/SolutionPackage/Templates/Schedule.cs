@@ -190,18 +190,32 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
         }
 
         /// <summary>
+        /// Stores the schedule in the given node (see <see cref="CreateFromXml"/>).
+        /// </summary>
+        /// <param name="recurringScheduleNode">XmlNode to contain the RecurringSchedule</param>
+        public void ToXml(XmlNode recurringScheduleNode)
+        {
+            if (this.Xml != null && this.Xml.DocumentElement != null)
+            {
+                XmlOperations.ImportXmlNode(recurringScheduleNode, ELEMENT_SCHEDULE, this.Xml.DocumentElement);
+            }
+
+            XmlOperations.SetBoolNodeValue(recurringScheduleNode, ELEMENT_IS_LOCALTIME, this.IsLocalTime);
+        }
+
+        /// <summary>
         /// Create from Xml
         /// </summary>
         /// <param name="recurringScheduleNode">XmlNode containing the RecurringSchedule</param>
         /// <returns>RecurringSchedule</returns>
         public static RecurringSchedule CreateFromXml(XmlNode recurringScheduleNode)
         {
-            XmlNode scheduleNode = recurringScheduleNode.SelectSingleNode("Schedule");
+            XmlNode scheduleNode = recurringScheduleNode.SelectSingleNode(ELEMENT_SCHEDULE);
             XmlDocument scheduleDoc = null;
             if (scheduleNode != null)
                 scheduleDoc = XmlOperations.CreateDocument(scheduleNode.InnerXml, XmlEncodingType.UTF_16);
 
-            Boolean isLocalTime = XmlOperations.GetBoolNodeValue(recurringScheduleNode, "IsLocalTime", false);
+            Boolean isLocalTime = XmlOperations.GetBoolNodeValue(recurringScheduleNode, ELEMENT_IS_LOCALTIME, false);
 
             return new RecurringSchedule(scheduleDoc, isLocalTime);
         }

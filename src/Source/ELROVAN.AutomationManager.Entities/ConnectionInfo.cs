@@ -105,6 +105,38 @@ namespace ELROVAN.AutomationManager.Entities.Components
         public override string RootNodeName => "connectioninfo";
 
         /// <summary>
+        /// Reads the properties info from an XmlNode.
+        /// </summary>
+        /// <param name="rootNode">The root node.</param>
+        /// <returns>True if succesfull false if unsuccesfull.</returns>
+        public override bool FromXml(XmlNode rootNode)
+        {
+            if (rootNode == null || !rootNode.Name.Equals(RootNodeName))
+            {
+                return false;
+            }
+
+            MaxConnections = (uint)Math.Max(0, XmlOperations.GetIntNodeValue(rootNode, ELEMENT_MAXCONNECTIONS));
+            MaxConnectionsDTM = ReadDateTime(rootNode, ELEMENT_MAXCONNECTIONSDTM);
+            CurrentConnections = XmlOperations.GetIntNodeValue(rootNode, ELEMENT_CURCONNECTIONS);
+            AvailableConnections = XmlOperations.GetIntNodeValue(rootNode, ELEMENT_AVAILCONNECTIONS);
+            MaxPushConnections = (uint)Math.Max(0, XmlOperations.GetIntNodeValue(rootNode, ELEMENT_MAXCONNECTIONS_PUSH));
+            MaxPushConnectionsDTM = ReadDateTime(rootNode, ELEMENT_MAXCONNECTIONSDTM_PUSH);
+            CurrentPushConnections = XmlOperations.GetIntNodeValue(rootNode, ELEMENT_CURCONNECTIONS_PUSH);
+            return true;
+        }
+
+        private static DateTime? ReadDateTime(XmlNode rootNode, string name)
+        {
+            DateTime value;
+            if (DateTime.TryParseExact(XmlOperations.GetNodeValue(rootNode, name), "s", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out value))
+            {
+                return value;
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Writes the properties info into an XmlNode.
         /// </summary>
         /// <param name="rootNode"></param>

@@ -12,6 +12,22 @@ namespace ELROVAN.AutomationManager.Entities.Components
         public TeamProperties Properties { get; private set; }
         public bool AutoSetAsPrimary { get; set; }
         public Guid FolderGuid { get; set; }
+        public bool IsGlobal { get; private set; }
+        public bool IsStandard { get; private set; }
+        public Guid CreatedById { get; private set; }
+
+        public TeamEntity(Guid id, string name, string description, bool isGlobal, bool isStandard, string properties, Guid createdById)
+        {
+            Id = id;
+            Name = name;
+            Description = description;
+            IsGlobal = isGlobal;
+            IsStandard = isStandard;
+            CreatedById = createdById;
+            Properties = new TeamProperties(LoadProperties(properties));
+            Enabled = GalvoMex.XmlOperations.GetBoolNodeValue(Properties.Xml.DocumentElement, "enabled", true);
+            AutoSetAsPrimary = GalvoMex.XmlOperations.GetBoolNodeValue(Properties.Xml.DocumentElement, "autosetprimary", false);
+        }
 
         #region private methods
         private System.Xml.XmlDocument LoadProperties(string properties)

@@ -36,7 +36,7 @@ namespace ELROVAN.AutomationManager.Tasklets
 				string taskData = Convert.ToBase64String(encodedTaskData);
 				XmlDocument doc = XmlOperations.CreateDocument("<TaskletContent/>", XmlEncodingType.UTF_8);
 
-				XmlNode taskNode = XmlOperations.CreateNode(doc.DocumentElement, "Task");
+				XmlNode taskNode = XmlOperations.CreateNode(doc.DocumentElement, "TaskData");
 				XmlCDataSection taskCData = doc.CreateCDataSection(taskData);
 				taskNode.AppendChild(taskCData);
 
@@ -45,7 +45,7 @@ namespace ELROVAN.AutomationManager.Tasklets
 					X509CertificateHelper.CertificateSignature signature = SignData(Encoding.ASCII.GetBytes(taskData), certificate);
 					XmlNode signatureNode = XmlOperations.CreateNode(doc.DocumentElement, "Signature");
 					XmlOperations.CreateNode(signatureNode, "Value", Convert.ToBase64String(signature.SignatureData));
-					XmlOperations.CreateNode(signatureNode, "SignerInfo").AppendChild(doc.ImportNode(signature.SignerInfo.GetXml(), true));
+					XmlOperations.CreateNode(signatureNode, "KeyInfo").AppendChild(doc.ImportNode(signature.SignerInfo.GetXml(), true));
 
 					signerData = signature.SignerInfo;
 				}

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using ELROVAN.AutomationManager.DataAccess.Security;
+using ELROVAN.AutomationManager.Enums;
 using ELROVAN.AutomationManager.ObjectModel.Expressions;
 using GalvoMex;
 

@@ -11,7 +11,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem.Tasks
     #region Properties
     public XmlNode Xml { get; set; }
     private XmlNode Properties { get; set; }
-    public bool IsHidden { get; private set; }
+    public bool IsHidden { get; internal set; }
 
     public override string Type
     {

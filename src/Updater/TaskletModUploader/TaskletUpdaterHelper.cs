@@ -226,6 +226,88 @@ namespace ELROVAN.AutomationManager.Updater.TaskletUploader
             return result;
         }
 
+        /// <summary>
+        /// Imports the package's payload files: add-on files (with their help files) and plain tasklet files.
+        /// Each file is extracted from <paramref name="zipArchive"/> and checked against its CRC first.
+        /// </summary>
+        public Result ImportELROVANPackage(IDbClient dbClient, List<PackageFileInfo> filesToImport, bool removeUnImported, Zip zipArchive, UpdateTaskletProgressInfo progress)
+        {
+            Result result = LoadCurrentELROVANTasklets(dbClient);
+            if (!result)
+            {
+                return result;
+            }
+
+            List<PackageFileInfo> taskletFiles = new List<PackageFileInfo>();
+            List<KeyValuePair<PackageFileInfo, List<AddOn>>> addOnFiles = new List<KeyValuePair<PackageFileInfo, List<AddOn>>>();
+            foreach (PackageFileInfo packageFileInfo in filesToImport)
+            {
+                zipArchive.Extract(packageFileInfo.Info.Name);
+                List<AddOn> addons;
+                if (packageFileInfo.Info.Exists && PackageFileInfo.CalculateCRC(packageFileInfo.Info).ToString("X8").Equals(packageFileInfo.CRC)
+                    && ELROVAN.AutomationManager.Tasklets.AddOnImporter.ImportELROVANAddOns(packageFileInfo.Info.FullName, out addons, out KeyInfoX509Data _))
+                {
+                    addOnFiles.Add(new KeyValuePair<PackageFileInfo, List<AddOn>>(packageFileInfo, addons));
+                }
+                else
+                {
+                    taskletFiles.Add(packageFileInfo);
+                }
+            }
+
+            result = ImportTasklets(dbClient, taskletFiles, removeUnImported, zipArchive, progress);
+            if (result && taskletFiles.Count > 0)
+            {
+                LastImportedPackName = System.IO.Path.GetFileNameWithoutExtension(taskletFiles[taskletFiles.Count - 1].Info.Name);
+            }
+
+            importedELROVANAddOns = new List<AddOn>();
+            List<Guid> importedHelpFiles = new List<Guid>();
+            for (int i = 0; result && i < addOnFiles.Count; i++)
+            {
+                progress.itemCountForProgress++;
+                result = ImportAddOns(dbClient, addOnFiles[i].Value, importedHelpFiles, addOnFiles[i].Key.Info.Name, progress);
+                progress.FireOverallReportProgress();
+            }
+            return result;
+        }
+
+        private Result ImportAddOns(IDbClient dbClient, List<AddOn> addons, List<Guid> importedHelpFiles, string fileName, UpdateTaskletProgressInfo progress)
+        {
+            Result result = Result.OKResult;
+            progress.FireReportProgress(0, UpdateTaskletProgressInfo.UpdateTaskletStage.Importing, fileName);
+            int imported = 0;
+            foreach (AddOn addon in addons)
+            {
+                result = ImportHelpFile(dbClient, addon.HelpFile, importedHelpFiles, out bool _, out string _);
+                for (int i = 0; result && i < addon.Tasklets.Count; i++)
+                {
+                    Tasklet tasklet = addon.Tasklets[i];
+                    result = ImportHelpFile(dbClient, tasklet.HelpFile, importedHelpFiles, out bool _, out string _);
+                    if (result)
+                    {
+                        result = TaskletsDataAccess.TrySaveTasklet(dbClient, tasklet.Entity);
+                    }
+                    if (result)
+                    {
+                        importedELROVANTasklets.Add(tasklet);
+                    }
+                }
+                if (result)
+                {
+                    result = AddOnsDataAccess.TrySaveAddOn(dbClient, addon.Entity);
+                }
+                if (!result)
+                {
+                    break;
+                }
+                importedELROVANAddOns.Add(addon);
+                LastImportedPackName = addon.Entity.PackName;
+                progress.FireReportProgress(100 * ++imported / addons.Count, UpdateTaskletProgressInfo.UpdateTaskletStage.Importing, fileName);
+            }
+            return result;
+        }
+
         public Result AutoUpgradeModulesForTasklets(IDbClient dbClient)
         {
             Result result = Result.OKResult;

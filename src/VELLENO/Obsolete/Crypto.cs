@@ -8,6 +8,30 @@ namespace GalvoMex.Obsolete
 {
     public static class Crypto
     {
+        /// <summary>
+        /// Built-in passwords of the legacy encryption. The product's values cannot be recovered: chosen for this build.
+        /// </summary>
+        public enum CryptoType
+        {
+            AA
+        }
+
+        public static string Encrypt(string value, CryptoType cryptoType, bool shortEncryption)
+        {
+            return Encrypt_Private(value, GetBuiltInPassword(cryptoType), shortEncryption);
+        }
+
+        private static string GetBuiltInPassword(CryptoType cryptoType)
+        {
+            switch (cryptoType)
+            {
+                case CryptoType.AA:
+                    return "ELROVAN-Legacy-AA";
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(cryptoType));
+            }
+        }
+
         public static string Encrypt(string value, string password)
         {
             return Encrypt_Private(value, password, shortEncryption: false);

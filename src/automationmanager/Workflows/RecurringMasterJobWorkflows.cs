@@ -9,6 +9,12 @@ namespace ELROVAN.AutomationManager.Workflows
 {
     public static class RecurringMasterJobWorkflows
     {
+        /// <summary>Schedule of a recurring job with no next run.</summary>
+        public const string NextScheduleTimeNone = "None";
+
+        /// <summary>Schedule of a recurring job driven by its timer rather than by a date.</summary>
+        public const string NextScheduleTimeTimedRecurring = "TimedRecurring";
+
         #region Public Methods
 
         /// <summary>

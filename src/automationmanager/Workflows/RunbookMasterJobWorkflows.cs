@@ -244,6 +244,32 @@ namespace ELROVAN.AutomationManager.Workflows
 
         #region Abort runbook master job helper methods
 
+        /// <summary>
+        /// Aborts the runbook jobs of an aborted runbook master job that have not started yet.
+        /// </summary>
+        private static Result TryAbortNotActiveRunbookJobs(IDbClient dbClient, Guid runbookMasterJobId)
+        {
+            Result result = TryGetRunbookJobs(dbClient, runbookMasterJobId, JobStatusType.Scheduled, out IEnumerable<MasterJob> runbookJobs);
+            if (result.HasRecordsAffected)
+            {
+                foreach (MasterJob runbookJob in runbookJobs)
+                {
+                    result = MasterJobDataAccess.TryAbort(dbClient, runbookJob.JobID, JobStatusType.Scheduled);
+                    if (result)
+                    {
+                        result = MasterJobWorkflows.TryAbortNotActiveAgentJobs(dbClient, runbookJob.JobID);
+                    }
+
+                    if (!result)
+                    {
+                        break;
+                    }
+                }
+            }
+
+            return result;
+        }
+
         private static Result TryGetRunbookJobs(IDbClient dbClient, Guid runbookMasterJobId, JobStatusType status, out IEnumerable<MasterJob> runbookJobs)
         {
             runbookJobs = null;

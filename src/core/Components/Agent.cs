@@ -84,7 +84,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
 		{
 			this.Entity = new AgentBaseEntity(agentId, agentName, isLicensed, wtcOffSet, status);
 			var identityWrapper = new IdentityWrapperProvider(new IdentityInfo { ComponentId = agentId });
-			var databaseProvider = new DatabaseIdentityProvider(this.Name, this.AgentBoundary, this.Entity.ComponentType);
+			var databaseProvider = new DatabaseIdentityProvider(this.Name, this.AgentBoundary, this.Entity.ComponentType.ToString());
 			this.ID = new ComponentIdentity(identityWrapper, databaseProvider);
 			this.AgentBoundary = string.Empty;
 		}
@@ -93,7 +93,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
 		{
 			this.Entity = new AgentBaseEntity(agentIdentity, agentName, isLicensed, wtcOffSet, status);
 			var identityWrapper = new IdentityWrapperProvider(agentIdentity);
-			var databaseProvider = new DatabaseIdentityProvider(this.Name, this.AgentBoundary, this.Entity.ComponentType);
+			var databaseProvider = new DatabaseIdentityProvider(this.Name, this.AgentBoundary, this.Entity.ComponentType.ToString());
 			this.ID = new ComponentIdentity(identityWrapper, databaseProvider);
 			this.AgentBoundary = string.Empty;
 		}
@@ -151,6 +151,26 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
 			{
 				Datastore.ClientPool.ReturnClient(ref dbClient);
 			}
+		}
+
+		/// <summary>
+		/// Tries to retrieve particular agent
+		/// </summary>
+		/// <param name="dbClient">Instance of Db client used for database operations</param>
+		/// <param name="agentId">ID of the agent to retrieve</param>
+		/// <param name="agent">agent if successfully retrieved</param>
+		/// <returns>Result object</returns>
+		public static Core.Result TryLoad(IDbClient dbClient, Guid agentId, out Agent agent)
+		{
+			agent = null;
+			AgentBaseEntity agentEntity;
+			var result = AgentDataAccess.TryGetData(dbClient, agentId, out agentEntity);
+			if (result.HasRecordsAffected && agentEntity != null)
+			{
+				agent = new Agent(agentEntity);
+			}
+
+			return result;
 		}
 
 		/// <summary>

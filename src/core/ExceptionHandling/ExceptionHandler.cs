@@ -193,7 +193,7 @@ namespace GalvoMex
         /// a top level try statement and not rethrow exceptions.</para>
         /// </summary>
         /// <param name="ex">The exception to test and convert</param>
-        public static void HandleException(Exception ex)
+        public static void HandleException(this Exception ex)
         {
             HandleException(ex, String.Empty, new Object[] { });
         }
@@ -259,7 +259,7 @@ namespace GalvoMex
                 {
                     try
                     {
-                        using (var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Infinity Group\Global Software Settings", false))
+                        using (var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Infinity Group\Global Software Settings", false))
                             if (registryKey != null)
                                 shouldIncludeFullStackTrace = 1 == (int)registryKey.GetValue("Debugging", 0, RegistryValueOptions.None);
                     }
@@ -273,7 +273,7 @@ namespace GalvoMex
                 {
                     try
                     {
-                        using (var registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Infinity Group\Global Software Settings", false))
+                        using (var registryKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Infinity Group\Global Software Settings", false))
                             if (registryKey != null)
                                 shouldIncludeCallStack = 1 == (int)registryKey.GetValue("CallStack", 0, RegistryValueOptions.None);
                     }

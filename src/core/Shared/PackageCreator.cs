@@ -8,6 +8,7 @@ using System.Xml;
 using nsoftware.IPWorksZip;
 using GalvoMex;
 using GalvoMex.Security;
+using PackageManager;
 
 namespace ELROVAN.AutomationManager.Updater.Shared
 {
@@ -35,7 +36,7 @@ namespace ELROVAN.AutomationManager.Updater.Shared
 
         private void Create(PackageCreationSettings settings, bool hasContentFiles, bool requireEULA)
         {
-            XmlDocument document = XmlOperations.CreateDocument(Package.INFO_FILENAME);
+            XmlDocument document = XmlOperations.CreateDocument("<manifest/>");
             string sourceContentDir = string.Empty;
             try
             {
@@ -97,7 +98,7 @@ namespace ELROVAN.AutomationManager.Updater.Shared
                     FileVersionInfo eula = FileVersionInfo.GetVersionInfo(settings.EulaFile.FullName);
                     XmlOperations.CreateNode(packageNode, Package.INFO_NODE_FILEVERSION, eula.FileVersion);
                     uint crc = CalculateCRC(settings.EulaFile);
-                    XmlOperations.CreateNode(packageNode, Package.INFO_NODE_CRC32, crc.ToString("X"));
+                    XmlOperations.CreateNode(packageNode, Package.INFO_NODE_CRC32, crc.ToString("X8"));
                     XmlOperations.CreateLongNode(packageNode, Package.INFO_NODE_FILESIZE, settings.EulaFile.Length);
                     XmlOperations.CreateNode(packageNode, Package.INFO_NODE_FILETIMESTAMP, FileTimeHelper.GetFileTimes(settings.EulaFile.FullName));
 
@@ -123,7 +124,7 @@ namespace ELROVAN.AutomationManager.Updater.Shared
                         FileVersionInfo releaseNotes = FileVersionInfo.GetVersionInfo(settings.ReleaseNotes.FullName);
                         XmlOperations.CreateNode(readmeNode, Package.INFO_NODE_FILEVERSION, releaseNotes.FileVersion);
                         uint crc = CalculateCRC(settings.ReleaseNotes);
-                        XmlOperations.CreateNode(readmeNode, Package.INFO_NODE_CRC32, crc.ToString("X"));
+                        XmlOperations.CreateNode(readmeNode, Package.INFO_NODE_CRC32, crc.ToString("X8"));
                         XmlOperations.CreateLongNode(readmeNode, Package.INFO_NODE_FILESIZE, settings.ReleaseNotes.Length);
                         XmlOperations.CreateNode(readmeNode, Package.INFO_NODE_FILETIMESTAMP, FileTimeHelper.GetFileTimes(settings.ReleaseNotes.FullName));
 
@@ -202,7 +203,7 @@ namespace ELROVAN.AutomationManager.Updater.Shared
                             XmlOperations.CreateNode(childNode, Package.INFO_NODE_DESTINATIONPATH, destinationPath);
                         }
 
-                        XmlOperations.CreateNode(childNode, Package.INFO_NODE_CRC32, crc.ToString("X"));
+                        XmlOperations.CreateNode(childNode, Package.INFO_NODE_CRC32, crc.ToString("X8"));
                         XmlOperations.CreateLongNode(childNode, Package.INFO_NODE_FILESIZE, file.Length);
                         XmlOperations.CreateNode(childNode, Package.INFO_NODE_FILETIMESTAMP, filetimes);
                         XmlOperations.CreateEnumNode(childNode, Package.INFO_NODE_COMPONENT, fileType);

@@ -48,8 +48,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE {0}
-        ///GO.
+        ///   Looks up a localized string similar to Connecting to the new database.
         /// </summary>
         internal static string ChangeDatabaseContext {
             get {
@@ -58,7 +57,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to EXEC sp_changedbowner &apos;{0}&apos;.
+        ///   Looks up a localized string similar to Setting the database owner.
         /// </summary>
         internal static string ChangeDatabaseOwner {
             get {
@@ -67,10 +66,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE master
-        ///GO
-        ///	
-        ///SELECT CASE WHEN db_id(N&apos;{0}&apos;) IS NULL THEN 0 ELSE 1 END.
+        ///   Looks up a localized string similar to Checking the database name.
         /// </summary>
         internal static string CheckDatabaseName {
             get {
@@ -79,9 +75,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE [{0}]
-        ///GO
-        ///SELECT ISNULL(SUM(CONVERT(INT, SUBSTRING(value, CHARINDEX(&apos;.&apos;, value)+1,CHARINDEX(&apos;.&apos;, value, CHARINDEX(&apos;.&apos;, value)+1) - CHARINDEX(&apos;.&apos;, value) -1))), 0) AS DatabaseLevel FROM fn_listextendedproperty(NULL, default, default, default, default, default, default) WHERE lower(name) = &apos;{1}&apos;.
+        ///   Looks up a localized string similar to Checking the current database level.
         /// </summary>
         internal static string CheckingCurrentDatabaseLevel {
             get {
@@ -90,9 +84,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// SELECT CASE WHEN OBJECT_ID(&apos;dbo.[{0}]&apos;) IS NULL THEN 0 ELSE 1 END.
+        ///   Looks up a localized string similar to Checking table {0}.
         /// </summary>
         internal static string CheckingTable {
             get {
@@ -101,10 +93,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE master
-        ///GO
-        ///	
-        ///SELECT CASE WHEN SUSER_SNAME(N&apos;{0}&apos;) IS NULL THEN 0 ELSE 1 END.
+        ///   Looks up a localized string similar to Checking the login name.
         /// </summary>
         internal static string CheckLoginName {
             get {
@@ -113,10 +102,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE master
-        ///GO
-        ///	
-        ///CREATE DATABASE [{0}] ON PRIMARY (NAME = N&apos;{0}&apos;, FILENAME = N&apos;{1}&apos;, SIZE = {2}{3}, FILEGROWTH = {4}{5}).
+        ///   Looks up a localized string similar to Creating the database.
         /// </summary>
         internal static string CreateDatabase {
             get {
@@ -125,25 +111,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE master
-        ///GO
-        ///	
-        ///USE HAWQL
-        ///GO	
-        ///
-        ///-- Add a login (the 2 step between both sections below does not always work)
-        ///CREATE LOGIN {0} WITH PASSWORD = N&apos;{1}&apos;;
-        ///GO
-        ///USE [{2}];
-        ///
-        ///-- Add a user to the specific database
-        ///-- Your SQL Server service should be running to accomplish this task (Could not find error message 156)
-        ///-- Also you should have run the SQL Server direct connect and authentication mode change of course before this
-        ///CREATE USER {0} FOR LOGIN {0}
-        ///
-        ///-- Define roles with economic permissions
-        ///-- Does not work on Express edition, but it is acceptable since we control what can be changed from the application
-        /// [rest of string was truncated]&quot;;.
+        ///   Looks up a localized string similar to Creating the login.
         /// </summary>
         internal static string CreateLogin {
             get {
@@ -152,10 +120,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        ///	
-        ///CREATE TABLE dbo.[{0}] ( {1} );.
+        ///   Looks up a localized string similar to Creating table {0}.
         /// </summary>
         internal static string CreatingTable {
             get {
@@ -164,9 +129,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// CREATE {0} INDEX [{1}] ON dbo.[{2}] ({3}){4};.
+        ///   Looks up a localized string similar to Creating index {0} on table {1}.
         /// </summary>
         internal static string CreatingTableIndex {
             get {
@@ -175,7 +138,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Database {0} already exists.
+        ///   Looks up a localized string similar to Database {0} already exists..
         /// </summary>
         internal static string DatabaseNameAlreadyExists {
             get {
@@ -184,7 +147,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to IBM DB2 Express-C is a free version of IBM&apos;s database solution and "includes the same core features as free competing databases like MySQL all while providing better performance for business critical applications as well as more world class enterprise features".
+        ///   Looks up a localized string similar to IBM DB2 Express-C is a free version of IBM&apos;s database solution and &quot;includes the same core features as free....
         /// </summary>
         internal static string DB2_Description {
             get {
@@ -193,9 +156,16 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// ALTER TABLE dbo.[{1}] ADD CONSTRAINT {0} UNIQUE ( {2} );.
+        ///   Looks up a localized string similar to SQL_Latin1_General_CP1_CI_AS.
+        /// </summary>
+        internal static string DefaultDatabaseCollation {
+            get {
+                return ResourceManager.GetString("DefaultDatabaseCollation", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Column {1} of table {0} already has a default constraint..
         /// </summary>
         internal static string ErrorAddingConstraintForColumn {
             get {
@@ -204,9 +174,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// SELECT CASE WHEN count(*) &gt;= 1 THEN 1 ELSE 0 END FROM sys.indexes WHERE name = &apos;{0}&apos;;.
+        ///   Looks up a localized string similar to Error checking if index {0} exists on table {1}: {2}.
         /// </summary>
         internal static string ErrorCheckingIndexExists {
             get {
@@ -215,9 +183,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// SELECT CASE WHEN count(*) &gt;= 1 THEN 1 ELSE 0 END FROM sys.syscolumns WHERE id = object_id(N&apos;dbo.[{0}]&apos;) AND name = &apos;{1}&apos;;.
+        ///   Looks up a localized string similar to Error checking if column {0} exists in table {1}: {2}.
         /// </summary>
         internal static string ErrorCheckingTableColumnExists {
             get {
@@ -226,9 +192,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// SELECT CASE WHEN count(*) &gt;= 1 THEN 1 ELSE 0 END FROM sys.indexes WHERE object_id = object_id(N&apos;dbo.[{0}]&apos;) AND name = &apos;{1}&apos;;.
+        ///   Looks up a localized string similar to Error checking if index {0} exists on table {1}: {2}.
         /// </summary>
         internal static string ErrorCheckingTableIndexExists {
             get {
@@ -237,9 +201,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// CREATE TABLE dbo.[{0}] ( {1} );.
+        ///   Looks up a localized string similar to Error creating table {0}: {1}.
         /// </summary>
         internal static string ErrorCreatingTable {
             get {
@@ -248,9 +210,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// CREATE {0} INDEX [{1}] ON dbo.[{2}] ({3}){4} WITH (SORT_IN_TEMPDB = ON{5});.
+        ///   Looks up a localized string similar to Error creating index {0} on table {1}: {2}.
         /// </summary>
         internal static string ErrorCreatingTableIndex {
             get {
@@ -259,9 +219,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// DROP INDEX [dbo].[{1}].[{0}];.
+        ///   Looks up a localized string similar to Error dropping index {0} of table {1}: {2}.
         /// </summary>
         internal static string ErrorDroppingTableIndex {
             get {
@@ -270,16 +228,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE HAWQL
-        ///GO
-        /// DECLARE @errorId varchar(6) = null, @error varchar(max) = &apos;{2}.&apos;
-        /// SET @error = @error + ERROR_PROCEDURE() + &apos; at line &apos; 
-        ///	+ CONVERT(VARCHAR(10),ERROR_LINE()) + &apos;: &apos; + ERROR_MESSAGE()
-        /// RAISERROR (@errorId, 16, 1, @error)
-        /// -- Clear error
-        ///END CATCH
-        ///GO
-        ///		.
+        ///   Looks up a localized string similar to The data type of column {0} cannot be changed: table {1} has no such column..
         /// </summary>
         internal static string ErrorModifyingColumnDataTypeColumnNotExists {
             get {
@@ -288,7 +237,16 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error updating table definition for table &apos;{0}&apos;.
+        ///   Looks up a localized string similar to The same table name is used by more than one table definition..
+        /// </summary>
+        internal static string ErrorTableNameMultiuse {
+            get {
+                return ResourceManager.GetString("ErrorTableNameMultiuse", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error updating the definition of table {0}: {1}.
         /// </summary>
         internal static string ErrorUpdatingTableDefinition {
             get {
@@ -297,7 +255,16 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Login {0} already exists.
+        ///   Looks up a localized string similar to The database client is not of the database type this creator is for..
+        /// </summary>
+        internal static string InvalidDbClientType {
+            get {
+                return ResourceManager.GetString("InvalidDbClientType", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Login {0} already exists..
         /// </summary>
         internal static string LoginNameAlreadyExists {
             get {
@@ -306,7 +273,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to MSSQL Express is Edition of the incredibly popular MSSQL Server Express available for free from Microsoft which has more built in database features and tools and provides performance and feature enhancements while allowing databases up to 4GB in size. For a limited time, Microsoft Partners can register this product on MPN free of charge!.
+        ///   Looks up a localized string similar to MSSQL Express is Edition of the incredibly popular MSSQL Server Express available for free from Microsoft which has m....
         /// </summary>
         internal static string MSSQL_Description {
             get {
@@ -315,7 +282,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Microsoft Azure SQL Database is Microsoft&apos;s premier cloud database solution requiring a Microsoft account and provides the same standard feature set of MSSQL Server, and allows databases up to 50GB. It is provided as a service, which is low cost to start, with the provider handling the seemless scaling of resources, updates, monitoring and backups. Pricing is a $5/month storage fee, usage billed by the hour, bandwith at a flat rate based upon overall consumption. Higher performance plans are offered and features can be tailored as there is a sliding scale of offerings from the provider..
+        ///   Looks up a localized string similar to Microsoft Azure SQL Database is Microsoft&apos;s premier cloud database solution requiring a Microsoft account and pr....
         /// </summary>
         internal static string MSSQLAZURE_Description {
             get {
@@ -324,8 +291,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Microsoft Windows Embedded CE 6.0 (WINCE600) Professional based Smartphone provides data storrage, communication services, and devcie peripheral access needed to build smartphone solutions that run on devices based on the WINCE600 Professional Smartphone 6.0 core operating system.
-        ///For mobile devices that require a localized user interface, that need .NET and Managed code support, or that provide feature such as multitasking and inboxes which are not avaialble on Pocket PC 2003, you might want to consider Windows Phone 5.0 instead  This version of Windows Phone is design to run on Pocket PC devices..
+        ///   Looks up a localized string similar to Microsoft Windows Embedded CE 6.0 (WINCE600) Professional based Smartphone provides data storrage, communication serv....
         /// </summary>
         internal static string MsSqlCe_Description {
             get {
@@ -334,7 +300,43 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to MySQL is an extremely popular lightweight Open Source Relational database engine used in countless commercial applications, but doesn&apos;t provide a wide array of management tools..
+        ///   Looks up a localized string similar to CREATE DATABASE [{0}] (MAXSIZE = {1} MB).
+        /// </summary>
+        internal static string msSqlCreateDatabaseCommand_02 {
+            get {
+                return ResourceManager.GetString("msSqlCreateDatabaseCommand_02", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CREATE LOGIN [{0}] WITH PASSWORD = &apos;{1}&apos;.
+        /// </summary>
+        internal static string msSqlCreateLoginCommand_03 {
+            get {
+                return ResourceManager.GetString("msSqlCreateLoginCommand_03", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to DENY ALTER ANY USER TO [{0}].
+        /// </summary>
+        internal static string msSqlDenyLowPermissionsCommand {
+            get {
+                return ResourceManager.GetString("msSqlDenyLowPermissionsCommand", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CREATE USER [{0}] FOR LOGIN [{0}]; EXEC sp_addrolemember N&apos;db_owner&apos;, N&apos;{0}&apos;.
+        /// </summary>
+        internal static string msSqlSpAddRoleMemberCommand {
+            get {
+                return ResourceManager.GetString("msSqlSpAddRoleMemberCommand", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to MySQL is an extremely popular lightweight Open Source Relational database engine used in countless commercial applica....
         /// </summary>
         internal static string MYSQL_Description {
             get {
@@ -343,7 +345,61 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to ORACLE Express 11g is a free version of Oracle 11g Server Edition and builds is backed by &quot;Oracle&apos;s world class database, Oracle Database 11g will scale to use up to one non-clustered server with up to 1GB of memory and 11GB of user data&quot;..
+        ///   Looks up a localized string similar to CREATE USER &apos;{0}&apos;@&apos;%&apos; IDENTIFIED BY &apos;{1}&apos;.
+        /// </summary>
+        internal static string MySqlClientDbCreator_TryAddLoginAccountCmdFormat {
+            get {
+                return ResourceManager.GetString("MySqlClientDbCreator_TryAddLoginAccountCmdFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CREATE DATABASE `{0}` CHARACTER SET utf8mb4 COLLATE utf8mb4_unicode_ci.
+        /// </summary>
+        internal static string MySqlClientDbCreator_TryCreatePhysicalDatabase {
+            get {
+                return ResourceManager.GetString("MySqlClientDbCreator_TryCreatePhysicalDatabase", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to GRANT ALL PRIVILEGES ON `{0}`.* TO &apos;{1}&apos;@&apos;%&apos;.
+        /// </summary>
+        internal static string MySqlClientDbCreator_TrySetDbOwnerCmdFormat {
+            get {
+                return ResourceManager.GetString("MySqlClientDbCreator_TrySetDbOwnerCmdFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to GRANT SELECT ON mysql.user TO &apos;{0}&apos;@&apos;%&apos;.
+        /// </summary>
+        internal static string MySqlClientDbCreator_TrySetDbOwnerCmdFormat2 {
+            get {
+                return ResourceManager.GetString("MySqlClientDbCreator_TrySetDbOwnerCmdFormat2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to FLUSH PRIVILEGES.
+        /// </summary>
+        internal static string MySqlClientDbCreator_TrySetDbOwnerCmdFormat3 {
+            get {
+                return ResourceManager.GetString("MySqlClientDbCreator_TrySetDbOwnerCmdFormat3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Windows authentication is not supported for this database type; use SQL Server authentication..
+        /// </summary>
+        internal static string OnlyWindowsAuthenticationIsSupported {
+            get {
+                return ResourceManager.GetString("OnlyWindowsAuthenticationIsSupported", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to ORACLE Express 11g is a free version of Oracle 11g Server Edition and builds is backed by &quot;Oracle&apos;s world c....
         /// </summary>
         internal static string ORACLE_Description {
             get {
@@ -352,7 +408,52 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Saving database level &apos;{0}&apos; for database &apos;{1}&apos;.
+        ///   Looks up a localized string similar to ALTER USER {0} DEFAULT TABLESPACE {1} QUOTA UNLIMITED ON {1}.
+        /// </summary>
+        internal static string OracleClientDbCreator_SetDbOwnerTablespace {
+            get {
+                return ResourceManager.GetString("OracleClientDbCreator_SetDbOwnerTablespace", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to GRANT CONNECT, RESOURCE TO {0}.
+        /// </summary>
+        internal static string OracleClientDbCreator_SetDbOwnerTablespace2 {
+            get {
+                return ResourceManager.GetString("OracleClientDbCreator_SetDbOwnerTablespace2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CREATE USER {0} IDENTIFIED BY &quot;{1}&quot;.
+        /// </summary>
+        internal static string OracleClientDbCreator_TryAddLoginAccountCmdFormat {
+            get {
+                return ResourceManager.GetString("OracleClientDbCreator_TryAddLoginAccountCmdFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to CREATE TABLESPACE {0} DATAFILE &apos;{1}&apos; SIZE {2}M AUTOEXTEND ON NEXT {2}M MAXSIZE {3}M.
+        /// </summary>
+        internal static string OracleClientDbCreator_TryCreateTableSpaceCmdFormat {
+            get {
+                return ResourceManager.GetString("OracleClientDbCreator_TryCreateTableSpaceCmdFormat", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0}.dbf.
+        /// </summary>
+        internal static string OracleClientDbCreatorDefaultPathFileDataFile {
+            get {
+                return ResourceManager.GetString("OracleClientDbCreatorDefaultPathFileDataFile", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Saving the database level.
         /// </summary>
         internal static string SavingDatabaseLevel {
             get {
@@ -361,10 +462,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE [master]
-        ///	
-        ///IF EXISTS (SELECT * FROM sys.databases WHERE name = N&apos;{0}&apos; AND state = 0) 
-        ///EXEC(&apos;ALTER DATABASE [{0}] COLLATE {1}&apos;).
+        ///   Looks up a localized string similar to Setting the database collation.
         /// </summary>
         internal static string SetDatabaseCollation {
             get {
@@ -373,13 +471,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE master
-        ///GO
-        /// ALTER DATABASE [{0}] SET RECOVERY {1} WITH NO_WAIT;
-        ///GO
-        /// BEGIN
-        /// EXECUTE sp_fulltext_database &apos;enable&apos;
-        /// END.
+        ///   Looks up a localized string similar to Setting the database options.
         /// </summary>
         internal static string SetDatabaseOptions {
             get {
@@ -388,10 +480,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to USE master
-        ///GO
-        ///	
-        ///EXEC sp_defaultdb &apos;{0}&apos;, &apos;{1}&apos;.
+        ///   Looks up a localized string similar to Setting the default database of the login.
         /// </summary>
         internal static string SetDefaultDatabaseForLogin {
             get {
@@ -400,7 +489,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tablespace &apos;{1}&apos; already exists in database &apos;{0}&apos;..
+        ///   Looks up a localized string similar to Tablespace &apos;{0}&apos; already exists..
         /// </summary>
         internal static string TablespaceNameAlreadyExists {
             get {
@@ -409,7 +498,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tablespace &apos;{1}&apos; does not exist in database &apos;{0}&apos;..
+        ///   Looks up a localized string similar to Tablespace &apos;{0}&apos; does not exist..
         /// </summary>
         internal static string TablespaceNameDoesNotExist {
             get {
@@ -418,11 +507,20 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Updating table definition for table &quot;{0}&quot;.
+        ///   Looks up a localized string similar to Updating table {0}.
         /// </summary>
         internal static string UpdatingTableDefinition {
             get {
                 return ResourceManager.GetString("UpdatingTableDefinition", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to {0} {1} {2} {3}.
+        /// </summary>
+        internal static string ValueColumnDefinition {
+            get {
+                return ResourceManager.GetString("ValueColumnDefinition", resourceCulture);
             }
         }
     }

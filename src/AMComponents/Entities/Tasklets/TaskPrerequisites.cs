@@ -16,6 +16,21 @@ namespace ELROVAN.AutomationManager.Entities.Tasklets
             }
         }
 
+        public void FromXml(XmlNode prereqsNode)
+        {
+            Clear();
+            if (prereqsNode == null)
+            {
+                return;
+            }
+            foreach (XmlNode preNode in prereqsNode.SelectNodes("Prerequisite"))
+            {
+                var prereq = new TaskPrerequisite();
+                prereq.FromXml(preNode);
+                Add(prereq);
+            }
+        }
+
     }
 
     public class TaskPrerequisite
@@ -42,6 +57,13 @@ namespace ELROVAN.AutomationManager.Entities.Tasklets
             XmlOperations.SetNodeValue(prereqNode, "Description", Description);
             XmlOperations.SetNodeValue(prereqNode, "Url", Url);
             XmlOperations.SetNodeValue(prereqNode, "UrlText", UrlText);
+        }
+
+        public void FromXml(XmlNode prereqNode)
+        {
+            Description = XmlOperations.GetNodeValue(prereqNode, "Description", string.Empty);
+            Url = XmlOperations.GetNodeValue(prereqNode, "Url", string.Empty);
+            UrlText = XmlOperations.GetNodeValue(prereqNode, "UrlText", string.Empty);
         }
 
     }

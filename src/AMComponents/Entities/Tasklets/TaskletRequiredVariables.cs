@@ -16,6 +16,21 @@ namespace ELROVAN.AutomationManager.Entities.Tasklets
             }
         }
 
+        public void FromXml(XmlNode reqVarsNode)
+        {
+            Clear();
+            if (reqVarsNode == null)
+            {
+                return;
+            }
+            foreach (XmlNode varNode in reqVarsNode.SelectNodes("Variable"))
+            {
+                var tletVar = new TaskletRequiredVariable();
+                tletVar.FromXml(varNode);
+                Add(tletVar);
+            }
+        }
+
     }
 
     public class TaskletRequiredVariable
@@ -44,6 +59,13 @@ namespace ELROVAN.AutomationManager.Entities.Tasklets
             XmlOperations.SetNodeValue(reqVarNode, "Name", Name);
             XmlOperations.SetNodeValue(reqVarNode, "Description", Description);
             XmlOperations.SetEnumNodeValue<VariableType>(reqVarNode, "VarType", VarType);
+        }
+
+        public void FromXml(XmlNode reqVarNode)
+        {
+            Name = XmlOperations.GetNodeValue(reqVarNode, "Name", string.Empty);
+            Description = XmlOperations.GetNodeValue(reqVarNode, "Description", string.Empty);
+            VarType = XmlOperations.GetEnumNodeValue<VariableType>(reqVarNode, "VarType", VariableType.Text);
         }
 
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace ELROVAN.DataAccess.DbSchema
 {
 
-    public class DbPrimaryKeyDefinition
+    public partial class DbPrimaryKeyDefinition
     {
         public string Name { get; private set; }
         public IEnumerable<string> ColumnNames { get; private set; }

@@ -69,7 +69,7 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(DBAConnectionPage));
-            this.databaseConfig1 = new ELROVAN.DataAccess.UI.Controls.DatabaseConfig();
+            this.databaseConfig1 = new ELROVAN.DataAccess.UI.DatabaseConfig();
             this.contentPanel.SuspendLayout();
             this.SuspendLayout();
             // 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using GalvoMex;
-using it = ELROVANLicensing.Resources._5;
 
 namespace ELROVAN.Licensing.Helper
 {
@@ -12,7 +11,7 @@ namespace ELROVAN.Licensing.Helper
 
         static BlackListWrapper()
         {
-            ELROVANDiagnostics.AddCategoryAssociation(typeof (BlackListWrapper), it.aoj(112347));
+            ELROVANDiagnostics.AddCategoryAssociation(typeof (BlackListWrapper), "License");
         }
 
         private static List<string> _Blacklist;
@@ -26,7 +25,7 @@ namespace ELROVAN.Licensing.Helper
         {
             if (embeddedBlackList == null)
             {
-                throw new ArgumentNullException(it.aoj(112329));
+                throw new ArgumentNullException("embeddedBlackList");
             }
 
             lock (_Lock)
@@ -49,7 +48,7 @@ namespace ELROVAN.Licensing.Helper
                                 if (!_Blacklist.Exists(s => s.Equals(key)))
                                 {
                                     _Blacklist.Add(key);
-                                    ELROVANDiagnostics.TraceDebug(it.aoj(112359), key);
+                                    ELROVANDiagnostics.TraceDebug("License key {0} added to the blacklist from the dynamic blacklist.", key);
                                 }
                             }
                     }
@@ -60,7 +59,7 @@ namespace ELROVAN.Licensing.Helper
                 }
                 else
                 {
-                    ELROVANDiagnostics.TraceWarning(it.aoj(110861));
+                    ELROVANDiagnostics.TraceWarning("The blacklist is already loaded; it is kept as it is.");
                 }
             }
         }

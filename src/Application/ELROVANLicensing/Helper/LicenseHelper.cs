@@ -1,7 +1,6 @@
 using GalvoMex;
 using ELROVAN.DataAccess;
 using ELROVAN.DataAccess.DbClient;
-using it = ELROVANLicensing.Resources._5;
 
 namespace ELROVAN.Licensing.Helper
 {
@@ -9,7 +8,7 @@ namespace ELROVAN.Licensing.Helper
     {
         public static string DefaultLicBoundaryField
         {
-            get { return it.aoj(41071); }
+            get { return "Name"; }
         }
 
         public static string GetLicBoundaryString(IDbClient dbClient)
@@ -30,19 +29,19 @@ namespace ELROVAN.Licensing.Helper
                 switch (databaseType)
                 {
                     case DbType.ORACLE:
-                        retVal = it.aoj(110964) + field + it.aoj(110973);
+                        retVal = "'Exclusive_' || MAX(" + field + ") AS Boundary";
                         break;
                     case DbType.DB2:
-                        retVal = it.aoj(110994) + field + it.aoj(111004);
+                        retVal = "CONCAT('Exclusive_', MAX(" + field + ")) AS Boundary";
                         break;
                     case DbType.MYSQL:
-                        retVal = it.aoj(111026) + field + it.aoj(111035);
+                        retVal = "CONCAT('Exclusive_', MAX(" + field + ")) AS Boundary";
                         break;
                     case DbType.MSSQLCE:
-                        retVal = it.aoj(111067) + field + it.aoj(111085);
+                        retVal = "N'Exclusive_' + MAX(" + field + ") AS Boundary";
                         break;
                     default:
-                        retVal = it.aoj(110606) + field + it.aoj(111085);
+                        retVal = "'Exclusive_' + MAX(" + field + ") AS Boundary";
                         break;
                 }
             }

@@ -31,7 +31,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         public static Result TryGetWakeOnLanTasks(IDbClient dbClient, out Int32 utcOffset, out List<WOLTask> tasks)
         {
             #region Initialize
-            var result = Result.OK;
+            Result result = Result.OKResult;
             tasks = null;
             IDataReader dataReader = null;
             utcOffset = 0;
@@ -47,7 +47,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         FROM Job JOB
                         INNER JOIN JobRequest JOBREQ ON JOBREQ.JobRequestId = JOB.JobRequestId
                         INNER JOIN MasterJob MASJOB ON MASJOB.MasterJobId = JOB.MasterJobId
-                        WHERE MASJOB.Status In ({0}) AND JOB.Status In ({0})",
+                        WHERE MASJOB.Status In {0} AND JOB.Status In {0}",
                         JobStatusHelper.NotFinishedStateSql);
 
                     command.CommandType = CommandType.Text;

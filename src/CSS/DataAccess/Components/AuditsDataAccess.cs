@@ -99,6 +99,65 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             }
         }
 
+        /// <summary>
+        /// Writes an audit trail entry: who did it from where ([Audit].[Log]) and what was done ([Audit].[Entry]).
+        /// </summary>
+        public static Result TryInsertAudit(IDbClient dbClient, AuditClass auditClass, string objectName, string objectDescription,
+            AuditAction auditAction, string actionDescription, string actionObject)
+        {
+            Result result;
+            Guid auditId = Guid.NewGuid();
+
+            try
+            {
+                using (IDbCommand dbCommand = dbClient.GetCommand())
+                {
+                    dbCommand.CommandType = CommandType.Text;
+                    dbCommand.CommandText =
+                "INSERT INTO [Audit].[Log] ([Id], [DateTimeUtc], [ObjectId], [ObjectDescription], [WisdomLogin], [WindowsLogin], " +
+                "[ComputerName], [ComputerDomain], [IPAddresses], [MACAddresses]) " +
+                "VALUES (@Id, @DateTimeUtc, @ObjectId, @ObjectDescription, @WisdomLogin, @WindowsLogin, " +
+                "@ComputerName, @ComputerDomain, @IPAddresses, @MACAddresses)";
+            dbCommand.AddParameterWithValue("@Id", auditId);
+            dbCommand.AddParameterWithValue("@DateTimeUtc", DateTime.UtcNow);
+            dbCommand.AddParameterWithValue("@ObjectId", objectName ?? string.Empty);
+            dbCommand.AddParameterWithValue("@ObjectDescription", objectDescription ?? string.Empty);
+            dbCommand.AddParameterWithValue("@WisdomLogin", AuditInfo.WisdomLogin ?? string.Empty);
+            dbCommand.AddParameterWithValue("@WindowsLogin", AuditInfo.WindowsLogin ?? string.Empty);
+            dbCommand.AddParameterWithValue("@ComputerName", AuditInfo.ComputerName ?? string.Empty);
+            dbCommand.AddParameterWithValue("@ComputerDomain", AuditInfo.ComputerDomain ?? string.Empty);
+            dbCommand.AddParameterWithValue("@IPAddresses", AuditInfo.ComputerIPAddresses ?? string.Empty);
+            dbCommand.AddParameterWithValue("@MACAddresses", AuditInfo.ComputerMACAddresses ?? string.Empty);
+                    result = dbClient.TryExecute(dbCommand);
+                }
+
+                if (result)
+                {
+                    using (IDbCommand dbCommand = dbClient.GetCommand())
+                    {
+                        dbCommand.CommandType = CommandType.Text;
+                        dbCommand.CommandText =
+                "INSERT INTO [Audit].[Entry] ([AuditId], [ObjectTypeId], [ActionTypeId], [ActionText], [ActionDescription], [ActionObject]) " +
+                "VALUES (@AuditId, @ObjectType, @ActionType, @ActionText, @ActionDescription, @ActionObject)";
+            dbCommand.AddParameterWithValue("@AuditId", auditId);
+            dbCommand.AddParameterWithValue("@ObjectType", (int)auditClass);
+            dbCommand.AddParameterWithValue("@ActionType", auditAction.ToString());
+            dbCommand.AddParameterWithValue("@ActionText", GetAuditActionText(auditAction));
+            dbCommand.AddParameterWithValue("@ActionDescription", actionDescription ?? string.Empty);
+            dbCommand.AddParameterWithValue("@ActionObject", actionObject ?? string.Empty);
+                        result = dbClient.TryExecute(dbCommand, true);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                result = new FailedResult(e);
+                ExceptionHandler.HandleException(e);
+            }
+
+            return result;
+        }
+
         public static Result TryDeleteSnapshotDetectedAuditTrailForAgent(IDbClient dbClient, Guid agentId)
         {
             Result result;
@@ -115,7 +174,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 "AND    [Audit].[Entry].[ObjectTypeId] = @ObjectType " +
                 "AND    [Audit].[Entry].[ActionTypeId] = @ActionType " +
                 "AND    [Audit].[Log].[ObjectId] = @ObjectId";
-            dbCommand.AddParameterWithValue("@ObjectType", (int)ObjectType.SnapshotDetectedApplication);
+            dbCommand.AddParameterWithValue("@ObjectType", (int)AuditClass.AgentSnapshotDetected);
             dbCommand.AddParameterWithValue("@ActionType", AuditAction.Other.ToString());
             dbCommand.AddParameterWithValue("@ObjectId", agentId);
                     result = dbClient.TryExecute(dbCommand, true);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using GalvoMex;
-using it = ELROVANLicensing.Resources._5;
 
 namespace ELROVAN.Licensing.Documents
 {
@@ -86,12 +85,12 @@ namespace ELROVAN.Licensing.Documents
                 return retVal;
             }
 
-            ProductName = document.DocumentElement.GetNodeValue(it.aoj(95814));
+            ProductName = document.DocumentElement.GetNodeValue("product/productName");
             Activations = new List<Activation>();
 
             if (IsValidSignedXmlDocument(document))
             {
-                if (string.CompareOrdinal(document.DocumentElement.GetAttributeValue(it.aoj(97283)), it.aoj(95736)) <= 0)
+                if (string.CompareOrdinal(document.DocumentElement.GetAttributeValue("version"), INTERNALVERSION) <= 0)
                 {
                     lnode = document.DocumentElement.SelectSingleNode(this.SiteKey);
                     if (null != lnode)

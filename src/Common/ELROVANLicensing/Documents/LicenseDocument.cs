@@ -1,7 +1,6 @@
 using System;
 using System.Xml;
 using GalvoMex;
-using it = ELROVANLicensing.Resources._5;
 
 namespace ELROVAN.Licensing.Documents
 {
@@ -70,13 +69,13 @@ namespace ELROVAN.Licensing.Documents
             {
                 if (null != document.DocumentElement)
                 {
-                    XmlNode subject = document.DocumentElement.SelectSingleNode(it.aoj(95691));
+                    XmlNode subject = document.DocumentElement.SelectSingleNode("Subject");
 
                     if (null != subject)
                     {
-                        if (string.CompareOrdinal(document.DocumentElement.GetAttributeValue(it.aoj(97283)), it.aoj(95736)) <= 0)
+                        if (string.CompareOrdinal(document.DocumentElement.GetAttributeValue("version"), INTERNALVERSION) <= 0)
                         {
-                            Guid validationId = subject.GetNodeValue(it.aoj(98198)).Trim().ELROVANLicenseCodeToGuid();
+                            Guid validationId = subject.GetNodeValue("ValidationKey").Trim().ELROVANLicenseCodeToGuid();
                             if (validationId.IsValid())
                             {
                                 if (!validationId.Equals(LicenseId))

@@ -3,7 +3,6 @@ using System.IO;
 using System.Text;
 using System.Xml;
 using GalvoMex;
-using it = ELROVANLicensing.Resources._5;
 
 namespace ELROVAN.Licensing.Documents
 {
@@ -12,7 +11,7 @@ namespace ELROVAN.Licensing.Documents
         public static XmlDocument ReadLicenseXml(string licenseXml)
         {
             string xmlLicenseData;
-            if (licenseXml.Contains(it.aoj(28675)))
+            if (licenseXml.Contains(".lic"))
             {
                 xmlLicenseData = ReadLicenseData(licenseXml);
             }
@@ -43,7 +42,7 @@ namespace ELROVAN.Licensing.Documents
 
             if (FileOperations.FileExists(filename))
             {
-                Encoding encoding = Encoding.GetEncoding(it.aoj(123630));
+                Encoding encoding = Encoding.GetEncoding("utf-8");
                 using (FileStream source = File.OpenRead(filename))
                 {
                     using (BinaryReader binaryReader = new BinaryReader(source, encoding))

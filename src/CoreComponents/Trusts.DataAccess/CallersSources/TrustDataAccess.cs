@@ -69,7 +69,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Trusts
             {
                 using (IDbCommand cmd = dbClient.GetCommand())
                 {
-                    cmd.CommandText = "";
+                    cmd.CommandText = "SELECT TrustId, SiteId, SiteTypeId, RelatedSiteId, RelatedSiteTypeId, IsActive FROM tblTrusts";
 
                     result = dbClient.TryExecuteReader(cmd, out dr, true);
 

@@ -290,6 +290,18 @@ namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
             Load(data);
         }
 
+        /// <summary>
+        /// Loads the settings and the job notification settings (SMTP and SNMP) they hold.
+        /// </summary>
+        public override void Load(PropertiesEntity data)
+        {
+            base.Load(data);
+
+            XmlNode root = XmlDoc.DocumentElement;
+            JobNotificationSMTP = new MailNotification(root == null ? null : root.SelectSingleNode(XmlTags.SMTP_NOTIFICATION_XML_TAG), data.OwnerID);
+            JobNotificationSNMP = new SNMPNotification(root == null ? null : root.SelectSingleNode(XmlTags.SNMP_NOTIFICATION_XML_TAG));
+        }
+
         #region Internal Load/Save operations can be done by others
 
         public static Result TryLoad(out GlobalProperties globalProperties)

@@ -85,6 +85,12 @@ namespace ELROVAN.DataAccess.DbSchema.Actions
                 sqlBuilder.Append("and cols.object_id = dt.object_id where dt.name = @tableName");
                     
                 dbCommand.CommandText = sqlBuilder.ToString();
+                if (dbClient.Type == DbType.MYSQL)
+                {
+                    // MySQL has no named default constraints: report the column when it has a default
+                    dbCommand.CommandText = "select COLUMN_NAME as name from information_schema.COLUMNS where TABLE_SCHEMA = DATABASE() " +
+                        "and TABLE_NAME = @tableName and COLUMN_NAME = @memberName and COLUMN_DEFAULT is not null and COLUMN_DEFAULT <> 'NULL'";
+                }
                 dbCommand.AddParameterWithValue("@tableName", tableName);
                 dbCommand.AddParameterWithValue("@memberName", columnDefinition.Name);
 

@@ -5,6 +5,7 @@ namespace ELROVAN.AutomationManager.Licensing.Count
         Unknown = 0,
         Regular = 1,
         OEMCSC = 2,
-        Complimentary = 3
+        Complimentary = 3,
+        Total = 4
     }
 }

@@ -255,7 +255,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
                         throw new ArgumentException("Invalid table name.", "sourceTable");
                     }
 
-                    string query = string.Format(@"SELECT COMPONENT_ID,VERSION FROM {0}", sourceTable);
+                    string query = string.Format(@"SELECT COMPONENT_ID,VERSION,PC_NAME FROM {0}", sourceTable);
                     using (var command = client.GetCommand())
                     {
                         command.CommandType = CommandType.Text;
@@ -315,7 +315,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
         /// <param name="osversion">OSVersion</param>
         private static bool IsWin2008orHigher(string osversion)
         {
-            Version currentos = new Version(osversion);
+            System.Version currentos = new System.Version(osversion);
             if (currentos.Major < 6)
             {
                 return false;

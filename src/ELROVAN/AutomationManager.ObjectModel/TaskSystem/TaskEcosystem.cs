@@ -69,9 +69,19 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 
         private static IEnumerable<ITaskSystemMember> IterateMembers(ITaskSystemContainer element)
         {
+            yield return element;
+
             foreach (var member in element.Members)
             {
-                yield return member;
+                if (member is ITaskSystemContainer container)
+                {
+                    foreach (var leafMember in IterateMembers(container))
+                        yield return leafMember;
+                }
+                else
+                {
+                    yield return member;
+                }
             }
         }
 
@@ -146,6 +156,24 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 
             // Create list of members.
             _members = new List<ITaskSystemContainer>();
+        }
+
+        /// <summary>
+        /// Adds a container to the ecosystem and links and resolves the parameters.
+        /// </summary>
+        /// <param name="member">The container to add.</param>
+        /// <param name="resolveOption">Whether the special functions in the parameter values of the member are replaced by their results.</param>
+        public void AddMember(ITaskSystemContainer member, ResolveOption resolveOption = ResolveOption.None)
+        {
+            if (member == null) throw new ArgumentNullException(nameof(member));
+
+            _members.Add(member);
+
+            if (resolveOption == ResolveOption.MemberOnly_ParseSpecialFunctions)
+                ParseSpecialFunctionsForMember(member);
+
+            ApplyLinkedParameters();
+            ResolveParameters();
         }
 
         /// <summary>

@@ -181,7 +181,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
 
             if (currentDbLevel < 48)
             {
-                SetProgress(DbProgressSeverity.Info, Resources.ConvertingCustomPropertiesToGlobalVariables);
+                SetProgress(DbProgressSeverity.Info, Properties.Resources.ConvertingCustomPropertiesToGlobalVariables);
 
                 // convert custom props to global vars fist
                 elrovan = VariablesConverter.TryConvert(dbClient);
@@ -191,7 +191,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
 
             if (currentDbLevel < 50)
             {
-                SetProgress(DbProgressSeverity.Info, Resources.CheckingExplicitTeamMembers);
+                SetProgress(DbProgressSeverity.Info, Properties.Resources.CheckingExplicitTeamMembers);
 
                 // create legacy team members before stepping over to explicit team members
                 elrovan = ExplicitTeamMembersConverter.TryConvert(dbClient);
@@ -397,21 +397,22 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
 
             if (dbClient == null)
             {
-                throw new ArgumentNullException(Resources.ErrDbClient);
+                throw new ArgumentNullException(Properties.Resources.ErrDbClient);
             }
             try
             {
                 using (var cmd = dbClient.GetCommand())
                 {
-                    string command = string.Format("INSERT INTO {0} ({1}) SELECT {1} FROM {2} WHERE {3} = {4}masterjob_id", destTable, columns, sourceTable);
+                    string command = string.Format("INSERT INTO {0} ({1}) SELECT {1} FROM {2} WHERE {3} = {4}masterjob_id", destTable, columns, sourceTable, "masterjob_id", "@");
                     cmd.CommandType = CommandType.Text;
                     cmd.AddParameterWithValue("masterjob_id", masterjobId);
                     cmd.CommandText = command;
                     elrovan = dbClient.TryExecute(cmd, false);
                     if (elrovan.IsOk)
                     {
-                        command = string.Format("DELETE FROM {0} WHERE masterjob_id = {1}masterjob_id", sourceTable);
+                        command = string.Format("DELETE FROM {0} WHERE masterjob_id = {1}masterjob_id", sourceTable, "@");
                         cmd.CommandType = CommandType.Text;
+                        cmd.Parameters.Clear();
                         cmd.AddParameterWithValue("masterjob_id", masterjobId);
                         cmd.CommandText = command;
                         elrovan = dbClient.TryExecute(cmd, true);
@@ -443,7 +444,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
 
             if (dbClient == null)
             {
-                throw new ArgumentNullException(Resources.ErrDbClient);
+                throw new ArgumentNullException(Properties.Resources.ErrDbClient);
             }
             try
             {
@@ -456,16 +457,17 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
 
                 using (var cmd = dbClient.GetCommand())
                 {
-                    string command = string.Format("INSERT INTO {0} ({1}) SELECT {2} FROM {3} WHERE {4} = {5}masterjob_id", destTable, columns, destColumns, sourceTable);
+                    string command = string.Format("INSERT INTO {0} ({1}) SELECT {2} FROM {3} WHERE {4} = {5}masterjob_id", destTable, columns, destColumns, sourceTable, "masterjob_id", "@");
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandText = command;
                     cmd.AddParameterWithValue("masterjob_id", masterjobId);
                     elrovan = dbClient.TryExecute(cmd, false);
                     if (elrovan.IsOk)
                     {
-                        command = string.Format("DELETE FROM {0} WHERE masterjob_id = {1}masterjob_id", sourceTable);
+                        command = string.Format("DELETE FROM {0} WHERE masterjob_id = {1}masterjob_id", sourceTable, "@");
                         cmd.CommandType = CommandType.Text;
                         cmd.CommandText = command;
+                        cmd.Parameters.Clear();
                         cmd.AddParameterWithValue("masterjob_id", masterjobId);
                         elrovan = dbClient.TryExecute(cmd, true);
                     }
@@ -599,6 +601,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
                 switch (dbType)
                 {
                     case DbType.MYSQL:
+                        MySqlConnector.MySqlException mySqlException = exception as MySqlConnector.MySqlException;
+                        if (mySqlException != null && mySqlException.Number == 1062 && mySqlException.SqlState == "23000")
+                        {
+                            result = true;
+                        }
                         OdbcException theOdbcException = exception as OdbcException;
                         if (theOdbcException != null)
                         {

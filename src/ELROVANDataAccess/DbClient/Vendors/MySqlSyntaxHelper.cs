@@ -281,5 +281,25 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
             return $"timestampdiff({intervalString}, {startDateColumnName}, {endDateColumnName})";
         }
 
+        /// <summary>
+        /// MySQL names the units of timestampdiff and interval in the singular.
+        /// </summary>
+        protected override string IntervalTypeToString(DbIntervalType intervalType)
+        {
+            switch (intervalType)
+            {
+                case DbIntervalType.Minute:
+                    return "MINUTE";
+                case DbIntervalType.Hour:
+                    return "HOUR";
+                case DbIntervalType.Day:
+                    return "DAY";
+                case DbIntervalType.Month:
+                    return "MONTH";
+                default:
+                    return "SECOND";
+            }
+        }
+
     }
 }

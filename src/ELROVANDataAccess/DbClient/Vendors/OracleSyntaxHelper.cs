@@ -234,6 +234,23 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
             return "sys_extract_utc(systimestamp)";
         }
 
+        public override string DateDiff(DbIntervalType intervalType, string startDateColumnName, string endDateColumnName)
+        {
+            switch (intervalType)
+            {
+                case DbIntervalType.Month:
+                    return string.Format("trunc(months_between({1}, {0}))", startDateColumnName, endDateColumnName);
+                case DbIntervalType.Day:
+                    return string.Format("trunc(cast({1} as date) - cast({0} as date))", startDateColumnName, endDateColumnName);
+                case DbIntervalType.Hour:
+                    return string.Format("trunc((cast({1} as date) - cast({0} as date)) * 24)", startDateColumnName, endDateColumnName);
+                case DbIntervalType.Minute:
+                    return string.Format("trunc((cast({1} as date) - cast({0} as date)) * 1440)", startDateColumnName, endDateColumnName);
+                default:
+                    return string.Format("trunc((cast({1} as date) - cast({0} as date)) * 86400)", startDateColumnName, endDateColumnName);
+            }
+        }
+
 
     }
 }

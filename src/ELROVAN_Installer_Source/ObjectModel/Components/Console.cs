@@ -5,7 +5,6 @@ using ELROVAN.AutomationManager.ObjectModel.Identification;
 using GalvoMex;
 using ELROVAN.DataAccess.DbClient;
 using System;
-using ELROVAN.AutomationManager.Version;
 
 namespace ELROVAN.AutomationManager.ObjectModel.Components
 {
@@ -28,10 +27,10 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
         public Console()
         {
             Entity = new ConsoleEntity();
-            Entity.Name = EnvironmentVariable.MachineName;
+            Entity.Name = Environment.MachineName;
 
-            var localMachine = new LocalMachineIdentityProvider(EnvironmentVariable.MachineName);
-            var database = new DatabaseIdentityProvider("", REG_KEYNAME, SoftwareVersion.Current.ToString());
+            var localMachine = new LocalMachineIdentityProvider(Environment.MachineName);
+            var database = new DatabaseIdentityProvider("", REG_KEYNAME, typeof(Console).Assembly.GetName().Version.ToString());
             this.ID = new ComponentIdentity(localMachine, database);
         }
 

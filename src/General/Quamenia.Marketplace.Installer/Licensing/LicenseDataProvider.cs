@@ -51,7 +51,7 @@ namespace ELROVAN.AutomationManager.Licensing
                 if (result.IsOk)
                 {
                     Setting entity;
-                    result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetGlobalSetting(dbClient, ELROVAN.AutomationManager.Enums.SettingType.NETGUID, out entity);
+                    result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetSetting(dbClient, ELROVAN.AutomationManager.Enums.SettingType.NETGUID, Guid.Empty, true, out entity);
                     if (result.HasRecordsAffected)
                     {
 
@@ -460,5 +460,190 @@ namespace ELROVAN.AutomationManager.Licensing
 
             return result;
         }
+
+        #region License store
+
+        public override Result TryImportLicense(ELROVAN.Licensing.Documents.LicenseDocument<AutomationManagerLicense> license)
+        {
+            if (license == null || license.License == null)
+                return new FailedResult("XML does not contain a valid license");
+
+            var setting = new Setting
+            {
+                SettingType = SettingType.RESLICENSE,
+                Target = license.LicenseId,
+                Value = license.License.LicenseKey,
+                Data1 = license.Xml
+            };
+
+            return TryWithClient(dbClient => TrySaveLicenseSetting(dbClient, setting));
+        }
+
+        public override Result TrySaveActivationRequest(System.Xml.XmlDocument activationRequest)
+        {
+            if (activationRequest == null || activationRequest.DocumentElement == null)
+                throw new ArgumentNullException("activationRequest");
+
+            return TryWithClient(dbClient =>
+            {
+                Setting entity;
+                Result result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetSetting(dbClient, SettingType.NETGUID, Guid.Empty, true, out entity);
+                if (!result.HasRecordsAffected)
+                    return result.IsOk ? new FailedResult("The site setting {0} does not exist.", SettingType.NETGUID) : result;
+
+                entity.Data1 = activationRequest.OuterXml;
+                return ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TrySaveSetting(dbClient, entity);
+            });
+        }
+
+        /// <summary>
+        /// Starts the evaluation period now, unless it has started already (it is never restarted).
+        /// </summary>
+        public override Result TryActivateEvaluation()
+        {
+            return TryWithClient(dbClient =>
+            {
+                Setting entity;
+                Result result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetSetting(dbClient, SettingType.NETGUID, Guid.Empty, true, out entity);
+                if (!result.HasRecordsAffected)
+                    return result.IsOk ? new FailedResult("The site setting {0} does not exist.", SettingType.NETGUID) : result;
+
+                if (entity.BinaryData != null && !string.IsNullOrWhiteSpace(System.Text.UnicodeEncoding.Unicode.GetString(entity.BinaryData)))
+                    return new DataOKResult(0);
+
+                entity.BinaryData = System.Text.UnicodeEncoding.Unicode.GetBytes(DateTime.UtcNow.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture));
+                return ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TrySaveSetting(dbClient, entity);
+            });
+        }
+
+        /// <summary>
+        /// Stores the activation document with every license (and the site) it activates.
+        /// </summary>
+        public override Result TryActivateLicenses(ELROVAN.Licensing.ISite site, ELROVAN.Licensing.LicensedProduct<AutomationManagerLicense> product, ELROVAN.Licensing.Documents.ActivationDocument activationDocument)
+        {
+            if (site == null)
+                throw new ArgumentNullException("site");
+            if (activationDocument == null)
+                throw new ArgumentNullException("activationDocument");
+
+            return TryWithClient(dbClient =>
+            {
+                List<Setting> entities;
+                Result result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetSettingsByType(dbClient, SettingType.RESLICENSE, true, out entities);
+                if (!result)
+                    return result;
+
+                int activated = 0;
+                foreach (Setting entity in entities)
+                {
+                    var recordData = new ELROVAN.Licensing.LicenseRecordData(site.SiteId, entity.RowGuid, entity.Target, entity.Data1, string.Empty);
+                    AutomationManagerLicense license = LicenseDocument<AutomationManagerLicense>.GetLicense(product, recordData);
+                    if (license != null && license.Activate(activationDocument))
+                    {
+                        entity.Data2 = activationDocument.Xml;
+                        result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TrySaveSetting(dbClient, entity);
+                        if (!result)
+                            return result;
+                        activated++;
+                    }
+                }
+
+                if (activationDocument.GetActivation(site) != null)
+                {
+                    Setting siteEntity;
+                    result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetSetting(dbClient, SettingType.NETGUID, Guid.Empty, true, out siteEntity);
+                    if (result.HasRecordsAffected)
+                    {
+                        siteEntity.Data2 = activationDocument.Xml;
+                        result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TrySaveSetting(dbClient, siteEntity);
+                        if (!result)
+                            return result;
+                        activated++;
+                    }
+                }
+
+                return activated > 0 ? (Result)new DataOKResult(activated) : new FailedResult("The activation document activates no license of this site.");
+            });
+        }
+
+        public override Result TryDeleteLicense(Guid licenseId)
+        {
+            return TryWithClient(dbClient => ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryDeleteSetting(dbClient, SettingType.RESLICENSE, licenseId));
+        }
+
+        /// <summary>
+        /// Attaches to a license count the consumers that use its licenses.
+        /// </summary>
+        public void AddLicenseConsumers(AutomationManagerLicenseCount count, bool isMSP, bool orchestrationFound, bool isEvaluation)
+        {
+            if (count == null)
+                throw new ArgumentNullException("count");
+
+            switch (count.Type)
+            {
+                case LicenseCountType.Regular:
+                    if (isMSP && !isEvaluation)
+                    {
+                        count.LicenseConsumers.Add(new Consumers.MSPAgentLicenseConsumer());
+                        if (orchestrationFound)
+                            count.LicenseConsumers.Add(new Consumers.MSPServerLicenseConsumer());
+                    }
+                    else
+                    {
+                        count.LicenseConsumers.Add(new Consumers.AgentLicenseConsumer());
+                    }
+
+                    if (orchestrationFound)
+                        count.LicenseConsumers.Add(new Consumers.ServiceOrchestrationLicenseConsumer());
+                    break;
+                case LicenseCountType.OEMCSC:
+                    count.LicenseConsumers.Add(new Consumers.OEMCSCLicenseConsumer());
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Saves a license setting and stamps its row with the row integrity value that <see cref="RowIDValidated"/> checks.
+        /// </summary>
+        private static Result TrySaveLicenseSetting(ELROVAN.DataAccess.DbClient.IDbClient dbClient, Setting setting)
+        {
+            Result result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TrySaveSetting(dbClient, setting);
+            if (!result)
+                return result;
+
+            Setting saved;
+            result = ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetSetting(dbClient, setting.SettingType, setting.Target, true, out saved);
+            if (!result.HasRecordsAffected)
+                return result.IsOk ? new FailedResult("The license {0} was not saved.", setting.Target.ToELROVANString()) : result;
+
+            string rowValue;
+            if (!new CryptoManager().HashOrLegacyEncrypt(saved.RowGuid.ToELROVANString().ToSecureString(), out rowValue, 0, new OldCryptoKeys("lDqL0vpxU8yBIHcc", true)))
+                return new FailedResult("Unable to protect the license {0}.", setting.Target.ToELROVANString());
+
+            saved.BinaryData = System.Text.ASCIIEncoding.ASCII.GetBytes(rowValue);
+            return ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TrySaveSetting(dbClient, saved);
+        }
+
+        private static Result TryWithClient(Func<ELROVAN.DataAccess.DbClient.IDbClient, Result> action)
+        {
+            ELROVAN.DataAccess.DbClient.IDbClient dbClient = null;
+            Result result;
+            try
+            {
+                result = ELROVAN.DataAccess.Datastore.ClientPool.TryGetClient(out dbClient);
+                if (result.IsOk)
+                    result = action(dbClient);
+            }
+            catch (Exception ex)
+            {
+                result = new FailedResult(ex);
+                ExceptionHandler.HandleException(ex);
+            }
+            finally { ELROVAN.DataAccess.Datastore.ClientPool.ReturnClient(ref dbClient); }
+
+            return result;
+        }
+
+        #endregion
     }
 }

@@ -66,7 +66,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Creating table {0} (Revision: {1})....
+        ///   Looks up a localized string similar to Creating table {0}....
         /// </summary>
         internal static string CreatingTable {
             get {
@@ -75,7 +75,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Creating table index {0} on table {1} (Revision: {2})....
+        ///   Looks up a localized string similar to Creating table index {0} on table {1}....
         /// </summary>
         internal static string CreatingTableIndex {
             get {
@@ -138,7 +138,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Updating database revision level to {0}....
+        ///   Looks up a localized string similar to Updating database revision level....
         /// </summary>
         internal static string UpdatingDatastoreRevisionLevel {
             get {
@@ -147,7 +147,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Updating table {0} (Revision: {1})....
+        ///   Looks up a localized string similar to Updating table {0}....
         /// </summary>
         internal static string UpdatingTableDefinition {
             get {

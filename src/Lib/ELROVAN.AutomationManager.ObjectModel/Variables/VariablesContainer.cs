@@ -61,7 +61,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
         {
 	        if (xml == null)
 	        {
-		        xml = GalvoMex.XmlOperations.CreateDocument("ConstantsContainer");
+		        xml = GalvoMex.XmlOperations.CreateDocument("<ConstantsContainer/>").DocumentElement;
 	        }
 
 	        this.Xml = xml;

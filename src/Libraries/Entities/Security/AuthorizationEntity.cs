@@ -22,7 +22,8 @@ namespace ELROVAN.AutomationManager.Entities.Security
         {
             None = 0,
             Windows = 1,
-            Wisdom = 2
+            Wisdom = 2,
+            Local = 3                   //No account of its own: runs as the local service
         }
         #endregion
         #region Properties

@@ -137,13 +137,13 @@ namespace ELROVAN.AutomationManager.DataAccess {
 
          try {
             bool tableExists;
-            result = dbClient.TryTableExists(dbClient.TableNameProvider.VersionTable, out tableExists);
+            result = dbClient.TryTableExists(SqlStatements.VersionTable, out tableExists);
             if (result && tableExists) {
-               result = dbClient.TryTableExists(dbClient.TableNameProvider.DatabaseContentGroupTable, out tableExists);
+               result = dbClient.TryTableExists(SqlStatements.DatabaseContentGroupTable, out tableExists);
             }
 
             if (result && tableExists) {
-               result = dbClient.TryTableExists(dbClient.TableNameProvider.DatabaseContentGroupTable, out tableExists);
+               result = dbClient.TryTableExists(SqlStatements.DatabaseContentGroupTable, out tableExists);
             }
 
             if (result && tableExists) {

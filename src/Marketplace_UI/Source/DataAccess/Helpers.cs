@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Win32;
 using GalvoMex;
 
@@ -85,20 +86,21 @@ namespace ELROVAN.AutomationManager.DataAccess
          string data = string.Empty;
          try
          {
-            var msiInstaller = Activator.CreateInstance(Type.GetTypeFromProgID("WindowsInstaller.Installer")) as WindowsInstaller.Installer;
+            // late bound: the Windows Installer automation object has no interop assembly here
+            var msiInstaller = Activator.CreateInstance(Type.GetTypeFromProgID("WindowsInstaller.Installer"));
             if (msiInstaller != null)
             {
-               var db = msiInstaller.OpenDatabase(msiFile, 0);
+               var db = ComInvoke(msiInstaller, "OpenDatabase", BindingFlags.InvokeMethod, msiFile, 0);
                var query = "SELECT `Value` FROM `Property` WHERE `Property` = ?";
-               var view = db.OpenView(query);
-               var parameters = msiInstaller.CreateRecord(1);
-               parameters.StringData[1] = property ?? string.Empty;
-               view.Execute(parameters);
+               var view = ComInvoke(db, "OpenView", BindingFlags.InvokeMethod, query);
+               var parameters = ComInvoke(msiInstaller, "CreateRecord", BindingFlags.InvokeMethod, 1);
+               ComInvoke(parameters, "StringData", BindingFlags.SetProperty, 1, property ?? string.Empty);
+               ComInvoke(view, "Execute", BindingFlags.InvokeMethod, parameters);
 
-               var record = view.Fetch();
+               var record = ComInvoke(view, "Fetch", BindingFlags.InvokeMethod);
                if (record != null)
                {
-                  data = record.StringData[1];
+                  data = (string)ComInvoke(record, "StringData", BindingFlags.GetProperty, 1);
                }
             }
          }
@@ -107,6 +109,11 @@ namespace ELROVAN.AutomationManager.DataAccess
             ExceptionHandler.HandleException(ex);
          }
          return data;
+      }
+
+      private static object ComInvoke(object target, string name, BindingFlags flags, params object[] args)
+      {
+         return target.GetType().InvokeMember(name, flags, null, target, args);
       }
    }
 }

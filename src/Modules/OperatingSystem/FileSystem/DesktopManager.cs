@@ -9,10 +9,10 @@ using System.Diagnostics;
 using System.Collections;
 using GalvoMex;
 using ELROVAN.Provider;
-using ELROVAN.Agent.Core.Catalog;
 using ELROVAN.Vantage.Common;
 using System.Management;
 using ELROVAN.OperatingSystem.FileSystem;
+using ELROVAN.OperatingSystem.FileSystem.Links;
 
 namespace ELROVAN.OperatingSystem.FileSystem
 {

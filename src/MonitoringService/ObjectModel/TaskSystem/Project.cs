@@ -87,6 +87,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 
         public Project(IEnumerable<XmlNode> taskList)
         {
+            LoadTaskList(taskList);
+        }
+
+        private void LoadTaskList(IEnumerable<XmlNode> taskList)
+        {
             if (taskList == null)
             {
                 return;
@@ -291,7 +296,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
         public static IEnumerable<Project> LoadProjectsFromTasks(XmlNode tasksXml)
         {
             List<Project> extractedProjects = new List<Project>();
-            List<XmlNode> allTasks = tasksXml.SelectNodes("Project").Cast<XmlNode>().ToList();
+            List<XmlNode> allTasks = (tasksXml is XmlDocument document ? document.DocumentElement : tasksXml).SelectNodes("*").Cast<XmlNode>().ToList();
 
             bool tasksContainProjectInfo = allTasks.Count > 0 && XmlOperations.GetBoolAttributeValue(allTasks[0], ExecutableConstants.ProjectNode, false);
 
@@ -320,6 +325,120 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
         public static Result TryGetFolders(IDbClient dbClient, out List<FolderEntity> folders)
         {
             return TryGetFolders(dbClient, FolderType.Projects, out folders);
+        }
+
+        #endregion
+
+        #region Loading
+
+        /// <summary>
+        /// Loads the project definition: its parameters, and its modules (node "Modules" of the properties, one node per
+        /// module with the attributes "Guid" and "RowGuid") with their conditions.
+        /// </summary>
+        private Result TryLoadEntity(IDbClient dbClient, ProjectData projectData)
+        {
+            try
+            {
+                Entity = projectData;
+                if (projectData == null)
+                {
+                    return new DataOKResult(0);
+                }
+
+                Key = projectData.Guid;
+                Name = projectData.Name;
+                Description = projectData.Description;
+
+                XmlElement root = projectData.Properties == null ? null : projectData.Properties.DocumentElement;
+                if (root == null)
+                {
+                    return new DataOKResult(1);
+                }
+
+                XmlNode parent = projectData.Properties;
+                XmlNode propertiesNode = root;
+
+                XmlNode paramListNode = parent.SelectSingleNode(ExecutableConstants.ParamList);
+                if (paramListNode != null)
+                {
+                    foreach (XmlNode paramNode in paramListNode.ChildNodes)
+                    {
+                        AddParameter(paramNode);
+                    }
+                }
+
+                LimitInvoke = XmlOperations.GetBoolNodeValue(propertiesNode, ExecutableConstants.LimitInvokeNode, false);
+
+                XmlNode constraintRootNode = parent.SelectSingleNode(ExecutableConstants.ConstraintRootNode);
+                XmlNode moduleListNode = parent.SelectSingleNode(ExecutableConstants.ModuleList);
+                if (moduleListNode != null)
+                {
+                    foreach (XmlNode moduleNode in moduleListNode.ChildNodes)
+                    {
+                        Guid moduleGuid = XmlOperations.GetGuidAttributeValue(moduleNode, ExecutableConstants.ItemIdAttribute);
+                        Guid rowGuid = XmlOperations.GetGuidAttributeValue(moduleNode, ExecutableConstants.RowIdAttribute, moduleGuid);
+
+                        Module module;
+                        Result result = Module.TryLoad(dbClient, moduleGuid, out module);
+                        if (!result)
+                        {
+                            return result;
+                        }
+
+                        if (module == null)
+                        {
+                            continue;
+                        }
+
+                        Condition condition = null;
+                        if (constraintRootNode != null)
+                        {
+                            foreach (XmlNode conditionNode in constraintRootNode.ChildNodes)
+                            {
+                                Guid nodeIdGuid = XmlOperations.GetGuidAttributeValue(conditionNode, ExecutableConstants.ItemIdAttribute);
+                                if (nodeIdGuid.Equals(rowGuid) || nodeIdGuid.Equals(moduleGuid))
+                                {
+                                    condition = new Condition(conditionNode);
+                                }
+                            }
+                        }
+
+                        AddModule(module, rowGuid, condition);
+                    }
+                }
+
+                return new DataOKResult(1);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex);
+                return new FailedResult(ex);
+            }
+        }
+
+        /// <summary>
+        /// Loads the project from the tasks of a master job.
+        /// </summary>
+        private void LoadMasterJob(MasterJobEntity masterJobData)
+        {
+            Entity = new ProjectData
+            {
+                Guid = masterJobData.ModuleGuid,
+                Name = masterJobData.ModuleName,
+                Description = masterJobData.Description,
+                Enabled = masterJobData.Enabled,
+                FolderGuid = Guid.Empty
+            };
+
+            XmlElement tasksNode = masterJobData.Tasks == null ? null : masterJobData.Tasks.DocumentElement;
+            if (tasksNode != null)
+            {
+                LoadTaskList(tasksNode.ChildNodes.OfType<XmlElement>().ToList());
+            }
+
+            Key = masterJobData.ModuleGuid;
+            Name = masterJobData.ModuleName;
+            Description = masterJobData.Description;
         }
 
         #endregion

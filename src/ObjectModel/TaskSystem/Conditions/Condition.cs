@@ -38,10 +38,38 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem.Conditions
 			Action = new ConditionAction
 			{
 				Action = conditionNode.GetEnumNodeValue<ConditionActionType>("ConditionActionFalse", ConditionActionType.TakeNoAction),
-				SetParameter = conditionNode.GetBoolNodeValue("SetParameterTrueCopy", false),
+				SetParameter = conditionNode.GetBoolNodeValue("SetParameterFalse", false),
 				SetParameterName = conditionNode.GetNodeValue("SetParameterNameFalse"),
 				SetParameterValue = conditionNode.GetNodeValue("SetParameterValueFalse")
 			};
+		}
+
+		/// <summary>
+		/// Evaluates the expressions (joined by the condition operator) on the local machine.
+		/// </summary>
+		public bool Evaluate(object subject)
+		{
+			if (Expressions.Count == 0)
+				return true;
+
+			return Operator == ConditionOperator.And
+				? Expressions.TrueForAll(e => e.IsValid(subject))
+				: Expressions.Exists(e => e.IsValid(subject));
+		}
+
+		/// <summary>
+		/// Evaluates the condition, sets the parameter its action names and returns the action to take.
+		/// </summary>
+		/// <param name="parameterSet">True when the action set a parameter.</param>
+		public ConditionActionType EvaluateAndTakeAction(out bool parameterSet)
+		{
+			bool result = Evaluate(null);
+			ELROVANDiagnostics.Trace(string.Format("  Condition '{0}' evaluated: {1}", Guid, result));
+
+			CalculateAction(result, out ConditionActionType action, out string parameterName, out string parameterValue);
+			SetParameter(parameterName, parameterValue, out parameterSet);
+
+			return action;
 		}
 	}
 }

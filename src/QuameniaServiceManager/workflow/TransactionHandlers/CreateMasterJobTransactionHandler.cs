@@ -5,6 +5,7 @@ using ELROVAN.AutomationManager.Workflows.Schedulers;
 using ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core;
 
 using GalvoMex;
+using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
 
 namespace ELROVAN.AutomationManager.Workflows.TransactionHandlers

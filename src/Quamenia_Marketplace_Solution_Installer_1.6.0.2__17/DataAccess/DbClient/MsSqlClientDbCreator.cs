@@ -16,7 +16,7 @@ namespace ELROVAN.DataAccess.DbClient
 		protected override Result TryCreateDatabase(IDbClient dbClient, CreateDbProperties createDbProperties, ReportProgress progressCallBack)
 		{
 			MsSqlClient msSqlClient;
-			msSqlClient = dbClient as MsSqlClient ?? throw new ArgumentException(ResourceImplementer.GetString("TryCreateDatabase_InvalidDBClient"), "dbClient");
+			msSqlClient = dbClient as MsSqlClient ?? throw new ArgumentException(Resources.InvalidDbClientType, "dbClient");
 			MsSqlClient msSqlClient2 = null;
 			Result result = default;
 			int num = 0;
@@ -350,6 +350,40 @@ namespace ELROVAN.DataAccess.DbClient
 			finally
 			{
 				dbClient.CloseReader(ref dataReader);
+			}
+			return result;
+		}
+
+		private Result TryCreateLoginAccount(IDbClient dbClient, string loginName, System.Security.SecureString password)
+		{
+			Result result;
+			try
+			{
+				using IDbCommand dbCommand = dbClient.GetCommand();
+				dbCommand.CommandText = $"create login [{EscapeIdentifier(loginName)}] with password = '{EscapeLiteral(password.ToNormalString())}', check_policy = off;";
+				result = dbClient.TryExecute(dbCommand, useTransaction: true);
+			}
+			catch (Exception ex)
+			{
+				result = new FailedResult(ex);
+				ExceptionHandler.HandleException(ex);
+			}
+			return result;
+		}
+
+		private Result TryCreateWindowsLoginAccount(IDbClient dbClient, string windowsAccount)
+		{
+			Result result;
+			try
+			{
+				using IDbCommand dbCommand = dbClient.GetCommand();
+				dbCommand.CommandText = $"create login [{EscapeIdentifier(windowsAccount)}] from windows;";
+				result = dbClient.TryExecute(dbCommand, useTransaction: true);
+			}
+			catch (Exception ex)
+			{
+				result = new FailedResult(ex);
+				ExceptionHandler.HandleException(ex);
 			}
 			return result;
 		}

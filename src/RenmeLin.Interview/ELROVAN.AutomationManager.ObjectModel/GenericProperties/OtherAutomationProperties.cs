@@ -1,6 +1,4 @@
 using System.Xml;
-using ELROVAN.AutomationManager.Core;
-using ELROVAN.AutomationManager.DataAccess.Core;
 using ELROVAN.AutomationManager.ObjectModel.ComponentProperties;
 using ELROVAN.AutomationManager.ObjectModel.Variables;
 using GalvoMex;
@@ -18,6 +16,13 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
         public const string ELROVAN_FOL_DEF_NAME = "Workspace";
 
         public const int DEFAULT_BANDWIDTH_THROTTLE_SPEED = -1;
+
+        public DefaultAutomationProperties()
+        {
+            DispatcherDiscovery = new DispatcherDiscovery();
+            LaunchWindow = new DefaultLaunchWindow();
+            BandwidthThrottling = DEFAULT_BANDWIDTH_THROTTLE_SPEED;
+        }
 
         #region Autodiscovery properties
 

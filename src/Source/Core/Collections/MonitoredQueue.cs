@@ -43,7 +43,7 @@ namespace GalvoMex.Collections
     public void StartMonitoring(ThreadPriority priority = ThreadPriority.Normal)
     {
       if (_isDisposed)
-        throw new ObjectDisposedException(EncodedStrings.Get(129533));
+        throw new ObjectDisposedException("MonitoredQueue");
 
       lock (_lockMe)
       {

@@ -208,10 +208,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Licenses
                 {
                     string topSelectSql = dbClient.GetTopSelectSql(
                         1,
-                        Sql.ReportCollection.Name,
                         "*",
-                        Sql.ReportCollection.Field.GeneratedDateTime,
-                        "DESC",
+                        Sql.ReportCollection.Name,
+                        null,
+                        Sql.ReportCollection.Field.GeneratedDateTime + " DESC",
                         null);
                     command.CommandType = CommandType.Text;
                     command.CommandText = topSelectSql;
@@ -244,7 +244,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Licenses
                             if (!Convert.IsDBNull(reader[Sql.ReportCollection.Field.Response]))
                                 entity.Response = reader.GetBlob(Sql.ReportCollection.Field.Response);
 
-                            currentUtcDt = reader.GetDateTime("CurrentUTCtDateTime");
+                            currentUtcDt = reader.GetDateTime("CurrentUTCDateTime");
                             result = new DataOKResult(1);
                         }
                         else
@@ -442,7 +442,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Licenses
             {
                 using (IDbCommand command = dbClient.GetCommand())
                 {
-                    string updateReportedDateTimeSql = (entity.ReportStatus == null) ? "" : ", ReportedDateTime = CurrentUTCDateTime";
+                    string updateReportedDateTimeSql = (entity.ReportStatus == null) ? "" : ", ReportStatus = @ReportStatus, ReportedDateTime = CurrentUTCDateTime";
                     string updateRequestSql = (entity.Request == null) ? "" : ", Request = @Request";
                     string updateResponseSql = (entity.Response == null) ? "" : ", Response = @Response";
 

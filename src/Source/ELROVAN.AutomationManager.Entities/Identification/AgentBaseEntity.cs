@@ -1,4 +1,5 @@
 using ELROVAN.AutomationManager.Entities.Identification;
+using ELROVAN.AutomationManager.Enums;
 using System;
 
 namespace ELROVAN.AutomationManager.Entities.Components
@@ -11,6 +12,7 @@ namespace ELROVAN.AutomationManager.Entities.Components
         public bool IsLicensed { get; set; }
         public int WTCOffset { get; set; }
         public int Status { get; set; }
+        public ComponentType ComponentType { get { return ComponentType.Agent; } }
 
         protected AgentBaseEntity()
             : this(new IdentityInfo(), string.Empty, false, -1, -1) { }

@@ -4,7 +4,7 @@ using System.Xml;
 using GalvoMex;
 using ELROVAN.AutomationManager.Enums;
 
-namespace ELROVAN.AutomationManager.ObjectModel
+namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 {
     /// <summary>
     /// This class contains a person who has invoked the job.

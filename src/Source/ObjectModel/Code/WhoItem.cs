@@ -4,7 +4,7 @@ using GalvoMex;
 using System;
 using System.Xml;
 
-namespace ELROVAN.AutomationManager.ObjectModel
+namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 {
     /// <summary>
     /// This class contains information about the "who" component of a job.

@@ -51,7 +51,7 @@ namespace ELROVAN.AutomationManager.Transactions.Core
 
         public override string RootNodeName
         {
-            get { return it.aoj(75000); }
+            get { return "Transaction"; }
         }
         #endregion Public overriden properties
 

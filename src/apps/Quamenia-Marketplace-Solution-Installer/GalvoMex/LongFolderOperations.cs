@@ -285,7 +285,7 @@ namespace GalvoMex
 		/// <returns>True, if attributes are set, false otherwise.</returns>
 		public static bool SetFolderAttributes(string folderPath, FileAttributes attributes)
 		{
-			return (bool)LongFileOperations.SetFileAttributes(folderPath, attributes, isDirectory: true);
+			return (bool)LongFileOperations.SetFileAttributes(folderPath, attributes);
 		}
 	}
 }

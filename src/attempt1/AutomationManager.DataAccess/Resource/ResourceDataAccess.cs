@@ -15,7 +15,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
     {
         public static Result TryGetFileId(IDbClient dbClient, Guid resourceId, out Guid fileId)
         {
-            Result ret = Result.Success;
+            Result ret = Result.OKResult;
             fileId = Guid.Empty;
 
             IDataReader dr = null;
@@ -61,7 +61,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
 
         public static Result TryGetData( IDbClient dbClient, Guid resourceId, out ResourceFileEntity resourceFile )
         {
-            Result ret = Result.Success;
+            Result ret = Result.OKResult;
             resourceFile = null;
 
             IDataReader dr = null;
@@ -133,7 +133,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
 
         public static Result TryGetFolderId(Guid resourceId, out Guid folderId)
         {
-            Result ret = Result.Success;
+            Result ret = Result.OKResult;
             folderId = Guid.Empty;
 
             IDbClient client = null;
@@ -160,7 +160,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
 
         public static Result TryGetFolderId(IDbClient dbClient, Guid resourceId, out Guid folderId)
         {
-            Result ret = Result.Success;
+            Result ret = Result.OKResult;
 
             if (dbClient == null)
             {

@@ -18,7 +18,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
         internal static Result TrySetCurrentDbLevel(IDbClient dbClient, int dbLevel)
         {
             Result result = default(Result);
-            SetProgress(DbProgressSeverity.Info, Resources.UpdatingDatastoreRevisionLevel);
+            SetProgress(DbProgressSeverity.Info, global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.UpdatingDatastoreRevisionLevel);
             using (var updateCommand = dbClient.GetCommand())
             {
                 updateCommand.CommandText = "update tblDbLevel set DbLevel=@dbLevel";
@@ -27,7 +27,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
                 if (!result)
                 {
                     SetProgress(DbProgressSeverity.Error, string.Format(
-                        Resources.ErrorUpdatingDatastoreRevisionLevel, result.Error));
+                        global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorUpdatingDatastoreRevisionLevel, result.Error));
                 }
             }
             if (!result.HasRecordsAffected)
@@ -41,7 +41,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
                     if (!result)
                     {
                         SetProgress(DbProgressSeverity.Error, string.Format(
-                            Resources.ErrorUpdatingDatastoreRevisionLevel, result.Error));
+                            global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorUpdatingDatastoreRevisionLevel, result.Error));
                     }
                 }
             }

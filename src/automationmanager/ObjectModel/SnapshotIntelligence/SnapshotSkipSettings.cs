@@ -52,7 +52,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.SnapshotIntelligence
             bool skipTask = false;
 
             // Only the shutdown skip types skip anything; all other types skip nothing.
-            if (SnapshotSkipType == SnapshotSkipType.SkipShutdown || SnapshotSkipType == SnapshotSkipType.Default)
+            if (SnapshotSkipType == SnapshotSkipType.SHUTDOWN || SnapshotSkipType == SnapshotSkipType.SHUTDOWN_PROVISIONING)
             {
                 SkipShutDown = true;
             }

@@ -338,6 +338,43 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem.Parameters
         }
 
         /// <summary>
+        /// Indicates whether the parameter is prompted for at the given moment (its input timing setting).
+        /// </summary>
+        public virtual bool NeedsInput(ParameterAction action)
+        {
+            switch (action)
+            {
+                case ParameterAction.InputValueBB:
+                    return InputTiming.ImportBuildingBlockSetting.Value;
+                case ParameterAction.InputValueScheduleJob:
+                    return InputTiming.ScheduleJobSetting.Value;
+                default:
+                    return false;
+            }
+        }
+
+        /// <summary>
+        /// Resolves the parameter values: references to other parameters of the container are replaced by their values.
+        /// </summary>
+        public void Resolve()
+        {
+            if (IsResolved || _isResolving)
+                return;
+
+            _isResolving = true;
+            try
+            {
+                AbstractTaskSystemContainer container = Container != null ? Container.Parent as AbstractTaskSystemContainer : null;
+                ResolvedValues = container != null ? container.ResolveParameter(this) : DefaultValues.Clone() as ParameterValues;
+                IsResolved = true;
+            }
+            finally
+            {
+                _isResolving = false;
+            }
+        }
+
+        /// <summary>
         /// Verifies the usage of the parameter and updates the internal flag accordingly.
         /// </summary>
         /// <param name="parameter"></param>

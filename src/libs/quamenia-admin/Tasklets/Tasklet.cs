@@ -188,6 +188,35 @@ namespace ELROVAN.AutomationManager.Tasklets
             return FromEmbeddedPackageXml(taskletNode, helpfilesNode, markAsELROVANTasklet, Guid.Empty);
         }
 
+        /// <summary>
+        /// Reads a tasklet embedded in a package: the node's CDATA holds the tasklet XML (UTF-16, base64).
+        /// A valid <paramref name="addonGUID"/> makes the tasklet part of that add-on.
+        /// </summary>
+        public static Tasklet FromEmbeddedPackageXml(XmlNode taskletNode, XmlNode helpfilesNode, bool markAsELROVANTasklet, Guid addonGUID)
+        {
+            XmlCDataSection cData = taskletNode == null ? null : taskletNode.FirstChild as XmlCDataSection;
+            if (cData == null)
+            {
+                return null;
+            }
+
+            XmlDocument taskletDoc = XmlOperations.CreateDocument(System.Text.Encoding.Unicode.GetString(Convert.FromBase64String(cData.Data)));
+            Tasklet tasklet = FromXml(taskletDoc, helpfilesNode);
+            if (tasklet != null)
+            {
+                if (markAsELROVANTasklet)
+                {
+                    tasklet.Entity.Flags |= TaskFlags.ELROVANTasklet;
+                }
+                if (addonGUID.IsValid())
+                {
+                    tasklet.AddOnGUID = addonGUID;
+                }
+            }
+
+            return tasklet;
+        }
+
         private void Sign(X509Certificate2 certificate)
         {
             if (certificate == null)
@@ -242,7 +271,6 @@ namespace ELROVAN.AutomationManager.Tasklets
 
                     if (success)
                     {
-                        success = false;
                         XmlNode signatureNode = doc.DocumentElement.SelectSingleNode("Signature");
                         if (signatureNode != null)
                         {
@@ -251,7 +279,7 @@ namespace ELROVAN.AutomationManager.Tasklets
                             {
                                 XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
                                 nsmgr.AddNamespace("namespace", SignedXml.XmlDsigNamespaceUrl);
-                                XmlNode xmlNode = keyInfoNode.SelectSingleNode("X509Data", nsmgr);
+                                XmlNode xmlNode = keyInfoNode.SelectSingleNode("namespace:X509Data", nsmgr);
                                 if (xmlNode != null)
                                 {
                                     signerData = new KeyInfoX509Data();

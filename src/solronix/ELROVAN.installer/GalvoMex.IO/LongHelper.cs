@@ -463,7 +463,7 @@ namespace GalvoMex.IO
             {
                 if (!string.IsNullOrWhiteSpace(exceptionMessage))
                 {
-                    throw new Win32Exception(lastError, string.Format(Core.Resources.MsgPathTooLongExtention, new Win32Exception(lastError).Message, exceptionMessage));
+                    throw new Win32Exception(lastError, string.Format(PathResources.MsgPathTooLongExtention, new Win32Exception(lastError).Message, exceptionMessage));
                 }
 
                 throw new Win32Exception(lastError);
@@ -639,7 +639,7 @@ namespace GalvoMex.IO
                     return Convert.ToBase64String(buffer);
                 }
 
-                LongHelper.ThrowExceptionForHR($"{Core.Resources.MsgErrorCouldNotReadFile}{GetNormalPath(path)}");
+                LongHelper.ThrowExceptionForHR($"{PathResources.MsgErrorCouldNotReadFile}{GetNormalPath(path)}");
             }
 
             return null;
@@ -715,7 +715,7 @@ namespace GalvoMex.IO
         {
             if (shortName == null)
             {
-                throw new ArgumentNullException(Core.Resources.MsgExceptionPathNotSupported);
+                throw new ArgumentNullException(PathResources.MsgExceptionPathNotSupported);
             }
 
             if (shortName.Contains("~") == false)
@@ -743,7 +743,7 @@ namespace GalvoMex.IO
         {
             if (longName == null)
             {
-                throw new ArgumentNullException(Core.Resources.MsgExceptionPathNotSupported);
+                throw new ArgumentNullException(PathResources.MsgExceptionPathNotSupported);
             }
 
             var buffer = new StringBuilder(256);

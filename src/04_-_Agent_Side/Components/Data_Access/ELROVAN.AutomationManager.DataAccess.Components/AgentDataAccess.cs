@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using DbType = System.Data.DbType;
 using System.Text;
 using System.Xml;
 using GalvoMex;
@@ -150,7 +151,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 using (IDbCommand dbCommand = dbClient.GetCommand())
                 {
                     dbCommand.CommandType = CommandType.Text;
-                    dbCommand.CommandText = string.Format("SELECT COUNT(*) FROM aJobAgent WHERE agentID=@agentId AND jasID={0}", JobStatusHelper.NotFinishedStateSql);
+                    dbCommand.CommandText = string.Format("SELECT COUNT(*) FROM aJobAgent WHERE agentID=@agentId AND jasID IN {0}", JobStatusHelper.NotFinishedStateSql);
                     dbCommand.AddParameterWithValue("@agentId", agentId);
 
                     result = dbClient.TryExecuteReader(dbCommand, out dataReader, true);

@@ -43,7 +43,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
             try
             {
-                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).Success)
+                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).IsOk)
                 {
                     result = TryLoad(dbClient, moduleIds, inputParameters, null, out whatModule);
                 }

@@ -26,7 +26,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
             try
             {
-                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).Success)
+                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).IsOk)
                 {
                     result = TryLoad(dbClient, runbookId, inputParameters, out whatRunbook);
                 }
@@ -80,7 +80,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
                             value1: Functions.ParseSpecialFunctions(parameterValues.Value1),
                             value2: Functions.ParseSpecialFunctions(parameterValues.Value2),
                             value3: Functions.ParseSpecialFunctions(parameterValues.Value3),
-                            value1encrypted: parameterValues.Value1Encrypted);
+                            value1Encrypted: parameterValues.Value1Encrypted);
 
                         parameter.Values = parameterValuesNoFunct;
                     }

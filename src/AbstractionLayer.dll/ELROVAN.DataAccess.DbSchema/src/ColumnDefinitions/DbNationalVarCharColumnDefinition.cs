@@ -32,7 +32,7 @@ namespace ELROVAN.DataAccess.DbSchema.ColumnDefinitions
                 case DbType.DB2:
                     return string.Format("varchar({0}) for bit data", Math.Min(this.Length * 3, 32000));
                 case DbType.MYSQL:
-                    return string.Format("varchar({0}) for bit data", this.Length);
+                    return string.Format("varchar({0})", this.Length);
             }
             return string.Format("NVARCHAR({0})", this.Length);
         }

@@ -4,7 +4,6 @@ using ELROVAN.AutomationManager.ObjectModel.Components;
 using ELROVAN.AutomationManager.ObjectModel.Expressions;
 using ELROVAN.AutomationManager.ObjectModel.TaskSystem.Conditions;
 using GalvoMex;
-using ELROVAN.Resource;
 using ELROVAN.ServiceAccess;
 
 

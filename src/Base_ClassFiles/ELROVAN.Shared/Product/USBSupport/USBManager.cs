@@ -115,7 +115,7 @@ namespace ELROVAN.OperatingSystem.USBSupport
             }
 
             return new List<MassStorageDevice>(devices.ConvertAll((Device a) => {
-                return new MassStorageDevice() { InstanceID = a.InstanceId, Product=a.Product,ProductID = a.DeviceDescriptor.iProduct,Vendor = a.Manufacturer, VendorID= a.DeviceDescriptor.idVendor, SerialNumber = a.SerialNumber,Manufacturer = a.Manufacturer };
+                return new MassStorageDevice() { InstanceID = a.InstanceId, Product=a.Product,ProductID = a.DeviceDescriptor.idProduct,Vendor = a.Manufacturer, VendorID= a.DeviceDescriptor.idVendor, SerialNumber = a.SerialNumber,Manufacturer = a.Manufacturer };
             }));
         }
 

@@ -6,6 +6,8 @@ using ELROVAN.AutomationManager.ObjectModel.Components;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates;
 using GalvoMex;
+using GalvoMex.DataAccess;
+using ELROVAN.AutomationManager.Enums;
 using ELROVAN.DataAccess.DbClient;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling;
 
@@ -98,6 +100,22 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The next job runs the blue print's tasks on the agent that booted.
+        /// </summary>
+        protected override Result TryGetNextJob(IDbClient dbClient, out IJobTemplate nextJob)
+        {
+            nextJob = null;
+
+            if (BluePrint == null || !BluePrint.Enabled || WhoSettings == null || !WhoSettings.HasMembers)
+            {
+                return new DataOKResult(0);
+            }
+
+            nextJob = CreateImmediateJob(JobInvokerType.InvokeBoot, WhoSettings);
+            return new DataOKResult(1);
         }
 
         protected override void ValidateSchema(IJobTemplate schema)

@@ -98,7 +98,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Returns the result of the operation.</returns>
         public static Result TryDeleteJobStatsForAgent(IDbClient dbClient, Guid agentId)
         {
-            var result = Result.OKResult;
+            Result result = Result.OKResult;
 
             try
             {
@@ -130,7 +130,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>The result of the operation.</returns>
         public static Result TryDeleteSelectedInTempTable(IDbClient dbClient, string tempTableName, bool history)
         {
-            var result = Result.OKResult;
+            Result result = Result.OKResult;
 
             try
             {

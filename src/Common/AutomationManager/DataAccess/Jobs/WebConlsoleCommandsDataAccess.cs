@@ -130,7 +130,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// </remarks>
         public static Result TryDeleteAllCommands(IDbClient dbClient)
         {
-            var result = Result.OKResult;
+            Result result = Result.OKResult;
 
             try
             {
@@ -165,7 +165,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// </remarks>
         public static Result TryDeleteCommands(IDbClient dbClient, IEnumerable<Guid> masterJobIds)
         {
-            var result = Result.OKResult;
+            Result result = Result.OKResult;
 
             try
             {

@@ -29,5 +29,14 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
             this.Interval = schedule.Interval;
             this.TimeOfDay = schedule.Time;
         }
+
+        /// <summary>
+        /// Gets the new Schedule date time: the previous date plus the interval in days, at the time of day.
+        /// </summary>
+        protected override DateTime GetNewScheduleDateTime( bool isFirst, DateTime currentDateTime, DateTime previousScheduleDateTime )
+        {
+            var newDate = isFirst ? previousScheduleDateTime : previousScheduleDateTime.AddDays( this.Interval );
+            return new DateTime( newDate.Year, newDate.Month, newDate.Day, this.TimeOfDay.Hours, this.TimeOfDay.Minutes, 0 );
+        }
     }
 }

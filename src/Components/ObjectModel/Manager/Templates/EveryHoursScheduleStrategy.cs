@@ -1,3 +1,4 @@
+using System;
 using ELROVAN.AutomationManager.DataAccess.Time;
 
 namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
@@ -20,6 +21,20 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
         public EveryHoursScheduleStrategy( RecurringSchedule schedule )
         {
             this.Interval = schedule.Interval;
+        }
+
+        /// <summary>
+        /// Gets the new Schedule date time: the previous one plus the whole intervals of hours that have passed.
+        /// </summary>
+        protected override DateTime GetNewScheduleDateTime( bool isFirst, DateTime currentDateTime, DateTime previousScheduleDateTime )
+        {
+            if ( isFirst )
+                return previousScheduleDateTime;
+
+            TimeSpan timeSpan = currentDateTime.Subtract( previousScheduleDateTime );
+            int intervals = this.Interval > 0 ? ( int )( timeSpan.TotalHours / this.Interval ) : 0;
+
+            return previousScheduleDateTime.AddHours( ( intervals > 0 ? intervals : 1 ) * this.Interval );
         }
     }
 }

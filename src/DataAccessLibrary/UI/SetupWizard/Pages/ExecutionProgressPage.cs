@@ -39,6 +39,58 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
         public override WizardButtonState CancelButtonState =>
             WizardButtonState.VisibleDisabled;
 
+        /// <summary>
+        /// Creates the database and its login with the DBA connection, then the schema in the new database,
+        /// and raises <see cref="SchemaCreated"/>.
+        /// </summary>
+        protected override void DoWork(ReportProgress progressCallback)
+        {
+            IDbClient dbaClient = null;
+            IDbClient newClient = null;
+            try
+            {
+                Result result = CollectedData.DBAConnectionPool.TryGetClient(out dbaClient);
+                IConnectionSettings newConnectionSettings = null;
+                if (result)
+                    result = CreateDbCreator(dbaClient.Type).TryCreateDatabase(dbaClient, CollectedData.CreateDatabaseInfo, progressCallback, out newConnectionSettings);
+                if (result)
+                    result = DbClientFactory.TryCreate(newConnectionSettings, _dbSchemaCreator as ITableNameProvider, out newClient);
+                if (result)
+                    result = newClient.TryConnect();
+                if (result && _dbSchemaCreator != null)
+                    result = _dbSchemaCreator.TryCreate(newClient, progressCallback);
+                if (result)
+                    OnSchemaCreated(newClient);
+                else
+                    progressCallback(100, new DbProgessInfo(Properties.Resources.DatabaseCreation) { Result = result });
+            }
+            finally
+            {
+                CollectedData.DBAConnectionPool.ReturnClient(ref dbaClient);
+                if (newClient != null)
+                    newClient.Dispose();
+            }
+        }
+
+        private static IDbCreator CreateDbCreator(DbType dbType)
+        {
+            switch (dbType)
+            {
+                case DbType.MSSQL:
+                    return new MsSqlClientDbCreator();
+                case DbType.MSSQLAZURE:
+                    return new MsSqlAzureClientDbCreator();
+                case DbType.ORACLE:
+                    return new OracleClientDbCreator();
+                case DbType.DB2:
+                    return new DB2ClientDbCreator();
+                case DbType.MSSQLCE:
+                    return new MsSqlCeClientDbCreator();
+                default:
+                    return new MySqlClientDbCreator();
+            }
+        }
+
         private void OnSchemaCreated(IDbClient dbClient)
         {
             var handler = SchemaCreated;
@@ -58,22 +110,14 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
         }
 
         private IContainer components;
-        private ProgressBar progressBar1;
-        private ListView lvProgress;
-        private ImageList imgListProgress;
 
         private void InitializeComponent()
         {
             components = new Container();
             ComponentResourceManager resources = new ComponentResourceManager(typeof(ExecutionProgressPage));
-            progressBar1 = new ProgressBar();
-            lvProgress = new ListView();
-            imgListProgress = new ImageList(components);
             contentPanel.SuspendLayout();
             SuspendLayout();
 
-            contentPanel.Controls.Add(lvProgress);
-            contentPanel.Controls.Add(progressBar1);
 
             resources.ApplyResources(subtitleLabel, "subtitleLabel");
             resources.ApplyResources(titleLabel, "titleLabel");
@@ -88,11 +132,6 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
             lvProgress.UseCompatibleStateImageBehavior = false;
             lvProgress.View = View.Details;
 
-            imgListProgress.ImageStream = (ImageListStreamer)resources.GetObject("imgListProgress.ImageStream");
-            imgListProgress.TransparentColor = Color.Transparent;
-            imgListProgress.Images.SetKeyName(0, "check_mark.gif");
-            imgListProgress.Images.SetKeyName(1, "Transparent1x1.gif");
-            imgListProgress.Images.SetKeyName(2, "warning_red.ico");
 
             resources.ApplyResources(this, "$this");
             AutoScaleMode = AutoScaleMode.Font;

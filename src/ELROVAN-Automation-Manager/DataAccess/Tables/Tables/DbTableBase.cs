@@ -11,6 +11,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
     abstract class DbTableBase
     {
         public string TableName { get; private set; }
+
+        /// <summary>
+        /// The name of the clustered index of the table.
+        /// </summary>
+        protected string ClusteredIndexName { get { return "CIX_" + TableName; } }
         protected abstract DbCreateTable CreateTableSql { get; }
         
         protected DbTableBase()
@@ -30,7 +35,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 
         public Result TryCreateTable(IDbClient dbClient, string existingTable = "")
         {
-            SetProgress(DbProgressSeverity.Info, String.Format(Properties.Resources.CreatingTable, TableName));
+            SetProgress(DbProgressSeverity.Info, String.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.CreatingTable, TableName));
             int curDBLevel = 0;
 
             Result result = !String.IsNullOrEmpty(existingTable) ? CreateTableFromExistingTableDefinitionSql(dbClient, existingTable).TryExecute(dbClient) : CreateTableSql.TryExecute(dbClient);
@@ -86,7 +91,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
                         continue;
                     }
 
-                    SetProgress(DbProgressSeverity.Info, String.Format(Properties.Resources.CreatingTableIndex, ttmi.IndexName, ttmi.TableName));
+                    SetProgress(DbProgressSeverity.Info, String.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.CreatingTableIndex, ttmi.IndexName, ttmi.TableName));
                     result = ttmi.TryExecute(dbClient);
 
                     if (!result)
@@ -116,7 +121,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
                 {
                     if (checkedForNoUpdates)
                     {
-                        SetProgress(DbProgressSeverity.Info, string.Format(Properties.Resources.UpdatingTableDefinition, TableName));
+                        SetProgress(DbProgressSeverity.Info, string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.UpdatingTableDefinition, TableName));
                         checkedForNoUpdates = false;
                     }
 
@@ -171,5 +176,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 
 
         private static EventHandler<DbProgressEventArgs> ProgressEvent;
+
+        /// <summary>
+        /// Progress of creating and updating the tables.
+        /// </summary>
+        internal static event EventHandler<DbProgressEventArgs> Progress
+        {
+            add { ProgressEvent += value; }
+            remove { ProgressEvent -= value; }
+        }
     }
 }

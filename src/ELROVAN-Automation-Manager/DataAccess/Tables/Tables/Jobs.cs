@@ -51,7 +51,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
             {
                 if (_setDefaultValuesSeparately)
                 {
-                    SetProgress(DbProgressSeverity.Info, String.Format(Properties.Resources.UpdatingTableDefinition, TableName));
+                    SetProgress(DbProgressSeverity.Info, String.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.UpdatingTableDefinition, TableName));
                     var columns = new List<string>();
 
 

@@ -21,7 +21,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 throw new ArgumentNullException("dbClient");
             }
 
-            Result elrovan = new Result();
+            Result elrovan = new FailedResult("Not executed");
             IDataReader dataReader = null;
 
             data = null;
@@ -88,7 +88,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 throw new ArgumentNullException("dbClient");
             }
 
-            Result elrovan = new Result();
+            Result elrovan = new FailedResult("Not executed");
             data = null;
             IDataReader dataReader = null;
             try
@@ -149,7 +149,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 throw new ArgumentNullException("dbClient");
             }
 
-            Result elrovan = new Result();
+            Result elrovan = new FailedResult("Not executed");
             description = String.Empty;
             IDataReader dataReader = null;
             try
@@ -202,7 +202,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             if (dbClient == null)
                 throw new ArgumentNullException("dbClient");
 
-            Result elrovan = new Result();
+            Result elrovan = new FailedResult("Not executed");
             IDataReader dataReader = null;
             Guid agentId;
             agentIdList = null;
@@ -346,7 +346,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         public static Result TryGetNewAgentMasterJobIds(IDbClient dbClient, out List<Guid> masterJobIds)
         {
             string sql;
-            Result result = new Result();
+            Result result = new FailedResult("Not executed");
             IDataReader dataReader = null;
 
             masterJobIds = null;
@@ -357,7 +357,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 using (IDbCommand dbcomm = dbClient.GetCommand())
                 {
 
-                    sql = string.Format("SELECT MasterJobGuid FROM sj_MasterJob WHERE JobStatus {0} ", JobStatusHelper.NotFinishedStateSql);
+                    sql = string.Format("SELECT MasterJobGuid FROM sj_MasterJob WHERE JobStatus IN {0} ", JobStatusHelper.NotFinishedStateSql);
 
                     dbcomm.CommandType = CommandType.Text;
                     dbcomm.CommandText = sql;

@@ -70,6 +70,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
         {
         }
 
+        public JobTemplate(string description, JobInvoker invoker, WhatSettings what, WhenSettings when, WhoSettings who, MasterJobFlags flags, Guid? runbookMasterJobId, Guid? parallelGroupId, int timeout, bool scheduleInParallel)
+            : this(Guid.NewGuid(), description, invoker, what, when, who, flags, runbookMasterJobId, parallelGroupId, false, timeout, scheduleInParallel)
+        {
+        }
+
         public JobTemplate(Guid jobId, string description, JobInvoker invoker, WhatSettings what, WhenSettings when, WhoSettings who, MasterJobFlags flags, Guid? runbookMasterJobId, Guid? recurringMasterJobId, bool selectOneAgent, int timeout, bool scheduleInParallel)
         {
             MasterJobId = jobId;

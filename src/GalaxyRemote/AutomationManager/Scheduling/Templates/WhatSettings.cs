@@ -70,7 +70,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
         #endregion
         
         #region Public Constructors
-        public WhatSettings(Guid id, string name, XmlDocument tasks, bool isRunbook, bool isProject) : this(id, name, tasks, isRunbook, isProject, true)
+        public WhatSettings(Guid id, string name, XmlDocument tasks, bool isRunbook = false, bool isProject = false) : this(id, name, tasks, isRunbook, isProject, true)
         {
         }
 

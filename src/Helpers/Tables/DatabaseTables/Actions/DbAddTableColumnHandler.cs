@@ -49,13 +49,13 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables.Actions
                         if (!result)
                         {
                             // Error updating table
-                            result = new FailedResult(string.Format(Resources.ErrorUpdatingTableDefinition, TableName, result.Error));
+                            result = new FailedResult(string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorUpdatingTableDefinition, TableName, result.Error));
                         }
                     }
                 }
                 else
                 {
-                    result = new FailedResult(string.Format(Resources.ErrorCheckingTableColumnExists, ColumnName, TableName, result.Error));
+                    result = new FailedResult(string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorCheckingTableColumnExists, ColumnName, TableName, result.Error));
                 }
             }
             catch (Exception ex)

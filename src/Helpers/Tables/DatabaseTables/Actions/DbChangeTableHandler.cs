@@ -79,7 +79,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables.Actions
                 if (!result)
                 {
                     // Error updating table
-                    result = new FailedResult(string.Format(Resources.ErrorUpdatingTableDefinition, TableName, result.Error));
+                    result = new FailedResult(string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorUpdatingTableDefinition, TableName, result.Error));
                 }
             }
 

@@ -64,13 +64,13 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables.Actions
                     if (!result)
                     {
                         // Error creating index
-                        result = new FailedResult(string.Format(Resources.ErrorCreatingTableIndex, IndexName, TableName, result.Error));
+                        result = new FailedResult(string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorCreatingTableIndex, IndexName, TableName, result.Error));
                     }
                 }
             }
             else
             {
-                result = new FailedResult(string.Format(Resources.ErrorCheckingTableIndexExists, IndexName, TableName, result.Error));
+                result = new FailedResult(string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorCheckingTableIndexExists, IndexName, TableName, result.Error));
             }
 
             return result;

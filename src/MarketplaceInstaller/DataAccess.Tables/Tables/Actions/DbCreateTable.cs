@@ -18,7 +18,7 @@ internal class DbCreateTable : DbTableAction
                 result :
                 new Core.FailedResult
                 (
-                    message: string.Format(Properties.Resources.ErrorCreatingTable, TableName, result.Error)
+                    string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.ErrorCreatingTable, TableName, result.Error)
                 );
     }
 }

@@ -378,6 +378,35 @@ namespace GalvoMex.Registry.Interop
 			}
 		}
 
+		public static void SetValue(SafeRegistryHandle hkey, string valueName, object value, ExtendedRegistryValueKind valueKind)
+		{
+			byte[] data;
+			switch (valueKind)
+			{
+			case ExtendedRegistryValueKind.String:
+			case ExtendedRegistryValueKind.ExpandString:
+				data = Encoding.Unicode.GetBytes(Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture) + "\0");
+				break;
+			case ExtendedRegistryValueKind.MultiString:
+				data = Encoding.Unicode.GetBytes(string.Concat(((string[])value).Select(s => s + "\0")) + "\0");
+				break;
+			case ExtendedRegistryValueKind.DWord:
+				data = value is uint ? BitConverter.GetBytes((uint)value) : BitConverter.GetBytes(Convert.ToInt32(value));
+				break;
+			case ExtendedRegistryValueKind.QWord:
+				data = value is ulong ? BitConverter.GetBytes((ulong)value) : BitConverter.GetBytes(Convert.ToInt64(value));
+				break;
+			default:
+				data = (byte[])value ?? new byte[0];
+				break;
+			}
+			int retVal = RegSetValueEx(hkey, valueName, 0, valueKind.ToValueType(), data, data.Length);
+			if (retVal != 0)
+			{
+				throw new Win32Exception(retVal);
+			}
+		}
+
 		public static void DeleteRegValue(SafeRegistryHandle hKey, string valueName)
 		{
 			int retVal = RegDeleteValue(hKey, valueName);

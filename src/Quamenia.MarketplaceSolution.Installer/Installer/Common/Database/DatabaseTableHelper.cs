@@ -1,6 +1,7 @@
 using GalvoMex;
 using ELROVAN.DataAccess;
 using System;
+using System.Text.RegularExpressions;
 
 namespace ELROVAN.AutomationManager.DataAccess
 {
@@ -32,6 +33,7 @@ namespace ELROVAN.AutomationManager.DataAccess
                         commandText = commandText.Replace("''", "NULL");
                         commandText = commandText.Replace("XML", "TEXT");
                         commandText = commandText.Replace("datetime", "DATETIME");
+                        commandText = MapTransactSqlToMySql(commandText);
                         if (commandText.StartsWith("create table"))
                         {
                             if (commandText.Contains("MSSQL_QUERY"))
@@ -134,6 +136,39 @@ namespace ELROVAN.AutomationManager.DataAccess
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// The T-SQL of the data access layer that MySQL (MariaDB) does not understand: lock hints, schema prefixes,
+        /// date and null functions, SQL Server data types, identity columns and SELECT TOP.
+        /// </summary>
+        private static string MapTransactSqlToMySql(string commandText)
+        {
+            const RegexOptions ignoreCase = RegexOptions.IgnoreCase;
+
+            commandText = Regex.Replace(commandText, @"\bWITH\s*\(\s*NOLOCK\s*\)", "", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bdbo\.", "", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bGETUTCDATE\s*\(\s*\)", "UTC_TIMESTAMP()", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bGETDATE\s*\(\s*\)", "CURRENT_TIMESTAMP", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bISNULL\s*\(", "IFNULL(", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bNEWID\s*\(\s*\)", "UUID()", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bUNIQUEIDENTIFIER\b", "CHAR(36)", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bN?VARCHAR\s*\(\s*MAX\s*\)", "LONGTEXT", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bVARBINARY\s*\(\s*MAX\s*\)", "LONGBLOB", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bNTEXT\b", "LONGTEXT", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bINT\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)", "INT AUTO_INCREMENT", ignoreCase);
+            if (Regex.IsMatch(commandText, @"^\s*(CREATE|ALTER)\s+TABLE\b", ignoreCase))
+            {
+                commandText = Regex.Replace(commandText, @"\bIMAGE\b", "LONGBLOB", ignoreCase);
+            }
+
+            Match top = Regex.Match(commandText, @"^\s*SELECT\s+TOP\s*\(?\s*(\d+)\s*\)?\s+", ignoreCase);
+            if (top.Success)
+            {
+                commandText = "SELECT " + commandText.Substring(top.Length).TrimEnd().TrimEnd(';') + " LIMIT " + top.Groups[1].Value;
+            }
+
+            return commandText;
         }
     }
 }

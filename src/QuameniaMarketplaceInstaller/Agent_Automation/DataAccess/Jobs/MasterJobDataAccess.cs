@@ -109,7 +109,7 @@ IsCancelRequested = 0 AND IsSynchronizedConfig = 1 AND JobProgressState <> 3 AND
                         query.Append("SELECT MasterJobId ");
                         query.Append("FROM MasterJobHistory WITH (UPDLOCK, ROWLOCK, READPAST) ");
                         query.Append("WHERE (");
-                        query.Append(string.Format("JobProgressState >= {0}", JobStatusHelper.FinishedStateSql));
+                        query.Append(string.Format("JobProgressState IN {0}", JobStatusHelper.FinishedStateSql));
                         query.Append(")");
 
                         if (jobResultsType == JobResultsType.Recurring) {
@@ -240,7 +240,7 @@ SELECT
 WHERE
 	");
 
-                        query.Append(string.Format("JobProgressState >= {0}", JobStatusHelper.FinishedStateSql));
+                        query.Append(string.Format("JobProgressState IN {0}", JobStatusHelper.FinishedStateSql));
 
                         if (jobResultsType == JobResultsType.Recurring) {
                             query.Append(" AND IsRecurring = 1");
@@ -339,7 +339,7 @@ WHERE
                     cmd.CommandType = CommandType.Text;
 
                     StringBuilder query = new StringBuilder(@"SELECT MasterJobId FROM MasterJobHistory WITH (UPDLOCK, ROWLOCK, READPAST) WHERE ");
-                    query.Append(string.Format("JobProgressState<{0}", JobStatusHelper.FinishedStateSql));
+                    query.Append(string.Format("JobProgressState NOT IN {0}", JobStatusHelper.FinishedStateSql));
                     cmd.CommandText = query.ToString();
 
                     result = dbClient.TryExecuteReader(cmd, out reader, true);

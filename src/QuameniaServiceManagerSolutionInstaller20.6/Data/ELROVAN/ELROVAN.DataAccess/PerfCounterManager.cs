@@ -1,7 +1,6 @@
 using GalvoMex;
 using GalvoMex.Diagnostics.Performance;
 using System;
-using System.Data.SqlServerCe;
 using System.Diagnostics;
 
 namespace ELROVAN.DataAccess

@@ -72,7 +72,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
         /// <returns></returns>
         public override Result TryMake()
         {
-            Result result = Result.FailedResult;
+            Result result = new FailedResult("Not done.");
             string ex = null;
             bool bResult = false;
 
@@ -122,7 +122,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
         /// <returns></returns>
         public override Result TryUnMake(bool force)
         {
-            Result result = Result.FailedResult;
+            Result result = new FailedResult("Not done.");
             string ex = null;
             bool bResult = false;
 

@@ -314,7 +314,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         @"  SELECT DISTINCT WorkflowMasterJobs.MasterJobId, IsRunbook
                             FROM [dbo].[WorkflowMasterJobs]
                             JOIN [dbo].[Jobs] AS Jobs ON WorkflowMasterJobs.[MasterJobId]= Jobs.[MasterJobId]
-                            WHERE Jobs.[StatusId] in ({0})",
+                            WHERE Jobs.[StatusId] in {0}",
                         JobStatusHelper.ActiveStateSql);
                     
                     cmd.CommandType = System.Data.CommandType.Text;

@@ -4,6 +4,7 @@ using ELROVAN.AutomationManager.DataAccess.ServerPreference;
 using ELROVAN.AutomationManager.Entities.Components;
 using ELROVAN.AutomationManager.Entities.Rules;
 using ELROVAN.AutomationManager.Enums;
+using ELROVAN.AutomationManager.ObjectModel.Expressions;
 using ELROVAN.AutomationManager.ObjectModel.TaskSystem.Conditions;
 using GalvoMex;
 using GalvoMex.DataAccess;

@@ -188,11 +188,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 
             foreach (XmlNode moduleTask in moduleData.Tasks.DocumentElement.ChildNodes)
             {
-                bool taskEnabled = GalvoMex.XmlOperations.GetBoolAttributeValue(moduleTask, it.aoj(83502), false);
+                bool taskEnabled = GalvoMex.XmlOperations.GetBoolAttributeValue(moduleTask, "Module", false);
 
                 if (taskEnabled)
                 {
-                    XmlNode taskParameters = moduleTask.SelectSingleNode(it.aoj(83693));
+                    XmlNode taskParameters = moduleTask.SelectSingleNode("Parameters");
                     if (taskParameters != null)
                     {
                         foreach (XmlNode taskParameter in taskParameters.ChildNodes)
@@ -201,13 +201,13 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                         }
                     }
 
-                    taskCondistions = moduleTask.SelectSingleNode(it.aoj(82192));
+                    taskCondistions = moduleTask.SelectSingleNode("Conditions");
 
-                    LimitInvoke = GalvoMex.XmlOperations.GetBoolNodeValue(moduleTask, it.aoj(82183), false);
-                    DeleteUsedResources = GalvoMex.XmlOperations.GetBoolNodeValue(moduleTask, it.aoj(82187), true);
+                    LimitInvoke = GalvoMex.XmlOperations.GetBoolNodeValue(moduleTask, "LimitInvoke", false);
+                    DeleteUsedResources = GalvoMex.XmlOperations.GetBoolNodeValue(moduleTask, "DeleteUsedResources", true);
                 }
 
-                XmlNode taskProperties = moduleTask.SelectSingleNode(it.aoj(4272));
+                XmlNode taskProperties = moduleTask.SelectSingleNode("Property");
                 bool canAssignTask = TaskOKForJob(taskProperties);
 
                 if (taskEnabled || canAssignTask)
@@ -233,6 +233,63 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 
             LoadEntity(moduleData);
         }
+        /// <summary>
+        /// Loads the modules of a job's tasks xml (document or its tasks node), keyed by module id.
+        /// </summary>
+        public static Dictionary<Guid, Module> LoadModulesFromTasks(XmlNode tasksXml)
+        {
+            XmlNode tasksNode = tasksXml is XmlDocument document ? document.DocumentElement : tasksXml;
+            if (tasksNode == null)
+            {
+                return new Dictionary<Guid, Module>();
+            }
+
+            return LoadModulesFromTaskList(tasksNode.ChildNodes.OfType<XmlElement>());
+        }
+
+        /// <summary>
+        /// Loads the modules of a list of job tasks. A module starts at a task marked as first task or as module information
+        /// (see <see cref="XmlBuilder.CreateTasks(Module)"/>), whose child node "Module" holds the module's id, name and description.
+        /// </summary>
+        public static Dictionary<Guid, Module> LoadModulesFromTaskList(IEnumerable<XmlNode> taskList)
+        {
+            Dictionary<Guid, Module> modules = new Dictionary<Guid, Module>();
+            ModuleData moduleData = null;
+
+            foreach (XmlNode taskNode in taskList)
+            {
+                bool startsModule = XmlOperations.GetBoolAttributeValue(taskNode, ExecutableConstants.FirstTaskAttribute, false) ||
+                                    XmlOperations.GetBoolAttributeValue(taskNode, ExecutableConstants.TaskNode, false);
+
+                if (moduleData == null || startsModule)
+                {
+                    if (moduleData != null)
+                    {
+                        modules[moduleData.Guid] = new Module(moduleData);
+                    }
+
+                    XmlNode moduleInfo = taskNode.SelectSingleNode(ExecutableConstants.TaskNode);
+                    moduleData = new ModuleData
+                    {
+                        Guid = XmlOperations.GetGuidNodeValue(moduleInfo, ExecutableConstants.ItemIdAttribute),
+                        Name = XmlOperations.GetNodeValue(moduleInfo, ExecutableConstants.NameAttribute),
+                        Description = XmlOperations.GetNodeValue(moduleInfo, ExecutableConstants.DescriptionNode),
+                        Enabled = true,
+                        Tasks = XmlOperations.CreateDocument("<Tasks/>", XmlEncodingType.UTF_16)
+                    };
+                }
+
+                moduleData.Tasks.DocumentElement.AppendChild(moduleData.Tasks.ImportNode(taskNode, true));
+            }
+
+            if (moduleData != null)
+            {
+                modules[moduleData.Guid] = new Module(moduleData);
+            }
+
+            return modules;
+        }
+
         #endregion
 
         #region OMServices
@@ -293,6 +350,40 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
             return result;
         }
 
+        /// <summary>
+        /// Hides the tasks that are not to be run again. The entries of <paramref name="rescheduledTasks"/> stand for the tasks
+        /// of the job in order (Item1: task id, Item2: "True" when the task is to be run); this module's tasks start at
+        /// <paramref name="startIndex"/>.
+        /// </summary>
+        public void FilterTasks(List<Tuple<string, string>> rescheduledTasks, int startIndex)
+        {
+            if (rescheduledTasks == null)
+            {
+                return;
+            }
+
+            List<Task> tasks = Tasks;
+            for (int i = 0; i < tasks.Count; i++)
+            {
+                int index = startIndex + i;
+                if (index < 0 || index >= rescheduledTasks.Count)
+                {
+                    continue;
+                }
+
+                Tuple<string, string> entry = rescheduledTasks[index];
+                bool run = entry != null && bool.TryParse(entry.Item2, out bool value) && value;
+                if (!run)
+                {
+                    tasks[i].IsHidden = true;
+                    if (tasks[i].Xml != null)
+                    {
+                        XmlOperations.SetBoolAttributeValue(tasks[i].Xml, ExecutableConstants.HiddenAttribute, true);
+                    }
+                }
+            }
+        }
+
         #endregion
 
         #region Verify Parameter Usage
@@ -317,7 +408,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
         {
             while (xmlProperties != null)
             {
-                if (!XmlOperations.GetBoolNodeValue(xmlProperties, it.aoj(9307), false))
+                if (!XmlOperations.GetBoolNodeValue(xmlProperties, "Enabled", false))
                 {
                     return false;
                 }
@@ -327,7 +418,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                     return true;
                 }
 
-                return ProductEdition.TaskIsSupported(XmlOperations.GetNodeValue(xmlProperties, it.aoj(97335)));
+                return ProductEdition.TaskIsSupported(XmlOperations.GetNodeValue(xmlProperties, "Type"));
             }
             return false;
         }
@@ -341,11 +432,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                     return null;
                 }
 
-                var key = XmlOperations.GetGuidNodeValue(xmlProperties, it.aoj(4263));
+                var key = XmlOperations.GetGuidNodeValue(xmlProperties, "Guid");
 
                 foreach (XmlNode xmlTaskCondition in xmlModuleConditions.ChildNodes)
                 {
-                    var guid = XmlOperations.GetGuidAttributeValue(xmlTaskCondition, it.aoj(4263));
+                    var guid = XmlOperations.GetGuidAttributeValue(xmlTaskCondition, "Guid");
                     if (guid.Equals(key))
                     {
                         var condition = new Condition(xmlTaskCondition);

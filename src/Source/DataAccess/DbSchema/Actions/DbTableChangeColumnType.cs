@@ -40,7 +40,7 @@ namespace ELROVAN.DataAccess.DbSchema.Actions
                 switch (dbType)
                 {
                     case DbType.MYSQL:
-                        alterStatement = string.Format("ALTER TABLE {0} CHANGE {1} {2}",
+                        alterStatement = string.Format("ALTER TABLE {0} MODIFY {1} {2}",
                                                        TableName, ColumnDefinition.Name, columnDataTypeSql);
                         break;
                     case DbType.DB2:

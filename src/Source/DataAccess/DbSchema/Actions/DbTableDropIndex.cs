@@ -39,11 +39,12 @@ namespace ELROVAN.DataAccess.DbSchema.Actions
             switch (dbType)
             {
                 case DbType.MYSQL:
-                    throw new NotImplementedException("Missing MySQL drop index implementation");
+                    statement = string.Format("DROP INDEX {0} ON {1}", IndexName, TableName);
+                    break;
                 case DbType.DB2:
-                    throw new NotImplementedException("Missing DB2 drop index implementation");
                 case DbType.ORACLE:
-                    throw new NotImplementedException("Missing Oracle drop index implementation");
+                    statement = string.Format("DROP INDEX {0}", IndexName);
+                    break;
                 default:
                     statement = string.Format("DROP INDEX {0} ON {1}", IndexName, TableName);
                     break;

@@ -9,7 +9,6 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
     using System;
     using System.Collections.Generic;
     using System.Text;
-    using Resources = Properties.Resources;
 
     [DbTable("tblMasterJob")]
     internal class MasterJob : DbTableBase
@@ -51,7 +50,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
                 if (_setDefaultValuesSeparately)
                 {
                     SetProgress(DbProgressSeverity.Info, 
-                        string.Format(Properties.Resources.UpdatingTableDefinition, TableName));
+                        string.Format(global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.UpdatingTableDefinition, TableName));
 
                     List<string> columnDefinitions = new List<string>();
 

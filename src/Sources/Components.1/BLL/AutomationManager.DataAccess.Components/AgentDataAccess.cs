@@ -331,6 +331,30 @@ WHERE Agents.ID = @ID
       }
       return result;
     }
+
+    /// <summary>
+    /// Marks an agent as logged off; records affected is 1 when it was logged on.
+    /// </summary>
+    public static Result TryLogOff(IDbClient dbClient, Guid agentId)
+    {
+      Result result;
+      try
+      {
+        using (IDbCommand dbCommand = dbClient.GetCommand())
+        {
+          dbCommand.CommandType = CommandType.Text;
+          dbCommand.CommandText = "UPDATE Agents SET Status = 0 WHERE ID = @ID AND Status <> 0";
+          dbCommand.AddParameterWithValue("@ID", agentId);
+          result = dbClient.TryExecute(dbCommand, true);
+        }
+      }
+      catch (Exception x)
+      {
+        result = new FailedResult(x);
+        ExceptionHandler.HandleException(x);
+      }
+      return result;
+    }
     #endregion
   }
 }

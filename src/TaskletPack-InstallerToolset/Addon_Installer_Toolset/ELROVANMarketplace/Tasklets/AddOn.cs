@@ -203,6 +203,53 @@ namespace ELROVAN.AutomationManager.Tasklets
 		}
 
 
+		/// <summary>
+		/// Imports an add-on from an embedded package with the tasklets of <paramref name="taskletsNode"/> that belong to it.
+		/// </summary>
+		/// <param name="skipTaskletAddOnGUIDCheck">Take all tasklets and make them members of this add-on (old packages whose tasklets name no add-on).</param>
+		public static AddOn FromEmbeddedPackageXml(XmlNode addonNode, XmlNode taskletsNode, XmlNode helpfilesNode,
+			bool markAsELROVANTasklets, bool skipTaskletAddOnGUIDCheck)
+		{
+			AddOnEntity entity = AddOnEntity.FromEmbeddedPackageXml(addonNode);
+			if (entity == null)
+				return null;
+
+			AddOn addon = new AddOn(entity, null, new List<Tasklet>(), String.Empty);
+			addon.LoadHelpFileFromEmbeddedPackageXml(helpfilesNode);
+
+			if (taskletsNode != null)
+			{
+				foreach (XmlNode taskletNode in taskletsNode.ChildNodes)
+				{
+					Tasklet tasklet = Tasklet.FromEmbeddedPackageXml(taskletNode, helpfilesNode, markAsELROVANTasklets,
+						skipTaskletAddOnGUIDCheck ? entity.AddOnGUID : Guid.Empty);
+					if (tasklet == null)
+						continue;
+					if (!skipTaskletAddOnGUIDCheck && tasklet.AddOnGUID != entity.AddOnGUID)
+						continue;
+					addon.Tasklets.Add(tasklet);
+				}
+			}
+
+			return addon;
+		}
+
+		private static AddOn FromConfigXml(string filesBaseFolder, XmlNode addonNode, string packName, string buildVersion)
+		{
+			AddOnEntity entity = AddOnEntity.FromConfigXml(addonNode);
+			if (entity == null)
+				return null;
+
+			if (!String.IsNullOrEmpty(packName))
+				entity.PackName = packName;
+			if (!String.IsNullOrEmpty(buildVersion))
+				entity.BuildVersion = buildVersion;
+			if (entity.EmbeddedHelpFilesConfigXml != null)
+				entity.HelpFileEntity = HelpFileEntity.FromConfigXml(entity.EmbeddedHelpFilesConfigXml, true);
+
+			return FromEntity(entity, filesBaseFolder);
+		}
+
 		private void LoadHelpFileFromEmbeddedPackageXml(XmlNode helpfilesNode)
 		{
 			if (Entity.HelpFileEntity == null)

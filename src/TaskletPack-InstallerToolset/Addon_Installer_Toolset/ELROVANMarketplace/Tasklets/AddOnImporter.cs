@@ -127,7 +127,7 @@ namespace ELROVAN.AutomationManager.Tasklets
 						if (importOldTaskletsAsDefaultAddOn)
 						{
 							addonsNode = XmlOperations.CreateNode(packageXML.DocumentElement, "addons");
-							XmlOperations.SetGuidNodeValue(XmlOperations.CreateNode(addonsNode, "addon"), "addonGuid", AddOnEntity.DEFAULT_ADDON_GUID);
+							XmlOperations.SetGuidNodeValue(XmlOperations.CreateNode(addonsNode, "addon"), "guid", AddOnEntity.DEFAULT_ADDON_GUID);
 						}
 						else
 						{

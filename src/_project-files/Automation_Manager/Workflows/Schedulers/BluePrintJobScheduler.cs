@@ -5,6 +5,7 @@ using ELROVAN.AutomationManager.Common;
 using ELROVAN.AutomationManager.Enums;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates;
+using ELROVAN.AutomationManager.ObjectModel.TaskSystem.Tasks;
 using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
@@ -195,6 +196,18 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
         }
 
         protected abstract void ValidateSchema(IJobTemplate schema);
+
+        /// <summary>
+        /// Creates the template of a job that runs the blue print's tasks now on the given members.
+        /// </summary>
+        protected IJobTemplate CreateImmediateJob(JobInvokerType invokerType, WhoSettings who)
+        {
+            var invoker = new JobInvoker(invokerType, BluePrint.JobID);
+            var what = new WhatSettings(BluePrint.ModuleId, BluePrint.ModuleName, BluePrint.Tasks, BluePrint.IsRunbook, BluePrint.IsProject);
+            WhenSettings when = new WhenImmediate(BluePrint.IsWOL);
+
+            return new JobTemplate(BluePrint.Description, invoker, what, when, who, BluePrint.Flags);
+        }
         #endregion
     }
 }

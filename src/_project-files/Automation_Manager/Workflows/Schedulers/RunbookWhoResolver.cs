@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using ELROVAN.AutomationManager.Entities.Components;
 using ELROVAN.AutomationManager.DataAccess.Components;
+using ELROVAN.AutomationManager.Enums;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs;
 using GalvoMex;
 using GalvoMex.DataAccess;
@@ -17,6 +19,81 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
         static RunbookWhoResolver()
         {
             ELROVANDiagnostics.AddCategoryAssociation(typeof(RunbookWhoResolver), "AMFED");
+        }
+
+        /// <summary>
+        /// Resolves the RunbookWho value (GUIDs or names separated by ',' or ';') into the ids of agents or teams.
+        /// Agent names that match no agent are taken as person identifiers: the agent that person used last.
+        /// </summary>
+        /// <param name="isTeam">True when the ids are team ids.</param>
+        internal static Result TryGetRunbookWhoValues(IDbClient dbClient, string runbookWho, RunbookWhoParamType behaviour, out bool isTeam, out List<Guid> ids)
+        {
+            isTeam = behaviour == RunbookWhoParamType.ResolveByNamesOfTeams;
+            ids = new List<Guid>();
+            Result result = Result.OKResult;
+
+            try
+            {
+                foreach (string item in runbookWho.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string value = item.Trim();
+                    if (value.Length == 0)
+                    {
+                        continue;
+                    }
+
+                    Guid id;
+                    if (Guid.TryParse(value, out id))
+                    {
+                        ids.Add(id);
+                    }
+                    else if (isTeam)
+                    {
+                        result = TeamDataAccess.TryGetListByExactName(dbClient, value, out List<TeamEntity> teams);
+                        if (result.HasRecordsAffected)
+                        {
+                            foreach (TeamEntity team in teams)
+                            {
+                                ids.Add(team.Id);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        result = AgentDataAccess.TryGetListByExactName(dbClient, value, out IEnumerable<AgentBaseEntity> agents);
+                        if (result.HasRecordsAffected)
+                        {
+                            foreach (AgentBaseEntity agent in agents)
+                            {
+                                ids.Add(agent.Id);
+                            }
+                        }
+                        else if (result)
+                        {
+                            result = TryResolveMostRecentAgentIdByPersonIdentifier(dbClient, value, out Guid agentId);
+                            if (result.HasRecordsAffected)
+                            {
+                                ids.Add(agentId);
+                            }
+                        }
+                    }
+
+                    if (!result)
+                    {
+                        return result;
+                    }
+                }
+
+                ids = ids.Distinct().ToList();
+                result = new DataOKResult(ids.Count);
+            }
+            catch (Exception ex)
+            {
+                result = new FailedResult(ex);
+                ExceptionHandler.HandleException(ex);
+            }
+
+            return result;
         }
 
         private static Result TryResolveMostRecentAgentIdByPersonIdentifier(IDbClient dbClient, string personIdentifier, out Guid agentId)

@@ -1,5 +1,6 @@
 using System;
 using GalvoMex;
+using GalvoMex.DataAccess;
 using ELROVAN.DataAccess.DbClient;
 using static ELROVAN.DataAccess.Datastore;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates;

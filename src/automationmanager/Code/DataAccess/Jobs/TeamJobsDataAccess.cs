@@ -26,7 +26,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 using (var cmd = dbClient.GetCommand())
                 {
                     cmd.CommandType = CommandType.Text;
-                    cmd.CommandText = "INSERT INTO ACOTeams (MJ_Nr, TeamMemberID, ACO_ID) VALUES (@mj_nr, @teammemberid, @aco_id)";
+                    cmd.CommandText = "INSERT INTO ACOTeams (MJ_Nr, TeamMemberID, ACO_ID) VALUES (@MasterJobID, @teammemberid, @aco_id)";
                     cmd.AddParameterWithValue(Resources.sMasterJobId, masterJobId);
                     cmd.AddParameterWithValue(Resources.sTeamMemberId, teamMemberId);
                     cmd.AddParameterWithValue(Resources.sACO_ID, Guid.NewGuid());
@@ -56,7 +56,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     cmd.CommandType = CommandType.Text;
 
                     var whereAnd = new StringBuilder();
-                    whereAnd.Append(String.Format("{0} AND ", JobStatusHelper.FinishedStateSql));
+                    whereAnd.Append(String.Format("MJ_Status IN {0} AND ", JobStatusHelper.FinishedStateSql));
 
                     whereAnd.Append("(");
                     switch (filter.JobType)
@@ -73,9 +73,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     }
 
                     //### Status
-                    if (filter.StatusType == JobResultsStatusType.Obsolete || filter.StatusType == JobResultsStatusType.Active)
+                    if (filter.StatusType == JobResultsStatusType.Obsolete || filter.StatusType == JobResultsStatusType.Actual)
                     {
-                        whereAnd.Append(" AND ");
+                        whereAnd.Append(" AND ActiveContinuousActionOnJob = " + Resources.sActiveContinuousActionOnJob);
                         var activeContinuousActionOnJob = filter.StatusType == JobResultsStatusType.Obsolete ? 1 : 0;
                         cmd.AddParameterWithValue(Resources.sActiveContinuousActionOnJob, activeContinuousActionOnJob);
                     }
@@ -122,5 +122,30 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             return result;
         }
 
+    
+        /// <summary>
+        /// Deletes the team job rows of the master jobs whose ids (column Guid) are in the temporary table.
+        /// </summary>
+        public static Result TryDeleteSelectedInTempTable(IDbClient dbClient, string tempTableName)
+        {
+            Result result;
+
+            try
+            {
+                using (var cmd = dbClient.GetCommand())
+                {
+                    cmd.CommandType = CommandType.Text;
+                    cmd.CommandText = string.Format("DELETE FROM ACOTeams WHERE MJ_Nr IN (SELECT Guid FROM {0})", tempTableName);
+                    result = dbClient.TryExecute(cmd);
+                }
+            }
+            catch (Exception ex)
+            {
+                result = new FailedResult(ex);
+                ExceptionHandler.HandleException(ex);
+            }
+
+            return result;
+        }
     }
 }

@@ -94,6 +94,41 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Notification
         #region Methods
 
         /// <summary>
+        /// Sends the notification of a job by mail through the configured SMTP server to the configured recipients
+        /// (separated by ';' or ',').
+        /// </summary>
+        /// <param name="jobInfo">The job information.</param>
+        public void SendMessage(JobNotificationInfo jobInfo)
+        {
+            ELROVANDiagnostics.Trace("Sending SMTP notification");
+
+            using (SmtpClient client = new SmtpClient(Server, Port > 0 ? Port : 25))
+            using (MailMessage message = new MailMessage())
+            {
+                if (SecurityContext != null)
+                {
+                    client.Credentials = new System.Net.NetworkCredential(SecurityContext.UserName, SecurityContext.PassWord);
+                }
+
+                message.From = new MailAddress(From);
+                foreach (string recipient in (SendTo ?? string.Empty).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    message.To.Add(recipient.Trim());
+                }
+
+                message.Priority = Priority;
+                message.Subject = string.Format("Job '{0}': {1}", jobInfo.JobName, jobInfo.Status);
+                message.Body = string.Format(
+                    "Job: {0}\r\nScheduled: {1}\r\nStatus: {2}\r\nStart: {3}\r\nStop: {4}\r\nDuration: {5}\r\nWhat: {6}\r\nWho: {7}\r\n",
+                    jobInfo.JobName, jobInfo.ScheduledDatetime, jobInfo.Status, jobInfo.Start, jobInfo.Stop, jobInfo.Duration, jobInfo.What, jobInfo.Who);
+
+                client.Send(message);
+            }
+
+            ELROVANDiagnostics.Trace("Sent SMTP notification");
+        }
+
+        /// <summary>
         /// Provides credidable email validation, returns if email is a real email. 
         /// e.g: not validates internal or test addresses.
         /// </summary>

@@ -4,6 +4,7 @@ using ELROVAN.DataAccess.DbClient;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using ELROVAN.DataAccess;
 
 namespace ELROVAN.AutomationManager.DataAccess.Tasklets
 {
@@ -186,6 +187,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             cmd.AddParameterWithValue(@"@BuildVersion", addon.BuildVersion);
             cmd.AddParameterWithValue(@"@PackName", addon.PackName);
             cmd.AddParameterWithValue(@"@IsCorePackMember", addon.IsCorePackMember ? 1 : 0);
+
+            string details = addon.TaskletsConfigXml != null ? addon.TaskletsConfigXml.OuterXml : string.Empty;
+            cmd.AddParameterWithValue(@"@YearWeek", addon.LastModifiedOn.Year * 100 + System.Globalization.CultureInfo.InvariantCulture.Calendar.GetWeekOfYear(addon.LastModifiedOn, System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday));
+            cmd.AddParameterWithValue(@"@Size", System.Text.Encoding.Unicode.GetByteCount(details));
+            cmd.AddParameterWithValue(@"@Details", details);
 
             if (_dbSupportsAddOnHelp)
             {

@@ -17,7 +17,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
     {
         public static Result TryGetTestResource(IDbClient dbClient, string fileName, out Guid fileId, out string crcValue)
         {
-            var result = Result.OK;
+            Result result = Result.OKResult;
             fileId = Guid.Empty;
             crcValue = String.Empty; 
             IDataReader reader = null;
@@ -32,7 +32,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 FROM [dbo].[file]
 WHERE [name] = @sProductName";
 
-                    dbCommand.AddParameterWithValue(dbo_file.Name, String.Format("@{0}", fileName));
+                    dbCommand.AddParameterWithValue("@sProductName", fileName);
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
                     if (result)
@@ -63,7 +63,7 @@ WHERE [name] = @sProductName";
 
         public static Result TryGetMsiComponentDeployment(IDbClient dbClient, ComponentType component, out Guid updateGuid)
         {
-            var result = Result.OK;
+            Result result = Result.OKResult;
             updateGuid = Guid.Empty;
             IDataReader reader = null;
             try
@@ -99,7 +99,7 @@ WHERE [type] = 1
 	AND ([state] = 4 
 		OR [state] = 8) 
 ORDER BY [date] DESC";
-                    dbCommand.AddParameterWithValue(dbo_file.Name, productName);
+                    dbCommand.AddParameterWithValue("@sProductName", productName);
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
                     if (result)
@@ -129,7 +129,7 @@ ORDER BY [date] DESC";
 
         public static Result TryGetAgentUpdates(IDbClient dbClient, out List<UpdateFileEntity> updates)
         {
-            var result = Result.OK;
+            Result result = Result.OKResult;
             updates = null;
             IDataReader reader = null;
             try
@@ -197,7 +197,7 @@ ORDER BY [date] DESC";
 
         public static Result TryGetDispatcherUpdates(IDbClient dbClient, out List<UpdateFileEntity> updates)
         {
-            var result = Result.OK;
+            Result result = Result.OKResult;
             updates = null;
             IDataReader reader = null;
             try
@@ -254,7 +254,7 @@ ORDER BY [date] DESC";
         
         public static Result TryGetComponentUpdates(IDbClient dbClient, out List<UpdateFileEntity> updates)
         {
-            var result = Result.OK;
+            Result result = Result.OKResult;
             updates = null;
             IDataReader reader = null;
             try

@@ -106,7 +106,7 @@ namespace ELROVAN.AutomationManager.Tasklets
 				documentElement.SetNodeValue(Resources.FILENAME_ATTRIBUTENAME, fileName2);
 				documentElement.SetNodeValue(Resources.CRC32_ATTRIBUTENAME, crcHash);
 				documentElement.SetLongNodeValue(Resources.FILESIZE_ATTRIBUTENAME, helpfileinfo.Length);
-				helpfileBytes.Compress();
+				helpfileBytes = helpfileBytes.Compress();
 				string nodeValue = Convert.ToBase64String(helpfileBytes);
 				XmlNode xmlNode = documentElement.CreateNode(Resources.FILECONTENT_NODENAME);
 				XmlCDataSection newChild = documentElement.OwnerDocument.CreateCDataSection(nodeValue);

@@ -9,7 +9,7 @@ namespace ELROVAN.AutomationManager.Tasklets
 	{
 		public Result TryFillTasklets(IDbClient dbClient)
 		{
-			Result result = TaskletsDataAccess.TryGetTaskletEntities(dbClient, filldependents: true, out var taskletEntities);
+			Result result = TaskletsDataAccess.TryGetTaskletEntities(dbClient, enabledOnly: true, out var taskletEntities);
 			if (result)
 			{
 				foreach (ELROVAN.AutomationManager.Entities.Tasklets.TaskletEntity item in taskletEntities)

@@ -80,6 +80,46 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
 
 
 
+    protected override void CopyControlsToCollectedData()
+    {
+      this.CollectedData.CreateDatabaseInfo.DatafileInformation.FilePath = this.txtDataFile.Text.Trim();
+      this.CollectedData.CreateDatabaseInfo.DatafileInformation.InitialSize = this.nudDataFileSize.Value;
+      this.CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowSize = this.nudAutoGrowDataFile.Value;
+      this.CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowType = ((ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>)this.cbDatafileAutoGrow.SelectedItem).Value;
+
+      this.CollectedData.CreateDatabaseInfo.LogfileInformation.FilePath = this.txtLogFile.Text.Trim();
+      this.CollectedData.CreateDatabaseInfo.LogfileInformation.InitialSize = this.nudLogFileSize.Value;
+      this.CollectedData.CreateDatabaseInfo.LogfileInformation.AutoGrowSize = this.nudAutoGrowLogFile.Value;
+      this.CollectedData.CreateDatabaseInfo.LogfileInformation.AutoGrowType = ((ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>)this.cbLogfileAutoGrow.SelectedItem).Value;
+    }
+
+    protected override bool Validate()
+    {
+      if (string.IsNullOrEmpty(this.CollectedData.CreateDatabaseInfo.DatafileInformation.FilePath))
+      {
+        this.ShowValidationErrorMessage(Properties.Resources.NoLocalDataFileIsProvided);
+        return false;
+      }
+
+      if (string.IsNullOrEmpty(this.CollectedData.CreateDatabaseInfo.LogfileInformation.FilePath))
+      {
+        this.ShowValidationErrorMessage(Properties.Resources.NoLocalTransactionLogFileIsProvided);
+        return false;
+      }
+
+      return true;
+    }
+
+    private void btnBrowseDataFolder_Click(object sender, EventArgs e)
+    {
+      this.txtDataFile.Text = Path.Combine(this.SelectFolder(Path.GetDirectoryName(this.txtDataFile.Text)), Path.GetFileName(this.txtDataFile.Text));
+    }
+
+    private void btnBrowseTransactionLogFolder_Click(object sender, EventArgs e)
+    {
+      this.txtLogFile.Text = Path.Combine(this.SelectFolder(Path.GetDirectoryName(this.txtLogFile.Text)), Path.GetFileName(this.txtLogFile.Text));
+    }
+
     private string GetDefaultDataLocation()
     {
       string result = string.Empty;

@@ -49,6 +49,31 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             return result;
         }
 
+        /// <summary>
+        /// Deletes the query results of the master jobs whose ids (column Guid) are in the temporary table.
+        /// </summary>
+        public static Result TryDeleteSelectedInTempTable(IDbClient dbClient, string tempTableName)
+        {
+            Result result = null;
+
+            try
+            {
+                using (IDbCommand cmd = dbClient.GetCommand())
+                {
+                    cmd.CommandType = CommandType.Text;
+                    cmd.CommandText = string.Format("DELETE FROM _RESAGENTQUERYRESULTS WHERE MasterJobId IN (SELECT Guid FROM {0})", tempTableName);
+                    result = dbClient.TryExecute(cmd, true);
+                }
+            }
+            catch (Exception exception)
+            {
+                result = new FailedResult(exception);
+                ExceptionHandler.HandleException(exception);
+            }
+
+            return result;
+        }
+
         public static Result TryDeleteQueryResultsForAgent(IDbClient dbClient, Guid agentId)
         {
             Result result = null;

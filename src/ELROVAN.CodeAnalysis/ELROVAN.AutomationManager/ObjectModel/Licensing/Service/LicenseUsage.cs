@@ -18,7 +18,7 @@ namespace ELROVAN.AutomationManager.Licensing.UsageReport
             IDbClient dbClient = null;
             try
             {
-                result = DataAccess.Datastore.ClientPool.TryGetClient(out dbClient);
+                result = ELROVAN.DataAccess.Datastore.ClientPool.TryGetClient(out dbClient);
                 if (result)
                     result = TrySetAsLicensingRoleServiceProvider(dbClient, dispatcherId, out isSet);
             }
@@ -29,7 +29,7 @@ namespace ELROVAN.AutomationManager.Licensing.UsageReport
             }
             finally
             {
-                DataAccess.Datastore.ClientPool.ReturnClient(ref dbClient);
+                ELROVAN.DataAccess.Datastore.ClientPool.ReturnClient(ref dbClient);
             }
 
             return result;
@@ -65,7 +65,7 @@ namespace ELROVAN.AutomationManager.Licensing.UsageReport
             IDbClient dbClient = null;
             try
             {
-                result = DataAccess.Datastore.ClientPool.TryGetClient(out dbClient);
+                result = ELROVAN.DataAccess.Datastore.ClientPool.TryGetClient(out dbClient);
                 if (result)
                     result = Auditor.TryAudit(dbClient, AuditClass.ELROVANLicense, objectName, objectDescription, AuditAction.Register, actionDescription, "");
             }
@@ -76,7 +76,7 @@ namespace ELROVAN.AutomationManager.Licensing.UsageReport
             }
             finally
             {
-                DataAccess.Datastore.ClientPool.ReturnClient(ref dbClient);
+                ELROVAN.DataAccess.Datastore.ClientPool.ReturnClient(ref dbClient);
             }
 
             return result;

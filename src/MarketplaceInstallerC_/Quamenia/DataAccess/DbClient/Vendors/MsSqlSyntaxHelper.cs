@@ -34,7 +34,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 			if (!_dbServerInfoProvider.TryGetServerVersion(out serverVersion))
 				return true;   // Tough to imagine how we'd be able to use SQL Server functionality but not get its version.
 
-			var components = serverVersion.Split(it.aoj(42175).ToCharArray(), 3);
+			var components = serverVersion.Split(".".ToCharArray(), 3);
 			Array.Resize(ref components, 3);
 			_SqlServerV2005OrHigher_DONOTUSEDIRECTLY = (int.Parse(components[0]) >= 9);
 			return _SqlServerV2005OrHigher_DONOTUSEDIRECTLY.Value;
@@ -53,24 +53,24 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 		public override string DateAdd(string columnName, DbIntervalType intervalType, string interval)
 		{
 			var tIntervalType = IntervalTypeToString(intervalType);
-			return String.Format(it.aoj(106810), intervalType, interval, columnName);
+			return String.Format("DATEADD({0}, {1}, {2})", intervalType, interval, columnName);
 		}
 
 		public override string UtcDateTime(string columnName)
 		{
-			return String.Format(it.aoj(106837), CurrentUtcDateTimeFunction(), columnName);
+			return String.Format("DATEADD(second, DATEDIFF(second, GETDATE(), {0}), {1})", CurrentUtcDateTimeFunction(), columnName);
 		}
 
 		public override string CurrentUtcDateTimeFunction()
 		{
-			return it.aoj(58358);
+			return "GETUTCDATE()";
 		}
 
 		public override string UTCDateDiff(string columnName, DbOperatorType operatorType, string interval, DbIntervalType intervalType)
 		{
 			var tIntervalType = IntervalTypeToString(intervalType);
 			var tOperatorType = OperatorTypeToString(operatorType);
-			return String.Format(it.aoj(106771), tIntervalType, columnName, tOperatorType, interval);
+			return String.Format("DATEDIFF({0}, {1}, GETUTCDATE()) {2} {3}", tIntervalType, columnName, tOperatorType, interval);
 		}
 
 		public override string TopSelect(int top, string select, string from, string where = null, string orderBy = null, string groupBy = null)
@@ -83,18 +83,18 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 
 				// SELECT [DISTINCT] TOP number [PERCENT] [ {column_name | expression} ] [ ,...n ]
 
-				cmdString.Append(String.Format(it.aoj(108167), top, select, from));
+				cmdString.Append(String.Format("SELECT TOP {0} {1} FROM {2}", top, select, from));
 				if (!String.IsNullOrEmpty(where))
 				{
-					cmdString.Append(String.Format(it.aoj(107568), where));
+					cmdString.Append(String.Format(" WHERE {0}", where));
 				}
 				if (!String.IsNullOrEmpty(groupBy))
 				{
-					cmdString.Append(String.Format(it.aoj(107559), groupBy));
+					cmdString.Append(String.Format(" GROUP BY {0}", groupBy));
 				}
 				if (!String.IsNullOrEmpty(orderBy))
 				{
-					cmdString.Append(String.Format(it.aoj(107561), orderBy));
+					cmdString.Append(String.Format(" ORDER BY {0}", orderBy));
 				}
 
 
@@ -118,23 +118,23 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 
 				if (IsSqlServerV2005OrHigher())  // SQL Server 2005 or higher
 				{
-					cmdString.Append(String.Format(it.aoj(108217), top, from));
+					cmdString.Append(String.Format("DELETE TOP ({0}) FROM {1}", top, from));
 					if (!String.IsNullOrEmpty(where))
 					{
-						cmdString.Append(String.Format(it.aoj(107568), where));
+						cmdString.Append(String.Format(" WHERE {0}", where));
 					}
 				}
 				else  // SQL Server 7; must embed a multi-column subquery inside a simple IN expression.
 				{
-					cmdString.Append(String.Format(it.aoj(113973), from, TopSelect(top, String.Join(it.aoj(57856), primaryKeyColumnNames), from, where)));
+					cmdString.Append(String.Format("DELETE {0} FROM {0} INNER JOIN ({1}) AS topRows ON ", from, TopSelect(top, String.Join(", ", primaryKeyColumnNames), from, where)));
 
 					int i;
 					for (i = 0; i < primaryKeyColumnNames.Length; i++)
 					{
 						if (i > 0)
-							cmdString.Append(it.aoj(107706));
+							cmdString.Append(" AND ");
 
-						cmdString.Append(String.Format(it.aoj(114003), from, primaryKeyColumnNames[i]));
+						cmdString.Append(String.Format("topRows.{1} = {0}.{1}", from, primaryKeyColumnNames[i]));
 					}
 				}
 
@@ -166,21 +166,21 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 				}
 				if (IsSqlServerV2005OrHigher())
 				{
-					cmdString.Append(String.Format(it.aoj(107732), orderBy, select, from));
+					cmdString.Append(String.Format("SELECT * FROM (SELECT ROW_NUMBER() OVER({0}) AS rn, {1} FROM {2}", orderBy, select, from));
 					if (!String.IsNullOrEmpty(where))
 					{
-						cmdString.Append(String.Format(it.aoj(107568), where));
+						cmdString.Append(String.Format(" WHERE {0}", where));
 					}
 
-					cmdString.Append(it.aoj(108290));
-					cmdString.Append(String.Format(it.aoj(108340), startingRecord, startingRecord + recordCount - 1));
+					cmdString.Append(") AS innerTableById");
+					cmdString.Append(String.Format(" WHERE rn >= {0} AND rn <= {1}", startingRecord, startingRecord + recordCount - 1));
 				}
 				else
 				{
 					var orderByFlipped = FlipOrderBy(orderBy);
-					var innerTopSelect = TopSelect(startingRecord + recordCount - 1, it.aoj(77558), from, where, orderBy, null);
-					var outerTopSelect = TopSelect(recordCount, it.aoj(77558), String.Format(it.aoj(106877), innerTopSelect), null, orderByFlipped, null);
-					cmdString.Append(String.Format(it.aoj(106856), select, outerTopSelect, orderBy));
+					var innerTopSelect = TopSelect(startingRecord + recordCount - 1, "*", from, where, orderBy, null);
+					var outerTopSelect = TopSelect(recordCount, "*", String.Format("({0}) AS innerTable", innerTopSelect), null, orderByFlipped, null);
+					cmdString.Append(String.Format("SELECT {0} FROM ({1}) AS outerTable ORDER BY {2}", select, outerTopSelect, orderBy));
 				}
 
 				rtn = cmdString.ToString();
@@ -194,22 +194,22 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 
 		public override String BitAND(String part1, String part2)
 		{
-			return String.Format(it.aoj(108255), part1, part2);
+			return String.Format("({0} & {1})", part1, part2);
 		}
 
 		public override String BitOR(String part1, String part2)
 		{
-			return String.Format(it.aoj(108229), part1, part2);
+			return String.Format("({0} | {1})", part1, part2);
 		}
 
 		public override String ConvertToInt(string fieldname)
 		{
-			return String.Format(it.aoj(108235), fieldname);
+			return String.Format("CAST({0} AS INT)", fieldname);
 		}
 
 		public override String RowLock()
 		{
-			return it.aoj(108281);
+			return "WITH (ROWLOCK, UPDLOCK)";
 		}
 
 		#endregion
@@ -232,23 +232,23 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 				for (var i = 0; i < sortOrders.Length; i++)
 				{
 					string sortOrder = sortOrders[i].Trim();
-					if (sortOrder.EndsWith(it.aoj(106936), StringComparison.OrdinalIgnoreCase))
+					if (sortOrder.EndsWith(" ASC", StringComparison.OrdinalIgnoreCase))
 					{
-						sortOrder = String.Format(it.aoj(76281), sortOrder.Substring(0, (sortOrder.Length - 4)), it.aoj(97328));
+						sortOrder = String.Format("{0} {1}", sortOrder.Substring(0, (sortOrder.Length - 4)), "DESC");
 					}
-					else if (sortOrder.EndsWith(it.aoj(106917), StringComparison.OrdinalIgnoreCase))
+					else if (sortOrder.EndsWith(" DESC", StringComparison.OrdinalIgnoreCase))
 					{
-						sortOrder = String.Format(it.aoj(76281), sortOrder.Substring(0, (sortOrder.Length - 5)), it.aoj(106927));
+						sortOrder = String.Format("{0} {1}", sortOrder.Substring(0, (sortOrder.Length - 5)), "ASC");
 					}
 					else
 					{
-						sortOrder = String.Format(it.aoj(76281), sortOrder, it.aoj(97328));
+						sortOrder = String.Format("{0} {1}", sortOrder, "DESC");
 					}
 
 					sortOrders[i] = sortOrder;
 				}
 
-				rtn = String.Join(it.aoj(57856), sortOrders);
+				rtn = String.Join(", ", sortOrders);
 			}
 			catch (Exception ex)
 			{
@@ -264,7 +264,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 		{
 			string intervalTypeString = IntervalTypeToString(intervalType);
 
-			return String.Format(it.aoj(106819), intervalTypeString, startDateColumnName, endDateColumnName);
+			return String.Format("DATEDIFF({0}, {1}, {2})", intervalTypeString, startDateColumnName, endDateColumnName);
 		}
 	}
 }

@@ -15,6 +15,18 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
     /// </summary>
     public abstract class Expression
     {
+        // Operators of the FQDN and IP address expressions.
+        protected const string compareexactmatchstring = "==";
+        protected const string smallerthanstring = "<";
+        protected const string biggerthanstring = ">";
+        protected const string smallereqstring = "<=";
+        protected const string biggereqstring = ">=";
+        protected const string notequalstring = "!=";
+        protected const string likestring = "LIKE";
+        protected const string notlikestring = "NOTLIKE";
+        /// <summary>In the same subnet (the value holds address and subnet mask).</summary>
+        protected const string exactmatchspaceerstring = "SUBNET";
+
         /// <summary>
         /// Gets the Xml element.
         /// </summary>

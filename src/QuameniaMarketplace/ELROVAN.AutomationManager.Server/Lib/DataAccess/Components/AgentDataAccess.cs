@@ -6,7 +6,7 @@ using System.Data;
 using System.Linq;
 using ELROVAN.AutomationManager.Common;
 using ELROVAN.AutomationManager.Entities;
-using ELROVAN.AutomationManager.Core.Enums;
+using ELROVAN.AutomationManager.Enums;
 using ELROVAN.AutomationManager.Entities.Components;
 using ELROVAN.AutomationManager.Entities.Jobs;
 using ELROVAN.AutomationManager.Entities.SnapshotIntelligence;
@@ -46,7 +46,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     resumedOperator = $"Eq";
                 }
 
-                string commandText = $"SELECT masterjobguid, EveryBootContainsTeams, EveryBootWho FROM mastjob WHERE {JobStatusHelper.NotFinishedStateSql} AND EveryBoot = @EveryBoot{resumedOperator} AND tmsmstrid = @TenantId";
+                string commandText = $"SELECT masterjobguid, EveryBootContainsTeams, EveryBootWho FROM mastjob WHERE jobstatus IN {JobStatusHelper.NotFinishedStateSql} AND EveryBoot = @EveryBoot{resumedOperator} AND tmsmstrid = @TenantId";
 
                 cmd.CommandText = commandText;
 

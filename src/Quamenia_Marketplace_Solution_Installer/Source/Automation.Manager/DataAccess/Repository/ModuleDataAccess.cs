@@ -433,7 +433,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
                 using (var command = dbClient.GetCommand())
                 {
                     command.CommandType = CommandType.Text;
-                    command.CommandText = $"SELECT FolderGUID from tblModules WHERE GUID = @ModuleGuid";
+                    command.CommandText = $"SELECT FolderGUID from tblModules WHERE GUID = @GUID";
                     command.AddParameterWithValue(Mapper.Module.GUID, moduleId);
                     returnValue = dbClient.TryExecuteReader(command, out dataReader, true);
 
@@ -481,7 +481,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
             {
                 using (var command = dbClient.GetCommand())
                 {
-                    var sql = $"UPDATE tblModules SET strName = @ModuleName, strDescription = @ModuleDescription, ysnEnabled = @ysnEnabled, imgTasks = @TasksXML, FolderGUID = @FolderGuid WHERE GUID = @ModuleGuid";
+                    var sql = $"UPDATE tblModules SET strName = @strName, strDescription = @strDescription, ysnEnabled = @ysnEnabled, imgTasks = @imgTasks, FolderGUID = @FolderGUID WHERE GUID = @GUID";
 
                     //set command
                     command.CommandText = sql;

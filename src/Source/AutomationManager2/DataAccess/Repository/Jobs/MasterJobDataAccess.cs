@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using DbType = System.Data.DbType;
 using System.Text;
 using ELROVAN.AutomationManager.DataAccess.Repository;
 using ELROVAN.AutomationManager.Entities.Jobs;
@@ -12,7 +13,7 @@ using ELROVAN.DataAccess.DbClient;
 
 namespace ELROVAN.AutomationManager.DataAccess.Jobs
 {
-  public static class MasterJobDataAccess
+  public static partial class MasterJobDataAccess
   {
     #region Public methods
 

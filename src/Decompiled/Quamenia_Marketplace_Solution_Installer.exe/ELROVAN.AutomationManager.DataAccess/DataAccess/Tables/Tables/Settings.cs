@@ -13,6 +13,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 	[DbTable("tblSettings")]
 	internal class Settings : DbTableBase
 	{
+		// lower case names of the job tables (compared with tableName.ToLower())
+		internal const string JOB = "tbljobs";
+		internal const string JOBSTATS = "tbljobstats";
+		internal const string MASTERJOB = "tblmasterjob";
+		internal const string JOBSHISTORY = "tbljobshistory";
+		internal const string JOBSTATSHISTORY = "tbljobstatshistory";
+		internal const string MASTERJOBHISTORY = "tblmasterjobhistory";
+
 		protected override DbCreateTable CreateTableSql
 		{
 			get

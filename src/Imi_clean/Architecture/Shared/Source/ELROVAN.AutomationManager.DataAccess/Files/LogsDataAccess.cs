@@ -285,6 +285,31 @@ namespace ELROVAN.AutomationManager.DataAccess.Files
             return result;
         }
 
+        /// <summary>
+        /// Deletes the logs of the agent jobs whose ids (column JobGUID) are in the temporary table.
+        /// </summary>
+        public static Result TryDeleteSelectedInTempTable(IDbClient dbClient, string tempTableName)
+        {
+            Result result;
+
+            try
+            {
+                using (IDbCommand command = dbClient.GetCommand())
+                {
+                    command.CommandType = CommandType.Text;
+                    command.CommandText = string.Format("DELETE FROM Log WHERE JobGuid IN (SELECT JobGUID FROM {0})", tempTableName);
+                    result = dbClient.TryExecute(command, true);
+                }
+            }
+            catch (Exception e)
+            {
+                result = new FailedResult(e);
+                ExceptionHandler.HandleException(e);
+            }
+
+            return result;
+        }
+
         public static Result TryDeleteForAgent(IDbClient dbClient, Guid agentId)
         {
             Result result;

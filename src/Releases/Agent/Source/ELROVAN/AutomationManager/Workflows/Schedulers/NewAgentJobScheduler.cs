@@ -1,4 +1,5 @@
 using System;
+using ELROVAN.AutomationManager.Enums;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates;
 using ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core;
@@ -115,6 +116,22 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
         }
 
         #region BluePrintJobScheduler implementation
+            /// <summary>
+            /// The next job runs the blue print's tasks on the new agent, once.
+            /// </summary>
+            protected override Result TryGetNextJob(IDbClient dbClient, out IJobTemplate nextJob)
+            {
+                nextJob = null;
+
+                if (BluePrint == null || !BluePrint.Enabled || NewAgent == null || !NewAgent.HasMembers)
+                {
+                    return new DataOKResult(0);
+                }
+
+                nextJob = CreateImmediateJob(JobInvokerType.InvokeNewAgent, NewAgent);
+                return new DataOKResult(1);
+            }
+
             /// <summary>
             /// Validates the schema but comparing to a New Agent type schema.
             /// </summary>

@@ -122,7 +122,7 @@ namespace GalvoMex.IO
             long length = 0;
             try
             {
-                if (TryGetFileInfo(filePath, out var fileInfo))
+                if (TryGetFileInfo(filePath, out LongFileInfo fileInfo))
                 {
                     length = fileInfo.Length;
                 }

@@ -8,6 +8,7 @@ using GalvoMex;
 using GalvoMex.DataAccess;
 using ELROVAN.DataAccess;
 using ELROVAN.DataAccess.DbClient;
+using ELROVAN.AutomationManager.DataAccess.Tables.Properties;
 
 namespace ELROVAN.AutomationManager.DataAccess.Tables.DataConverters
 {

@@ -1,0 +1,125 @@
+-- MariaDB/MySQL schema of the tables the installer's data access reads and writes,
+-- written from the SQL of SettingDataAccess, DbLevelDataAccess, TaskletsDataAccess, AddOnsDataAccess,
+-- HelpDataAccess, FilesDataAccess, ModuleTasksDataAccess, ModuleDataAccess and AuditsDataAccess.
+-- Guids are CHAR(36) (MySqlConnector's default), booleans TINYINT(1), binary data LONGBLOB.
+
+CREATE TABLE IF NOT EXISTS dbinfo (
+  dblevel INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS SettingData (
+  SettingType INT NOT NULL,
+  Target CHAR(36) NOT NULL,
+  Value VARCHAR(4000) NULL,
+  RowGuid CHAR(36) NULL,
+  Data1 LONGBLOB NULL,
+  Data2 LONGBLOB NULL,
+  BinaryData LONGBLOB NULL,
+  PRIMARY KEY (SettingType, Target)
+);
+
+-- CurrentDateTime is the server's UTC time at reading.
+CREATE OR REPLACE VIEW Setting AS
+  SELECT SettingType, Target, Value, RowGuid, Data1, Data2, BinaryData, UTC_TIMESTAMP() AS CurrentDateTime FROM SettingData;
+
+CREATE TABLE IF NOT EXISTS customActionTasklets (
+  identifier CHAR(36) NOT NULL PRIMARY KEY,
+  name VARCHAR(255) NULL,
+  verb VARCHAR(255) NULL,
+  category VARCHAR(255) NULL,
+  subject VARCHAR(255) NULL,
+  version INT NOT NULL DEFAULT 0,
+  description TEXT NULL,
+  lastModifiedOn DATETIME NULL,
+  minimumAutoUpgradableVersion INT NOT NULL DEFAULT 0,
+  flags INT NOT NULL DEFAULT 0,
+  licenseIconData LONGBLOB NULL,
+  licenseIconKey TINYINT(1) NOT NULL DEFAULT 0,
+  icon16Key VARCHAR(255) NULL,
+  icon16Width INT NULL,
+  icon32Key VARCHAR(255) NULL,
+  icon32Width TINYINT(1) NOT NULL DEFAULT 0,
+  enabled TINYINT(1) NOT NULL DEFAULT 1,
+  verborder INT NOT NULL DEFAULT 0,
+  settingsXML LONGBLOB NULL,
+  settingsBig LONGBLOB NULL,
+  actionXML LONGBLOB NULL,
+  icon16 LONGBLOB NULL,
+  icon32 LONGBLOB NULL,
+  addOnGUID CHAR(36) NULL,
+  helpFileGUID CHAR(36) NULL,
+  helpFileContextID BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS Addons (
+  AddOnGUID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(255) NULL,
+  LastModifiedOn DATETIME NULL,
+  YearWeek INT NOT NULL DEFAULT 0,
+  BuildVersion VARCHAR(50) NULL,
+  Size INT NOT NULL DEFAULT 0,
+  AddOn LONGTEXT NULL,
+  HelpFileGUID CHAR(36) NULL,
+  PackName VARCHAR(255) NULL,
+  IsCorePackMember TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS HelpFiles (
+  HelpFileGUID CHAR(36) NOT NULL PRIMARY KEY,
+  FileName VARCHAR(260) NULL,
+  CRC32 VARCHAR(8) NULL,
+  DateTime VARCHAR(14) NULL,
+  FileSize BIGINT NOT NULL DEFAULT 0,
+  FileID CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS FileBlock (
+  UniqueID CHAR(36) NOT NULL,
+  BlockID INT NOT NULL,
+  BlockData LONGBLOB NULL,
+  LastBlock CHAR(36) NULL,
+  RowIncluded TINYINT(1) NOT NULL DEFAULT 0,
+  AgentId CHAR(36) NULL,
+  PRIMARY KEY (UniqueID, BlockID)
+);
+
+CREATE TABLE IF NOT EXISTS ModuleTasksModule (
+  ModuleGuid CHAR(36) NOT NULL,
+  TaskTypeId CHAR(36) NOT NULL,
+  PRIMARY KEY (ModuleGuid, TaskTypeId)
+);
+
+CREATE TABLE IF NOT EXISTS tblModules (
+  GUID CHAR(36) NOT NULL PRIMARY KEY,
+  strName VARCHAR(255) NULL,
+  strDescription TEXT NULL,
+  ysnEnabled TINYINT(1) NOT NULL DEFAULT 1,
+  imgTasks LONGBLOB NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+-- The audit trail: [Audit].[Log] (one row per audited action) and [Audit].[Entry] (what was done), in the
+-- schema (database) Audit as the SQL names them.
+CREATE DATABASE IF NOT EXISTS Audit;
+
+CREATE TABLE IF NOT EXISTS Audit.Log (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  DateTimeUtc DATETIME NOT NULL,
+  ObjectId VARCHAR(255) NULL,
+  ObjectDescription TEXT NULL,
+  WisdomLogin VARCHAR(255) NULL,
+  WindowsLogin VARCHAR(255) NULL,
+  ComputerName VARCHAR(255) NULL,
+  ComputerDomain VARCHAR(255) NULL,
+  IPAddresses TEXT NULL,
+  MACAddresses TEXT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Audit.Entry (
+  AuditId CHAR(36) NOT NULL,
+  ObjectTypeId INT NOT NULL,
+  ActionTypeId VARCHAR(50) NOT NULL,
+  ActionText VARCHAR(50) NULL,
+  ActionDescription TEXT NULL,
+  ActionObject VARCHAR(255) NULL
+);

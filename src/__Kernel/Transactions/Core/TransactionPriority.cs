@@ -1,0 +1,9 @@
+namespace ELROVAN.AutomationManager.Transactions.Core
+{
+    public enum TransactionPriority
+    {
+        Low,
+        Normal,
+        High
+    }
+}
