@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using GalvoMex;
+using GalvoMex.ExceptionHandling;
+using Xunit;
+
+// The tests share static state (Datastore, singletons, the registry): run them one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
+}
+
+namespace AddOnImporter.Tests
+{
+    internal static class TestSetup
+    {
+        /// <summary>
+        /// Handled exceptions go to the console instead of the message box that the program shows by default,
+        /// which would wait for a click.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Initialize()
+        {
+            // A registry of the test run's own (Mono keeps the registry in files), so no test sees another run's keys.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "am-tests-registry-" + Guid.NewGuid().ToString("N")));
+            ExceptionHandler.ClearExceptionSinks();
+            ExceptionHandler.AddExceptionSink<ConsoleExceptionSink>();
+        }
+    }
+}
