@@ -123,3 +123,11 @@ CREATE TABLE IF NOT EXISTS Audit.Entry (
   ActionDescription TEXT NULL,
   ActionObject VARCHAR(255) NULL
 );
+
+-- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====
+
+-- ===== Components, repository, security (object model) =====
+
+-- ===== Master jobs and agent jobs (data access, workflows) =====
+
+-- ===== Licensing and usage =====
