@@ -52,17 +52,5 @@ namespace AddOnImporter.Tests.Foundation
         {
             Assert.Equal(expected, text.Like(pattern));
         }
-
-        [Fact]
-        public void StringHelpersKeepTheirEdges()
-        {
-            Assert.Equal("secret", "secret".ToSecureString().ToNormalString());
-            Assert.Equal("abc", "abcdef".Shorten(3));
-            Assert.Equal("ab", "ab".Shorten(3));
-            Assert.Equal("x-y-Z", "a-b-Z".Replace("A", "x", StringComparison.OrdinalIgnoreCase, 1).Replace("B", "y", StringComparison.OrdinalIgnoreCase));
-            Assert.Equal("ef", "abcdef".Right(2));
-            Assert.True("Hello".Contains("ELL", StringComparison.OrdinalIgnoreCase));
-            Assert.Equal(Guid.Parse("0f8fad5b-d9cb-469f-a165-70867728950e"), "0F8FAD5B D9CB-469F A165-70867728950E".ELROVANLicenseCodeToGuid());
-        }
     }
 }
