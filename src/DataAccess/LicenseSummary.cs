@@ -635,7 +635,7 @@ namespace ELROVAN.AutomationManager.Licensing
             }
             else if (regularBoundary.StartsWith("Exclusive_") == true)
             {
-                String licenseProductName = regularBoundary.Substring(9);
+                String licenseProductName = regularBoundary.Substring(10);
                 if (string.CompareOrdinal(connectorBoundary, licenseProductName) < 0)
                 {
                     isLicensed = true;
@@ -692,7 +692,7 @@ namespace ELROVAN.AutomationManager.Licensing
                 return isLicensed;
             }
 
-            licenseBoundary = licenseBoundary.Substring(9);
+            licenseBoundary = licenseBoundary.Substring(10);
             if (string.CompareOrdinal(agentBoundary, licenseBoundary) < 0)
             {
                 isLicensed = true;
@@ -721,7 +721,7 @@ namespace ELROVAN.AutomationManager.Licensing
                 {
                     if (regularBoundary.StartsWith("Exclusive_") == true)
                     {
-                        String licenseBoundary = regularBoundary.Substring(9);
+                        String licenseBoundary = regularBoundary.Substring(10);
                         if (string.CompareOrdinal(personBoundary, licenseBoundary) < 0)
                         {
                             isLicensed = true;

@@ -209,6 +209,7 @@ namespace ELROVAN.AutomationManager.Licensing.UsageReport
                 }
 
                 setting.Target = Guid.NewGuid();
+                setting.SettingType = SettingType.LICENSEREPORTER;
 
                 settingUpdate = SettingUpdateType.NewSetting;
                 

@@ -98,11 +98,9 @@ CREATE TABLE IF NOT EXISTS tblModules (
   FolderGUID CHAR(36) NULL
 );
 
--- The audit trail: [Audit].[Log] (one row per audited action) and [Audit].[Entry] (what was done), in the
--- schema (database) Audit as the SQL names them.
-CREATE DATABASE IF NOT EXISTS Audit;
-
-CREATE TABLE IF NOT EXISTS Audit.Log (
+-- The audit trail: [Audit].[Log] (one row per audited action) and [Audit].[Entry] (what was done). MySQL has
+-- no schemas: DatabaseTableHelper.MapCommandText maps [Schema].[Table] to the table Schema_Table of this database.
+CREATE TABLE IF NOT EXISTS Audit_Log (
   Id CHAR(36) NOT NULL PRIMARY KEY,
   DateTimeUtc DATETIME NOT NULL,
   ObjectId VARCHAR(255) NULL,
@@ -115,7 +113,7 @@ CREATE TABLE IF NOT EXISTS Audit.Log (
   MACAddresses TEXT NULL
 );
 
-CREATE TABLE IF NOT EXISTS Audit.Entry (
+CREATE TABLE IF NOT EXISTS Audit_Entry (
   AuditId CHAR(36) NOT NULL,
   ObjectTypeId INT NOT NULL,
   ActionTypeId VARCHAR(50) NOT NULL,
@@ -131,3 +129,59 @@ CREATE TABLE IF NOT EXISTS Audit.Entry (
 -- ===== Master jobs and agent jobs (data access, workflows) =====
 
 -- ===== Licensing and usage =====
+-- Licence consumers, as the consumer SQL of the licence counts names them: an agent belongs to a catalog, its
+-- product, edition and consumer type (Type = the consumer element type weighed by the count). The usage
+-- collection counts the same agents by Id, SystemType and AgentType (0 = agent).
+CREATE TABLE IF NOT EXISTS ConsumerType (
+  ConsumerTypeId INT NOT NULL PRIMARY KEY,
+  Type INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Edition (
+  EditionId INT NOT NULL PRIMARY KEY,
+  ConsumerTypeId INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Product (
+  ProductId INT NOT NULL PRIMARY KEY,
+  EditionId INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Catalog (
+  CatalogId INT NOT NULL PRIMARY KEY,
+  ProductId INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Agent (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NULL,
+  Name VARCHAR(255) NULL,
+  Description TEXT NULL,
+  CatalogId INT NULL,
+  SystemType INT NOT NULL DEFAULT 0,
+  AgentType INT NOT NULL DEFAULT 0
+);
+
+-- Usage collections (UsageDataAccess) and the usage reports made of them (ReportDataAccess); the data and the
+-- request and response are UTF-16 text. CurrentUTCDateTime is the server's UTC time at reading.
+CREATE TABLE IF NOT EXISTS UsageData (
+  RowGUID CHAR(36) NOT NULL PRIMARY KEY,
+  Period VARCHAR(20) NOT NULL,
+  CollectionDateTime DATETIME NOT NULL DEFAULT UTC_TIMESTAMP(),
+  CollectedBy CHAR(36) NULL,
+  CollectedByName VARCHAR(255) NULL,
+  CollectionData LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS ReportData (
+  RowGUID CHAR(36) NOT NULL PRIMARY KEY,
+  CollectionRowGUID CHAR(36) NOT NULL,
+  GeneratedDateTime DATETIME NOT NULL DEFAULT UTC_TIMESTAMP(),
+  ReportAttempts INT NOT NULL DEFAULT 0,
+  ReportedDateTime DATETIME NULL,
+  ReportedBy CHAR(36) NULL,
+  ReportStatus INT NULL,
+  Request LONGBLOB NULL,
+  Response LONGBLOB NULL,
+  CurrentUTCDateTime DATETIME AS (UTC_TIMESTAMP()) VIRTUAL
+);

@@ -590,6 +590,7 @@ namespace ELROVAN.DataAccess.DbClient
                     return new FailedResult("The creation date of table '{0}' is unknown.", tableName);
                 }
                 creationDate = DateTime.SpecifyKind(Convert.ToDateTime(values[0]), DateTimeKind.Utc);
+                result = new DataOKResult(1);
             }
             return result;
         }

@@ -130,8 +130,8 @@ namespace ELROVAN.DataAccess.DbClient
 
         protected override string TableCreationDateSql
         {
-            // CREATE_TIME is in the time zone of the session
-            get { return "SELECT TIMESTAMPADD(SECOND, TIMESTAMPDIFF(SECOND, NOW(), UTC_TIMESTAMP()), CREATE_TIME) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @tableName"; }
+            // CREATE_TIME is in the time zone of the session; a view has none: the oldest table of the database is taken
+            get { return "SELECT TIMESTAMPADD(SECOND, TIMESTAMPDIFF(SECOND, NOW(), UTC_TIMESTAMP()), COALESCE(CREATE_TIME, (SELECT MIN(CREATE_TIME) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE()))) FROM information_schema.TABLES WHERE TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @tableName"; }
         }
     }
 }

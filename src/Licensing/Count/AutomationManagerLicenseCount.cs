@@ -145,7 +145,8 @@ namespace ELROVAN.AutomationManager.Licensing.Count
                         switch (dbClient.Type)
                         {
                             case ELROVAN.DataAccess.DbType.MYSQL:
-                                command.CommandText = string.Concat(new object[] { "SELECT ", LicenseHelper.GetLicBoundaryString(dbClient, "Name"), " FROM (SELECT Name FROM (", boundarySql, ") AS U ORDER BY Name LIMIT ", total + 1, ") AS L" });
+                                // the consumer statements give five columns, the name twice: name them in a common table expression
+                                command.CommandText = string.Concat(new object[] { "WITH U (Id, Name, Description, ParentId, SortName) AS (", boundarySql, ") SELECT ", LicenseHelper.GetLicBoundaryString(dbClient, "Name"), " FROM (SELECT Name FROM U ORDER BY Name LIMIT ", total + 1, ") AS L" });
                                 break;
                             case ELROVAN.DataAccess.DbType.DB2:
                                 command.CommandText = string.Concat(new object[] { "SELECT ", LicenseHelper.GetLicBoundaryString(dbClient, "Name"), " FROM (SELECT Name FROM (", boundarySql, ") AS U ORDER BY Name FETCH FIRST ", total + 1, " ROWS ONLY) AS L" });
