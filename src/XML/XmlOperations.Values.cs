@@ -46,5 +46,15 @@ namespace GalvoMex
         {
             return GetBoolAttributeValue(parentNode, name, false);
         }
+
+        /// <summary>
+        /// Reads a date written by the DateTime setters (<see cref="DateTimeExtensionMethods.ToSortableString"/>), else one of the compact forms of ToDate.
+        /// </summary>
+        private static DateTime ToDateTime(string value, DateTime defaultValue)
+        {
+            return DateTime.TryParseExact(value, "yyyy-MM-dd HH:mm:ss:FFF", null, System.Globalization.DateTimeStyles.None, out var dateTime)
+                ? dateTime
+                : value.ToDate(defaultValue);
+        }
     }
 }

@@ -1295,7 +1295,7 @@ namespace GalvoMex
 
             try
             {
-                value = GetNodeValue(parentNode, name).Trim().ToDate(defaultValue);
+                value = ToDateTime(GetNodeValue(parentNode, name).Trim(), defaultValue);
             }
             catch (Exception exception)
             {
@@ -1348,7 +1348,7 @@ namespace GalvoMex
 
             try
             {
-                value = GetAttributeValue(parentNode, name).Trim().ToDate(defaultValue);
+                value = ToDateTime(GetAttributeValue(parentNode, name).Trim(), defaultValue);
             }
             catch (Exception exception)
             {

@@ -90,6 +90,44 @@ namespace AddOnImporter.Tests.Licensing
         }
 
         [Fact]
+        public void ALicenceOrActivationWhoseSignatureDoesNotVerifyIsRefused()
+        {
+            using (var db = new TestDatabase())
+            {
+                AddSite(db);
+                var provider = new LicenseDataProvider();
+                var product = new AutomationManagerProduct();
+                // well-formed documents whose signature signs nothing
+                string signature = "<Signature>" + Convert.ToBase64String(new byte[64]) + "</Signature>";
+                string licence = "<License version=\"2.1\">" + signature + "<Subject><ValidationKey>" + Guid.NewGuid().ToString("N") +
+                    "</ValidationKey><LicenseKey>" + Guid.NewGuid().ToString("N") + "</LicenseKey><Product>Quamenia Automation</Product></Subject></License>";
+                string activation = "<Activation version=\"2.1\">" + signature + "<product><productName>Quamenia Automation</productName></product></Activation>";
+
+                Result verified = provider.VerifyLicense(product, licence);
+                Assert.False(verified);
+                Assert.Equal("XML does not contain a valid license", verified.Error);
+
+                Result imported = provider.TryImportLicense(product, licence);
+                Assert.False(imported);
+                Assert.Equal("XML does not contain a valid license", imported.Error);
+
+                Assert.True(provider.TryLoadSite(product, out ISite site));
+                Result activated = provider.TryActivateLicenses(site, product, activation);
+                Assert.False(activated);
+                Assert.Equal("Failed to create activation document from activation data.", activated.Error);
+
+                // nothing was stored: no licence, no activation of the site
+                using (var client = new MySqlClient(db.Settings))
+                {
+                    Assert.True(SettingDataAccess.TryGetSettingsByType(client, SettingType.RESLICENSE, true, out List<Setting> licences));
+                    Assert.Empty(licences);
+                    Assert.True(SettingDataAccess.TryGetSetting(client, SettingType.NETGUID, Guid.Empty, true, out Setting siteSetting));
+                    Assert.True(string.IsNullOrEmpty(siteSetting.Data2));
+                }
+            }
+        }
+
+        [Fact]
         public void TheEvaluationStartIsKeptAndNeverRestarted()
         {
             using (var db = new TestDatabase())

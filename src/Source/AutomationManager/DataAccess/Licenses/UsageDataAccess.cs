@@ -295,7 +295,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Licenses
                 string newData;
                 result = CollectionDataEntity.ToXml(entity.CollectionData, out newData);
 
-                if (result.HasRecordsAffected == false)
+                if (result.HasRecordsAffected)
                 {
                     using (IDbCommand collInsert = dbClient.GetCommand())
                     {
