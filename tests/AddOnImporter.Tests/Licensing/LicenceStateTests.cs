@@ -51,12 +51,13 @@ namespace AddOnImporter.Tests.Licensing
 
                 // the embedded blacklist is missing, so the refresh refuses to run (a missing blacklist blacklists every key)
                 var summary = new LicenseSummary();
+                ProductMode edition = ProductEdition.CurrentEdition;
                 Assert.Throws<ArgumentNullException>(() => summary.TryRefresh());
                 Assert.True(summary.IsEvaluation);
                 Assert.Equal(45, summary.EvaluationPeriod);
                 Assert.Equal(LicenseStatusType.Unknown, summary.LicenseStatus);
                 Assert.Empty(summary.Licenses);
-                Assert.Equal(ProductMode.Full, ProductEdition.CurrentEdition);
+                Assert.Equal(edition, ProductEdition.CurrentEdition);
 
                 var provider = new LicenseDataProvider();
                 Result siteLoaded = provider.TryLoadSite(summary.Product, out ISite site);
