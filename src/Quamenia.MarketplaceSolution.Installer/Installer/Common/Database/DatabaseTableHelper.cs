@@ -1,6 +1,7 @@
 using GalvoMex;
 using ELROVAN.DataAccess;
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace ELROVAN.AutomationManager.DataAccess
@@ -15,6 +16,7 @@ namespace ELROVAN.AutomationManager.DataAccess
                 switch (dbType)
                 {
                      case DbType.MYSQL:
+                        commandText = MapSchemaQualifiedNames(commandText);
                         commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
                         commandText = commandText.Replace("(1, 1)", "");
                         commandText = commandText.Replace("getdate()", "current_timestamp");
@@ -136,6 +138,32 @@ namespace ELROVAN.AutomationManager.DataAccess
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// A MySQL database has no schemas: a table of a SQL Server schema other than dbo ([Audit].[Log]) is the
+        /// table Schema_Table of the same database ([Audit_Log]), also inside column names ([Audit].[Log].[Id]).
+        /// A bracketed name is taken as schema-qualified where it has three parts or follows FROM, JOIN, INTO,
+        /// UPDATE, DELETE or TABLE; its schema is then mapped throughout the statement.
+        /// </summary>
+        private static string MapSchemaQualifiedNames(string commandText)
+        {
+            var schemas = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (Match name in Regex.Matches(commandText, @"\[(\w+)\]\.\[\w+\]\.\[\w+\]"))
+            {
+                schemas.Add(name.Groups[1].Value);
+            }
+            foreach (Match name in Regex.Matches(commandText, @"\b(?:FROM|JOIN|INTO|UPDATE|DELETE|TABLE)\s+\[(\w+)\]\.\[\w+\]", RegexOptions.IgnoreCase))
+            {
+                schemas.Add(name.Groups[1].Value);
+            }
+            schemas.Remove("dbo");
+
+            foreach (string schema in schemas)
+            {
+                commandText = Regex.Replace(commandText, @"\[" + Regex.Escape(schema) + @"\]\.\[(\w+)\]", "[" + schema + "_$1]", RegexOptions.IgnoreCase);
+            }
+            return commandText;
         }
 
         /// <summary>
