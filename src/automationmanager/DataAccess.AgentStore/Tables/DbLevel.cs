@@ -8,7 +8,7 @@ using ELROVAN.DataAccess.Executors;
 
 namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 {
-    [DbTable("tblDBLevel")]
+    [DbTable("dbinfo")]
     class DbLevel : DbTableBase
     {
         protected override DbCreateTable CreateTableSql
@@ -21,7 +21,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
             SetProgress(DbProgressSeverity.Info, global::ELROVAN.AutomationManager.DataAccess.Tables.Properties.Resources.UpdatingDatastoreRevisionLevel);
             using (var updateCommand = dbClient.GetCommand())
             {
-                updateCommand.CommandText = "update tblDbLevel set DbLevel=@dbLevel";
+                updateCommand.CommandText = "update dbinfo set dblevel=@dbLevel";
                 updateCommand.AddParameterWithValue("@dbLevel", dbLevel);
                 result = dbClient.TryExecute(updateCommand, true);
                 if (!result)
@@ -34,7 +34,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
             {
                 using (var insertCommand = dbClient.GetCommand())
                 {
-                    insertCommand.CommandText = "insert into tblDbLevel(RowUuid, DbLevel) values(@rowUuid, @dbLevel)";
+                    insertCommand.CommandText = "insert into dbinfo(dblevel) values(@dbLevel)";
                     insertCommand.AddParameterWithValue("@rowUuid", Guid.NewGuid());
                     insertCommand.AddParameterWithValue("@dbLevel", dbLevel);
                     result = dbClient.TryExecute(insertCommand, true);

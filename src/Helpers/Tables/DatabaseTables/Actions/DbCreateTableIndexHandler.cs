@@ -40,7 +40,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables.Actions
         /// <param name="indexName">the name of the index to be created</param>
         /// <param name="sql">The SQl command to be used to modify the table</param>
 
-        public DbCreateTableIndex(int dbLevel, string tableName, string indexName, string sql) : base(dbLevel, tableName, sql)
+        public DbCreateTableIndex(int dbLevel, string tableName, string indexName, string sql)
+            : base(dbLevel, tableName, string.Format("CREATE INDEX {0} ON {1} ({2})", indexName, tableName, sql.Trim().TrimStart('(').TrimEnd(')')))
         {
             IndexName = indexName;
             MinimumDBLevel = 0;
