@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Xml;
 using ELROVAN.AutomationManager.DataAccess.Components;
+using ELROVAN.AutomationManager.DataAccess.Tasklets;
+using ELROVAN.AutomationManager.Entities.Tasklets;
 using ELROVAN.AutomationManager.Enums;
 using ELROVAN.DataAccess;
 using ELROVAN.DataAccess.DbClient;
@@ -101,6 +104,36 @@ namespace AddOnImporter.Tests.DataAccessCore
                     Assert.True(result, result.Error);
                     var left = Assert.Single(Rows(client, "SELECT [Audit].[Log].[ObjectDescription] FROM [Audit].[Log]"));
                     Assert.Equal("other agent", left[0]);
+                }
+                finally
+                {
+                    ClientPool.ReturnClient(ref client);
+                }
+            }
+        }
+    
+        /// <summary>
+        /// Type names the mapping translates (XML) are words of their own, not part of a column or parameter name
+        /// (settingsXML, @settingsXML): a tasklet is saved and read back.
+        /// </summary>
+        [Fact]
+        public void TaskletColumnsNamedAfterTypesAreKept()
+        {
+            using (var db = new TestDatabase())
+            {
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    var tasklet = new TaskletEntity { Identifier = Guid.NewGuid(), Name = "Copy file", Enabled = true, EncodedContent = new byte[] { 1, 2, 3 } };
+                    tasklet.Settings = new XmlDocument();
+                    tasklet.Settings.LoadXml("<settings source=\"a.txt\"/>");
+                    Result result = TaskletsDataAccess.TrySaveTasklet(client, tasklet);
+                    Assert.True(result, result.Error);
+
+                    result = TaskletsDataAccess.TryGetTaskletEntities(client, true, out var tasklets);
+                    Assert.True(result, result.Error);
+                    Assert.Equal(tasklet.Settings.OuterXml, Assert.Single(tasklets).Settings.OuterXml);
+                    Assert.Equal(new byte[] { 1, 2, 3 }, tasklets[0].EncodedContent);
                 }
                 finally
                 {
