@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
 using System.Net.Sockets;
-using System.Text.RegularExpressions;
 using ELROVAN.AutomationManager.DataAccess;
 using GalvoMex.Diagnostics.Performance;
 using MySqlConnector;
@@ -63,22 +61,9 @@ namespace ELROVAN.DataAccess.DbClient
             return new MySqlConnection(builder.ConnectionString);
         }
 
-        /// <summary>A string literal: '...' with '' or a backslash escaping a quote.</summary>
-        private static readonly Regex StringLiteral = new Regex(@"'(?:[^'\\]|\\.|'')*'", RegexOptions.Compiled);
-
-        /// <summary>
-        /// Maps the SQL text; the data in its string literals (a password, a name) is kept as written.
-        /// </summary>
         protected override string MapCommandText(string commandText)
         {
-            var literals = new List<string>();
-            string masked = StringLiteral.Replace(commandText, literal =>
-            {
-                literals.Add(literal.Value);
-                return "\u0001" + (literals.Count - 1) + "\u0001";
-            });
-            string mapped = DatabaseTableHelper.MapCommandText(DbType.MYSQL, masked);
-            return Regex.Replace(mapped, "\u0001(\\d+)\u0001", index => literals[int.Parse(index.Groups[1].Value)]);
+            return DatabaseTableHelper.MapCommandText(DbType.MYSQL, commandText);
         }
 
         protected override bool IsDeadlock(Exception exception)

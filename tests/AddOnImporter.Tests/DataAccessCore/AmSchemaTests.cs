@@ -4,6 +4,7 @@ using System.Linq;
 using ELROVAN.AutomationManager.DataAccess.Common;
 using ELROVAN.AutomationManager.DataAccess.Tables;
 using ELROVAN.AutomationManager.Enums;
+using MasterJob = ELROVAN.AutomationManager.DataAccess.Tables.Tables.MasterJob;
 using ELROVAN.DataAccess.DbClient;
 using GalvoMex;
 using Xunit;
@@ -17,9 +18,9 @@ namespace AddOnImporter.Tests.DataAccessCore
     public class AmSchemaTests
     {
         /// <summary>
-        /// The AM table definitions come from several products; the first one MariaDB refuses (tblAudits: a DB2
-        /// identity column, indexes on columns the table doesn't have) ends the check. The tables before it are
-        /// created; the error is reported and the database level is not raised.
+        /// The AM table definitions come from several products; the first one MariaDB refuses (a DB2 identity
+        /// column, a T-SQL index option...) ends the check. The tables before it are created, the error is reported
+        /// and the database level is not raised.
         /// </summary>
         [Fact]
         public void CheckTablesCreatesTablesUntilADefinitionFailsAndKeepsTheLevel()
@@ -40,16 +41,39 @@ namespace AddOnImporter.Tests.DataAccessCore
                 }
 
                 Assert.False(result);
-                Assert.StartsWith("Error creating the table tblAudits: ", result.Error);
                 Assert.Equal(result.Error, events.Last(e => e.Severity == DbProgressSeverity.Error).Info);
-                Assert.Contains(events, e => e.Info.StartsWith("Creating table tblAgents"));
+                List<string> created = events.Where(e => e.Info.StartsWith("Creating table ")).Select(e => e.Info.Split(' ')[2].TrimEnd('.')).ToList();
+                Assert.Contains(created.Last(), result.Error);
 
                 Assert.True(ClientPool.TryGetClient(out IDbClient client));
                 try
                 {
-                    Assert.True(client.TryTableExists("tblAgents", out bool agents) && agents);
+                    foreach (string table in created.Take(created.Count - 1))
+                        Assert.True(client.TryTableExists(table, out bool exists) && exists, table);
                     Assert.True(DbLevelDataAccess.TryGetCurrentDbLevel(client, out int level));
                     Assert.Equal(0, level);
+                }
+                finally
+                {
+                    ClientPool.ReturnClient(ref client);
+                }
+            }
+        }
+
+        /// <summary>The master job table's definition (MySQL dialect, NOT NULL columns with defaults such as '').</summary>
+        [Fact]
+        public void MasterJobTableIsCreatedFromItsDefinitionWithItsDefaults()
+        {
+            using (var db = new TestDatabase())
+            {
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    Result result = new MasterJob().TryCreateTable(client);
+                    Assert.True(result, result.Error);
+                    SqlDialectTests.Execute(client, "INSERT INTO tblMasterJob (MasterJobId, Name) VALUES ('" + Guid.NewGuid() + "', 'job')");
+                    var row = Assert.Single(SqlDialectTests.Rows(client, "SELECT Description, StatusCode, SchedulingOptions FROM tblMasterJob"));
+                    Assert.Equal(new object[] { "", "10", "RunForever" }, row);
                 }
                 finally
                 {

@@ -16,6 +16,8 @@ namespace ELROVAN.AutomationManager.DataAccess
                 switch (dbType)
                 {
                      case DbType.MYSQL:
+                        var literals = new List<string>();
+                        commandText = MaskStringLiterals(commandText, literals);
                         commandText = MapSchemaQualifiedNames(commandText);
                         commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
                         commandText = commandText.Replace("(1, 1)", "");
@@ -49,6 +51,7 @@ namespace ELROVAN.AutomationManager.DataAccess
                                 }
                             }
                         }
+                        commandText = UnmaskStringLiterals(commandText, literals);
                         break;
                     case DbType.DB2:
                         commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
@@ -138,6 +141,27 @@ namespace ELROVAN.AutomationManager.DataAccess
             }
 
             return result;
+        }
+
+        /// <summary>A string literal: '...' with '' or a backslash escaping a quote.</summary>
+        private static readonly Regex StringLiteral = new Regex(@"'(?:[^'\\]|\\.|'')*'", RegexOptions.Compiled);
+
+        /// <summary>
+        /// The mapping is for the SQL text: the data in its string literals (a password, a name, a default '')
+        /// is kept as written. Each literal is replaced by a numbered mark until the text is mapped.
+        /// </summary>
+        private static string MaskStringLiterals(string commandText, List<string> literals)
+        {
+            return StringLiteral.Replace(commandText, literal =>
+            {
+                literals.Add(literal.Value);
+                return "\u0001" + (literals.Count - 1) + "\u0001";
+            });
+        }
+
+        private static string UnmaskStringLiterals(string commandText, List<string> literals)
+        {
+            return Regex.Replace(commandText, "\u0001(\\d+)\u0001", index => literals[int.Parse(index.Groups[1].Value)]);
         }
 
         /// <summary>
