@@ -1,6 +1,7 @@
 using GalvoMex;
 using ELROVAN.DataAccess;
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 
 namespace ELROVAN.AutomationManager.DataAccess
@@ -15,6 +16,9 @@ namespace ELROVAN.AutomationManager.DataAccess
                 switch (dbType)
                 {
                      case DbType.MYSQL:
+                        var literals = new List<string>();
+                        commandText = MaskStringLiterals(commandText, literals);
+                        commandText = MapSchemaQualifiedNames(commandText);
                         commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
                         commandText = commandText.Replace("(1, 1)", "");
                         commandText = commandText.Replace("getdate()", "current_timestamp");
@@ -31,7 +35,7 @@ namespace ELROVAN.AutomationManager.DataAccess
                         commandText = commandText.Replace("[", "");
                         commandText = commandText.Replace("]", "");
                         commandText = commandText.Replace("''", "NULL");
-                        commandText = commandText.Replace("XML", "TEXT");
+                        commandText = Regex.Replace(commandText, @"\bXML\b", "TEXT");
                         commandText = commandText.Replace("datetime", "DATETIME");
                         commandText = MapTransactSqlToMySql(commandText);
                         if (commandText.StartsWith("create table"))
@@ -47,6 +51,7 @@ namespace ELROVAN.AutomationManager.DataAccess
                                 }
                             }
                         }
+                        commandText = UnmaskStringLiterals(commandText, literals);
                         break;
                     case DbType.DB2:
                         commandText = commandText.Replace("INT IDENTITY(1,1)", "INT AUTO_INCREMENT");
@@ -136,6 +141,53 @@ namespace ELROVAN.AutomationManager.DataAccess
             }
 
             return result;
+        }
+
+        /// <summary>A string literal: '...' with '' or a backslash escaping a quote.</summary>
+        private static readonly Regex StringLiteral = new Regex(@"'(?:[^'\\]|\\.|'')*'", RegexOptions.Compiled);
+
+        /// <summary>
+        /// The mapping is for the SQL text: the data in its string literals (a password, a name, a default '')
+        /// is kept as written. Each literal is replaced by a numbered mark until the text is mapped.
+        /// </summary>
+        private static string MaskStringLiterals(string commandText, List<string> literals)
+        {
+            return StringLiteral.Replace(commandText, literal =>
+            {
+                literals.Add(literal.Value);
+                return "\u0001" + (literals.Count - 1) + "\u0001";
+            });
+        }
+
+        private static string UnmaskStringLiterals(string commandText, List<string> literals)
+        {
+            return Regex.Replace(commandText, "\u0001(\\d+)\u0001", index => literals[int.Parse(index.Groups[1].Value)]);
+        }
+
+        /// <summary>
+        /// A MySQL database has no schemas: a table of a SQL Server schema other than dbo ([Audit].[Log]) is the
+        /// table Schema_Table of the same database ([Audit_Log]), also inside column names ([Audit].[Log].[Id]).
+        /// A bracketed name is taken as schema-qualified where it has three parts or follows FROM, JOIN, INTO,
+        /// UPDATE, DELETE or TABLE; its schema is then mapped throughout the statement.
+        /// </summary>
+        private static string MapSchemaQualifiedNames(string commandText)
+        {
+            var schemas = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (Match name in Regex.Matches(commandText, @"\[(\w+)\]\.\[\w+\]\.\[\w+\]"))
+            {
+                schemas.Add(name.Groups[1].Value);
+            }
+            foreach (Match name in Regex.Matches(commandText, @"\b(?:FROM|JOIN|INTO|UPDATE|DELETE|TABLE)\s+\[(\w+)\]\.\[\w+\]", RegexOptions.IgnoreCase))
+            {
+                schemas.Add(name.Groups[1].Value);
+            }
+            schemas.Remove("dbo");
+
+            foreach (string schema in schemas)
+            {
+                commandText = Regex.Replace(commandText, @"\[" + Regex.Escape(schema) + @"\]\.\[(\w+)\]", "[" + schema + "_$1]", RegexOptions.IgnoreCase);
+            }
+            return commandText;
         }
 
         /// <summary>
