@@ -448,7 +448,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
     /// </summary>
     public class WhenNewAgent : WhenSettings
     {
-        public WhenNewAgent() : base("WhenNewAgent", false, true, false, false, null)
+        public WhenNewAgent() : base("agent", false, true, false, false, null)
         {
         }
     }
