@@ -128,6 +128,75 @@ CREATE TABLE IF NOT EXISTS Audit.Entry (
 
 -- ===== Components, repository, security (object model) =====
 
+-- Agents as the agent list and the team members are read (AgentDataAccess.TryGetListByNameFilter, TeamDataAccess).
+CREATE TABLE IF NOT EXISTS Agents (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(255) NOT NULL,
+  Licensed TINYINT(1) NOT NULL DEFAULT 0,
+  WTCOffset INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  LastContactUTC INT NOT NULL DEFAULT 0
+);
+
+-- [core].[Agents] (AgentDataAccess.TryGetData) holds the same agents: the agent entity takes Enabled as "not licensed",
+-- ExpectedInterval as the WTC offset and LicenseCount as the status.
+CREATE OR REPLACE VIEW core_Agents AS
+  SELECT ID AS Id, Name, NOT Licensed AS Enabled, WTCOffset AS ExpectedInterval, Status AS LicenseCount FROM Agents;
+
+-- Teams (data: the team properties) and their members, agents or teams (TeamDataAccess).
+CREATE TABLE IF NOT EXISTS tblTeam (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  name VARCHAR(255) NOT NULL,
+  description TEXT NULL,
+  isGlobal TINYINT(1) NOT NULL DEFAULT 0,
+  isStandard TINYINT(1) NOT NULL DEFAULT 0,
+  data LONGBLOB NULL,
+  createdByID CHAR(36) NULL,
+  FolderGUID CHAR(36) NULL,
+  UpdateGuid CHAR(36) NULL,
+  Rules LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblTeamObject (
+  TeamID CHAR(36) NOT NULL,
+  ObjectID CHAR(36) NOT NULL,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  PRIMARY KEY (TeamID, ObjectID)
+);
+
+-- Dispatchers (DispatcherDataAccess; the identity check of Dispatcher orders by dtmCreationDate).
+CREATE TABLE IF NOT EXISTS Dispatchers (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(50) NULL,
+  Domain VARCHAR(50) NULL,
+  OSName VARCHAR(100) NULL,
+  OSVersion VARCHAR(50) NULL,
+  ServicePack VARCHAR(50) NULL,
+  Language INT NULL,
+  SystemInfo BIGINT NULL,
+  SystemType INT NULL,
+  Validated INT NULL,
+  Status INT NOT NULL DEFAULT 0,
+  CacheSize INT NULL,
+  FreeCacheSpace BIGINT NULL,
+  Version VARCHAR(50) NULL,
+  IPAddress VARCHAR(255) NULL,
+  IsSslUsed INT NULL,
+  MachineID VARCHAR(255) NULL,
+  NetInfo LONGBLOB NULL,
+  ProtocolEncryption INT NULL,
+  OSMinorVersion VARCHAR(10) NULL,
+  OSBuildVersion VARCHAR(10) NULL,
+  IsActive INT NULL,
+  DotNetRelease INT NULL,
+  Roles INT NOT NULL DEFAULT 0,
+  WTCOffset INT NOT NULL DEFAULT 0,
+  LastUpdated DATETIME NULL,
+  Properties LONGBLOB NULL,
+  UpdateGuid CHAR(36) NULL,
+  dtmCreationDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+);
+
 -- ===== Master jobs and agent jobs (data access, workflows) =====
 
 -- ===== Licensing and usage =====

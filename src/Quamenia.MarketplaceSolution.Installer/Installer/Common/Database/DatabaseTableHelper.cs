@@ -146,7 +146,7 @@ namespace ELROVAN.AutomationManager.DataAccess
         {
             const RegexOptions ignoreCase = RegexOptions.IgnoreCase;
 
-            commandText = Regex.Replace(commandText, @"\bWITH\s*\(\s*NOLOCK\s*\)", "", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bWITH\s*\(\s*(?:NOLOCK|READUNCOMMITTED)\s*\)", "", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bdbo\.", "", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bGETUTCDATE\s*\(\s*\)", "UTC_TIMESTAMP()", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bGETDATE\s*\(\s*\)", "CURRENT_TIMESTAMP", ignoreCase);

@@ -37,7 +37,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.Identification
 
         public Result TryVerify(IDbClient dbClient)
         {
-            Result result = IdentityLocation.TryVerifyIdentity(dbClient, Identity);
+            Result result = TryResolveIdentificationMethod(dbClient);
+            if (result)
+            {
+                result = IdentityLocation.TryVerifyIdentity(dbClient, Identity);
+            }
             if (result)
             {
                 if (Identity.IsChanged())
