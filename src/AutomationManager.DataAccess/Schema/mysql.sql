@@ -131,11 +131,11 @@ CREATE TABLE IF NOT EXISTS Audit.Entry (
 -- Agents as the agent list and the team members are read (AgentDataAccess.TryGetListByNameFilter, TeamDataAccess).
 CREATE TABLE IF NOT EXISTS Agents (
   ID CHAR(36) NOT NULL PRIMARY KEY,
-  Name VARCHAR(255) NOT NULL,
+  Name VARCHAR(50) NULL,
   Licensed TINYINT(1) NOT NULL DEFAULT 0,
-  WTCOffset INT NOT NULL DEFAULT 0,
   Status INT NOT NULL DEFAULT 0,
-  LastContactUTC INT NOT NULL DEFAULT 0
+  WTCOffset INT NOT NULL DEFAULT 0,
+  LastContactUTC DATETIME NULL
 );
 
 -- [core].[Agents] (AgentDataAccess.TryGetData) holds the same agents: the agent entity takes Enabled as "not licensed",
@@ -146,25 +146,23 @@ CREATE OR REPLACE VIEW core_Agents AS
 -- Teams (data: the team properties) and their members, agents or teams (TeamDataAccess).
 CREATE TABLE IF NOT EXISTS tblTeam (
   ID CHAR(36) NOT NULL PRIMARY KEY,
-  name VARCHAR(255) NOT NULL,
+  name VARCHAR(255) NULL,
   description TEXT NULL,
   isGlobal TINYINT(1) NOT NULL DEFAULT 0,
   isStandard TINYINT(1) NOT NULL DEFAULT 0,
   data LONGBLOB NULL,
   createdByID CHAR(36) NULL,
-  FolderGUID CHAR(36) NULL,
-  UpdateGuid CHAR(36) NULL,
-  Rules LONGBLOB NULL
+  FolderGUID CHAR(36) NULL
 );
 
 CREATE TABLE IF NOT EXISTS tblTeamObject (
+  EntityID CHAR(36) NOT NULL PRIMARY KEY,
   TeamID CHAR(36) NOT NULL,
   ObjectID CHAR(36) NOT NULL,
-  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
-  PRIMARY KEY (TeamID, ObjectID)
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0
 );
 
--- Dispatchers (DispatcherDataAccess; the identity check of Dispatcher orders by dtmCreationDate).
+-- Dispatchers (DispatcherDataAccess); the identity check of a dispatcher (DatabaseIdentityProvider) orders by dtmCreationDate.
 CREATE TABLE IF NOT EXISTS Dispatchers (
   ID CHAR(36) NOT NULL PRIMARY KEY,
   Name VARCHAR(50) NULL,
@@ -172,30 +170,31 @@ CREATE TABLE IF NOT EXISTS Dispatchers (
   OSName VARCHAR(100) NULL,
   OSVersion VARCHAR(50) NULL,
   ServicePack VARCHAR(50) NULL,
-  Language INT NULL,
-  SystemInfo BIGINT NULL,
-  SystemType INT NULL,
-  Validated INT NULL,
+  Language INT NOT NULL DEFAULT 0,
+  SystemInfo INT NOT NULL DEFAULT 0,
+  SystemType INT NOT NULL DEFAULT 0,
+  Validated TINYINT(1) NOT NULL DEFAULT 0,
   Status INT NOT NULL DEFAULT 0,
-  CacheSize INT NULL,
-  FreeCacheSpace BIGINT NULL,
+  CacheSize INT NOT NULL DEFAULT 0,
+  FreeCacheSpace BIGINT NOT NULL DEFAULT 0,
   Version VARCHAR(50) NULL,
   IPAddress VARCHAR(255) NULL,
-  IsSslUsed INT NULL,
+  IsSslUsed TINYINT(1) NOT NULL DEFAULT 0,
   MachineID VARCHAR(255) NULL,
   NetInfo LONGBLOB NULL,
-  ProtocolEncryption INT NULL,
+  ProtocolEncryption TINYINT(1) NOT NULL DEFAULT 0,
   OSMinorVersion VARCHAR(10) NULL,
   OSBuildVersion VARCHAR(10) NULL,
-  IsActive INT NULL,
-  DotNetRelease INT NULL,
+  IsActive TINYINT(1) NOT NULL DEFAULT 1,
+  DotNetRelease INT NOT NULL DEFAULT 0,
   Roles INT NOT NULL DEFAULT 0,
   WTCOffset INT NOT NULL DEFAULT 0,
   LastUpdated DATETIME NULL,
   Properties LONGBLOB NULL,
-  UpdateGuid CHAR(36) NULL,
-  dtmCreationDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
+  UpdateGuid CHAR(36) NULL
 );
+
+ALTER TABLE Dispatchers ADD COLUMN IF NOT EXISTS dtmCreationDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP;
 
 -- ===== Master jobs and agent jobs (data access, workflows) =====
 

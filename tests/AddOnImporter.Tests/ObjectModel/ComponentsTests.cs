@@ -43,7 +43,7 @@ namespace AddOnImporter.Tests.ObjectModel
                 db.RunScript(
                     $"INSERT INTO Agents (ID, Name, Licensed, WTCOffset, Status) VALUES ('{pc1}', 'pc1', 1, 60, 2), ('{pc2}', 'pc2', 0, 0, 0), ('{pc3}', 'PC3', 1, 0, 0), ('{Guid.NewGuid()}', 'srv', 1, 0, 0);\n" +
                     $"INSERT INTO tblTeam (ID, name, description) VALUES ('{top}', 'Top', 'all'), ('{sub}', 'Sub', '');\n" +
-                    $"INSERT INTO tblTeamObject (TeamID, ObjectID, IsTeam) VALUES ('{top}', '{pc1}', 0), ('{top}', '{sub}', 1), ('{sub}', '{pc2}', 0), ('{sub}', '{pc3}', 0), ('{sub}', '{pc1}', 0);\n");
+                    $"INSERT INTO tblTeamObject (EntityID, TeamID, ObjectID, IsTeam) VALUES (UUID(), '{top}', '{pc1}', 0), (UUID(), '{top}', '{sub}', 1), (UUID(), '{sub}', '{pc2}', 0), (UUID(), '{sub}', '{pc3}', 0), (UUID(), '{sub}', '{pc1}', 0);\n");
 
                 WithClient(client =>
                 {
