@@ -1,6 +1,7 @@
 // Stand-in for the commercial nsoftware IPWorks SNMP agent component (no package registry serves it).
 // It offers only the members this project calls: it encodes the added objects as an SNMPv1 Trap-PDU or an
-// SNMPv2c SNMPv2-Trap-PDU (BER) and sends it over UDP to port 162 of the destination the caller names.
+// SNMPv2c SNMPv2-Trap-PDU (BER) and sends it over UDP to the destination the caller names (host, or host:port;
+// port 162 by default).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -105,11 +106,18 @@ namespace nsoftware.IPWorksSSNMP
         public void SendTrap(string remoteHost, string trapOid)
         {
             byte[] message = EncodeTrap(trapOid);
+            int port = TRAP_PORT;
+            int colon = remoteHost.LastIndexOf(':');
+            if (colon > 0 && colon == remoteHost.IndexOf(':') && int.TryParse(remoteHost.Substring(colon + 1), out int remotePort))
+            {
+                port = remotePort;
+                remoteHost = remoteHost.Substring(0, colon);
+            }
             bool wasActive = Active;
             Active = true;
             try
             {
-                _udpClient.Send(message, message.Length, remoteHost, TRAP_PORT);
+                _udpClient.Send(message, message.Length, remoteHost, port);
             }
             finally
             {
