@@ -148,7 +148,10 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
                 btnExtractionPath.Enabled = false;
                 SetWizardButtons(WizardButtons.None);
 
-                Process.Start("explorer.exe", @PackageManager.Package.PackageExtractionPath);
+                if (Environment.OSVersion.Platform.IsUnix()) // no explorer.exe: the desktop's own opener, if there is one
+                    GalvoMex.FileOperations.Execute(new ProcessStartInfo(PackageManager.Package.PackageExtractionPath) { UseShellExecute = true }, false, out Process _);
+                else
+                    Process.Start("explorer.exe", @PackageManager.Package.PackageExtractionPath);
 
                 ParentForm.TopMost = true;
 

@@ -91,6 +91,7 @@ namespace AddOnImporter
                     else
                     {
                         this.m_progressStatus = IMPORT_COMPLETED_FAILED;
+                        this.m_progressMessage = this.ProgressMessage;
                     }
                 }
                 if (this.m_datastoreInitialized)

@@ -14,6 +14,9 @@ namespace AddOnImporter
             if (packagePath == null) throw new ArgumentNullException("packagePath");
 
             Package = new Package(File.OpenRead(packagePath), "PACKAGE_KEY_PLACEHOLDER");
+            GalvoMex.Singleton<TaskletImportManager>.Reset(); // the contents listed are those of this package
+
+            try { Package.Archive.Scan(); } catch (nsoftware.IPWorksZip.IPWorksZipException) { return false; } // not an archive: no package
 
             if (Package.ContainsFile("console_login.xcp"))
             {

@@ -271,6 +271,7 @@ namespace ELROVAN.AutomationManager.Tasklets
 
                     if (success)
                     {
+                        success = false;
                         XmlNode signatureNode = doc.DocumentElement.SelectSingleNode("Signature");
                         if (signatureNode != null)
                         {
