@@ -159,6 +159,7 @@ namespace PackageManager
             string backupTempFolder = null;
             outputMessage = null;
             bool isNewExtractionFolder = false;
+            string workingFolder = WorkingFolder;
             try
             {
                 if (Directory.Exists(extractionFolder))
@@ -208,6 +209,10 @@ namespace PackageManager
                 Archive.Dispose();
                 outputMessage = ex.Message;
                 result = false;
+            }
+            finally
+            {
+                Archive.ExtractToPath = workingFolder; // CleanUp removes the package's working folder, not the extracted one
             }
             return result;
         }

@@ -568,7 +568,7 @@ namespace ELROVAN.DataAccess.UI
 
             try
             {
-                if (dbType == DbType.MSSQL)
+                if (dbType == DbType.MSSQL && !Environment.OSVersion.Platform.IsUnix()) // Mono has no SQL Server browser
                 {
                     serverNames = ELROVAN.AutomationManager.DataAccess.UI.SqlInfoEnumerator.EnumerateSqlServers();
                 }

@@ -15,7 +15,11 @@ namespace AddOnImporter.Tests.Installer
     {
         private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N"))).FullName;
 
-        public void Dispose() => Directory.Delete(_folder, true);
+        public void Dispose()
+        {
+            PackageResource.Package?.CleanUp();
+            Directory.Delete(_folder, true);
+        }
 
         [Theory]
         [InlineData(false)]
@@ -26,6 +30,7 @@ namespace AddOnImporter.Tests.Installer
             string target = PackageManager.Package.PackageExtractionPath = Path.Combine(_folder, "extracted");
 
             Assert.True(PackageResource.ExtractContent(out string message), message);
+            PackageResource.Package.CleanUp(); // as the program does when it closes
 
             string root = Path.Combine(target, samples ? "samples" : "content");
             Assert.Equal("readme", File.ReadAllText(Path.Combine(root, "readme.txt")));

@@ -19,7 +19,11 @@ namespace AddOnImporter.Tests.Installer
     {
         private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "installer-" + Guid.NewGuid().ToString("N"))).FullName;
 
-        public void Dispose() => Directory.Delete(_folder, true);
+        public void Dispose()
+        {
+            PackageResource.Package?.CleanUp();
+            Directory.Delete(_folder, true);
+        }
 
         [Theory]
         [InlineData("connector", "SelectorConnector")]

@@ -43,8 +43,8 @@ public partial class BrowsePackagePage
         this.Banner.ForeColor = Color.White;
         this.Banner.Margin = new Padding(4);
         this.Banner.Size = new Size(661, 80);
-        this.Banner.Subtitle = "";
-        this.Banner.Title = "";
+        this.Banner.Subtitle = "Choose the solution package to install";
+        this.Banner.Title = "Select Solution Package";
         //
         // lblNuPkg
         //
@@ -54,7 +54,7 @@ public partial class BrowsePackagePage
         this.lblNuPkg.Name = "lblNuPkg";
         this.lblNuPkg.Size = new Size(124, 17);
         this.lblNuPkg.TabIndex = 3;
-        this.lblNuPkg.Text = "";
+        this.lblNuPkg.Text = "Solution package:";
         //
         // txtNuPkgFile
         //
@@ -74,8 +74,8 @@ public partial class BrowsePackagePage
         this.btnNuPkgFile.Name = "btnNuPkgFile";
         this.btnNuPkgFile.Size = new Size(36, 30);
         this.btnNuPkgFile.TabIndex = 5;
-        this.btnNuPkgFile.Text = "";
-        this.toolTip1.SetToolTip(this.btnNuPkgFile, "");
+        this.btnNuPkgFile.Text = "...";
+        this.toolTip1.SetToolTip(this.btnNuPkgFile, "Browse for the solution package");
         this.btnNuPkgFile.UseVisualStyleBackColor = true;
         this.btnNuPkgFile.Click += new System.EventHandler(this.btnNuPkgFile_Click);
         //
