@@ -40,11 +40,6 @@ namespace AddOnImporter.Tests
                 Result result = new MySqlClientDbCreator().TryCreateDatabase(dba, properties, out IConnectionSettings settings);
                 Assert.True(result, result.Error);
                 Settings = settings;
-                // the audit trail lives in the database Audit ([Audit].[Log], [Audit].[Entry]), shared by all
-                var grant = dba.GetCommand();
-                grant.CommandText = "GRANT ALL ON Audit.* TO '" + UserName + "'@'%'";
-                result = dba.TryExecute(grant);
-                Assert.True(result, result.Error);
             }
 
             if (withSchema)
