@@ -187,6 +187,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
 									  "actionXML,icon16,icon32 FROM customActionTasklets";
 
 			string	cmd = cmdText;
+			
+			if(DBSupportsAddOns())
+				cmd = cmdText.Replace(" FROM customActionTasklets", ",addOnGUID,helpFileGUID,helpFileContextID FROM customActionTasklets");
 				
 			IDataReader reader;
 			Result result;

@@ -98,11 +98,9 @@ CREATE TABLE IF NOT EXISTS tblModules (
   FolderGUID CHAR(36) NULL
 );
 
--- The audit trail: [Audit].[Log] (one row per audited action) and [Audit].[Entry] (what was done), in the
--- schema (database) Audit as the SQL names them.
-CREATE DATABASE IF NOT EXISTS Audit;
-
-CREATE TABLE IF NOT EXISTS Audit.Log (
+-- The audit trail: [Audit].[Log] (one row per audited action) and [Audit].[Entry] (what was done). MySQL has
+-- no schemas: DatabaseTableHelper.MapCommandText maps [Schema].[Table] to the table Schema_Table of this database.
+CREATE TABLE IF NOT EXISTS Audit_Log (
   Id CHAR(36) NOT NULL PRIMARY KEY,
   DateTimeUtc DATETIME NOT NULL,
   ObjectId VARCHAR(255) NULL,
@@ -115,7 +113,7 @@ CREATE TABLE IF NOT EXISTS Audit.Log (
   MACAddresses TEXT NULL
 );
 
-CREATE TABLE IF NOT EXISTS Audit.Entry (
+CREATE TABLE IF NOT EXISTS Audit_Entry (
   AuditId CHAR(36) NOT NULL,
   ObjectTypeId INT NOT NULL,
   ActionTypeId VARCHAR(50) NOT NULL,

@@ -92,9 +92,9 @@ namespace ELROVAN.AutomationManager.Updater.TaskletUploader
 
         private void CheckCurrentDBLevel(IDbClient dbClient)
         {
-            if (AddOnHelper.CheckCurrentDBLevel(out bool canCheckDBLevel))
+            if (!AddOnHelper.CheckCurrentDBLevel(out bool canCheckDBLevel))
             {
-                if (canCheckDBLevel)
+                if (!canCheckDBLevel)
                 {
                     if (DbLevelDataAccess.TryGetCurrentDbLevel(dbClient, out int dbLevel))
                     {
