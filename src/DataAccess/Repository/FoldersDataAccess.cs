@@ -25,7 +25,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
                 using (IDbCommand cmd = dbClient.GetCommand())
                 {
                     cmd.CommandType = CommandType.Text;
-                    cmd.CommandText = "SELECT FolderId, FolderType, Name, ParentId\r\n                     FROM $PREFIX$Folder\r\n                     Order BY LOWER(Name) ASC";
+                    cmd.CommandText = "SELECT FolderId, FolderType, Name, ParentId\r\n                     FROM $PREFIX$Folder\r\n                     WHERE FolderType = @folderType\r\n                     Order BY LOWER(Name) ASC";
 
                     cmd.AddParameterWithValue("folderType", (int)folderType);
 

@@ -33,6 +33,12 @@ namespace AddOnImporter.Tests.AmDataAccess
             Assert.True(result, result == null ? "null result" : result.Error);
         }
 
+        /// <summary>A SQL literal of the text's UTF-16 bytes, as the product stores its XML blobs.</summary>
+        public static string Utf16(string text)
+        {
+            return "0x" + BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes(text)).Replace("-", "");
+        }
+
         public void Execute(string sql)
         {
             using (IDbCommand command = _client.GetCommand())

@@ -162,7 +162,7 @@ namespace AddOnImporter.Tests.AmDataAccess
             using (var db = new AmDb())
             {
                 Guid taskType = Guid.NewGuid(), module = Guid.NewGuid(), other = Guid.NewGuid(), folder = Guid.NewGuid();
-                string tasks = "0x" + BitConverter.ToString(System.Text.Encoding.Unicode.GetBytes("<tasks><task type=\"" + taskType + "\" version=\"1\"/></tasks>")).Replace("-", "");
+                string tasks = AmDb.Utf16("<tasks><task type=\"" + taskType + "\" version=\"1\"/></tasks>");
                 db.Execute($"INSERT INTO tblModules (GUID, strName, strDescription, ysnEnabled, imgTasks, FolderGUID) VALUES ('{module}', 'Deploy', 'd', 1, {tasks}, '{folder}'), ('{other}', 'Other', '', 1, NULL, NULL)");
                 db.Execute($"INSERT INTO ModuleTasksModule (ModuleGuid, TaskTypeId) VALUES ('{module}', '{taskType}'), ('{other}', '{Guid.NewGuid()}')");
 

@@ -323,7 +323,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
 				{
 					// build sql statement
 					command.CommandType = CommandType.Text;
-					command.CommandText = RUNBOOK_METADATA_SQL;
+					command.CommandText = RUNBOOK_DATA_SQL;
 
 					// execute sql query
 					result = dbClient.TryExecuteReader(command, out dataReader);

@@ -28,6 +28,8 @@ namespace ELROVAN.AutomationManager.DataAccess
                         commandText = commandText.Replace("float", "FLOAT");
                         commandText = commandText.Replace("varchar", "VARCHAR");
                         commandText = commandText.Replace("bit", "BIT");
+                        commandText = commandText.Replace("$PREFIX$", "");
+                        commandText = Regex.Replace(commandText, @"\[(Order|Key|Group)\]", "`$1`", RegexOptions.IgnoreCase);
                         commandText = commandText.Replace("[", "");
                         commandText = commandText.Replace("]", "");
                         commandText = commandText.Replace("''", "NULL");
@@ -151,6 +153,7 @@ namespace ELROVAN.AutomationManager.DataAccess
             commandText = Regex.Replace(commandText, @"\bGETUTCDATE\s*\(\s*\)", "UTC_TIMESTAMP()", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bGETDATE\s*\(\s*\)", "CURRENT_TIMESTAMP", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bISNULL\s*\(", "IFNULL(", ignoreCase);
+            commandText = Regex.Replace(commandText, @"\bCONVERT\s*\(\s*N?VARCHAR\s*(?:\(\s*(?:\d+|MAX)\s*\))?\s*,\s*([\w.]+)\s*(?:,\s*\d+\s*)?\)", "$1", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bNEWID\s*\(\s*\)", "UUID()", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bUNIQUEIDENTIFIER\b", "CHAR(36)", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bN?VARCHAR\s*\(\s*MAX\s*\)", "LONGTEXT", ignoreCase);
