@@ -185,6 +185,122 @@ CREATE TABLE IF NOT EXISTS PROJECT_MODULES (
   Enabled TINYINT(1) NOT NULL DEFAULT 1
 );
 
+-- Components registry: dispatchers, agents (the Agents table of the Components.1 AgentDataAccess piece),
+-- consoles ([ActivityInterface].[Console]), teams and their members.
+CREATE TABLE IF NOT EXISTS Dispatchers (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(50) NULL,
+  Domain VARCHAR(50) NULL,
+  OSName VARCHAR(100) NULL,
+  OSVersion VARCHAR(50) NULL,
+  ServicePack VARCHAR(50) NULL,
+  Language INT NOT NULL DEFAULT 0,
+  SystemInfo INT NOT NULL DEFAULT 0,
+  SystemType INT NOT NULL DEFAULT 0,
+  Validated TINYINT(1) NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  CacheSize INT NOT NULL DEFAULT 0,
+  FreeCacheSpace BIGINT NOT NULL DEFAULT 0,
+  Version VARCHAR(50) NULL,
+  IPAddress VARCHAR(255) NULL,
+  IsSslUsed TINYINT(1) NOT NULL DEFAULT 0,
+  MachineID VARCHAR(255) NULL,
+  NetInfo LONGBLOB NULL,
+  ProtocolEncryption TINYINT(1) NOT NULL DEFAULT 0,
+  OSMinorVersion VARCHAR(10) NULL,
+  OSBuildVersion VARCHAR(10) NULL,
+  IsActive TINYINT(1) NOT NULL DEFAULT 1,
+  DotNetRelease INT NOT NULL DEFAULT 0,
+  Roles INT NOT NULL DEFAULT 0,
+  WTCOffset INT NOT NULL DEFAULT 0,
+  LastUpdated DATETIME NULL,
+  Properties LONGBLOB NULL,
+  UpdateGuid CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS Agents (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(50) NULL,
+  Domain VARCHAR(50) NULL,
+  Licensed TINYINT(1) NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  WTCOffset INT NOT NULL DEFAULT 0,
+  Version VARCHAR(50) NULL,
+  Build VARCHAR(50) NULL,
+  Department VARCHAR(255) NULL,
+  Location VARCHAR(255) NULL,
+  TeamId CHAR(36) NULL,
+  OS VARCHAR(100) NULL,
+  OSVer VARCHAR(50) NULL,
+  OSSP VARCHAR(50) NULL,
+  OSLang INT NOT NULL DEFAULT 0,
+  SysInfo INT NOT NULL DEFAULT 0,
+  SysType INT NOT NULL DEFAULT 0,
+  SysVendor VARCHAR(255) NULL,
+  SysModel VARCHAR(255) NULL,
+  WMICpu VARCHAR(255) NULL,
+  WMIMem VARCHAR(255) NULL,
+  WMISwap VARCHAR(255) NULL,
+  WMIHdd VARCHAR(255) NULL,
+  BiosSerial VARCHAR(255) NULL,
+  BiosVer VARCHAR(255) NULL,
+  BiosReleaseDate VARCHAR(50) NULL,
+  IpAddr VARCHAR(255) NULL,
+  IpGw VARCHAR(255) NULL,
+  NetCard VARCHAR(255) NULL,
+  Fqdn VARCHAR(255) NULL,
+  NetDomain VARCHAR(255) NULL,
+  MACAddr VARCHAR(255) NULL,
+  ExtendedInfo LONGBLOB NULL,
+  NetworkInfo LONGBLOB NULL,
+  FreeSpaceProgramFiles INT NOT NULL DEFAULT 0,
+  FreeSpaceTEMP INT NOT NULL DEFAULT 0,
+  ProgrammingRevision INT NOT NULL DEFAULT 0,
+  IP VARCHAR(255) NULL,
+  LastContactUTC DATETIME NULL,
+  LastContactUTCPrev DATETIME NULL,
+  LastDispatcher VARCHAR(255) NULL,
+  FirstDispatcher VARCHAR(255) NULL,
+  Cipher CHAR(36) NULL,
+  DepMethod VARCHAR(255) NULL,
+  DepBy VARCHAR(255) NULL,
+  DepOnUTC DATETIME NULL,
+  WdAvailable TINYINT(1) NOT NULL DEFAULT 0,
+  TstCodeTeam CHAR(36) NULL,
+  TstSrvSh DATETIME NULL,
+  ModPolicies CHAR(36) NULL,
+  ModTeams CHAR(36) NULL,
+  ModSrvSh CHAR(36) NULL,
+  EncCipher INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS ActivityInterface_Console (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  LogonDate DATETIME NULL,
+  LogoffDate DATETIME NULL,
+  Logoff TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS tblTeam (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  name VARCHAR(255) NULL,
+  description TEXT NULL,
+  isGlobal TINYINT(1) NOT NULL DEFAULT 0,
+  isStandard TINYINT(1) NOT NULL DEFAULT 0,
+  data LONGBLOB NULL,
+  createdByID CHAR(36) NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblTeamObject (
+  EntityID CHAR(36) NOT NULL PRIMARY KEY,
+  TeamID CHAR(36) NOT NULL,
+  ObjectID CHAR(36) NOT NULL,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  IsExplicitMember TINYINT(1) NOT NULL DEFAULT 0,
+  IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
+);
+
 -- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====
 
 -- ===== Components, repository, security (object model) =====
