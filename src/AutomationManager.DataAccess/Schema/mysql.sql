@@ -271,7 +271,8 @@ CREATE TABLE IF NOT EXISTS Agents (
   ModPolicies CHAR(36) NULL,
   ModTeams CHAR(36) NULL,
   ModSrvSh CHAR(36) NULL,
-  EncCipher INT NOT NULL DEFAULT 0
+  EncCipher INT NOT NULL DEFAULT 0,
+  PrimaryTeamGUID CHAR(36) NULL
 );
 
 CREATE TABLE IF NOT EXISTS ActivityInterface_Console (
@@ -299,6 +300,194 @@ CREATE TABLE IF NOT EXISTS tblTeamObject (
   IsTeam TINYINT(1) NOT NULL DEFAULT 0,
   IsExplicitMember TINYINT(1) NOT NULL DEFAULT 0,
   IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- Master jobs and agent jobs, each DAL piece on the tables its SQL names: tblMasterJob (create, activate,
+-- finish), schedulerMasterJobs(History) (status, data, counts), srvJob(History) with srvMasterJob(History)
+-- (agent jobs), JobStats, logs with their file reference, query results, change sets, web console commands.
+CREATE TABLE IF NOT EXISTS tblMasterJob (
+  Guid CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(255) NULL,
+  Description TEXT NULL,
+  RecurringJobSchedule_Guid CHAR(36) NULL,
+  ScheduleDateTime VARCHAR(50) NULL,
+  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
+  IsNow TINYINT(1) NOT NULL DEFAULT 0,
+  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
+  IsWol TINYINT(1) NOT NULL DEFAULT 0,
+  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
+  RecurringSchedule LONGBLOB NULL,
+  Who VARCHAR(255) NULL,
+  WhoGuids LONGBLOB NULL,
+  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  Module_Guid CHAR(36) NULL,
+  Module_Name VARCHAR(255) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  JobInvoker_Guid CHAR(36) NULL,
+  JobInvoker INT NOT NULL DEFAULT 0,
+  JobInvokerInfo TEXT NULL,
+  IsProject TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseCachedJob TINYINT(1) NULL,
+  IsUseGroupPolicy TINYINT(1) NULL,
+  SavedDateTime TINYINT(1) NULL,
+  OriginalDateTime DATETIME NULL,
+  StartDateTime DATETIME NULL,
+  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  Timeout INT NOT NULL DEFAULT 0,
+  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
+  RunBookJob_Guid CHAR(36) NULL,
+  RunBookProperties LONGBLOB NULL,
+  Active TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS schedulerMasterJobs (
+  MasterJobGuid CHAR(36) NOT NULL PRIMARY KEY,
+  JobStatus INT NOT NULL DEFAULT 0,
+  Status INT NOT NULL DEFAULT 0,
+  Description VARCHAR(255) NULL,
+  ScheduleDateTime VARCHAR(50) NULL,
+  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
+  IsNow TINYINT(1) NOT NULL DEFAULT 0,
+  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
+  RecurringJobGuid CHAR(36) NULL,
+  RecurringSchedule LONGBLOB NULL,
+  Who VARCHAR(255) NULL,
+  WhoGuids LONGBLOB NULL,
+  IsWOL TINYINT(1) NOT NULL DEFAULT 0,
+  ModuleGuid CHAR(36) NULL,
+  ModuleName VARCHAR(255) NULL,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  IsProject TINYINT(1) NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
+  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
+  RunBookJobGuid CHAR(36) NULL,
+  Flags INT NOT NULL DEFAULT 0,
+  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
+  Timeout INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS schedulerMasterJobsHistory LIKE schedulerMasterJobs;
+
+CREATE TABLE IF NOT EXISTS srvMasterJob (
+  MasterJobGUID CHAR(36) NOT NULL PRIMARY KEY,
+  Status INT NOT NULL DEFAULT 0,
+  Description VARCHAR(255) NULL,
+  ScheduleDateTime VARCHAR(50) NULL,
+  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
+  IsNow TINYINT(1) NOT NULL DEFAULT 0,
+  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
+  RecurringJobGuid CHAR(36) NULL,
+  Flags INT NOT NULL DEFAULT 0,
+  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
+  JobInvoker INT NOT NULL DEFAULT 0,
+  JobInvokerInfo TEXT NULL,
+  ModuleName VARCHAR(255) NULL,
+  RunBookJobGuid CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS srvMasterJobHistory LIKE srvMasterJob;
+
+CREATE TABLE IF NOT EXISTS srvJob (
+  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobGUID CHAR(36) NOT NULL,
+  AgentGUID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
+  CSN INT NOT NULL DEFAULT 0,
+  JSN INT NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ActiveTaskGUID CHAR(36) NULL,
+  CurrentActivity VARCHAR(255) NULL
+);
+
+CREATE TABLE IF NOT EXISTS srvJobHistory LIKE srvJob;
+
+CREATE TABLE IF NOT EXISTS JobStats (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  JobID CHAR(36) NOT NULL,
+  TaskID CHAR(36) NOT NULL,
+  AgentID CHAR(36) NULL,
+  MasterJobID CHAR(36) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  EndDateTime DATETIME NULL
+);
+
+-- DateTime as written: yyyyMMdd HH:mm:ss. The file of a log is its FileGuid.
+CREATE TABLE IF NOT EXISTS Log (
+  Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobGuid CHAR(36) NULL,
+  DateTime VARCHAR(20) NULL,
+  LogGuid CHAR(36) NOT NULL,
+  FileSize BIGINT NOT NULL DEFAULT 0,
+  FileGuid CHAR(36) NULL,
+  TaskGuid CHAR(36) NULL,
+  Type INT NOT NULL DEFAULT 0
+);
+
+CREATE OR REPLACE VIEW LogFileReference AS SELECT Id, FileGuid AS FileReferenceId FROM Log;
+
+CREATE TABLE IF NOT EXISTS _RESAGENTQUERYRESULTS (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobId CHAR(36) NOT NULL,
+  AgentID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  QueryID CHAR(36) NULL,
+  VAR VARCHAR(256) NULL,
+  VAL VARCHAR(256) NULL,
+  elementOrder INT NOT NULL DEFAULT 0
+);
+
+-- The query results as the master job reads them: executions of the agent jobs (Job) of the agents (Agent).
+CREATE TABLE IF NOT EXISTS Job (
+  JobID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobId CHAR(36) NOT NULL,
+  AgentId CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS Agent (
+  AgentID CHAR(36) NOT NULL PRIMARY KEY,
+  AgentName VARCHAR(255) NULL
+);
+
+CREATE TABLE IF NOT EXISTS Execution (
+  JobID CHAR(36) NOT NULL,
+  AgentID CHAR(36) NOT NULL,
+  QueryID CHAR(36) NULL,
+  Var VARCHAR(256) NULL,
+  Val VARCHAR(256) NULL,
+  Ret VARCHAR(256) NULL,
+  DateTime DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS CHANGES (
+  RowId CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NOT NULL,
+  CSN INT NOT NULL DEFAULT 0,
+  FJSN INT NOT NULL DEFAULT 0,
+  LJSN INT NOT NULL DEFAULT 0,
+  ParentCSN INT NOT NULL DEFAULT 0,
+  ParentLJSN INT NOT NULL DEFAULT 0,
+  IsActive TINYINT(1) NOT NULL DEFAULT 0,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  ProcessGuid CHAR(36) NULL,
+  final_jsn INT NULL
+);
+
+CREATE TABLE IF NOT EXISTS WebConsoleCommands (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterID CHAR(36) NOT NULL,
+  Command INT NOT NULL DEFAULT 0,
+  HelperInfo LONGBLOB NULL
 );
 
 -- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====

@@ -62,6 +62,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                     if (result && jobExists)
                     {
+                        cmd.Parameters.Clear();
                         cmd.CommandText = "INSERT INTO JobStats (ID, JobID, TaskID, AgentID, MasterJobID, Status, EndDateTime) VALUES (@ID, @JobID, @TaskID, @AgentID, @MasterJobID, @Status, " + endTimeSql + ")";
 
                         cmd.AddParameterWithValue("@JobID", jobStats.JobGuid);

@@ -104,6 +104,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     cmd.CommandText = sql;
 
                     cmd.AddParameterWithValue("@ID", (id == new Guid()) ? Guid.NewGuid() : id);
+                    cmd.AddParameterWithValue("@MasterId", id);
                     cmd.AddParameterWithValue("@Command", WebConsoleCommand.Schedule);
                     cmd.AddParameterWithValue("@HelperInfo", cmdInfo);
 
@@ -178,7 +179,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         cmd.CommandType = CommandType.Text;
                         cmd.CommandText = sql;
 
-                        cmd.AddParameterWithValue("@ID", masterJobId);
+                        cmd.Parameters.Clear();
+                        cmd.AddParameterWithValue("@MasterID", masterJobId);
 
                         result = dbClient.TryExecute(cmd);
                     }

@@ -72,8 +72,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             try
             {
                 string sql = history ?
-                    $"SELECT COUNT(*) FROM schedulerMasterJobsHistory {where}" :
-                    $"SELECT COUNT(*) FROM schedulerMasterJobs {where}";
+                    $"SELECT COUNT(*) AS TotalRecords FROM schedulerMasterJobsHistory {where}" :
+                    $"SELECT COUNT(*) AS TotalRecords FROM schedulerMasterJobs {where}";
                 using (IDbCommand selectCommand = dbClient.GetCommand())
                 {
                     selectCommand.CommandType = CommandType.Text;
