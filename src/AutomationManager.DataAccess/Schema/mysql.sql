@@ -490,6 +490,35 @@ CREATE TABLE IF NOT EXISTS WebConsoleCommands (
   HelperInfo LONGBLOB NULL
 );
 
+-- Security and trusts: roles kept as persisted settings ($PREFIX$PersistedSetting), logins, role groups, trusts.
+CREATE TABLE IF NOT EXISTS PersistedSetting (
+  Name VARCHAR(255) NOT NULL PRIMARY KEY,
+  Value TEXT NULL
+);
+
+CREATE TABLE IF NOT EXISTS managementaccess (
+  login VARCHAR(255) NOT NULL PRIMARY KEY,
+  password VARCHAR(255) NULL,
+  type INT NULL,
+  flagfield BIGINT NOT NULL DEFAULT 0,
+  options LONGBLOB NULL,
+  seclastaccess DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS menudisabled (
+  groupid INT NOT NULL,
+  menuid INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS tblTrusts (
+  TrustId CHAR(36) NOT NULL PRIMARY KEY,
+  SiteId CHAR(36) NOT NULL,
+  SiteTypeId INT NOT NULL DEFAULT 0,
+  RelatedSiteId CHAR(36) NOT NULL,
+  RelatedSiteTypeId INT NOT NULL DEFAULT 0,
+  IsActive TINYINT(1) NOT NULL DEFAULT 1
+);
+
 -- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====
 
 -- ===== Components, repository, security (object model) =====
