@@ -519,6 +519,31 @@ CREATE TABLE IF NOT EXISTS tblTrusts (
   IsActive TINYINT(1) NOT NULL DEFAULT 1
 );
 
+-- Licence usage: the collections (UsageData) and their reports (ReportData); CurrentUtcDateTime is the server's
+-- UTC time when read.
+CREATE TABLE IF NOT EXISTS UsageData (
+  RowGUID CHAR(36) NOT NULL PRIMARY KEY,
+  Period VARCHAR(20) NOT NULL,
+  CollectionDateTime DATETIME NOT NULL DEFAULT (UTC_TIMESTAMP()),
+  CollectedBy CHAR(36) NULL,
+  CollectedByName VARCHAR(255) NULL,
+  CollectionData LONGBLOB NULL,
+  CurrentUtcDateTime DATETIME AS (UTC_TIMESTAMP()) VIRTUAL
+);
+
+CREATE TABLE IF NOT EXISTS ReportData (
+  RowGUID CHAR(36) NOT NULL PRIMARY KEY,
+  CollectionRowGUID CHAR(36) NOT NULL,
+  GeneratedDateTime DATETIME NOT NULL DEFAULT (UTC_TIMESTAMP()),
+  ReportAttempts INT NOT NULL DEFAULT 0,
+  ReportedDateTime DATETIME NULL,
+  ReportedBy CHAR(36) NULL,
+  ReportStatus INT NULL,
+  Request LONGBLOB NULL,
+  Response LONGBLOB NULL,
+  CurrentUTCDateTime DATETIME AS (UTC_TIMESTAMP()) VIRTUAL
+);
+
 -- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====
 
 -- ===== Components, repository, security (object model) =====

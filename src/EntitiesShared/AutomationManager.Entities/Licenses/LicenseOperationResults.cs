@@ -1,12 +1,13 @@
 namespace ELROVAN.AutomationManager.Entities.Licenses
 {
     /// <summary>
-    /// Records-affected count of a collection (de)serialization: 0 when nothing was made.
+    /// Records-affected count of a collection (de)serialization: 0 when made (UsageDataAccess.TryInsert stores the
+    /// collection only then).
     /// </summary>
     public enum CollectionOperationResult
     {
-        OperationFailed = 0,
-        EntityCreated = 1
+        OperationFailed = 1,
+        EntityCreated = 0
     }
 
     /// <summary>

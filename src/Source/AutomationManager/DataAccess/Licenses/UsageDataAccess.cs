@@ -145,7 +145,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Licenses
             {
                 using (IDbCommand idbCollReader = dbClient.GetCommand())
                 {
-                    string sql = dbClient.GetTopSelectSql(1, "RowGUID, Period, CollectionDateTime, CollectedBy, CollectionData", "UsageData", null, "CollectionDateTime DESC", null);
+                    string sql = dbClient.GetTopSelectSql(1, "RowGUID, Period, CollectionDateTime, CollectedBy, CollectionData, CurrentUtcDateTime", "UsageData", null, "CollectionDateTime DESC", null);
 
                     idbCollReader.CommandText = sql;
                     idbCollReader.CommandType = CommandType.Text;
