@@ -453,8 +453,15 @@ CREATE TABLE IF NOT EXISTS Job (
   AgentId CHAR(36) NULL
 );
 
+-- Agent is also the licence consumers' table (Licensing and usage, below): the same columns and AgentName.
 CREATE TABLE IF NOT EXISTS Agent (
-  AgentID CHAR(36) NOT NULL PRIMARY KEY,
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NULL,
+  Name VARCHAR(255) NULL,
+  Description TEXT NULL,
+  CatalogId INT NULL,
+  SystemType INT NOT NULL DEFAULT 0,
+  AgentType INT NOT NULL DEFAULT 0,
   AgentName VARCHAR(255) NULL
 );
 
@@ -519,22 +526,61 @@ CREATE TABLE IF NOT EXISTS tblTrusts (
   IsActive TINYINT(1) NOT NULL DEFAULT 1
 );
 
--- Licence usage: the collections (UsageData) and their reports (ReportData); CurrentUtcDateTime is the server's
--- UTC time when read.
+-- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====
+
+-- ===== Components, repository, security (object model) =====
+
+-- ===== Master jobs and agent jobs (data access, workflows) =====
+
+-- ===== Licensing and usage =====
+-- Licence consumers, as the consumer SQL of the licence counts names them: an agent belongs to a catalog, its
+-- product, edition and consumer type (Type = the consumer element type weighed by the count). The usage
+-- collection counts the same agents by Id, SystemType and AgentType (0 = agent).
+CREATE TABLE IF NOT EXISTS ConsumerType (
+  ConsumerTypeId INT NOT NULL PRIMARY KEY,
+  Type INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Edition (
+  EditionId INT NOT NULL PRIMARY KEY,
+  ConsumerTypeId INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Product (
+  ProductId INT NOT NULL PRIMARY KEY,
+  EditionId INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Catalog (
+  CatalogId INT NOT NULL PRIMARY KEY,
+  ProductId INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS Agent (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NULL,
+  Name VARCHAR(255) NULL,
+  Description TEXT NULL,
+  CatalogId INT NULL,
+  SystemType INT NOT NULL DEFAULT 0,
+  AgentType INT NOT NULL DEFAULT 0
+);
+
+-- Usage collections (UsageDataAccess) and the usage reports made of them (ReportDataAccess); the data and the
+-- request and response are UTF-16 text. CurrentUTCDateTime is the server's UTC time at reading.
 CREATE TABLE IF NOT EXISTS UsageData (
   RowGUID CHAR(36) NOT NULL PRIMARY KEY,
   Period VARCHAR(20) NOT NULL,
-  CollectionDateTime DATETIME NOT NULL DEFAULT (UTC_TIMESTAMP()),
+  CollectionDateTime DATETIME NOT NULL DEFAULT UTC_TIMESTAMP(),
   CollectedBy CHAR(36) NULL,
   CollectedByName VARCHAR(255) NULL,
-  CollectionData LONGBLOB NULL,
-  CurrentUtcDateTime DATETIME AS (UTC_TIMESTAMP()) VIRTUAL
+  CollectionData LONGBLOB NULL
 );
 
 CREATE TABLE IF NOT EXISTS ReportData (
   RowGUID CHAR(36) NOT NULL PRIMARY KEY,
   CollectionRowGUID CHAR(36) NOT NULL,
-  GeneratedDateTime DATETIME NOT NULL DEFAULT (UTC_TIMESTAMP()),
+  GeneratedDateTime DATETIME NOT NULL DEFAULT UTC_TIMESTAMP(),
   ReportAttempts INT NOT NULL DEFAULT 0,
   ReportedDateTime DATETIME NULL,
   ReportedBy CHAR(36) NULL,
@@ -543,11 +589,3 @@ CREATE TABLE IF NOT EXISTS ReportData (
   Response LONGBLOB NULL,
   CurrentUTCDateTime DATETIME AS (UTC_TIMESTAMP()) VIRTUAL
 );
-
--- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====
-
--- ===== Components, repository, security (object model) =====
-
--- ===== Master jobs and agent jobs (data access, workflows) =====
-
--- ===== Licensing and usage =====

@@ -116,7 +116,7 @@ namespace AddOnImporter.Tests.AmDataAccess
                 Assert.Equal("Linux", db.Scalar("SELECT VAL FROM _RESAGENTQUERYRESULTS WHERE elementOrder = 1"));
                 Guid job = Guid.NewGuid();
                 db.Execute($"INSERT INTO Job VALUES ('{job}', '{masterJob}', '{agent}'); ");
-                db.Execute($"INSERT INTO Agent VALUES ('{agent}', 'pc1')");
+                db.Execute($"INSERT INTO Agent (Id, AgentId, AgentName) VALUES ('{agent}', '{agent}', 'pc1')");
                 db.Execute($"INSERT INTO Execution VALUES ('{job}', '{agent}', '{query}', 'os', 'Linux', NULL, '2024-01-01'), ('{job}', '{agent}', '{query}', 'os', 'old', 'ret', '2023-01-01')");
                 AmDb.Ok(MasterJobDataAccess.TryGetQueryResults(db.Client, masterJob, query, new List<Guid> { agent }, out List<QueryResultEntity> results));
                 Assert.Equal(new[] { "Linux", "ret" }, results.Select(r => r.Val));

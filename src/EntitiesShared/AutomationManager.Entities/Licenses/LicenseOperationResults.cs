@@ -1,13 +1,12 @@
 namespace ELROVAN.AutomationManager.Entities.Licenses
 {
     /// <summary>
-    /// Records-affected count of a collection (de)serialization: 0 when made (UsageDataAccess.TryInsert stores the
-    /// collection only then).
+    /// Records-affected count of a collection (de)serialization: 0 when nothing was made.
     /// </summary>
     public enum CollectionOperationResult
     {
-        OperationFailed = 1,
-        EntityCreated = 0
+        OperationFailed = 0,
+        EntityCreated = 1
     }
 
     /// <summary>

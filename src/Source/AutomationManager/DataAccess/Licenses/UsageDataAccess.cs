@@ -145,7 +145,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Licenses
             {
                 using (IDbCommand idbCollReader = dbClient.GetCommand())
                 {
-                    string sql = dbClient.GetTopSelectSql(1, "RowGUID, Period, CollectionDateTime, CollectedBy, CollectionData, CurrentUtcDateTime", "UsageData", null, "CollectionDateTime DESC", null);
+                    string sql = dbClient.GetTopSelectSql(1, "RowGUID, Period, CollectionDateTime, CollectedBy, CollectionData, GETUTCDATE() AS CurrentUtcDateTime", "UsageData", null, "CollectionDateTime DESC", null);
 
                     idbCollReader.CommandText = sql;
                     idbCollReader.CommandType = CommandType.Text;
@@ -295,7 +295,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Licenses
                 string newData;
                 result = CollectionDataEntity.ToXml(entity.CollectionData, out newData);
 
-                if (result.HasRecordsAffected == false)
+                if (result.HasRecordsAffected)
                 {
                     using (IDbCommand collInsert = dbClient.GetCommand())
                     {
