@@ -302,46 +302,9 @@ CREATE TABLE IF NOT EXISTS tblTeamObject (
   IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
 );
 
--- Master jobs and agent jobs, each DAL piece on the tables its SQL names: tblMasterJob (create, activate,
--- finish), schedulerMasterJobs(History) (status, data, counts), srvJob(History) with srvMasterJob(History)
+-- Master jobs and agent jobs, each DAL piece on the tables its SQL names (not tblMasterJob: the AM tables manager
+-- defines it otherwise): schedulerMasterJobs(History) (status, data, counts), srvJob(History) with srvMasterJob(History)
 -- (agent jobs), JobStats, logs with their file reference, query results, change sets, web console commands.
-CREATE TABLE IF NOT EXISTS tblMasterJob (
-  Guid CHAR(36) NOT NULL PRIMARY KEY,
-  Name VARCHAR(255) NULL,
-  Description TEXT NULL,
-  RecurringJobSchedule_Guid CHAR(36) NULL,
-  ScheduleDateTime VARCHAR(50) NULL,
-  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
-  IsNow TINYINT(1) NOT NULL DEFAULT 0,
-  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
-  IsWol TINYINT(1) NOT NULL DEFAULT 0,
-  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
-  RecurringSchedule LONGBLOB NULL,
-  Who VARCHAR(255) NULL,
-  WhoGuids LONGBLOB NULL,
-  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
-  Tasks LONGBLOB NULL,
-  Module_Guid CHAR(36) NULL,
-  Module_Name VARCHAR(255) NULL,
-  Status INT NOT NULL DEFAULT 0,
-  JobInvoker_Guid CHAR(36) NULL,
-  JobInvoker INT NOT NULL DEFAULT 0,
-  JobInvokerInfo TEXT NULL,
-  IsProject TINYINT(1) NOT NULL DEFAULT 0,
-  IsUseCachedJob TINYINT(1) NULL,
-  IsUseGroupPolicy TINYINT(1) NULL,
-  SavedDateTime TINYINT(1) NULL,
-  OriginalDateTime DATETIME NULL,
-  StartDateTime DATETIME NULL,
-  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
-  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
-  Timeout INT NOT NULL DEFAULT 0,
-  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
-  RunBookJob_Guid CHAR(36) NULL,
-  RunBookProperties LONGBLOB NULL,
-  Active TINYINT(1) NOT NULL DEFAULT 0
-);
-
 CREATE TABLE IF NOT EXISTS schedulerMasterJobs (
   MasterJobGuid CHAR(36) NOT NULL PRIMARY KEY,
   JobStatus INT NOT NULL DEFAULT 0,

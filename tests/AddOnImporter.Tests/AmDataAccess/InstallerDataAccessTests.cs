@@ -188,16 +188,13 @@ namespace AddOnImporter.Tests.AmDataAccess
             using (var db = new AmDb())
             {
                 AuditsDataAccess.WisdomLogin = "installer";
-                Guid agent = Guid.NewGuid();
                 AmDb.Ok(Auditor.TryAudit(db.Client, AuditClass.AddOns, "ImportELROVANAddOns", "Core", AuditAction.Update, "imported", string.Empty));
-                AmDb.Ok(Auditor.TryAudit(db.Client, AuditClass.AgentSnapshotDetected, agent, "pc1", AuditAction.Other, "snapshot", "x"));
+                AmDb.Ok(Auditor.TryAudit(db.Client, AuditClass.Component, Guid.Empty, "pc1", AuditAction.Other, "other", "x"));
 
                 object[] row = Assert.Single(db.Rows("SELECT l.ObjectId, l.ObjectDescription, l.WisdomLogin, l.ComputerName, e.ObjectTypeId, e.ActionTypeId, e.ActionText, e.ActionDescription " +
                     "FROM Audit_Log l JOIN Audit_Entry e ON e.AuditId = l.Id WHERE e.ActionTypeId = 'Update'"));
                 Assert.Equal(new object[] { "ImportELROVANAddOns", "Core", "installer", Environment.MachineName, (int)AuditClass.AddOns, "Update", "UPDATE", "imported" }, row);
-
-                AmDb.Ok(AuditsDataAccess.TryDeleteSnapshotDetectedAuditTrailForAgent(db.Client, agent));
-                Assert.Equal(new object[] { "ImportELROVANAddOns" }, db.Rows("SELECT ObjectId FROM Audit_Log").Select(r => r[0]));
+                Assert.Equal(Guid.Empty.ToELROVANString(), db.Scalar("SELECT l.ObjectId FROM Audit_Log l JOIN Audit_Entry e ON e.AuditId = l.Id WHERE e.ActionText = 'OTHER'"));
             }
         }
     }

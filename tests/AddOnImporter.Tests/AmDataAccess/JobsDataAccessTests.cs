@@ -19,11 +19,20 @@ namespace AddOnImporter.Tests.AmDataAccess
     /// <remarks>Each piece of MasterJobDataAccess runs on the tables its own SQL names.</remarks>
     public class JobsDataAccessTests
     {
+        /// <summary>The master job table as the create/activate/finish piece writes it ([dbo].[tblMasterJob]); the AM tables
+        /// manager's own tblMasterJob (MasterJob table definition) has other columns, so it is not in the schema file.</summary>
+        private const string MasterJobTable = "CREATE TABLE tblMasterJob (Guid CHAR(36) PRIMARY KEY, Name VARCHAR(255), Description TEXT, RecurringJobSchedule_Guid CHAR(36), " +
+            "ScheduleDateTime VARCHAR(50), IsRecurring BOOL, IsNow BOOL, IsLocalTime BOOL, IsWol BOOL, IsRunBook BOOL, RecurringSchedule LONGBLOB, Who VARCHAR(255), " +
+            "WhoGuids LONGBLOB, WhoGroup BOOL, Tasks LONGBLOB, Module_Guid CHAR(36), Module_Name VARCHAR(255), Status INT, JobInvoker_Guid CHAR(36), JobInvoker INT, " +
+            "JobInvokerInfo TEXT, IsProject BOOL, IsUseCachedJob BOOL, IsUseGroupPolicy BOOL, SavedDateTime BOOL, OriginalDateTime DATETIME, StartDateTime DATETIME, " +
+            "IsScheduledInParallel BOOL, IsTeam BOOL, Timeout INT, IsRunBookJob BOOL, RunBookJob_Guid CHAR(36), RunBookProperties LONGBLOB, Active BOOL NOT NULL DEFAULT 0)";
+
         [Fact]
         public void MasterJobsAreCreatedActivatedFinishedAndCounted()
         {
             using (var db = new AmDb())
             {
+                db.Execute(MasterJobTable);
                 var masterJob = new MasterJobEntity
                 {
                     MasterJobGuid = Guid.NewGuid(), Description = "Deploy", ScheduleDateTime = " 20240101120000 ", IsNow = true, ModuleGuid = Guid.NewGuid(),

@@ -176,7 +176,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 "AND    [Audit].[Log].[ObjectId] = @ObjectId";
             dbCommand.AddParameterWithValue("@ObjectType", (int)AuditClass.AgentSnapshotDetected);
             dbCommand.AddParameterWithValue("@ActionType", AuditAction.Other.ToString());
-            dbCommand.AddParameterWithValue("@ObjectId", agentId.ToELROVANString());
+            dbCommand.AddParameterWithValue("@ObjectId", agentId);
                     result = dbClient.TryExecute(dbCommand, true);
                 }
             }
