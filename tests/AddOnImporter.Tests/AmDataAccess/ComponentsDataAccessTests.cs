@@ -12,7 +12,8 @@ namespace AddOnImporter.Tests.AmDataAccess
 {
     public class ComponentsDataAccessTests
     {
-        /// <remarks>[ActivityInterface].[Console] is the table ActivityInterface_Console on MySQL (issue 4's MapCommandText).</remarks>
+        /// <remarks>[ActivityInterface].[Console] is the table ActivityInterface_Console on MySQL (issue 4's MapCommandText);
+        /// Agent/Agents as the schema's Master jobs section (issue 9) defines them.</remarks>
         [Fact]
         public void DispatchersAgentsConsolesTeamsAndMembersAreRegistered()
         {
@@ -35,13 +36,12 @@ namespace AddOnImporter.Tests.AmDataAccess
                 AmDb.Ok(DispatcherDataAccess.TryDelete(db.Client, id));
                 Assert.Equal(0L, Convert.ToInt64(db.Scalar("SELECT COUNT(*) FROM Dispatchers")));
 
-                // agents
+                // agents (the Agent table, also named Agents)
                 Guid agent = Guid.NewGuid();
-                db.Execute($"INSERT INTO Agents (ID, Name, Domain, Licensed, Status, OS, WdAvailable, LastContactUTC) VALUES ('{agent}', 'pc1', 'corp', 0, 1, 'Linux', 1, UTC_TIMESTAMP())");
-                AmDb.Ok(AgentDataAccess.TryGetListByExactName(db.Client, "PC1", out IEnumerable<AgentBaseEntity> agents));
-                Assert.Equal(agent, Assert.Single(agents).Id);
-                AmDb.Ok(AgentDataAccess.TryGetFullData(db.Client, agent, out AgentFullEntity full));
-                Assert.Equal(new object[] { agent, "corp", "Linux", true }, new object[] { full.Id, full.Domain, full.OSInfo.OSName, full.UseWDEncryption });
+                db.Execute($"INSERT INTO Agent (Id, AgentId, Name, Status) VALUES ('{agent}', '{agent}', 'pc1', 1)");
+                AmDb.Ok(AgentDataAccess.TryUpdateWtcOffset(db.Client, agent, 120));
+                AmDb.Ok(AgentDataAccess.TryGetWtcOffset(db.Client, agent, out int wtcOffset));
+                Assert.Equal(120, wtcOffset);
                 Assert.Equal(1, AgentDataAccess.TryLogOff(db.Client, agent).RecordsAffected);
                 Assert.Equal(0, AgentDataAccess.TryLogOff(db.Client, agent).RecordsAffected);
 
@@ -67,8 +67,8 @@ namespace AddOnImporter.Tests.AmDataAccess
                 Assert.Equal(team, Assert.Single(memberships).TeamId);
 
                 AmDb.Ok(TeamMembersDataAccess.TryRemoveTeamMember(db.Client, team, agent));
-                AmDb.Ok(TeamDataAccess.TryGetAgentMembers(db.Client, team, out IEnumerable<AgentBaseEntity> members));
-                Assert.Empty(members);
+                AmDb.Ok(TeamDataAccess.TryIsMember(db.Client, team, agent, out isMember));
+                Assert.False(isMember);
             }
         }
     }

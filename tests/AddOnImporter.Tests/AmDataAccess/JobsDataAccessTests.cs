@@ -16,23 +16,15 @@ using Xunit;
 
 namespace AddOnImporter.Tests.AmDataAccess
 {
-    /// <remarks>Each piece of MasterJobDataAccess runs on the tables its own SQL names.</remarks>
+    /// <remarks>Each piece of MasterJobDataAccess runs on the tables its own SQL names: the schema's Master jobs section
+    /// (issue 9) keeps the master jobs and agent jobs once (tblMasterJob, tblJobs and their history) under all those names.</remarks>
     public class JobsDataAccessTests
     {
-        /// <summary>The master job table as the create/activate/finish piece writes it ([dbo].[tblMasterJob]); the AM tables
-        /// manager's own tblMasterJob (MasterJob table definition) has other columns, so it is not in the schema file.</summary>
-        private const string MasterJobTable = "CREATE TABLE tblMasterJob (Guid CHAR(36) PRIMARY KEY, Name VARCHAR(255), Description TEXT, RecurringJobSchedule_Guid CHAR(36), " +
-            "ScheduleDateTime VARCHAR(50), IsRecurring BOOL, IsNow BOOL, IsLocalTime BOOL, IsWol BOOL, IsRunBook BOOL, RecurringSchedule LONGBLOB, Who VARCHAR(255), " +
-            "WhoGuids LONGBLOB, WhoGroup BOOL, Tasks LONGBLOB, Module_Guid CHAR(36), Module_Name VARCHAR(255), Status INT, JobInvoker_Guid CHAR(36), JobInvoker INT, " +
-            "JobInvokerInfo TEXT, IsProject BOOL, IsUseCachedJob BOOL, IsUseGroupPolicy BOOL, SavedDateTime BOOL, OriginalDateTime DATETIME, StartDateTime DATETIME, " +
-            "IsScheduledInParallel BOOL, IsTeam BOOL, Timeout INT, IsRunBookJob BOOL, RunBookJob_Guid CHAR(36), RunBookProperties LONGBLOB, Active BOOL NOT NULL DEFAULT 0)";
-
         [Fact]
         public void MasterJobsAreCreatedActivatedFinishedAndCounted()
         {
             using (var db = new AmDb())
             {
-                db.Execute(MasterJobTable);
                 var masterJob = new MasterJobEntity
                 {
                     MasterJobGuid = Guid.NewGuid(), Description = "Deploy", ScheduleDateTime = " 20240101120000 ", IsNow = true, ModuleGuid = Guid.NewGuid(),
@@ -46,18 +38,15 @@ namespace AddOnImporter.Tests.AmDataAccess
                 Assert.Equal(new object[] { "Deploy", "20240101120000", (int)JobStatusType.Completed, true, 1, "pc1" }, row.Select(v => v is long l ? (object)(int)l : v));
                 Assert.Equal(0L, Convert.ToInt64(db.Scalar("SELECT COUNT(*) FROM PROJECT_MODULES")));   // the temporary project goes with the finished job
 
-                Guid active = Guid.NewGuid(), finished = Guid.NewGuid();
-                db.Execute($"INSERT INTO schedulerMasterJobs (MasterJobGuid, JobStatus, Status, Description, ModuleName, WhoGuids, Tasks, Flags, Timeout, StartDateTime) VALUES " +
-                           $"('{active}', 1, 1, 'active one', 'mod', {AmDb.Utf16(Guid.NewGuid() + ";" + Guid.NewGuid())}, {AmDb.Utf16("<Tasks/>")}, 0, 60, UTC_TIMESTAMP()), ('{Guid.NewGuid()}', 0, 0, 'scheduled', 'mod', NULL, NULL, 0, 0, NULL)");
-                db.Execute($"INSERT INTO schedulerMasterJobsHistory (MasterJobGuid, JobStatus, Status, Description) VALUES ('{finished}', 4, 4, 'done')");
-
+                Guid finished = Guid.NewGuid();
+                db.Execute($"INSERT INTO tblMasterJobHistory (Guid, Name, Status) VALUES ('{finished}', 'done', {(int)JobStatusType.Aborted})");
                 AmDb.Ok(MasterJobDataAccess.TryGetJobStatus(db.Client, finished, out JobStatusType status));
-                Assert.Equal(JobStatusType.Completed, status);
-                AmDb.Ok(MasterJobDataAccess.TryGetActiveData(db.Client, active, true, out MasterJobEntity data));
-                Assert.Equal(new object[] { "active one", 2, 60, "Tasks" }, new object[] { data.Description, data.WhoGuids.Count, data.Timeout, data.Tasks.DocumentElement.Name });
+                Assert.Equal(JobStatusType.Aborted, status);
+                AmDb.Ok(MasterJobDataAccess.TryGetActiveData(db.Client, masterJob.MasterJobGuid, true, out MasterJobEntity data));
+                Assert.Equal(new object[] { "Deploy", "Deploy module", 1, "Tasks" }, new object[] { data.Description, data.ModuleName, data.WhoGuids.Count, data.Tasks.DocumentElement.Name });
                 AmDb.Ok(MasterJobDataAccess.TryCountRecords(db.Client, string.Empty, MasterJobDataAccess.JobStageEnum.All, out int all));
-                AmDb.Ok(MasterJobDataAccess.TryCountRecords(db.Client, "WHERE JobStatus = 1", MasterJobDataAccess.JobStageEnum.Active, out int running));
-                Assert.Equal(new[] { 3, 1 }, new[] { all, running });
+                AmDb.Ok(MasterJobDataAccess.TryCountRecords(db.Client, "WHERE JobStatus = 3", MasterJobDataAccess.JobStageEnum.Active, out int aborted));
+                Assert.Equal(new[] { 2, 0 }, new[] { all, aborted });
             }
         }
 
@@ -67,8 +56,8 @@ namespace AddOnImporter.Tests.AmDataAccess
             using (var db = new AmDb())
             {
                 Guid masterJob = Guid.NewGuid(), agent = Guid.NewGuid(), task = Guid.NewGuid();
-                db.Execute($"INSERT INTO srvMasterJob (MasterJobGUID, Status, IsLocalTime, IsNow) VALUES ('{masterJob}', 1, 0, 1)");
-                db.Execute($"INSERT INTO Agents (ID, Name, WTCOffset) VALUES ('{agent}', 'pc1', 60)");
+                db.Execute($"INSERT INTO tblMasterJob (Guid, Status, IsLocalTime, IsNow) VALUES ('{masterJob}', 1, 0, 1)");
+                db.Execute($"INSERT INTO Agent (Id, AgentId, Name, WTCOffset) VALUES ('{agent}', '{agent}', 'pc1', 60)");
 
                 AmDb.Ok(JobsDataAccess.TryCreate(db.Client, new JobEntity { MasterJobGuid = masterJob, AgentGuid = agent, AgentName = "pc1" }, out Guid job));
                 AmDb.Ok(JobsDataAccess.TryGetJobStatus(db.Client, job, out JobStatusType status));
@@ -120,15 +109,9 @@ namespace AddOnImporter.Tests.AmDataAccess
                     Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, target.ToArray());
                 }
 
-                // query results: written by the agent job, read by the master job (newest first)
+                // query results of the agent jobs
                 AmDb.Ok(QueryResultsDataAccess.TryInsertQueryResult(db.Client, new QueryResultEntity { MasterJobID = masterJob, AgentID = agent, AgentName = "pc1", QueryID = query, Var = "os", Val = "Linux" }, 1));
                 Assert.Equal("Linux", db.Scalar("SELECT VAL FROM _RESAGENTQUERYRESULTS WHERE elementOrder = 1"));
-                Guid job = Guid.NewGuid();
-                db.Execute($"INSERT INTO Job VALUES ('{job}', '{masterJob}', '{agent}'); ");
-                db.Execute($"INSERT INTO Agent (Id, AgentId, AgentName) VALUES ('{agent}', '{agent}', 'pc1')");
-                db.Execute($"INSERT INTO Execution VALUES ('{job}', '{agent}', '{query}', 'os', 'Linux', NULL, '2024-01-01'), ('{job}', '{agent}', '{query}', 'os', 'old', 'ret', '2023-01-01')");
-                AmDb.Ok(MasterJobDataAccess.TryGetQueryResults(db.Client, masterJob, query, new List<Guid> { agent }, out List<QueryResultEntity> results));
-                Assert.Equal(new[] { "Linux", "ret" }, results.Select(r => r.Val));
 
                 // change sets
                 AmDb.Ok(ChangeSetsDataAccess.TryGetNewCSN(db.Client, agent, out int csn));

@@ -167,7 +167,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     {
                         var items = agentList.Skip(i*agentPageSize).Take(agentPageSize).ToList();
 
-                        var sqlParams = items.Aggregate(string.Empty, (current, guid) => current + $"'{guid}',");
+                        var sqlParams = items.Aggregate(string.Empty, (current, guid) => current + $"'{guid.ToELROVANString()}',");
 
                         using (var command = dbClient.GetCommand())
                         {

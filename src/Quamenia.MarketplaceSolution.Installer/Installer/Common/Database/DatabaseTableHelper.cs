@@ -153,7 +153,6 @@ namespace ELROVAN.AutomationManager.DataAccess
             commandText = Regex.Replace(commandText, @"\bGETUTCDATE\s*\(\s*\)", "UTC_TIMESTAMP()", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bGETDATE\s*\(\s*\)", "CURRENT_TIMESTAMP", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bISNULL\s*\(", "IFNULL(", ignoreCase);
-            commandText = Regex.Replace(commandText, @"\bCAST\s*\(\s*([\w.]+)\s+AS\s+N?VARCHAR\s*\(\s*MAX\s*\)\s*\)", "CAST($1 AS CHAR)", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bCONVERT\s*\(\s*N?VARCHAR\s*(?:\(\s*(?:\d+|MAX)\s*\))?\s*,\s*([\w.]+)\s*(?:,\s*\d+\s*)?\)", "$1", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bNEWID\s*\(\s*\)", "UUID()", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bUNIQUEIDENTIFIER\b", "CHAR(36)", ignoreCase);

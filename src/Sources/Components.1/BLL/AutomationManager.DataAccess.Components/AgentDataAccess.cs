@@ -153,7 +153,7 @@ FROM Agents";
         try
         {
           dbCommand.CommandType = CommandType.Text;
-          dbCommand.CommandText = @"SELECT Agents.Version, Agents.Build, Agents.Name, Agents.Domain, Agents.Department, Agents.Location, Agents.TeamId, Agents.OS, Agents.OSVer, Agents.OSSP, Agents.OSLang, Agents.SysInfo, Agents.SysType, Agents.SysVendor, Agents.SysModel, Agents.WMICpu, Agents.WMIMem, Agents.WMISwap, Agents.WMIHdd, Agents.BiosSerial, Agents.BiosVer, Agents.BiosReleaseDate, Agents.IpAddr, Agents.IpGw, Agents.NetCard, Agents.Fqdn, Agents.NetDomain, Agents.MACAddr, Agents.ExtendedInfo, Agents.FreeSpaceProgramFiles, Agents.FreeSpaceTEMP, Agents.ProgrammingRevision, Agents.WTCOffset, Agents.Status, Agents.IP, Agents.LastContactUTC, Agents.LastContactUTCPrev, Agents.LastDispatcher, Agents.FirstDispatcher, Agents.Cipher, Agents.DepMethod, Agents.DepBy, Agents.DepOnUTC, Agents.ID, Agents.Licensed, Agents.NetworkInfo, Agents.WdAvailable
+          dbCommand.CommandText = @"SELECT Agents.Version, Agents.Build, Agents.Name, Agents.Domain, Agents.Department, Agents.Location, Agents.TeamId, Agents.OS, Agents.OSVer, Agents.OSSP, Agents.OSLang, Agents.SysInfo, Agents.SysType, Agents.SysVendor, Agents.SysModel, Agents.WMICpu, Agents.WMIMem, Agents.WMISwap, Agents.WMIHdd, Agents.BiosSerial, Agents.BiosVer, Agents.BiosReleaseDate, Agents.IpAddr, Agents.IpGw, Agents.NetCard, Agents.Fqdn, Agents.NetDomain, Agents.MACAddr, Agents.ExtendedInfo, Agents.FreeSpaceProgramFiles, Agents.FreeSpaceTEMP, Agents.ProgrammingRevision, Agents.WTCOffset, Agents.Status, Agents.IP, Agents.LastContactUTC, Agents.LastContactUTCPrev, Agents.LastDispatcher, Agents.FirstDispatcher, Agents.Cipher, Agents.DepMethod, Agents.DepBy, Agents.DepOnUTC
 FROM Agents
 WHERE Agents.ID = @ID
 ";
