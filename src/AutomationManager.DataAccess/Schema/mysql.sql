@@ -122,8 +122,7 @@ CREATE TABLE IF NOT EXISTS Audit_Entry (
   ActionObject VARCHAR(255) NULL
 );
 
--- Repository: folders ($PREFIX$Folder), resources with their files, the modules of a project (projects and
--- runbooks: Master jobs section).
+-- Repository: folders ($PREFIX$Folder), resources with their files, the modules of a project.
 CREATE TABLE IF NOT EXISTS Folder (
   FolderId CHAR(36) NOT NULL PRIMARY KEY,
   FolderType INT NOT NULL,
@@ -168,55 +167,13 @@ CREATE TABLE IF NOT EXISTS PROJECT_MODULES (
   Enabled TINYINT(1) NOT NULL DEFAULT 1
 );
 
--- Components registry: dispatchers, consoles ([ActivityInterface].[Console]), teams and their members (agents:
--- Master jobs section).
-CREATE TABLE IF NOT EXISTS Dispatchers (
-  ID CHAR(36) NOT NULL PRIMARY KEY,
-  Name VARCHAR(50) NULL,
-  Domain VARCHAR(50) NULL,
-  OSName VARCHAR(100) NULL,
-  OSVersion VARCHAR(50) NULL,
-  ServicePack VARCHAR(50) NULL,
-  Language INT NOT NULL DEFAULT 0,
-  SystemInfo INT NOT NULL DEFAULT 0,
-  SystemType INT NOT NULL DEFAULT 0,
-  Validated TINYINT(1) NOT NULL DEFAULT 0,
-  Status INT NOT NULL DEFAULT 0,
-  CacheSize INT NOT NULL DEFAULT 0,
-  FreeCacheSpace BIGINT NOT NULL DEFAULT 0,
-  Version VARCHAR(50) NULL,
-  IPAddress VARCHAR(255) NULL,
-  IsSslUsed TINYINT(1) NOT NULL DEFAULT 0,
-  MachineID VARCHAR(255) NULL,
-  NetInfo LONGBLOB NULL,
-  ProtocolEncryption TINYINT(1) NOT NULL DEFAULT 0,
-  OSMinorVersion VARCHAR(10) NULL,
-  OSBuildVersion VARCHAR(10) NULL,
-  IsActive TINYINT(1) NOT NULL DEFAULT 1,
-  DotNetRelease INT NOT NULL DEFAULT 0,
-  Roles INT NOT NULL DEFAULT 0,
-  WTCOffset INT NOT NULL DEFAULT 0,
-  LastUpdated DATETIME NULL,
-  Properties LONGBLOB NULL,
-  UpdateGuid CHAR(36) NULL
-);
-
+-- Components registry: consoles ([ActivityInterface].[Console]); the members of teams with their explicit and
+-- enabled flags (TeamMembersDataAccess; the Components section's tblTeamObject with these two columns).
 CREATE TABLE IF NOT EXISTS ActivityInterface_Console (
   Id CHAR(36) NOT NULL PRIMARY KEY,
   LogonDate DATETIME NULL,
   LogoffDate DATETIME NULL,
   Logoff TINYINT(1) NOT NULL DEFAULT 0
-);
-
-CREATE TABLE IF NOT EXISTS tblTeam (
-  ID CHAR(36) NOT NULL PRIMARY KEY,
-  name VARCHAR(255) NULL,
-  description TEXT NULL,
-  isGlobal TINYINT(1) NOT NULL DEFAULT 0,
-  isStandard TINYINT(1) NOT NULL DEFAULT 0,
-  data LONGBLOB NULL,
-  createdByID CHAR(36) NULL,
-  FolderGUID CHAR(36) NULL
 );
 
 CREATE TABLE IF NOT EXISTS tblTeamObject (
@@ -228,8 +185,7 @@ CREATE TABLE IF NOT EXISTS tblTeamObject (
   IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
 );
 
--- Results of agent jobs: logs with their file reference, query results, web console commands (the jobs themselves,
--- their statistics and change sets: Master jobs section).
+-- Results of agent jobs: logs with their file reference, query results, web console commands.
 -- DateTime as written: yyyyMMdd HH:mm:ss. The file of a log is its FileGuid.
 CREATE TABLE IF NOT EXISTS Log (
   Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -262,7 +218,7 @@ CREATE TABLE IF NOT EXISTS WebConsoleCommands (
   HelperInfo LONGBLOB NULL
 );
 
--- Security and trusts: role groups, trusts (logins and persisted settings: Master jobs section).
+-- Security and trusts: role groups, trusts.
 CREATE TABLE IF NOT EXISTS menudisabled (
   groupid INT NOT NULL,
   menuid INT NOT NULL DEFAULT 0
@@ -281,336 +237,75 @@ CREATE TABLE IF NOT EXISTS tblTrusts (
 
 -- ===== Components, repository, security (object model) =====
 
--- ===== Master jobs and agent jobs (data access, workflows) =====
-
--- Repository items a job runs (ProjectDataAccess, RunbookDataAccess): tasks or properties as UTF-16 XML.
-CREATE TABLE IF NOT EXISTS tblProjects (
-  GUID CHAR(36) NOT NULL PRIMARY KEY,
-  strName VARCHAR(255) NULL,
-  strDescription TEXT NULL,
-  ysnEnabled TINYINT(1) NOT NULL DEFAULT 1,
-  imgProperties LONGBLOB NULL,
-  FolderGUID CHAR(36) NULL
-);
-
-CREATE TABLE IF NOT EXISTS tblRunBooks (
-  GUID CHAR(36) NOT NULL PRIMARY KEY,
-  strName VARCHAR(255) NULL,
-  strDescription TEXT NULL,
-  ysnEnabled TINYINT(1) NOT NULL DEFAULT 1,
-  imgProperties LONGBLOB NULL,
-  FolderGUID CHAR(36) NULL
-);
-
--- The data access pieces name the same rows differently (tblMasterJob/srvMasterJob/..., tblJobs/srvJob/...,
--- Agent/tblAgent/Agents/[core].[Agents]): each is kept once in a base table; the other names are views over it
--- (single-table views are updatable). masterjob_id is the key DbTableManager moves jobs to history by.
--- Agents: one row in Agent (the licensing section's table, with the columns the agent pieces add); its other names
--- tblAgent, Agents and [core].[Agents] are views. Agent.AgentId is the agent's id as the licence counts read it.
-CREATE TABLE IF NOT EXISTS Agent (
-  Id CHAR(36) NOT NULL PRIMARY KEY,
-  AgentId CHAR(36) NULL,
-  Name VARCHAR(255) NULL,
-  Description TEXT NULL,
-  CatalogId INT NULL,
-  SystemType INT NOT NULL DEFAULT 0,
-  AgentType INT NOT NULL DEFAULT 0,
-  Domain VARCHAR(255) NULL,
-  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+-- Agents as the agent list and the team members are read (AgentDataAccess.TryGetListByNameFilter, TeamDataAccess).
+CREATE TABLE IF NOT EXISTS Agents (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(50) NULL,
+  Licensed TINYINT(1) NOT NULL DEFAULT 0,
   Status INT NOT NULL DEFAULT 0,
-  ExpectedInterval INT NOT NULL DEFAULT 0,
-  LicenseCount INT NOT NULL DEFAULT 1,
   WTCOffset INT NOT NULL DEFAULT 0,
-  CommunicationGUID CHAR(36) NULL,
-  ScheduleGuid CHAR(36) NULL,
-  AgentLastJob CHAR(36) NULL,
-  primaryTeamID CHAR(36) NULL,
-  dbVer INT NOT NULL DEFAULT 0,
-  license_id INT NOT NULL DEFAULT 0,
-  boundaryID INT NOT NULL DEFAULT 0,
-  ClientVersion VARCHAR(50) NULL,
+  LastContactUTC DATETIME NULL
+);
+
+-- [core].[Agents] (AgentDataAccess.TryGetData) holds the same agents: the agent entity takes Enabled as "not licensed",
+-- ExpectedInterval as the WTC offset and LicenseCount as the status.
+CREATE OR REPLACE VIEW core_Agents AS
+  SELECT ID AS Id, Name, NOT Licensed AS Enabled, WTCOffset AS ExpectedInterval, Status AS LicenseCount FROM Agents;
+
+-- Teams (data: the team properties) and their members, agents or teams (TeamDataAccess).
+CREATE TABLE IF NOT EXISTS tblTeam (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  name VARCHAR(255) NULL,
+  description TEXT NULL,
+  isGlobal TINYINT(1) NOT NULL DEFAULT 0,
+  isStandard TINYINT(1) NOT NULL DEFAULT 0,
+  data LONGBLOB NULL,
+  createdByID CHAR(36) NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblTeamObject (
+  EntityID CHAR(36) NOT NULL PRIMARY KEY,
+  TeamID CHAR(36) NOT NULL,
+  ObjectID CHAR(36) NOT NULL,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0
+);
+
+-- Dispatchers (DispatcherDataAccess); the identity check of a dispatcher (DatabaseIdentityProvider) orders by dtmCreationDate.
+CREATE TABLE IF NOT EXISTS Dispatchers (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(50) NULL,
+  Domain VARCHAR(50) NULL,
   OSName VARCHAR(100) NULL,
   OSVersion VARCHAR(50) NULL,
   ServicePack VARCHAR(50) NULL,
-  DotNetRelease INT NOT NULL DEFAULT 0
-);
-
-CREATE OR REPLACE VIEW tblAgent AS
-  SELECT Id AS ID, Name, Description, Domain, Enabled, Status, CommunicationGUID, primaryTeamID, dbVer, license_id,
-         boundaryID, SystemType, WTCOffset FROM Agent;
-
-CREATE OR REPLACE VIEW core_Agents AS
-  SELECT Id, Name, Enabled, ExpectedInterval, LicenseCount, WTCOffset, Status, ClientVersion, OSName, OSVersion,
-         DotNetRelease, SystemType AS AgentSystemTypeId FROM Agent;
-
-CREATE OR REPLACE VIEW Agents AS
-  SELECT Id AS ID, Name, Domain, Enabled, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID,
-         ClientVersion, OSName, OSVersion, DotNetRelease, SystemType FROM Agent;
-
-CREATE TABLE IF NOT EXISTS tblMasterJob (
-  Guid CHAR(36) NOT NULL PRIMARY KEY,
-  masterjob_id CHAR(36) AS (Guid) VIRTUAL,
-  Name VARCHAR(255) NULL,
-  Description VARCHAR(255) NULL,
-  RecurringJobSchedule_Guid CHAR(36) NULL,
-  ScheduleDateTime VARCHAR(50) NULL,
-  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
-  IsNow TINYINT(1) NOT NULL DEFAULT 0,
-  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
-  IsWol TINYINT(1) NOT NULL DEFAULT 0,
-  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
-  RecurringSchedule LONGBLOB NULL,
-  Who VARCHAR(255) NULL,
-  WhoGuids LONGBLOB NULL,
-  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
-  Tasks LONGBLOB NULL,
-  Module_Guid CHAR(36) NULL,
-  Module_Name VARCHAR(255) NULL,
+  Language INT NOT NULL DEFAULT 0,
+  SystemInfo INT NOT NULL DEFAULT 0,
+  SystemType INT NOT NULL DEFAULT 0,
+  Validated TINYINT(1) NOT NULL DEFAULT 0,
   Status INT NOT NULL DEFAULT 0,
-  Active TINYINT(1) NOT NULL DEFAULT 0,
-  Enabled TINYINT(1) NOT NULL DEFAULT 1,
-  Obsolete TINYINT(1) NOT NULL DEFAULT 0,
-  ToBeAborted TINYINT(1) NOT NULL DEFAULT 0,
-  Flags INT NOT NULL DEFAULT 0,
-  JobInvoker_Guid CHAR(36) NULL,
-  JobInvoker INT NOT NULL DEFAULT 0,
-  JobInvokerInfo VARCHAR(255) NULL,
-  IsProject TINYINT(1) NOT NULL DEFAULT 0,
-  IsUseCachedJob TINYINT(1) NOT NULL DEFAULT 0,
-  IsUseGroupPolicy TINYINT(1) NOT NULL DEFAULT 0,
-  SavedDateTime TINYINT(1) NOT NULL DEFAULT 0,
-  OriginalDateTime DATETIME NULL,
-  StartDateTime DATETIME NULL,
-  StopDateTime DATETIME NULL,
-  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
-  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
-  Timeout INT NOT NULL DEFAULT 0,
-  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
-  RunBookJob_Guid CHAR(36) NULL,
-  RunBookProperties LONGBLOB NULL
+  CacheSize INT NOT NULL DEFAULT 0,
+  FreeCacheSpace BIGINT NOT NULL DEFAULT 0,
+  Version VARCHAR(50) NULL,
+  IPAddress VARCHAR(255) NULL,
+  IsSslUsed TINYINT(1) NOT NULL DEFAULT 0,
+  MachineID VARCHAR(255) NULL,
+  NetInfo LONGBLOB NULL,
+  ProtocolEncryption TINYINT(1) NOT NULL DEFAULT 0,
+  OSMinorVersion VARCHAR(10) NULL,
+  OSBuildVersion VARCHAR(10) NULL,
+  IsActive TINYINT(1) NOT NULL DEFAULT 1,
+  DotNetRelease INT NOT NULL DEFAULT 0,
+  Roles INT NOT NULL DEFAULT 0,
+  WTCOffset INT NOT NULL DEFAULT 0,
+  LastUpdated DATETIME NULL,
+  Properties LONGBLOB NULL,
+  UpdateGuid CHAR(36) NULL
 );
 
-CREATE TABLE IF NOT EXISTS tblJobs (
-  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
-  MasterJobGUID CHAR(36) NOT NULL,
-  masterjob_id CHAR(36) AS (MasterJobGUID) VIRTUAL,
-  AgentGUID CHAR(36) NULL,
-  AgentName VARCHAR(255) NULL,
-  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
-  CSN INT NOT NULL DEFAULT 0,
-  JSN INT NOT NULL DEFAULT 0,
-  Tasks LONGBLOB NULL,
-  StartDateTime DATETIME NULL,
-  StopDateTime DATETIME NULL,
-  Status INT NOT NULL DEFAULT 0,
-  ActiveTaskGUID CHAR(36) NULL,
-  CurrentActivity VARCHAR(255) NULL
-);
+ALTER TABLE Dispatchers ADD COLUMN IF NOT EXISTS dtmCreationDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP;
 
-CREATE TABLE IF NOT EXISTS tblMasterJobHistory (
-  Guid CHAR(36) NOT NULL PRIMARY KEY,
-  masterjob_id CHAR(36) AS (Guid) VIRTUAL,
-  Name VARCHAR(255) NULL,
-  Description VARCHAR(255) NULL,
-  RecurringJobSchedule_Guid CHAR(36) NULL,
-  ScheduleDateTime VARCHAR(50) NULL,
-  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
-  IsNow TINYINT(1) NOT NULL DEFAULT 0,
-  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
-  IsWol TINYINT(1) NOT NULL DEFAULT 0,
-  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
-  RecurringSchedule LONGBLOB NULL,
-  Who VARCHAR(255) NULL,
-  WhoGuids LONGBLOB NULL,
-  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
-  Tasks LONGBLOB NULL,
-  Module_Guid CHAR(36) NULL,
-  Module_Name VARCHAR(255) NULL,
-  Status INT NOT NULL DEFAULT 0,
-  Active TINYINT(1) NOT NULL DEFAULT 0,
-  Enabled TINYINT(1) NOT NULL DEFAULT 1,
-  Obsolete TINYINT(1) NOT NULL DEFAULT 0,
-  ToBeAborted TINYINT(1) NOT NULL DEFAULT 0,
-  Flags INT NOT NULL DEFAULT 0,
-  JobInvoker_Guid CHAR(36) NULL,
-  JobInvoker INT NOT NULL DEFAULT 0,
-  JobInvokerInfo VARCHAR(255) NULL,
-  IsProject TINYINT(1) NOT NULL DEFAULT 0,
-  IsUseCachedJob TINYINT(1) NOT NULL DEFAULT 0,
-  IsUseGroupPolicy TINYINT(1) NOT NULL DEFAULT 0,
-  SavedDateTime TINYINT(1) NOT NULL DEFAULT 0,
-  OriginalDateTime DATETIME NULL,
-  StartDateTime DATETIME NULL,
-  StopDateTime DATETIME NULL,
-  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
-  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
-  Timeout INT NOT NULL DEFAULT 0,
-  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
-  RunBookJob_Guid CHAR(36) NULL,
-  RunBookProperties LONGBLOB NULL
-);
-
-CREATE TABLE IF NOT EXISTS tblJobsHistory (
-  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
-  MasterJobGUID CHAR(36) NOT NULL,
-  masterjob_id CHAR(36) AS (MasterJobGUID) VIRTUAL,
-  AgentGUID CHAR(36) NULL,
-  AgentName VARCHAR(255) NULL,
-  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
-  CSN INT NOT NULL DEFAULT 0,
-  JSN INT NOT NULL DEFAULT 0,
-  Tasks LONGBLOB NULL,
-  StartDateTime DATETIME NULL,
-  StopDateTime DATETIME NULL,
-  Status INT NOT NULL DEFAULT 0,
-  ActiveTaskGUID CHAR(36) NULL,
-  CurrentActivity VARCHAR(255) NULL
-);
-
-CREATE OR REPLACE VIEW srvJob AS
-  SELECT JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status,
-         ActiveTaskGUID, CurrentActivity FROM tblJobs;
-
-CREATE OR REPLACE VIEW srvJobHistory AS
-  SELECT JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status,
-         ActiveTaskGUID, CurrentActivity FROM tblJobsHistory;
-
-CREATE OR REPLACE VIEW srvMasterJob AS
-  SELECT Guid AS MasterJobGUID, Name, Description, ScheduleDateTime, IsRecurring, IsNow, IsLocalTime, IsWol, IsRunBook,
-         IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
-         Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
-         IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJob;
-
-CREATE OR REPLACE VIEW srvMasterJobHistory AS
-  SELECT Guid AS MasterJobGUID, Name, Description, ScheduleDateTime, IsRecurring, IsNow, IsLocalTime, IsWol, IsRunBook,
-         IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
-         Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
-         IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
-
-CREATE OR REPLACE VIEW schedulerMasterJobs AS
-  SELECT Guid AS MasterJobGuid, Name AS Description, Status, Status AS JobStatus, Enabled, Flags, ScheduleDateTime, IsNow,
-         IsLocalTime, IsWol, IsRecurring, RecurringJobSchedule_Guid AS RecurringJobGuid, RecurringSchedule, Who, WhoGuids,
-         IsTeam, IsProject, IsRunBook, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid, IsScheduledInParallel, Timeout,
-         Module_Guid AS ModuleGuid, Module_Name AS ModuleName, JobInvoker, JobInvokerInfo, StartDateTime, StopDateTime, Tasks FROM tblMasterJob;
-
-CREATE OR REPLACE VIEW schedulerMasterJobsHistory AS
-  SELECT Guid AS MasterJobGuid, Name AS Description, Status, Status AS JobStatus, Enabled, Flags, ScheduleDateTime, IsNow,
-         IsLocalTime, IsWol, IsRecurring, RecurringJobSchedule_Guid AS RecurringJobGuid, RecurringSchedule, Who, WhoGuids,
-         IsTeam, IsProject, IsRunBook, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid, IsScheduledInParallel, Timeout,
-         Module_Guid AS ModuleGuid, Module_Name AS ModuleName, JobInvoker, JobInvokerInfo, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
-
-CREATE OR REPLACE VIEW sj_MasterJob AS
-  SELECT Guid AS MasterJobGuid, Status AS JobStatus FROM tblMasterJob;
-
-CREATE OR REPLACE VIEW WorkflowMasterJobs AS
-  SELECT Guid AS MasterJobId, Status AS StatusId, IsRunBook AS IsRunbook, Obsolete, ToBeAborted FROM tblMasterJob;
-
--- The agent jobs as [dbo].[Jobs], sj_Job/sj_HistoryJobEntry and aJobAgent name them.
-CREATE OR REPLACE VIEW Jobs AS
-  SELECT JobGUID AS JobId, MasterJobGUID AS MasterJobId, AgentGUID AS AgentId, Status AS StatusId FROM tblJobs;
-
-CREATE OR REPLACE VIEW sj_Job AS
-  SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
-         CAST(NULL AS CHAR(36)) AS ParentGuid, StartDateTime FROM tblJobs;
-
-CREATE OR REPLACE VIEW sj_HistoryJobEntry AS
-  SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
-         CAST(NULL AS CHAR(36)) AS ParentGuid, StartDateTime FROM tblJobsHistory;
-
-CREATE OR REPLACE VIEW aJobAgent AS
-  SELECT JobGUID AS jobID, AgentGUID AS agentID, Status AS jasID FROM tblJobs;
-
--- Task statistics of the agent jobs (JobStatsDataAccess); tblJobStats is the name DbTableManager moves them to
--- history by, with the columns of its table definition.
-CREATE TABLE IF NOT EXISTS JobStats (
-  ID CHAR(36) NOT NULL PRIMARY KEY,
-  JobID CHAR(36) NULL,
-  TaskID CHAR(36) NULL,
-  AgentID CHAR(36) NULL,
-  MasterJobID CHAR(36) NULL,
-  Status INT NOT NULL DEFAULT 0,
-  EndDateTime DATETIME NULL
-);
-
-CREATE OR REPLACE VIEW tblJobStats AS
-  SELECT MasterJobID AS masterjob_id, MasterJobID AS MasterJobId, Status AS StatusCode, 0 AS Port, 1 AS NrJobs FROM JobStats;
-
-CREATE TABLE IF NOT EXISTS tblJobStatsHistory (
-  MasterJobId CHAR(36) NOT NULL,
-  StatusCode INT NOT NULL DEFAULT 0,
-  Port INT NOT NULL DEFAULT 0,
-  NrJobs INT NOT NULL DEFAULT 0
-);
-
--- Change sets of the agents' job sequences (ChangeSetsDataAccess, AgentDataAccess.TryUpdateChangeSet).
-CREATE TABLE IF NOT EXISTS CHANGES (
-  RowId CHAR(36) NOT NULL PRIMARY KEY,
-  AgentId CHAR(36) NOT NULL,
-  CSN INT NOT NULL DEFAULT 0,
-  FJSN INT NOT NULL DEFAULT 0,
-  LJSN INT NOT NULL DEFAULT 0,
-  final_jsn INT NOT NULL DEFAULT 0,
-  ParentCSN INT NOT NULL DEFAULT 0,
-  ParentLJSN INT NOT NULL DEFAULT 0,
-  IsActive TINYINT(1) NOT NULL DEFAULT 0,
-  StartDateTime DATETIME NULL,
-  StopDateTime DATETIME NULL,
-  ProcessGuid CHAR(36) NULL,
-  AutomationJobGuid CHAR(36) NULL,
-  CurrentProcessGuid CHAR(36) NULL,
-  CurrentJobStatus CHAR(36) NULL,
-  FinalProcessGuid CHAR(36) NULL
-);
-
-CREATE TABLE IF NOT EXISTS CHANGESPROCESSED (
-  CSN INT NOT NULL
-);
-
-CREATE TABLE IF NOT EXISTS AGENTJOBSTREAMSTATISTICS (
-  AutomationJobGuid CHAR(36) NULL,
-  FromChangeSetRowId CHAR(36) NULL,
-  StartDateTime DATETIME NULL
-);
-
-CREATE TABLE IF NOT EXISTS ChangeSet (
-  AgentJobId CHAR(36) NOT NULL,
-  AgentId CHAR(36) NOT NULL,
-  JSN INT NOT NULL DEFAULT 0
-);
-
--- Procedures the data access calls by name (the command text is the procedure's name, the parameters its arguments).
-CREATE OR REPLACE PROCEDURE sj_MasterJobRecurringMethodGet(IN MasterJobGuid CHAR(36))
-  SELECT ScheduleDateTime, RecurringJobSchedule_Guid AS RecurringJobGuid, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid
-  FROM tblMasterJob WHERE Guid = MasterJobGuid;
-
-CREATE OR REPLACE PROCEDURE sj_MasterJobWhoGet(IN MasterJobGuid CHAR(36))
-  SELECT Who AS WhoNames, WhoGuids, IsTeam FROM tblMasterJob WHERE Guid = MasterJobGuid;
-
-CREATE OR REPLACE PROCEDURE sj_MasterJobDescriptionGet(IN MasterJobGuid CHAR(36))
-  SELECT Name AS Description FROM tblMasterJob WHERE Guid = MasterJobGuid;
-
-CREATE OR REPLACE PROCEDURE sj_MasterJobAgentIdsGet(IN MasterJobGuid CHAR(36))
-  SELECT AgentGUID AS AgentId FROM tblJobs WHERE MasterJobGUID = MasterJobGuid;
-
--- The agent a master job runs on (MasterJobDataAccess.TryUpdateAgent): its who ids (UTF-16) and name.
-CREATE OR REPLACE PROCEDURE AutomationManager_UpdateMasterJobAgent(IN MasterJobGuid CHAR(36), IN ModuleGuid LONGBLOB, IN ModuleName VARCHAR(255))
-  UPDATE tblMasterJob SET WhoGuids = ModuleGuid, Who = ModuleName WHERE Guid = MasterJobGuid;
-
--- Logins of database (Wisdom) users and their security roles (LoginsDataAccess, RolesDataAccess): PersistedSetting
--- rows "<login>\t\t" -> "<role id>\t...", and "\t\t" -> the role's rights xml.
-CREATE TABLE IF NOT EXISTS managementaccess (
-  login VARCHAR(255) NOT NULL PRIMARY KEY,
-  password VARCHAR(255) NULL,
-  type INT NULL,
-  flagfield BIGINT NOT NULL DEFAULT 0,
-  options LONGBLOB NULL,
-  seclastaccess DATETIME NULL
-);
-
-CREATE TABLE IF NOT EXISTS PersistedSetting (
-  Name VARCHAR(255) NOT NULL,
-  Value LONGTEXT NULL
-);
+-- ===== Master jobs and agent jobs (data access, workflows) =====
 
 -- ===== Licensing and usage =====
 -- Licence consumers, as the consumer SQL of the licence counts names them: an agent belongs to a catalog, its

@@ -12,8 +12,7 @@ namespace AddOnImporter.Tests.AmDataAccess
 {
     public class ComponentsDataAccessTests
     {
-        /// <remarks>[ActivityInterface].[Console] is the table ActivityInterface_Console on MySQL (issue 4's MapCommandText);
-        /// Agent/Agents as the schema's Master jobs section (issue 9) defines them.</remarks>
+        /// <remarks>[ActivityInterface].[Console] is the table ActivityInterface_Console on MySQL (issue 4's MapCommandText).</remarks>
         [Fact]
         public void DispatchersAgentsConsolesTeamsAndMembersAreRegistered()
         {
@@ -36,12 +35,11 @@ namespace AddOnImporter.Tests.AmDataAccess
                 AmDb.Ok(DispatcherDataAccess.TryDelete(db.Client, id));
                 Assert.Equal(0L, Convert.ToInt64(db.Scalar("SELECT COUNT(*) FROM Dispatchers")));
 
-                // agents (the Agent table, also named Agents)
+                // agents
                 Guid agent = Guid.NewGuid();
-                db.Execute($"INSERT INTO Agent (Id, AgentId, Name, Status) VALUES ('{agent}', '{agent}', 'pc1', 1)");
-                AmDb.Ok(AgentDataAccess.TryUpdateWtcOffset(db.Client, agent, 120));
-                AmDb.Ok(AgentDataAccess.TryGetWtcOffset(db.Client, agent, out int wtcOffset));
-                Assert.Equal(120, wtcOffset);
+                db.Execute($"INSERT INTO Agents (ID, Name, Licensed, Status, WTCOffset) VALUES ('{agent}', 'pc1', 0, 1, 60)");
+                AmDb.Ok(AgentDataAccess.TryGetListByExactName(db.Client, "PC1", out IEnumerable<AgentBaseEntity> agents));
+                Assert.Equal(agent, Assert.Single(agents).Id);
                 Assert.Equal(1, AgentDataAccess.TryLogOff(db.Client, agent).RecordsAffected);
                 Assert.Equal(0, AgentDataAccess.TryLogOff(db.Client, agent).RecordsAffected);
 
@@ -65,6 +63,8 @@ namespace AddOnImporter.Tests.AmDataAccess
                 Assert.Contains(agent.ToString(), servers.Properties.Xml.OuterXml, StringComparison.OrdinalIgnoreCase);   // explicit member kept in the team's properties
                 AmDb.Ok(TeamMembersDataAccess.TryGetTeamMembership(db.Client, agent, out List<TeamMemberEntity> memberships));
                 Assert.Equal(team, Assert.Single(memberships).TeamId);
+                AmDb.Ok(TeamDataAccess.TryGetAgentMembers(db.Client, team, out IEnumerable<AgentBaseEntity> members));
+                Assert.Equal(new object[] { "pc1", 60, 0 }, members.Select(m => new object[] { m.Name, m.WTCOffset, m.Status }).Single());
 
                 AmDb.Ok(TeamMembersDataAccess.TryRemoveTeamMember(db.Client, team, agent));
                 AmDb.Ok(TeamDataAccess.TryIsMember(db.Client, team, agent, out isMember));

@@ -16,8 +16,8 @@ using Xunit;
 
 namespace AddOnImporter.Tests.AmDataAccess
 {
-    /// <remarks>Each piece of MasterJobDataAccess runs on the tables its own SQL names: the schema's Master jobs section
-    /// (issue 9) keeps the master jobs and agent jobs once (tblMasterJob, tblJobs and their history) under all those names.</remarks>
+    /// <remarks>Each piece of MasterJobDataAccess runs on the tables its own SQL names (the schema's Master jobs section:
+    /// the master jobs are kept once, in tblMasterJob, under the names of the other pieces).</remarks>
     public class JobsDataAccessTests
     {
         [Fact]
@@ -25,6 +25,7 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
+                db.AddJobsSectionTables();
                 var masterJob = new MasterJobEntity
                 {
                     MasterJobGuid = Guid.NewGuid(), Description = "Deploy", ScheduleDateTime = " 20240101120000 ", IsNow = true, ModuleGuid = Guid.NewGuid(),
@@ -55,9 +56,10 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
+                db.AddJobsSectionTables();
                 Guid masterJob = Guid.NewGuid(), agent = Guid.NewGuid(), task = Guid.NewGuid();
-                db.Execute($"INSERT INTO tblMasterJob (Guid, Status, IsLocalTime, IsNow) VALUES ('{masterJob}', 1, 0, 1)");
-                db.Execute($"INSERT INTO Agent (Id, AgentId, Name, WTCOffset) VALUES ('{agent}', '{agent}', 'pc1', 60)");
+                db.Execute($"INSERT INTO srvMasterJob (MasterJobGUID, Status, IsLocalTime, IsNow) VALUES ('{masterJob}', 1, 0, 1)");
+                db.Execute($"INSERT INTO Agents (ID, Name, WTCOffset) VALUES ('{agent}', 'pc1', 60)");
 
                 AmDb.Ok(JobsDataAccess.TryCreate(db.Client, new JobEntity { MasterJobGuid = masterJob, AgentGuid = agent, AgentName = "pc1" }, out Guid job));
                 AmDb.Ok(JobsDataAccess.TryGetJobStatus(db.Client, job, out JobStatusType status));
@@ -97,6 +99,7 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
+                db.AddJobsSectionTables();
                 Guid masterJob = Guid.NewGuid(), agent = Guid.NewGuid(), query = Guid.NewGuid();
 
                 // a log's file is kept in file blocks and restored through its log id
