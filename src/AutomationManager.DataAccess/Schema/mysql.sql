@@ -122,6 +122,117 @@ CREATE TABLE IF NOT EXISTS Audit_Entry (
   ActionObject VARCHAR(255) NULL
 );
 
+-- Repository: folders ($PREFIX$Folder), resources with their files, the modules of a project.
+CREATE TABLE IF NOT EXISTS Folder (
+  FolderId CHAR(36) NOT NULL PRIMARY KEY,
+  FolderType INT NOT NULL,
+  Name VARCHAR(255) NULL,
+  ParentId CHAR(36) NULL
+);
+
+-- The resource's id is read as ID and as RESOURCEID.
+CREATE TABLE IF NOT EXISTS RESOURCES (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  RESOURCEID CHAR(36) AS (ID) VIRTUAL,
+  VENDOR VARCHAR(255) NULL,
+  PRODUCTNAME VARCHAR(255) NULL,
+  MSIPRODUCTCODE VARCHAR(50) NULL,
+  COMMENT TEXT NULL,
+  FOLDERID CHAR(36) NULL,
+  RESOURCETYPE INT NOT NULL DEFAULT 0,
+  ENABLED TINYINT(1) NOT NULL DEFAULT 1,
+  VERSION VARCHAR(50) NULL,
+  INFO LONGBLOB NULL,
+  FILEID CHAR(36) NULL
+);
+
+CREATE OR REPLACE VIEW RESOURCE_FILE_VIEW AS
+  SELECT ID, VENDOR, PRODUCTNAME, MSIPRODUCTCODE, COMMENT, FOLDERID, RESOURCETYPE, ENABLED, VERSION, INFO, FILEID FROM RESOURCES;
+
+-- DATE as the help files' DateTime: yyyyMMddHHmmss.
+CREATE TABLE IF NOT EXISTS FILES (
+  FILEID CHAR(36) NOT NULL PRIMARY KEY,
+  FILENAME VARCHAR(260) NULL,
+  DATE VARCHAR(14) NULL,
+  FILESIZE BIGINT NOT NULL DEFAULT 0,
+  CRC32 VARCHAR(8) NULL,
+  ATTRIBUTES INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS PROJECT_MODULES (
+  Guid CHAR(36) NOT NULL PRIMARY KEY,
+  ProjectGuid CHAR(36) NOT NULL,
+  ModuleGuid CHAR(36) NOT NULL,
+  `Order` INT NOT NULL DEFAULT 0,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- Components registry: consoles ([ActivityInterface].[Console]); the members of teams with their explicit and
+-- enabled flags (TeamMembersDataAccess; the Components section's tblTeamObject with these two columns).
+CREATE TABLE IF NOT EXISTS ActivityInterface_Console (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  LogonDate DATETIME NULL,
+  LogoffDate DATETIME NULL,
+  Logoff TINYINT(1) NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS tblTeamObject (
+  EntityID CHAR(36) NOT NULL PRIMARY KEY,
+  TeamID CHAR(36) NOT NULL,
+  ObjectID CHAR(36) NOT NULL,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  IsExplicitMember TINYINT(1) NOT NULL DEFAULT 0,
+  IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- Results of agent jobs: logs with their file reference, query results, web console commands.
+-- DateTime as written: yyyyMMdd HH:mm:ss. The file of a log is its FileGuid.
+CREATE TABLE IF NOT EXISTS Log (
+  Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobGuid CHAR(36) NULL,
+  DateTime VARCHAR(20) NULL,
+  LogGuid CHAR(36) NOT NULL,
+  FileSize BIGINT NOT NULL DEFAULT 0,
+  FileGuid CHAR(36) NULL,
+  TaskGuid CHAR(36) NULL,
+  Type INT NOT NULL DEFAULT 0
+);
+
+CREATE OR REPLACE VIEW LogFileReference AS SELECT Id, FileGuid AS FileReferenceId FROM Log;
+
+CREATE TABLE IF NOT EXISTS _RESAGENTQUERYRESULTS (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobId CHAR(36) NOT NULL,
+  AgentID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  QueryID CHAR(36) NULL,
+  VAR VARCHAR(256) NULL,
+  VAL VARCHAR(256) NULL,
+  elementOrder INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS WebConsoleCommands (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterID CHAR(36) NOT NULL,
+  Command INT NOT NULL DEFAULT 0,
+  HelperInfo LONGBLOB NULL
+);
+
+-- Security and trusts: role groups, trusts.
+CREATE TABLE IF NOT EXISTS menudisabled (
+  groupid INT NOT NULL,
+  menuid INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS tblTrusts (
+  TrustId CHAR(36) NOT NULL PRIMARY KEY,
+  SiteId CHAR(36) NOT NULL,
+  SiteTypeId INT NOT NULL DEFAULT 0,
+  RelatedSiteId CHAR(36) NOT NULL,
+  RelatedSiteTypeId INT NOT NULL DEFAULT 0,
+  IsActive TINYINT(1) NOT NULL DEFAULT 1
+);
+
 -- ===== Data access core (ELROVAN.DataAccess, AM tables manager) =====
 
 -- ===== Components, repository, security (object model) =====
