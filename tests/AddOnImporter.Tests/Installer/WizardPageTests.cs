@@ -151,7 +151,7 @@ namespace AddOnImporter.Tests.Installer
                 Assert.StartsWith("TestPack ", db.Scalar("SELECT PackName FROM Addons"));
                 Assert.Equal("help.chm 9", db.Scalar("SELECT CONCAT(h.FileName, ' ', LENGTH(b.BlockData)) FROM HelpFiles h JOIN FileBlock b ON b.UniqueID = h.FileID"));
                 Assert.Contains("Version=\"3\"", db.Scalar("SELECT CONVERT(imgTasks USING utf16le) FROM tblModules"));
-                Assert.Equal("1", db.Scalar("SELECT COUNT(*) FROM Audit.Log WHERE ObjectDescription = (SELECT PackName FROM Addons) AND Id IN (SELECT AuditId FROM Audit.Entry WHERE ActionText = 'UPDATE')"));
+                Assert.Equal("1", db.Scalar("SELECT COUNT(*) FROM Audit_Log WHERE ObjectDescription = (SELECT PackName FROM Addons) AND Id IN (SELECT AuditId FROM Audit_Entry WHERE ActionText = 'UPDATE')"));
 
                 wizard.Next();
                 Assert.Equal("Complete", wizard.Page.Name);
