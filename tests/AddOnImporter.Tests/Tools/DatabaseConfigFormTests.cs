@@ -17,7 +17,7 @@ namespace AddOnImporter.Tests.Tools
         [Fact]
         public void SettingsAreTestedSavedAndReadByTheInstallersStart()
         {
-            using (var db = new TestDatabase())
+            using (var db = new TestDatabase(withSchema: false, initializeDatastore: false))
             try
             {
                 using (var form = new DatabaseConfigForm(ComponentType.Console, Config.ConsoleRegistryKey, null, DataAccessHelper.ConsoleEncryptionKeyProvider))
