@@ -130,4 +130,196 @@ CREATE TABLE IF NOT EXISTS Audit.Entry (
 
 -- ===== Master jobs and agent jobs (data access, workflows) =====
 
+-- Repository items a job runs (ProjectDataAccess, RunbookDataAccess): tasks or properties as UTF-16 XML.
+CREATE TABLE IF NOT EXISTS tblProjects (
+  GUID CHAR(36) NOT NULL PRIMARY KEY,
+  strName VARCHAR(255) NULL,
+  strDescription TEXT NULL,
+  ysnEnabled TINYINT(1) NOT NULL DEFAULT 1,
+  imgProperties LONGBLOB NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblRunBooks (
+  GUID CHAR(36) NOT NULL PRIMARY KEY,
+  strName VARCHAR(255) NULL,
+  strDescription TEXT NULL,
+  ysnEnabled TINYINT(1) NOT NULL DEFAULT 1,
+  imgProperties LONGBLOB NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+-- The data access pieces name the same rows differently (tblMasterJob/srvMasterJob/..., tblJobs/srvJob/...,
+-- tblAgent/Agents/agent/[core].[Agents]): each is kept once in a base table; the other names are views over it
+-- (single-table views are updatable). masterjob_id is the key DbTableManager moves jobs to history by.
+CREATE TABLE IF NOT EXISTS tblAgent (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  Name VARCHAR(255) NULL,
+  Description VARCHAR(255) NULL,
+  Domain VARCHAR(255) NULL,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  Status INT NOT NULL DEFAULT 0,
+  ExpectedInterval INT NOT NULL DEFAULT 0,
+  LicenseCount INT NOT NULL DEFAULT 1,
+  WTCOffset INT NOT NULL DEFAULT 0,
+  CommunicationGUID CHAR(36) NULL,
+  ScheduleGuid CHAR(36) NULL,
+  AgentLastJob CHAR(36) NULL,
+  primaryTeamID CHAR(36) NULL,
+  dbVer INT NOT NULL DEFAULT 0,
+  license_id INT NOT NULL DEFAULT 0,
+  boundaryID INT NOT NULL DEFAULT 0,
+  ClientVersion VARCHAR(50) NULL,
+  OSName VARCHAR(100) NULL,
+  OSVersion VARCHAR(50) NULL,
+  ServicePack VARCHAR(50) NULL,
+  DotNetRelease INT NOT NULL DEFAULT 0,
+  AgentSystemTypeId INT NOT NULL DEFAULT 0
+);
+
+CREATE OR REPLACE VIEW core_Agents AS
+  SELECT ID AS Id, Name, Enabled, ExpectedInterval, LicenseCount, WTCOffset, Status, ClientVersion, OSName, OSVersion,
+         DotNetRelease, AgentSystemTypeId FROM tblAgent;
+
+CREATE OR REPLACE VIEW agent AS
+  SELECT ID, ID AS agentid, Name, ScheduleGuid, AgentLastJob, WTCOffset FROM tblAgent;
+
+CREATE OR REPLACE VIEW Agents AS
+  SELECT ID, Name, Domain, Enabled, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID, ClientVersion,
+         OSName, OSVersion, DotNetRelease, AgentSystemTypeId FROM tblAgent;
+
+CREATE TABLE IF NOT EXISTS tblMasterJob (
+  Guid CHAR(36) NOT NULL PRIMARY KEY,
+  masterjob_id CHAR(36) AS (Guid) VIRTUAL,
+  Name VARCHAR(255) NULL,
+  Description VARCHAR(255) NULL,
+  RecurringJobSchedule_Guid CHAR(36) NULL,
+  ScheduleDateTime VARCHAR(50) NULL,
+  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
+  IsNow TINYINT(1) NOT NULL DEFAULT 0,
+  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
+  IsWol TINYINT(1) NOT NULL DEFAULT 0,
+  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
+  RecurringSchedule LONGBLOB NULL,
+  Who VARCHAR(255) NULL,
+  WhoGuids LONGBLOB NULL,
+  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  Module_Guid CHAR(36) NULL,
+  Module_Name VARCHAR(255) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Active TINYINT(1) NOT NULL DEFAULT 0,
+  Flags INT NOT NULL DEFAULT 0,
+  JobInvoker_Guid CHAR(36) NULL,
+  JobInvoker INT NOT NULL DEFAULT 0,
+  JobInvokerInfo VARCHAR(255) NULL,
+  IsProject TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseCachedJob TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseGroupPolicy TINYINT(1) NOT NULL DEFAULT 0,
+  SavedDateTime TINYINT(1) NOT NULL DEFAULT 0,
+  OriginalDateTime DATETIME NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  Timeout INT NOT NULL DEFAULT 0,
+  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
+  RunBookJob_Guid CHAR(36) NULL,
+  RunBookProperties LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblJobs (
+  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobGUID CHAR(36) NOT NULL,
+  masterjob_id CHAR(36) AS (MasterJobGUID) VIRTUAL,
+  AgentGUID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
+  CSN INT NOT NULL DEFAULT 0,
+  JSN INT NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ActiveTaskGUID CHAR(36) NULL,
+  CurrentActivity VARCHAR(255) NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblMasterJobHistory (
+  Guid CHAR(36) NOT NULL PRIMARY KEY,
+  masterjob_id CHAR(36) AS (Guid) VIRTUAL,
+  Name VARCHAR(255) NULL,
+  Description VARCHAR(255) NULL,
+  RecurringJobSchedule_Guid CHAR(36) NULL,
+  ScheduleDateTime VARCHAR(50) NULL,
+  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
+  IsNow TINYINT(1) NOT NULL DEFAULT 0,
+  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
+  IsWol TINYINT(1) NOT NULL DEFAULT 0,
+  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
+  RecurringSchedule LONGBLOB NULL,
+  Who VARCHAR(255) NULL,
+  WhoGuids LONGBLOB NULL,
+  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  Module_Guid CHAR(36) NULL,
+  Module_Name VARCHAR(255) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Active TINYINT(1) NOT NULL DEFAULT 0,
+  Flags INT NOT NULL DEFAULT 0,
+  JobInvoker_Guid CHAR(36) NULL,
+  JobInvoker INT NOT NULL DEFAULT 0,
+  JobInvokerInfo VARCHAR(255) NULL,
+  IsProject TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseCachedJob TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseGroupPolicy TINYINT(1) NOT NULL DEFAULT 0,
+  SavedDateTime TINYINT(1) NOT NULL DEFAULT 0,
+  OriginalDateTime DATETIME NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  Timeout INT NOT NULL DEFAULT 0,
+  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
+  RunBookJob_Guid CHAR(36) NULL,
+  RunBookProperties LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblJobsHistory (
+  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobGUID CHAR(36) NOT NULL,
+  masterjob_id CHAR(36) AS (MasterJobGUID) VIRTUAL,
+  AgentGUID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
+  CSN INT NOT NULL DEFAULT 0,
+  JSN INT NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ActiveTaskGUID CHAR(36) NULL,
+  CurrentActivity VARCHAR(255) NULL
+);
+
+CREATE OR REPLACE VIEW srvJob AS
+  SELECT JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status,
+         ActiveTaskGUID, CurrentActivity FROM tblJobs;
+
+CREATE OR REPLACE VIEW srvJobHistory AS
+  SELECT JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status,
+         ActiveTaskGUID, CurrentActivity FROM tblJobsHistory;
+
+CREATE OR REPLACE VIEW srvMasterJob AS
+  SELECT Guid AS MasterJobGUID, Name, Description, ScheduleDateTime, IsRecurring, IsNow, IsLocalTime, IsWol, IsRunBook,
+         IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
+         Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
+         IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJob;
+
+CREATE OR REPLACE VIEW srvMasterJobHistory AS
+  SELECT Guid AS MasterJobGUID, Name, Description, ScheduleDateTime, IsRecurring, IsNow, IsLocalTime, IsWol, IsRunBook,
+         IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
+         Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
+         IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
+
 -- ===== Licensing and usage =====

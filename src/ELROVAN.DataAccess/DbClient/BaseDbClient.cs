@@ -33,6 +33,9 @@ namespace ELROVAN.DataAccess.DbClient
         private readonly Guid _ownerId;
         private DbConnection _connection;
         private DbTransaction _transaction;
+        // Transactions begun while one is pending nest in it: only the outermost one commits; a rollback inside rolls it back.
+        private int _nestedTransactions;
+        private bool _nestedRollback;
         private ISqlSyntaxHelper _syntaxHelper;
         private bool _counted;
 
@@ -397,8 +400,10 @@ namespace ELROVAN.DataAccess.DbClient
             {
                 if (_transaction != null)
                 {
-                    return new FailedResult("A transaction is already pending on this database client.");
+                    _nestedTransactions++;
+                    return Result.OKResult;
                 }
+                _nestedRollback = false;
                 result = TryConnect();
                 if (result)
                 {
@@ -418,6 +423,18 @@ namespace ELROVAN.DataAccess.DbClient
             if (_transaction == null)
             {
                 return new FailedResult("No transaction is pending on this database client.");
+            }
+
+            if (_nestedTransactions > 0)
+            {
+                _nestedTransactions--;
+                return Result.OKResult;
+            }
+
+            if (_nestedRollback)
+            {
+                EndTransaction(TransactionOutcome.Rollback);
+                return new FailedResult("The transaction was rolled back by a transaction nested in it.");
             }
 
             if (VoteOutcome(TransactionOutcome.Commit) == TransactionOutcome.Rollback)
@@ -443,6 +460,12 @@ namespace ELROVAN.DataAccess.DbClient
         {
             if (_transaction == null)
             {
+                return;
+            }
+            if (_nestedTransactions > 0)
+            {
+                _nestedTransactions--;
+                _nestedRollback = true;
                 return;
             }
             VoteOutcome(TransactionOutcome.Rollback);

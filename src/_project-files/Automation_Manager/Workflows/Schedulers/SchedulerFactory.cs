@@ -56,12 +56,12 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
                     result = RunbookJobScheduler.TryCreate(dbClient, template, out RunbookJobScheduler runbookJobScheduler);
                     scheduler = runbookJobScheduler;
                 }
-                else if (template.When.ScheduleDateTime.ToLower().Equals("agent"))
+                else if (template.When.ScheduleDateTime.ToLower().Equals("whennewagent"))
                 {
                     result = NewAgentJobScheduler.TryCreate(dbClient, template, out NewAgentJobScheduler newAgent);
                     scheduler = newAgent;
                 }
-                else if (template.When.ScheduleDateTime.ToLower().Equals("boot"))
+                else if (template.When.ScheduleDateTime.ToLower().StartsWith("ateveryboot"))
                 {
                     result = EveryBootJobScheduler.TryCreate(dbClient, template, out EveryBootJobScheduler everyBoot);
                     scheduler = everyBoot;

@@ -24,11 +24,11 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
             {
                 throw new ArgumentException("SimpleJobScheduler can only create a JobScheduler for a 'Runbook', not an indirect job");
             }
-            else if (template.When.ScheduleDateTime.Equals("agent"))
+            else if (template.When.ScheduleDateTime.Equals("WhenNewAgent"))
             {
                 throw new ArgumentException("SimpleJobScheduler can not create a JobScheduler for 'When a new device is registered', should be a 'NewAgentJobScheduler'");
             }
-            else if (template.When.ScheduleDateTime.Equals("boot"))
+            else if (template.When.ScheduleDateTime.StartsWith("AtEveryBoot"))
             {
                 throw new ArgumentException("SimpleJobScheduler can not create a JobScheduler for 'Every boot', should be a 'EveryBootJobScheduler'");
             }

@@ -150,6 +150,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
           cmd.AddParameterWithValue("@ModuleName", dbClient.PrepareSQL(newMasterJob.ModuleName, 255));
           cmd.AddParameterWithValue("@Status", (int)newMasterJob.Status);
           cmd.AddParameterWithValue("@IsProject", newMasterJob.IsProject);
+          cmd.AddParameterWithValue("@IsUseCachedJob", false);
+          cmd.AddParameterWithValue("@IsUseGroupPolicy", false);
           cmd.AddParameterWithValue("@OriginalDateTime", Constants.NullDate);
           cmd.AddParameterWithValue("@SavedDateTime", true);
           cmd.AddParameterWithValue("@StartDateTime", Constants.NullDate);
