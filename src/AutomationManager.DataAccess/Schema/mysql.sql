@@ -150,12 +150,18 @@ CREATE TABLE IF NOT EXISTS tblRunBooks (
 );
 
 -- The data access pieces name the same rows differently (tblMasterJob/srvMasterJob/..., tblJobs/srvJob/...,
--- tblAgent/Agents/agent/[core].[Agents]): each is kept once in a base table; the other names are views over it
+-- Agent/tblAgent/Agents/[core].[Agents]): each is kept once in a base table; the other names are views over it
 -- (single-table views are updatable). masterjob_id is the key DbTableManager moves jobs to history by.
-CREATE TABLE IF NOT EXISTS tblAgent (
-  ID CHAR(36) NOT NULL PRIMARY KEY,
+-- Agents: one row in Agent (the licensing section's table, with the columns the agent pieces add); its other names
+-- tblAgent, Agents and [core].[Agents] are views. Agent.AgentId is the agent's id as the licence counts read it.
+CREATE TABLE IF NOT EXISTS Agent (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NULL,
   Name VARCHAR(255) NULL,
-  Description VARCHAR(255) NULL,
+  Description TEXT NULL,
+  CatalogId INT NULL,
+  SystemType INT NOT NULL DEFAULT 0,
+  AgentType INT NOT NULL DEFAULT 0,
   Domain VARCHAR(255) NULL,
   Enabled TINYINT(1) NOT NULL DEFAULT 1,
   Status INT NOT NULL DEFAULT 0,
@@ -173,20 +179,20 @@ CREATE TABLE IF NOT EXISTS tblAgent (
   OSName VARCHAR(100) NULL,
   OSVersion VARCHAR(50) NULL,
   ServicePack VARCHAR(50) NULL,
-  DotNetRelease INT NOT NULL DEFAULT 0,
-  AgentSystemTypeId INT NOT NULL DEFAULT 0
+  DotNetRelease INT NOT NULL DEFAULT 0
 );
 
-CREATE OR REPLACE VIEW core_Agents AS
-  SELECT ID AS Id, Name, Enabled, ExpectedInterval, LicenseCount, WTCOffset, Status, ClientVersion, OSName, OSVersion,
-         DotNetRelease, AgentSystemTypeId FROM tblAgent;
+CREATE OR REPLACE VIEW tblAgent AS
+  SELECT Id AS ID, Name, Description, Domain, Enabled, Status, CommunicationGUID, primaryTeamID, dbVer, license_id,
+         boundaryID, SystemType, WTCOffset FROM Agent;
 
-CREATE OR REPLACE VIEW agent AS
-  SELECT ID, ID AS agentid, Name, ScheduleGuid, AgentLastJob, WTCOffset FROM tblAgent;
+CREATE OR REPLACE VIEW core_Agents AS
+  SELECT Id, Name, Enabled, ExpectedInterval, LicenseCount, WTCOffset, Status, ClientVersion, OSName, OSVersion,
+         DotNetRelease, SystemType AS AgentSystemTypeId FROM Agent;
 
 CREATE OR REPLACE VIEW Agents AS
-  SELECT ID, Name, Domain, Enabled, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID, ClientVersion,
-         OSName, OSVersion, DotNetRelease, AgentSystemTypeId FROM tblAgent;
+  SELECT Id AS ID, Name, Domain, Enabled, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID,
+         ClientVersion, OSName, OSVersion, DotNetRelease, SystemType FROM Agent;
 
 CREATE TABLE IF NOT EXISTS tblMasterJob (
   Guid CHAR(36) NOT NULL PRIMARY KEY,
@@ -321,5 +327,21 @@ CREATE OR REPLACE VIEW srvMasterJobHistory AS
          IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
          Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
          IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
+
+-- Logins of database (Wisdom) users and their security roles (LoginsDataAccess, RolesDataAccess): PersistedSetting
+-- rows "<login>\t\t" -> "<role id>\t...", and "\t\t" -> the role's rights xml.
+CREATE TABLE IF NOT EXISTS managementaccess (
+  login VARCHAR(255) NOT NULL PRIMARY KEY,
+  password VARCHAR(255) NULL,
+  type INT NULL,
+  flagfield BIGINT NOT NULL DEFAULT 0,
+  options LONGBLOB NULL,
+  seclastaccess DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS PersistedSetting (
+  Name VARCHAR(255) NOT NULL,
+  Value LONGTEXT NULL
+);
 
 -- ===== Licensing and usage =====

@@ -107,7 +107,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Security
                     {
                         if (reader.Read())
                         {
-                            var securityRoleXml = reader.GetXmlDocument("Value", XmlEncodingType.UTF_16);
+                            var securityRoleXml = XmlOperations.CreateDocument(reader.GetString("Value"), XmlEncodingType.UTF_16);
 
                             if (securityRoleXml != null)
                             {

@@ -55,7 +55,7 @@ namespace AddOnImporter.Tests.Workflows
         public static Guid Agent(string name)
         {
             Guid id = Guid.NewGuid();
-            Execute("INSERT INTO tblAgent (ID, Name) VALUES (@id, @name)", "@id", id, "@name", name);
+            Execute("INSERT INTO Agent (Id, AgentId, Name) VALUES (@id, @id, @name)", "@id", id, "@name", name);
             return id;
         }
 

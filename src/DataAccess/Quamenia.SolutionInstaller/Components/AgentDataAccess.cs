@@ -247,7 +247,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             {
                 using (var command = dbClient.GetCommand())
                 {
-                    var agentIdString = agentIds.Aggregate(string.Empty, (current, agentId) => current + $@"'{agentId.ToELROVANString()}',");
+                    var agentIdString = agentIds.Aggregate(string.Empty, (current, agentId) => current + $@"'{agentId}',");
                     var sqlText = $@"SELECT [id],
                                        [Name],
                                        [Enabled],

@@ -148,8 +148,7 @@ namespace ELROVAN.AutomationManager.DataAccess
 
             commandText = Regex.Replace(commandText, @"\bWITH\s*\(\s*(NOLOCK|READUNCOMMITTED|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK)(\s*,\s*(NOLOCK|READUNCOMMITTED|UPDLOCK|ROWLOCK|READPAST|HOLDLOCK))*\s*\)", "", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bdbo\.", "", ignoreCase);
-            // a GUID literal in braces (Guid.ToString("B"), as ToELROVANString writes it) compares as the GUID itself
-            commandText = Regex.Replace(commandText, @"'\{([0-9A-F]{8}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{4}-[0-9A-F]{12})\}'", "'$1'", ignoreCase);
+            commandText = commandText.Replace("$PREFIX$", "");
             commandText = Regex.Replace(commandText, @"\bGETUTCDATE\s*\(\s*\)", "UTC_TIMESTAMP()", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bGETDATE\s*\(\s*\)", "CURRENT_TIMESTAMP", ignoreCase);
             commandText = Regex.Replace(commandText, @"\bISNULL\s*\(", "IFNULL(", ignoreCase);

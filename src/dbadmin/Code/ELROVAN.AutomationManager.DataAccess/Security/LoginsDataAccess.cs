@@ -289,7 +289,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Security
                 using (IDbCommand dbCommand = dbClient.GetCommand())
                 {
                     dbCommand.CommandType = CommandType.Text;
-                    dbCommand.CommandText = $@"select count(*) from managementaccess where login is not null and login <> '' and password is not null and password <> '' and type is not null and ( ( flagfield & { AM_LOGIN_ACCOUNT_ISLOCKED }) <> { AM_LOGIN_ACCOUNT_ISLOCKED })";
+                    dbCommand.CommandText = $@"select count(*) as c0 from managementaccess where login is not null and login <> '' and password is not null and password <> '' and type is not null and ( ( flagfield & { AM_LOGIN_ACCOUNT_ISLOCKED }) <> { AM_LOGIN_ACCOUNT_ISLOCKED })";
 
                     if ((result = dbClient.TryExecuteReader(dbCommand, out dataReader, true)).IsOk)
                     {

@@ -230,7 +230,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             {
                 using IDbCommand cmd = dbClient.GetCommand();
 
-                string agentIdInValues = agentIds.Aggregate(string.Empty, (current, agentId) => $"{current}'{agentId.ToELROVANString()}',");
+                string agentIdInValues = agentIds.Aggregate(string.Empty, (current, agentId) => $"{current}'{agentId}',");
 
                 commandText = $"UPDATE agent SET scheduleguid = @ScheduleGuid WHERE agentid IN ({agentIdInValues.Shorten(agentIdInValues.Length - 1)})";
 
