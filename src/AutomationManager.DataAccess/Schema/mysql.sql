@@ -215,6 +215,9 @@ CREATE TABLE IF NOT EXISTS tblMasterJob (
   Module_Name VARCHAR(255) NULL,
   Status INT NOT NULL DEFAULT 0,
   Active TINYINT(1) NOT NULL DEFAULT 0,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  Obsolete TINYINT(1) NOT NULL DEFAULT 0,
+  ToBeAborted TINYINT(1) NOT NULL DEFAULT 0,
   Flags INT NOT NULL DEFAULT 0,
   JobInvoker_Guid CHAR(36) NULL,
   JobInvoker INT NOT NULL DEFAULT 0,
@@ -272,6 +275,9 @@ CREATE TABLE IF NOT EXISTS tblMasterJobHistory (
   Module_Name VARCHAR(255) NULL,
   Status INT NOT NULL DEFAULT 0,
   Active TINYINT(1) NOT NULL DEFAULT 0,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  Obsolete TINYINT(1) NOT NULL DEFAULT 0,
+  ToBeAborted TINYINT(1) NOT NULL DEFAULT 0,
   Flags INT NOT NULL DEFAULT 0,
   JobInvoker_Guid CHAR(36) NULL,
   JobInvoker INT NOT NULL DEFAULT 0,
@@ -327,6 +333,115 @@ CREATE OR REPLACE VIEW srvMasterJobHistory AS
          IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
          Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
          IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
+
+CREATE OR REPLACE VIEW schedulerMasterJobs AS
+  SELECT Guid AS MasterJobGuid, Name AS Description, Status, Status AS JobStatus, Enabled, Flags, ScheduleDateTime, IsNow,
+         IsLocalTime, IsWol, IsRecurring, RecurringJobSchedule_Guid AS RecurringJobGuid, RecurringSchedule, Who, WhoGuids,
+         IsTeam, IsProject, IsRunBook, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid, IsScheduledInParallel, Timeout,
+         Module_Guid AS ModuleGuid, Module_Name AS ModuleName, JobInvoker, JobInvokerInfo, StartDateTime, StopDateTime, Tasks FROM tblMasterJob;
+
+CREATE OR REPLACE VIEW schedulerMasterJobsHistory AS
+  SELECT Guid AS MasterJobGuid, Name AS Description, Status, Status AS JobStatus, Enabled, Flags, ScheduleDateTime, IsNow,
+         IsLocalTime, IsWol, IsRecurring, RecurringJobSchedule_Guid AS RecurringJobGuid, RecurringSchedule, Who, WhoGuids,
+         IsTeam, IsProject, IsRunBook, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid, IsScheduledInParallel, Timeout,
+         Module_Guid AS ModuleGuid, Module_Name AS ModuleName, JobInvoker, JobInvokerInfo, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
+
+CREATE OR REPLACE VIEW sj_MasterJob AS
+  SELECT Guid AS MasterJobGuid, Status AS JobStatus FROM tblMasterJob;
+
+CREATE OR REPLACE VIEW WorkflowMasterJobs AS
+  SELECT Guid AS MasterJobId, Status AS StatusId, IsRunBook AS IsRunbook, Obsolete, ToBeAborted FROM tblMasterJob;
+
+-- The agent jobs as [dbo].[Jobs], sj_Job/sj_HistoryJobEntry and aJobAgent name them.
+CREATE OR REPLACE VIEW Jobs AS
+  SELECT JobGUID AS JobId, MasterJobGUID AS MasterJobId, AgentGUID AS AgentId, Status AS StatusId FROM tblJobs;
+
+CREATE OR REPLACE VIEW sj_Job AS
+  SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
+         CAST(NULL AS CHAR(36)) AS ParentGuid, StartDateTime FROM tblJobs;
+
+CREATE OR REPLACE VIEW sj_HistoryJobEntry AS
+  SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
+         CAST(NULL AS CHAR(36)) AS ParentGuid, StartDateTime FROM tblJobsHistory;
+
+CREATE OR REPLACE VIEW aJobAgent AS
+  SELECT JobGUID AS jobID, AgentGUID AS agentID, Status AS jasID FROM tblJobs;
+
+-- Task statistics of the agent jobs (JobStatsDataAccess); tblJobStats is the name DbTableManager moves them to
+-- history by, with the columns of its table definition.
+CREATE TABLE IF NOT EXISTS JobStats (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  JobID CHAR(36) NULL,
+  TaskID CHAR(36) NULL,
+  AgentID CHAR(36) NULL,
+  MasterJobID CHAR(36) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  EndDateTime DATETIME NULL
+);
+
+CREATE OR REPLACE VIEW tblJobStats AS
+  SELECT MasterJobID AS masterjob_id, MasterJobID AS MasterJobId, Status AS StatusCode, 0 AS Port, 1 AS NrJobs FROM JobStats;
+
+CREATE TABLE IF NOT EXISTS tblJobStatsHistory (
+  MasterJobId CHAR(36) NOT NULL,
+  StatusCode INT NOT NULL DEFAULT 0,
+  Port INT NOT NULL DEFAULT 0,
+  NrJobs INT NOT NULL DEFAULT 0
+);
+
+-- Change sets of the agents' job sequences (ChangeSetsDataAccess, AgentDataAccess.TryUpdateChangeSet).
+CREATE TABLE IF NOT EXISTS CHANGES (
+  RowId CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NOT NULL,
+  CSN INT NOT NULL DEFAULT 0,
+  FJSN INT NOT NULL DEFAULT 0,
+  LJSN INT NOT NULL DEFAULT 0,
+  final_jsn INT NOT NULL DEFAULT 0,
+  ParentCSN INT NOT NULL DEFAULT 0,
+  ParentLJSN INT NOT NULL DEFAULT 0,
+  IsActive TINYINT(1) NOT NULL DEFAULT 0,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  ProcessGuid CHAR(36) NULL,
+  AutomationJobGuid CHAR(36) NULL,
+  CurrentProcessGuid CHAR(36) NULL,
+  CurrentJobStatus CHAR(36) NULL,
+  FinalProcessGuid CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS CHANGESPROCESSED (
+  CSN INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS AGENTJOBSTREAMSTATISTICS (
+  AutomationJobGuid CHAR(36) NULL,
+  FromChangeSetRowId CHAR(36) NULL,
+  StartDateTime DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS ChangeSet (
+  AgentJobId CHAR(36) NOT NULL,
+  AgentId CHAR(36) NOT NULL,
+  JSN INT NOT NULL DEFAULT 0
+);
+
+-- Procedures the data access calls by name (the command text is the procedure's name, the parameters its arguments).
+CREATE OR REPLACE PROCEDURE sj_MasterJobRecurringMethodGet(IN MasterJobGuid CHAR(36))
+  SELECT ScheduleDateTime, RecurringJobSchedule_Guid AS RecurringJobGuid, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid
+  FROM tblMasterJob WHERE Guid = MasterJobGuid;
+
+CREATE OR REPLACE PROCEDURE sj_MasterJobWhoGet(IN MasterJobGuid CHAR(36))
+  SELECT Who AS WhoNames, WhoGuids, IsTeam FROM tblMasterJob WHERE Guid = MasterJobGuid;
+
+CREATE OR REPLACE PROCEDURE sj_MasterJobDescriptionGet(IN MasterJobGuid CHAR(36))
+  SELECT Name AS Description FROM tblMasterJob WHERE Guid = MasterJobGuid;
+
+CREATE OR REPLACE PROCEDURE sj_MasterJobAgentIdsGet(IN MasterJobGuid CHAR(36))
+  SELECT AgentGUID AS AgentId FROM tblJobs WHERE MasterJobGUID = MasterJobGuid;
+
+-- The agent a master job runs on (MasterJobDataAccess.TryUpdateAgent): its who ids (UTF-16) and name.
+CREATE OR REPLACE PROCEDURE AutomationManager_UpdateMasterJobAgent(IN MasterJobGuid CHAR(36), IN ModuleGuid LONGBLOB, IN ModuleName VARCHAR(255))
+  UPDATE tblMasterJob SET WhoGuids = ModuleGuid, Who = ModuleName WHERE Guid = MasterJobGuid;
 
 -- Logins of database (Wisdom) users and their security roles (LoginsDataAccess, RolesDataAccess): PersistedSetting
 -- rows "<login>\t\t" -> "<role id>\t...", and "\t\t" -> the role's rights xml.

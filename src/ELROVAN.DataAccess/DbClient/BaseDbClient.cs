@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Text.RegularExpressions;
 using System.Data.Common;
 using System.IO;
 using GalvoMex;
@@ -315,6 +316,12 @@ namespace ELROVAN.DataAccess.DbClient
                 if (command.CommandType == CommandType.Text && !string.IsNullOrEmpty(command.CommandText))
                 {
                     command.CommandText = MapCommandText(command.CommandText);
+                    // text that is only a procedure's name (Insert_Agent, sj_MasterJobWhoGet...) calls it with the parameters
+                    if (command.Parameters.Count > 0 && Regex.IsMatch(command.CommandText, @"^\s*[A-Za-z_][\w.]*\s*$"))
+                    {
+                        command.CommandText = command.CommandText.Trim();
+                        command.CommandType = CommandType.StoredProcedure;
+                    }
                 }
                 LogStatement(command);
             }

@@ -63,6 +63,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     if (result && jobExists)
                     {
                         cmd.CommandText = "INSERT INTO JobStats (ID, JobID, TaskID, AgentID, MasterJobID, Status, EndDateTime) VALUES (@ID, @JobID, @TaskID, @AgentID, @MasterJobID, @Status, " + endTimeSql + ")";
+                        cmd.Parameters.Clear();
 
                         cmd.AddParameterWithValue("@JobID", jobStats.JobGuid);
                         cmd.AddParameterWithValue("@MasterJobID", jobStats.MasterJobGuid);

@@ -113,34 +113,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
         };
         public string PrimaryKeyName => "cadms4_jobs_pk";
         public string PrimaryKeyColumns => "JobNum";
-        public string HistoryColumns => @"
-                JobNum int,
-	            Status int,
-	            Action int,
-	            TimeStamp datetime,
-	            CreatedBy nvarchar(100),
-	            CreatorNum int,
-	            RunUser nvarchar(100),
-	            RunAsLocalSystem int,
-	            Started datetime,
-	            Ended datetime,
-                DspNum int,
-                SessionID varchar(40),
-	            Dependencies nvarchar(1000),
-	            DepWait int,
-	            Param nvarchar(4000),
-	            Result nvarchar(4000),
-	            LogCompression varchar(10),
-	            UserNotification int,
-	            DataSent int,
-	            DataReceived int,
-	            WorkItemID int,
-                BiDependencies int,
-                BatchNumber int,
-                RefreshQuery int,
-                BundleID int,
-                EventId int,
-                EventDataId int,
-                TemplateProcess int";
+        // the agent job's columns as JobsDataAccess writes them
+        public string HistoryColumns => "JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status, ActiveTaskGUID, CurrentActivity";
     }
 }

@@ -21,7 +21,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 throw new ArgumentNullException("dbClient");
             }
 
-            Result elrovan = new FailedResult("Not executed");
+            Result elrovan = Result.OKResult;
             IDataReader dataReader = null;
 
             data = null;
@@ -88,7 +88,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 throw new ArgumentNullException("dbClient");
             }
 
-            Result elrovan = new FailedResult("Not executed");
+            Result elrovan = Result.OKResult;
             data = null;
             IDataReader dataReader = null;
             try
@@ -149,7 +149,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 throw new ArgumentNullException("dbClient");
             }
 
-            Result elrovan = new FailedResult("Not executed");
+            Result elrovan = Result.OKResult;
             description = String.Empty;
             IDataReader dataReader = null;
             try
@@ -202,7 +202,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             if (dbClient == null)
                 throw new ArgumentNullException("dbClient");
 
-            Result elrovan = new FailedResult("Not executed");
+            Result elrovan = Result.OKResult;
             IDataReader dataReader = null;
             Guid agentId;
             agentIdList = null;

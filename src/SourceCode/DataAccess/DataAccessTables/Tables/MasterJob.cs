@@ -243,6 +243,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 
         public string PrimaryKeyName => "";
         public string PrimaryKeyColumns => "`MasterJobHistoryId`";
-        public string HistoryColumns => "";
+        // the master job's columns as MasterJobDataAccess writes them (status and start time are set while moving)
+        public string HistoryColumns => "Guid, Name, Description, RecurringJobSchedule_Guid, ScheduleDateTime, IsRecurring, IsNow, IsLocalTime, IsWol, IsRunBook, " +
+            "RecurringSchedule, Who, WhoGuids, WhoGroup, Tasks, Module_Guid, Module_Name, Status, Active, Enabled, Obsolete, ToBeAborted, Flags, JobInvoker_Guid, " +
+            "JobInvoker, JobInvokerInfo, IsProject, IsUseCachedJob, IsUseGroupPolicy, SavedDateTime, OriginalDateTime, StartDateTime, StopDateTime, " +
+            "IsScheduledInParallel, IsTeam, Timeout, IsRunBookJob, RunBookJob_Guid, RunBookProperties";
     }
 }
