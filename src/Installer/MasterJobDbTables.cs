@@ -1,27 +1,27 @@
 namespace ELROVAN.AutomationManager.DataAccess.Jobs
 {
-    // Tables of the master jobs (MasterJob finished, ActiveMasterJob running), their tasks and subtasks; all keyed by Guid.
+    // Tables of the master jobs (finished in the history, running) and of their agent jobs (the tasks); keyed by Guid.
 
     internal static class MasterJobDbTable
     {
-        public const string TableName = "MasterJob";
+        public const string TableName = "tblMasterJobHistory";
         public const string C_GUID = "Guid";
     }
 
     internal static class ActiveMasterJobDbTable
     {
-        public const string TableName = "ActiveMasterJob";
+        public const string TableName = "tblMasterJob";
     }
 
     internal static class TaskDbTable
     {
-        public const string TableName = "Task";
+        public const string TableName = "tblJobsHistory";
         public const string C_GUID = "Guid";
     }
 
     internal static class ActiveTaskDbTable
     {
-        public const string TableName = "ActiveTask";
+        public const string TableName = "tblJobs";
     }
 
     internal static class SubtaskDbTable

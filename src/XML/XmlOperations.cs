@@ -24,7 +24,8 @@ namespace GalvoMex
 
                 if (result)
                 {
-                    document.LoadXml(xml);
+                    // a name alone is the root element of an empty document (CreateDocument("Tasks", ...))
+                    document.LoadXml(!string.IsNullOrEmpty(xml) && XmlReader.IsName(xml) ? "<" + xml + " />" : xml);
                     result = Result.OKResult;
                 }
 

@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Xml;
+using ELROVAN.AutomationManager.Entities.Components;
+using ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs;
 using ELROVAN.AutomationManager.DataAccess.Common;
 using ELROVAN.AutomationManager.Enums;
 using ELROVAN.AutomationManager.Transactions;
@@ -41,6 +44,79 @@ namespace AddOnImporter.Tests.Workflows
                 Assert.Equal(JobStatusType.Completed, store.AgentJobStatus(history: true));
                 var notification = Assert.IsType<FinishedMasterJobNotificationsTransaction>(Assert.Single(store.Queued));
                 Assert.Equal(store.MasterJobId, notification.MasterJobId);
+            }
+        }
+
+        [Fact]
+        public void AbortedMasterJobFinishesItsWaitingAgentJobsAndGoesToHistory()
+        {
+            using (var store = new JobsDatastore())
+            {
+                Assert.True(MasterJob.TryLoad(store.Client, store.MasterJobId, false, out MasterJob masterJob).HasRecordsAffected);
+
+                Result result = MasterJobWorkflows.TryAbort(store.Client, masterJob);
+                Assert.True(result, result.Error);
+                Assert.Equal(JobStatusType.Aborting, store.MasterJobStatus());
+                // the agent job never ran a task: its finish status is calculated from no task statistics
+                Assert.True(store.AgentJobStatus().InFinishedState());
+                Assert.Equal(1, Rows.Count("Audit_Log", "ObjectId = @id", "@id", store.MasterJobId.ToELROVANString()));
+
+                store.ProcessQueued();
+                Assert.Equal(JobStatusType.Unknown, store.MasterJobStatus());
+                Assert.True(store.MasterJobStatus(history: true).InFinishedState());
+                Assert.Equal(store.MasterJobStatus(history: true), store.AgentJobStatus(history: true));
+            }
+        }
+
+        [Fact]
+        public void AgentJobAssignedToAnotherAgentMovesItsMasterJobThere()
+        {
+            using (var store = new JobsDatastore())
+            {
+                Guid otherAgent = Rows.Agent("PC2");
+
+                Result result = AgentJobWorkflows.TryAssignAgent(store.Client, store.AgentJobId, store.MasterJobId, new AgentMetaData(otherAgent, "PC2"));
+                Assert.True(result, result.Error);
+                Assert.Equal(otherAgent.ToString(), Rows.Scalar("SELECT AgentGUID FROM srvJob").ToString());
+                Assert.Equal("PC2", Rows.Scalar("SELECT Who FROM tblMasterJob"));
+                Assert.NotNull(Rows.Scalar("SELECT ScheduleGuid FROM Agent WHERE Id = @id", "@id", otherAgent));
+            }
+        }
+
+        [Fact]
+        public void FinishedMasterJobIsExportedWithItsAgentJobs()
+        {
+            using (var store = new JobsDatastore())
+            {
+                Assert.True(store.Report(JobStatusType.Active, JobStatusType.Active, Guid.NewGuid(), out _));
+                Assert.True(store.Report(JobStatusType.Failed, JobStatusType.Failed, Guid.NewGuid(), out _));
+                store.ProcessQueued();
+                Assert.True(MasterJob.TryLoad(store.Client, store.MasterJobId, true, out MasterJob masterJob).HasRecordsAffected);
+
+                Result result = MasterJobWorkflows.TryExport(store.Client, true, true, masterJob, out XmlDocument report);
+                Assert.True(result, result.Error);
+                Assert.Equal("ExportMasterJob", report.DocumentElement.Name);
+                Assert.Contains("Install Office", report.OuterXml);
+                Assert.Contains("PC1", report.OuterXml);
+            }
+        }
+
+        [Fact]
+        public void HistoryCleanupRemovesTheAgentJobsOfFinishedMasterJobs()
+        {
+            using (var store = new JobsDatastore())
+            {
+                Assert.True(store.Report(JobStatusType.Active, JobStatusType.Active, Guid.NewGuid(), out _));
+                Assert.True(store.Report(JobStatusType.Completed, JobStatusType.Completed, Guid.NewGuid(), out _));
+                store.ProcessQueued();
+                Rows.Execute("CREATE TABLE cleanup (Guid CHAR(36))");
+
+                Result result = MasterJobWorkflows.TrySelectMasterJobsToDelete(store.Client, Guid.Empty, "cleanup", 100, true);
+                Assert.True(result, result.Error);
+                Assert.Equal(1, Rows.Count("cleanup"));
+                result = MasterJobWorkflows.TryCleanupSelectedMasterJobs(store.Client, Guid.Empty, "cleanup", true);
+                Assert.True(result, result.Error);
+                Assert.Equal(0, Rows.Count("srvJobHistory"));
             }
         }
     }
