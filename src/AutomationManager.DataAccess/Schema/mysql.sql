@@ -252,7 +252,7 @@ CREATE TABLE IF NOT EXISTS tblJobs (
   StartDateTime DATETIME NULL,
   StopDateTime DATETIME NULL,
   Status INT NOT NULL DEFAULT 0,
-  ActiveTaskGUID CHAR(36) NULL,
+  ActiveTaskGUID VARCHAR(38) NULL,
   CurrentActivity VARCHAR(255) NULL
 );
 
@@ -314,7 +314,7 @@ CREATE TABLE IF NOT EXISTS tblJobsHistory (
   StartDateTime DATETIME NULL,
   StopDateTime DATETIME NULL,
   Status INT NOT NULL DEFAULT 0,
-  ActiveTaskGUID CHAR(36) NULL,
+  ActiveTaskGUID VARCHAR(38) NULL,
   CurrentActivity VARCHAR(255) NULL
 );
 
@@ -358,15 +358,16 @@ CREATE OR REPLACE VIEW WorkflowMasterJobs AS
 
 -- The agent jobs as [dbo].[Jobs], sj_Job/sj_HistoryJobEntry and aJobAgent name them.
 CREATE OR REPLACE VIEW Jobs AS
-  SELECT JobGUID AS JobId, MasterJobGUID AS MasterJobId, AgentGUID AS AgentId, Status AS StatusId FROM tblJobs;
+  SELECT JobGUID AS JobId, MasterJobGUID AS MasterJobId, AgentGUID AS AgentId, Status AS StatusId,
+         IF(FALSE, JobGUID, NULL) AS FileUniqueId FROM tblJobs;
 
 CREATE OR REPLACE VIEW sj_Job AS
   SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
-         CAST(NULL AS CHAR(36)) AS ParentGuid, StartDateTime FROM tblJobs;
+         IF(FALSE, JobGUID, NULL) AS ParentGuid, StartDateTime FROM tblJobs;
 
 CREATE OR REPLACE VIEW sj_HistoryJobEntry AS
   SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
-         CAST(NULL AS CHAR(36)) AS ParentGuid, StartDateTime FROM tblJobsHistory;
+         IF(FALSE, JobGUID, NULL) AS ParentGuid, StartDateTime FROM tblJobsHistory;
 
 CREATE OR REPLACE VIEW aJobAgent AS
   SELECT JobGUID AS jobID, AgentGUID AS agentID, Status AS jasID FROM tblJobs;
@@ -383,14 +384,45 @@ CREATE TABLE IF NOT EXISTS JobStats (
   EndDateTime DATETIME NULL
 );
 
+-- The history keeps the statistics by agent job: MasterJobId of the table definition holds the agent job's id, which
+-- the clean-up removes them by (History.HistoryID; PerformanceHistory for the active statistics).
 CREATE OR REPLACE VIEW tblJobStats AS
-  SELECT MasterJobID AS masterjob_id, MasterJobID AS MasterJobId, Status AS StatusCode, 0 AS Port, 1 AS NrJobs FROM JobStats;
+  SELECT MasterJobID AS masterjob_id, JobID AS MasterJobId, Status AS StatusCode, 0 AS Port, 1 AS NrJobs FROM JobStats;
 
 CREATE TABLE IF NOT EXISTS tblJobStatsHistory (
   MasterJobId CHAR(36) NOT NULL,
   StatusCode INT NOT NULL DEFAULT 0,
   Port INT NOT NULL DEFAULT 0,
   NrJobs INT NOT NULL DEFAULT 0
+);
+
+CREATE OR REPLACE VIEW History AS
+  SELECT MasterJobId AS HistoryID, StatusCode FROM tblJobStatsHistory;
+
+CREATE OR REPLACE VIEW PerformanceHistory AS
+  SELECT JobID AS HistoryID, Status FROM JobStats;
+
+-- Logs of the agent jobs' tasks (LogsDataAccess), their files are FileBlock rows; the file clean-up keeps the
+-- blocks of the open jobs of JobSummaryTable.
+CREATE TABLE IF NOT EXISTS Log (
+  Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobGuid CHAR(36) NULL,
+  DateTime VARCHAR(20) NULL,
+  LogGuid CHAR(36) NULL,
+  FileSize BIGINT NOT NULL DEFAULT 0,
+  FileGuid CHAR(36) NULL,
+  TaskGuid CHAR(36) NULL,
+  Type INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS LogFileReference (
+  Id INT NOT NULL,
+  FileReferenceId CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS JobSummaryTable (
+  JobId CHAR(36) NOT NULL,
+  Closed TINYINT(1) NOT NULL DEFAULT 0
 );
 
 -- Change sets of the agents' job sequences (ChangeSetsDataAccess, AgentDataAccess.TryUpdateChangeSet).

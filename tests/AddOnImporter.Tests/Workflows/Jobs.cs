@@ -61,7 +61,10 @@ namespace AddOnImporter.Tests.Workflows
         public Result Report(JobStatusType jobStatus, JobStatusType taskStatus, Guid taskId, out AgentJobStatusResult status)
         {
             var job = new JobEntity { JobGuid = AgentJobId, MasterJobGuid = MasterJobId, AgentGuid = AgentId, AgentName = "PC1", JobStatus = jobStatus };
-            var task = new JobTaskEntity { ActiveTaskGuid = taskId, ActiveTaskStatus = taskStatus, Activity = "Running", TasksXml = XmlOperations.CreateDocument("<Tasks/>") };
+            // the job's tasks as the agent sends them: the task with its statistics flag and id
+            var tasks = XmlOperations.CreateDocument("<Tasks><Task Status=\"" + taskStatus + "\"><TaskDetails><Statistics>yes</Statistics><TaskGUID>" + taskId +
+                                                     "</TaskGUID></TaskDetails></Task></Tasks>");
+            var task = new JobTaskEntity { ActiveTaskGuid = taskId, ActiveTaskStatus = taskStatus, Activity = "Running", TasksXml = tasks };
             return AgentJobWorkflows.TryUpdate(Client, job, task, 1, false, jobStatus.InFinishedState(), out status);
         }
 
