@@ -76,7 +76,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
         {
             string members = this.Aggregate(string.Empty, (current, member) => current + $"{member.Name.Trim()}, ");
             if (members.Length > 0)
-                return members.Shorten(members.Length - 1);
+                return members.Shorten(members.Length - 2);
             return string.Empty;
         }
 

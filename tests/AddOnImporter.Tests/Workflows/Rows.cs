@@ -60,11 +60,11 @@ namespace AddOnImporter.Tests.Workflows
         }
 
         /// <summary>A module of one enabled command task.</summary>
-        public static Guid Module(string name)
+        public static Guid Module(string name, bool limitInvoke = false)
         {
             Guid id = Guid.NewGuid();
             string tasks = "<Tasks><Task Module=\"yes\"><Property><Enabled>yes</Enabled><Type>Command</Type><Guid>" + Guid.NewGuid() +
-                           "</Guid><Description>echo</Description></Property></Task></Tasks>";
+                           "</Guid><Description>echo</Description></Property><LimitInvoke>" + (limitInvoke ? "yes" : "no") + "</LimitInvoke></Task></Tasks>";
             Execute("INSERT INTO tblModules (GUID, strName, strDescription, ysnEnabled, imgTasks) VALUES (@id, @name, '', 1, @tasks)",
                 "@id", id, "@name", name, "@tasks", Encoding.Unicode.GetBytes(tasks));
             return id;
