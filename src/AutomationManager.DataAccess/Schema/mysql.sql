@@ -164,6 +164,7 @@ CREATE TABLE IF NOT EXISTS Agent (
   AgentType INT NOT NULL DEFAULT 0,
   Domain VARCHAR(255) NULL,
   Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  Licensed TINYINT(1) NOT NULL DEFAULT 1,
   Status INT NOT NULL DEFAULT 0,
   ExpectedInterval INT NOT NULL DEFAULT 0,
   LicenseCount INT NOT NULL DEFAULT 1,
@@ -191,7 +192,7 @@ CREATE OR REPLACE VIEW core_Agents AS
          DotNetRelease, SystemType AS AgentSystemTypeId FROM Agent;
 
 CREATE OR REPLACE VIEW Agents AS
-  SELECT Id AS ID, Name, Domain, Enabled, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID,
+  SELECT Id AS ID, Name, Domain, Enabled, Licensed, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID,
          ClientVersion, OSName, OSVersion, DotNetRelease, SystemType FROM Agent;
 
 CREATE TABLE IF NOT EXISTS tblMasterJob (
@@ -369,8 +370,67 @@ CREATE OR REPLACE VIEW sj_HistoryJobEntry AS
   SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
          IF(FALSE, JobGUID, NULL) AS ParentGuid, StartDateTime FROM tblJobsHistory;
 
+CREATE OR REPLACE VIEW ScriptExecution AS
+  SELECT JobGUID AS JobGuid, AgentGUID AS AgentGuid FROM tblJobs
+  UNION ALL SELECT JobGUID, AgentGUID FROM tblJobsHistory;
+
 CREATE OR REPLACE VIEW aJobAgent AS
   SELECT JobGUID AS jobID, AgentGUID AS agentID, Status AS jasID FROM tblJobs;
+
+-- Properties of agents and teams by key (PropertiesDataAccess).
+CREATE TABLE IF NOT EXISTS properties (
+  type INT NOT NULL,
+  `key` CHAR(36) NOT NULL,
+  data LONGBLOB NULL,
+  PRIMARY KEY (type, `key`)
+);
+
+-- Results of query tasks per agent (QueryResultsDataAccess, QueryImageDataAccess).
+CREATE TABLE IF NOT EXISTS _RESAGENTQUERYRESULTS (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobId CHAR(36) NULL,
+  AgentID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  QueryID CHAR(36) NULL,
+  VAR VARCHAR(256) NULL,
+  VAL VARCHAR(256) NULL,
+  elementOrder INT NOT NULL DEFAULT 0
+);
+
+-- (a table statement's IMAGE is the SQL Server type to MapCommandText: the column image is named by the view)
+CREATE TABLE IF NOT EXISTS QueryImages (
+  AgentID CHAR(36) NULL,
+  MJ_Nr CHAR(36) NULL,
+  QueryIMG_Nr CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  ACO_ID CHAR(36) NULL,
+  ImageData LONGBLOB NULL
+);
+
+CREATE OR REPLACE VIEW QueryImage AS
+  SELECT AgentID, MJ_Nr, QueryIMG_Nr, AgentName, ACO_ID, ImageData AS image FROM QueryImages;
+
+-- Teams (TeamDataAccess, TeamMembersDataAccess): the team's properties xml (UTF-16) in data; one tblTeamObject row per
+-- member of a team (IsTeam for a member team).
+CREATE TABLE IF NOT EXISTS tblTeam (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  name VARCHAR(255) NULL,
+  description TEXT NULL,
+  isGlobal TINYINT(1) NOT NULL DEFAULT 0,
+  isStandard TINYINT(1) NOT NULL DEFAULT 0,
+  data LONGBLOB NULL,
+  createdByID CHAR(36) NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblTeamObject (
+  EntityID CHAR(36) NOT NULL PRIMARY KEY,
+  TeamID CHAR(36) NOT NULL,
+  ObjectID CHAR(36) NOT NULL,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  IsExplicitMember TINYINT(1) NOT NULL DEFAULT 1,
+  IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
+);
 
 -- Task statistics of the agent jobs (JobStatsDataAccess); tblJobStats is the name DbTableManager moves them to
 -- history by, with the columns of its table definition.
@@ -478,6 +538,39 @@ CREATE OR REPLACE PROCEDURE sj_MasterJobAgentIdsGet(IN MasterJobGuid CHAR(36))
 -- The agent a master job runs on (MasterJobDataAccess.TryUpdateAgent): its who ids (UTF-16) and name.
 CREATE OR REPLACE PROCEDURE AutomationManager_UpdateMasterJobAgent(IN MasterJobGuid CHAR(36), IN ModuleGuid LONGBLOB, IN ModuleName VARCHAR(255))
   UPDATE tblMasterJob SET WhoGuids = ModuleGuid, Who = ModuleName WHERE Guid = MasterJobGuid;
+
+-- An agent's deployment (first dispatcher, offline state) and its licence boundary (AgentDataAccess).
+CREATE TABLE IF NOT EXISTS tblAgentDeployment (
+  AgentID CHAR(36) NOT NULL PRIMARY KEY,
+  DeploymentXML LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblLicenseBoundary (
+  license_id INT NOT NULL,
+  id INT NOT NULL,
+  Boundary VARCHAR(255) NULL,
+  PRIMARY KEY (license_id, id)
+);
+
+-- An agent registered, updated and deleted by the dispatcher (AgentDataAccess: Insert_Agent, Update_Agent, Delete_Agent).
+CREATE OR REPLACE PROCEDURE Insert_Agent(IN componentID CHAR(36), IN agentName VARCHAR(50), IN domain VARCHAR(50), IN osName VARCHAR(100),
+  IN osMajorVer VARCHAR(50), IN servicePack VARCHAR(50), IN langID INT, IN systemInfo INT, IN systemType INT, IN validated INT, IN enabled INT,
+  IN freeSpaceTemp INT, IN freeSpaceProgramFiles INT, IN agentVersion VARCHAR(50), IN dispatcherId CHAR(36), IN isSslUsed INT,
+  IN machineID VARCHAR(255), IN osMinorVer VARCHAR(10), IN osBuildVer VARCHAR(10), IN isCrossed INT, IN communicationGUID CHAR(36),
+  IN encryptionLevel INT, IN dotNetReleaseNumber INT, IN extendedInfo LONGBLOB)
+  INSERT INTO Agent (Id, AgentId, Name, Domain, OSName, OSVersion, ServicePack, SystemType, Enabled, ClientVersion, CommunicationGUID, DotNetRelease)
+  VALUES (componentID, componentID, agentName, domain, osName, osMajorVer, servicePack, systemType, enabled, agentVersion, communicationGUID, dotNetReleaseNumber);
+
+CREATE OR REPLACE PROCEDURE Update_Agent(IN componentID CHAR(36), IN agentName VARCHAR(50), IN domain VARCHAR(50), IN osName VARCHAR(100),
+  IN osMajorVer VARCHAR(50), IN servicePack VARCHAR(50), IN langID INT, IN systemInfo INT, IN systemType INT, IN freeSpaceTemp INT,
+  IN freeSpaceProgramFiles INT, IN agentVersion VARCHAR(50), IN dispatcherId CHAR(36), IN isSslUsed INT, IN machineID VARCHAR(255),
+  IN isCrossed INT, IN communicationGUID CHAR(36), IN encryptionLevel INT, IN dotNetReleaseNumber INT, IN extendedInfo LONGBLOB)
+  UPDATE Agent SET Name = agentName, Domain = domain, OSName = osName, OSVersion = osMajorVer, ServicePack = servicePack,
+    SystemType = systemType, ClientVersion = agentVersion, CommunicationGUID = communicationGUID, DotNetRelease = dotNetReleaseNumber
+  WHERE Id = componentID;
+
+CREATE OR REPLACE PROCEDURE Delete_Agent(IN agentID CHAR(36))
+  DELETE FROM Agent WHERE Id = agentID;
 
 -- Logins of database (Wisdom) users and their security roles (LoginsDataAccess, RolesDataAccess): PersistedSetting
 -- rows "<login>\t\t" -> "<role id>\t...", and "\t\t" -> the role's rights xml.

@@ -26,7 +26,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
       {
         using (IDbCommand command = dbClient.GetCommand())
         {
-          string str = "SELECT AG.CommunicationGUID, AG.Description, AGD.DeploymentXML FROM tblAgent AS AG LEFT JOIN tblAgentDeployment AS AGD ON AG.ID = AGD.AgentID WHERE{" + LicenseHelper.GetLicBoundaryString(dbClient) + "} (AG.ID = @AgentId)";
+          string str = "SELECT AG.CommunicationGUID, AG.Description, AGD.DeploymentXML FROM tblAgent AS AG LEFT JOIN tblAgentDeployment AS AGD ON AG.ID = AGD.AgentID WHERE (AG.ID = @AgentId)";
           command.CommandType = CommandType.Text;
           command.CommandText = str;
           command.AddParameterWithValue("AgentId", (object) agentId);
@@ -73,7 +73,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
       {
         using (IDbCommand command = dbClient.GetCommand())
         {
-          string str = "SELECT LB.Boundary FROM tblAgent AS AG INNER JOIN tblLicenseBoundary AS LB ON{" + LicenseHelper.GetLicBoundaryString(dbClient) + "} AG.license_id = LB.license_id AND AG.boundaryID = LB.id WHERE ( AG.[ID] = @AgentId)";
+          string str = "SELECT LB.Boundary FROM tblAgent AS AG INNER JOIN tblLicenseBoundary AS LB ON AG.license_id = LB.license_id AND AG.boundaryID = LB.id WHERE ( AG.[ID] = @AgentId)";
           command.CommandType = CommandType.Text;
           command.CommandText = str;
           command.AddParameterWithValue("AgentId", (object) agentId);

@@ -31,7 +31,7 @@ namespace ELROVAN.AutomationManager.DataAccess
                         commandText = commandText.Replace("[", "");
                         commandText = commandText.Replace("]", "");
                         commandText = commandText.Replace("''", "NULL");
-                        commandText = commandText.Replace("XML", "TEXT");
+                        commandText = Regex.Replace(commandText, @"\bXML\b", "TEXT");
                         commandText = commandText.Replace("datetime", "DATETIME");
                         commandText = MapTransactSqlToMySql(commandText);
                         if (commandText.StartsWith("create table"))

@@ -18,7 +18,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 {
                     command.CommandType = System.Data.CommandType.Text;
                     command.AddParameterWithValue("@agentId", agentId);
-                    command.CommandText = "delete from properties where (type=3 or type = 4) and key = @agentId";
+                    command.CommandText = "delete from properties where (type=3 or type = 4) and properties.[key] = @agentId";
                     result = dbClient.TryExecute(command, true);
                 }
             }
