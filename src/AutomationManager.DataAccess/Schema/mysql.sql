@@ -423,6 +423,13 @@ CREATE TABLE IF NOT EXISTS tblTeam (
   FolderGUID CHAR(36) NULL
 );
 
+-- The teams a team master job was scheduled on (TeamJobsDataAccess).
+CREATE TABLE IF NOT EXISTS ACOTeams (
+  ACO_ID CHAR(36) NOT NULL PRIMARY KEY,
+  MJ_Nr CHAR(36) NOT NULL,
+  TeamMemberID CHAR(36) NOT NULL
+);
+
 CREATE TABLE IF NOT EXISTS tblTeamObject (
   EntityID CHAR(36) NOT NULL PRIMARY KEY,
   TeamID CHAR(36) NOT NULL,
