@@ -23,7 +23,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
         {
             get
             {
-                return Xml != null ? Xml.GetGuidNodeValue("VariableGlobalID") : Guid.Empty;
+                return Xml != null ? Xml.GetGuidNodeValue("GUID") : Guid.Empty;
             }
         }
 

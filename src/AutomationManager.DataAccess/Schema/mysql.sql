@@ -180,7 +180,10 @@ CREATE TABLE IF NOT EXISTS Agent (
   OSName VARCHAR(100) NULL,
   OSVersion VARCHAR(50) NULL,
   ServicePack VARCHAR(50) NULL,
-  DotNetRelease INT NOT NULL DEFAULT 0
+  DotNetRelease INT NOT NULL DEFAULT 0,
+  OWNERID CHAR(36) AS (Id) VIRTUAL,
+  PROPERTIES LONGBLOB NULL,
+  UPDATEGUID CHAR(36) NULL
 );
 
 CREATE OR REPLACE VIEW tblAgent AS
@@ -526,6 +529,19 @@ CREATE TABLE IF NOT EXISTS ChangeSet (
   AgentJobId CHAR(36) NOT NULL,
   AgentId CHAR(36) NOT NULL,
   JSN INT NOT NULL DEFAULT 0
+);
+
+-- The schemas of runbook jobs and of the runs of recurring jobs (MasterJobSchemaDataAccess).
+CREATE TABLE IF NOT EXISTS JobSchema (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  ParentId CHAR(36) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  HeartbeatCount INT NOT NULL DEFAULT 0,
+  `Schema` LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  EndDateTime DATETIME NULL,
+  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
+  ObsoleteDateTime DATETIME NULL
 );
 
 -- Procedures the data access calls by name (the command text is the procedure's name, the parameters its arguments).

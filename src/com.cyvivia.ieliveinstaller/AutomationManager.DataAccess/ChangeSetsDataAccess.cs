@@ -164,7 +164,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             {
                 using (var cmd = dbClient.GetCommand())
                 {
-                    string sql = dbClient.GetTopSelectSql(1, "RowId", "CHANGES", "AgentId = @AgentId", "ORDER BY CSN DESC", string.Empty);
+                    string sql = dbClient.GetTopSelectSql(1, "RowId", "CHANGES", "AgentId = @AgentId", "CSN DESC", string.Empty);
                     cmd.CommandType = CommandType.Text;
 
                     cmd.CommandText = sql;

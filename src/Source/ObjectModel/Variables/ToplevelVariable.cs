@@ -59,13 +59,13 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
         {
             get
             {
-                return Xml != null ? XmlOperations.GetEnumNodeValue<VariableType>(Xml, "VariableType", VariableType.Text, false) : VariableType.Text;
+                return Xml != null ? XmlOperations.GetEnumNodeValue<VariableType>(Xml, "Type", VariableType.Text, false) : VariableType.Text;
             }
 
             set
             {
                 if (Xml != null)
-                    XmlOperations.SetEnumNodeValue<VariableType>(Xml, "VariableType", value);
+                    XmlOperations.SetEnumNodeValue<VariableType>(Xml, "Type", value);
             }
         }
 

@@ -406,6 +406,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbCommand.CommandText = sql;
 
                     dbCommand.AddParameterWithValue( "@Id", recurringJobId );
+                    dbCommand.AddParameterWithValue( "@JobStatus", JobStatusType.OnHold );
                     dbCommand.AddParameterWithValue( "@HeartbeatCount", -1 );
                     result = dbClient.TryExecute( dbCommand );
                 }
