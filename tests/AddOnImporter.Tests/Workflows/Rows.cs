@@ -69,5 +69,16 @@ namespace AddOnImporter.Tests.Workflows
                 "@id", id, "@name", name, "@tasks", Encoding.Unicode.GetBytes(tasks));
             return id;
         }
+
+        /// <summary>A runbook of one job running a module on the agents it is invoked on.</summary>
+        public static Guid Runbook(string name, Guid module)
+        {
+            Guid id = Guid.NewGuid();
+            string properties = "<runbook><jobs><job><guid>" + Guid.NewGuid() + "</guid><Name>Step 1</Name><Who type=\"modules\"><MemberList type=\"agent\"/></Who>" +
+                                "<JobInstanceGuid>" + module + "</JobInstanceGuid></job></jobs></runbook>";
+            Execute("INSERT INTO tblRunBooks (GUID, strName, strDescription, ysnEnabled, imgProperties) VALUES (@id, @name, '', 1, @properties)",
+                "@id", id, "@name", name, "@properties", Encoding.Unicode.GetBytes(properties));
+            return id;
+        }
     }
 }

@@ -56,6 +56,7 @@ namespace AddOnImporter.Tests.Workflows
             { "recurring", "RecurringJobScheduler" },
             { "new agent", "NewAgentJobScheduler" },
             { "every boot", "EveryBootJobScheduler" },
+            { "runbook", "RunbookJobScheduler" },
         };
 
         [Theory]
@@ -68,7 +69,17 @@ namespace AddOnImporter.Tests.Workflows
                 Assert.True(ClientPool.TryGetClient(out IDbClient client));
                 try
                 {
-                    Assert.True(WhatModule.TryLoad(client, Rows.Module("Install Office"), null, out WhatModule what).HasRecordsAffected);
+                    WhatSettings what;
+                    if (schedule == "runbook")
+                    {
+                        Assert.True(WhatRunbook.TryLoad(client, Rows.Runbook("Deploy", Rows.Module("Install Office")), null, out WhatRunbook runbook).HasRecordsAffected);
+                        what = runbook;
+                    }
+                    else
+                    {
+                        Assert.True(WhatModule.TryLoad(client, Rows.Module("Install Office"), null, out WhatModule module).HasRecordsAffected);
+                        what = module;
+                    }
                     WhenSettings when;
                     switch (schedule)
                     {
@@ -88,8 +99,8 @@ namespace AddOnImporter.Tests.Workflows
                     {
                         // the blue print: a master job with the template's schedule, that makes the jobs
                         Assert.True(result, result.Error);
-                        Assert.Equal(1, Rows.Count("schedulerMasterJobs", "MasterJobGuid = @id AND ScheduleDateTime = @when AND IsRecurring = @recurring",
-                            "@id", template.MasterJobId, "@when", when.ScheduleDateTime, "@recurring", when.IsRecurring));
+                        Assert.Equal(1, Rows.Count("schedulerMasterJobs", "MasterJobGuid = @id AND ScheduleDateTime = @when AND IsRecurring = @recurring AND IsRunBook = @runbook",
+                            "@id", template.MasterJobId, "@when", when.ScheduleDateTime, "@recurring", when.IsRecurring, "@runbook", what.IsRunbook));
                     }
                 }
                 finally { ClientPool.ReturnClient(ref client); }
