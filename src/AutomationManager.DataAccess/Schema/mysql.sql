@@ -307,6 +307,487 @@ ALTER TABLE Dispatchers ADD COLUMN IF NOT EXISTS dtmCreationDate DATETIME NOT NU
 
 -- ===== Master jobs and agent jobs (data access, workflows) =====
 
+-- Repository items a job runs (ProjectDataAccess, RunbookDataAccess): tasks or properties as UTF-16 XML.
+CREATE TABLE IF NOT EXISTS tblProjects (
+  GUID CHAR(36) NOT NULL PRIMARY KEY,
+  strName VARCHAR(255) NULL,
+  strDescription TEXT NULL,
+  ysnEnabled TINYINT(1) NOT NULL DEFAULT 1,
+  imgProperties LONGBLOB NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblRunBooks (
+  GUID CHAR(36) NOT NULL PRIMARY KEY,
+  strName VARCHAR(255) NULL,
+  strDescription TEXT NULL,
+  ysnEnabled TINYINT(1) NOT NULL DEFAULT 1,
+  imgProperties LONGBLOB NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+-- The data access pieces name the same rows differently (tblMasterJob/srvMasterJob/..., tblJobs/srvJob/...,
+-- Agent/tblAgent/Agents/[core].[Agents]): each is kept once in a base table; the other names are views over it
+-- (single-table views are updatable). masterjob_id is the key DbTableManager moves jobs to history by.
+-- Agents: one row in Agent (the licensing section's table, with the columns the agent pieces add); its other names
+-- tblAgent, Agents and [core].[Agents] are views. Agent.AgentId is the agent's id as the licence counts read it.
+CREATE TABLE IF NOT EXISTS Agent (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NULL,
+  Name VARCHAR(255) NULL,
+  Description TEXT NULL,
+  CatalogId INT NULL,
+  SystemType INT NOT NULL DEFAULT 0,
+  AgentType INT NOT NULL DEFAULT 0,
+  Domain VARCHAR(255) NULL,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  Licensed TINYINT(1) NOT NULL DEFAULT 1,
+  Status INT NOT NULL DEFAULT 0,
+  ExpectedInterval INT NOT NULL DEFAULT 0,
+  LicenseCount INT NOT NULL DEFAULT 1,
+  WTCOffset INT NOT NULL DEFAULT 0,
+  CommunicationGUID CHAR(36) NULL,
+  ScheduleGuid CHAR(36) NULL,
+  AgentLastJob CHAR(36) NULL,
+  primaryTeamID CHAR(36) NULL,
+  dbVer INT NOT NULL DEFAULT 0,
+  license_id INT NOT NULL DEFAULT 0,
+  boundaryID INT NOT NULL DEFAULT 0,
+  ClientVersion VARCHAR(50) NULL,
+  OSName VARCHAR(100) NULL,
+  OSVersion VARCHAR(50) NULL,
+  ServicePack VARCHAR(50) NULL,
+  DotNetRelease INT NOT NULL DEFAULT 0,
+  OWNERID CHAR(36) AS (Id) VIRTUAL,
+  PROPERTIES LONGBLOB NULL,
+  UPDATEGUID CHAR(36) NULL
+);
+
+CREATE OR REPLACE VIEW tblAgent AS
+  SELECT Id AS ID, Name, Description, Domain, Enabled, Status, CommunicationGUID, primaryTeamID, dbVer, license_id,
+         boundaryID, SystemType, WTCOffset FROM Agent;
+
+CREATE OR REPLACE VIEW core_Agents AS
+  SELECT Id, Name, Enabled, ExpectedInterval, LicenseCount, WTCOffset, Status, ClientVersion, OSName, OSVersion,
+         DotNetRelease, SystemType AS AgentSystemTypeId FROM Agent;
+
+CREATE OR REPLACE VIEW Agents AS
+  SELECT Id AS ID, Name, Domain, Enabled, Licensed, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID,
+         ClientVersion, OSName, OSVersion, DotNetRelease, SystemType FROM Agent;
+
+CREATE TABLE IF NOT EXISTS tblMasterJob (
+  Guid CHAR(36) NOT NULL PRIMARY KEY,
+  masterjob_id CHAR(36) AS (Guid) VIRTUAL,
+  Name VARCHAR(255) NULL,
+  Description VARCHAR(255) NULL,
+  RecurringJobSchedule_Guid CHAR(36) NULL,
+  ScheduleDateTime VARCHAR(50) NULL,
+  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
+  IsNow TINYINT(1) NOT NULL DEFAULT 0,
+  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
+  IsWol TINYINT(1) NOT NULL DEFAULT 0,
+  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
+  RecurringSchedule LONGBLOB NULL,
+  Who VARCHAR(255) NULL,
+  WhoGuids LONGBLOB NULL,
+  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  Module_Guid CHAR(36) NULL,
+  Module_Name VARCHAR(255) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Active TINYINT(1) NOT NULL DEFAULT 0,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  Obsolete TINYINT(1) NOT NULL DEFAULT 0,
+  ToBeAborted TINYINT(1) NOT NULL DEFAULT 0,
+  Flags INT NOT NULL DEFAULT 0,
+  JobInvoker_Guid CHAR(36) NULL,
+  JobInvoker INT NOT NULL DEFAULT 0,
+  JobInvokerInfo VARCHAR(255) NULL,
+  IsProject TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseCachedJob TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseGroupPolicy TINYINT(1) NOT NULL DEFAULT 0,
+  SavedDateTime TINYINT(1) NOT NULL DEFAULT 0,
+  OriginalDateTime DATETIME NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  Timeout INT NOT NULL DEFAULT 0,
+  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
+  RunBookJob_Guid CHAR(36) NULL,
+  RunBookProperties LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblJobs (
+  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobGUID CHAR(36) NOT NULL,
+  masterjob_id CHAR(36) AS (MasterJobGUID) VIRTUAL,
+  Guid CHAR(36) AS (JobGUID) VIRTUAL,
+  MasterJob CHAR(36) AS (MasterJobGUID) VIRTUAL,
+  AgentGUID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
+  CSN INT NOT NULL DEFAULT 0,
+  JSN INT NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ActiveTaskGUID VARCHAR(38) NULL,
+  CurrentActivity VARCHAR(255) NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblMasterJobHistory (
+  Guid CHAR(36) NOT NULL PRIMARY KEY,
+  masterjob_id CHAR(36) AS (Guid) VIRTUAL,
+  Name VARCHAR(255) NULL,
+  Description VARCHAR(255) NULL,
+  RecurringJobSchedule_Guid CHAR(36) NULL,
+  ScheduleDateTime VARCHAR(50) NULL,
+  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
+  IsNow TINYINT(1) NOT NULL DEFAULT 0,
+  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
+  IsWol TINYINT(1) NOT NULL DEFAULT 0,
+  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
+  RecurringSchedule LONGBLOB NULL,
+  Who VARCHAR(255) NULL,
+  WhoGuids LONGBLOB NULL,
+  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  Module_Guid CHAR(36) NULL,
+  Module_Name VARCHAR(255) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  Active TINYINT(1) NOT NULL DEFAULT 0,
+  Enabled TINYINT(1) NOT NULL DEFAULT 1,
+  Obsolete TINYINT(1) NOT NULL DEFAULT 0,
+  ToBeAborted TINYINT(1) NOT NULL DEFAULT 0,
+  Flags INT NOT NULL DEFAULT 0,
+  JobInvoker_Guid CHAR(36) NULL,
+  JobInvoker INT NOT NULL DEFAULT 0,
+  JobInvokerInfo VARCHAR(255) NULL,
+  IsProject TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseCachedJob TINYINT(1) NOT NULL DEFAULT 0,
+  IsUseGroupPolicy TINYINT(1) NOT NULL DEFAULT 0,
+  SavedDateTime TINYINT(1) NOT NULL DEFAULT 0,
+  OriginalDateTime DATETIME NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  Timeout INT NOT NULL DEFAULT 0,
+  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
+  RunBookJob_Guid CHAR(36) NULL,
+  RunBookProperties LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblJobsHistory (
+  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobGUID CHAR(36) NOT NULL,
+  masterjob_id CHAR(36) AS (MasterJobGUID) VIRTUAL,
+  Guid CHAR(36) AS (JobGUID) VIRTUAL,
+  MasterJob CHAR(36) AS (MasterJobGUID) VIRTUAL,
+  AgentGUID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
+  CSN INT NOT NULL DEFAULT 0,
+  JSN INT NOT NULL DEFAULT 0,
+  Tasks LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  Status INT NOT NULL DEFAULT 0,
+  ActiveTaskGUID VARCHAR(38) NULL,
+  CurrentActivity VARCHAR(255) NULL
+);
+
+CREATE OR REPLACE VIEW srvJob AS
+  SELECT JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status,
+         ActiveTaskGUID, CurrentActivity FROM tblJobs;
+
+CREATE OR REPLACE VIEW srvJobHistory AS
+  SELECT JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status,
+         ActiveTaskGUID, CurrentActivity FROM tblJobsHistory;
+
+CREATE OR REPLACE VIEW srvMasterJob AS
+  SELECT Guid AS MasterJobGUID, Name, Description, ScheduleDateTime, IsRecurring, IsNow, IsLocalTime, IsWol, IsRunBook,
+         IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
+         Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
+         IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJob;
+
+CREATE OR REPLACE VIEW srvMasterJobHistory AS
+  SELECT Guid AS MasterJobGUID, Name, Description, ScheduleDateTime, IsRecurring, IsNow, IsLocalTime, IsWol, IsRunBook,
+         IsProject, IsTeam, Status, Flags, IsScheduledInParallel, JobInvoker, JobInvokerInfo, Module_Guid AS ModuleGUID,
+         Module_Name AS ModuleName, RecurringJobSchedule_Guid AS RecurringJobGuid, RunBookJob_Guid AS RunBookJobGuid,
+         IsRunBookJob, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
+
+CREATE OR REPLACE VIEW schedulerMasterJobs AS
+  SELECT Guid AS MasterJobGuid, Name AS Description, Status, Status AS JobStatus, Enabled, Flags, ScheduleDateTime, IsNow,
+         IsLocalTime, IsWol, IsRecurring, RecurringJobSchedule_Guid AS RecurringJobGuid, RecurringSchedule, Who, WhoGuids,
+         IsTeam, IsProject, IsRunBook, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid, IsScheduledInParallel, Timeout,
+         Module_Guid AS ModuleGuid, Module_Name AS ModuleName, JobInvoker, JobInvokerInfo, StartDateTime, StopDateTime, Tasks FROM tblMasterJob;
+
+CREATE OR REPLACE VIEW schedulerMasterJobsHistory AS
+  SELECT Guid AS MasterJobGuid, Name AS Description, Status, Status AS JobStatus, Enabled, Flags, ScheduleDateTime, IsNow,
+         IsLocalTime, IsWol, IsRecurring, RecurringJobSchedule_Guid AS RecurringJobGuid, RecurringSchedule, Who, WhoGuids,
+         IsTeam, IsProject, IsRunBook, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid, IsScheduledInParallel, Timeout,
+         Module_Guid AS ModuleGuid, Module_Name AS ModuleName, JobInvoker, JobInvokerInfo, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
+
+CREATE OR REPLACE VIEW sj_MasterJob AS
+  SELECT Guid AS MasterJobGuid, Status AS JobStatus FROM tblMasterJob;
+
+CREATE OR REPLACE VIEW WorkflowMasterJobs AS
+  SELECT Guid AS MasterJobId, Status AS StatusId, IsRunBook AS IsRunbook, Obsolete, ToBeAborted FROM tblMasterJob;
+
+-- The agent jobs as [dbo].[Jobs], sj_Job/sj_HistoryJobEntry and aJobAgent name them.
+CREATE OR REPLACE VIEW Jobs AS
+  SELECT JobGUID AS JobId, MasterJobGUID AS MasterJobId, AgentGUID AS AgentId, Status AS StatusId,
+         IF(FALSE, JobGUID, NULL) AS FileUniqueId FROM tblJobs;
+
+CREATE OR REPLACE VIEW sj_Job AS
+  SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
+         IF(FALSE, JobGUID, NULL) AS ParentGuid, StartDateTime FROM tblJobs;
+
+CREATE OR REPLACE VIEW sj_HistoryJobEntry AS
+  SELECT JobGUID AS JobGuid, MasterJobGUID AS MasterJobGuid, AgentGUID AS AgentGuid, Status AS JobStatus,
+         IF(FALSE, JobGUID, NULL) AS ParentGuid, StartDateTime FROM tblJobsHistory;
+
+CREATE OR REPLACE VIEW ScriptExecution AS
+  SELECT JobGUID AS JobGuid, AgentGUID AS AgentGuid FROM tblJobs
+  UNION ALL SELECT JobGUID, AgentGUID FROM tblJobsHistory;
+
+CREATE OR REPLACE VIEW aJobAgent AS
+  SELECT JobGUID AS jobID, AgentGUID AS agentID, Status AS jasID FROM tblJobs;
+
+-- Properties of agents and teams by key (PropertiesDataAccess).
+CREATE TABLE IF NOT EXISTS properties (
+  type INT NOT NULL,
+  `key` CHAR(36) NOT NULL,
+  data LONGBLOB NULL,
+  PRIMARY KEY (type, `key`)
+);
+
+-- Results of query tasks per agent (QueryResultsDataAccess, QueryImageDataAccess).
+CREATE TABLE IF NOT EXISTS _RESAGENTQUERYRESULTS (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  MasterJobId CHAR(36) NULL,
+  AgentID CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  QueryID CHAR(36) NULL,
+  VAR VARCHAR(256) NULL,
+  VAL VARCHAR(256) NULL,
+  elementOrder INT NOT NULL DEFAULT 0
+);
+
+-- (a table statement's IMAGE is the SQL Server type to MapCommandText: the column image is named by the view)
+CREATE TABLE IF NOT EXISTS QueryImages (
+  AgentID CHAR(36) NULL,
+  MJ_Nr CHAR(36) NULL,
+  QueryIMG_Nr CHAR(36) NULL,
+  AgentName VARCHAR(255) NULL,
+  ACO_ID CHAR(36) NULL,
+  ImageData LONGBLOB NULL
+);
+
+CREATE OR REPLACE VIEW QueryImage AS
+  SELECT AgentID, MJ_Nr, QueryIMG_Nr, AgentName, ACO_ID, ImageData AS image FROM QueryImages;
+
+-- Teams (TeamDataAccess, TeamMembersDataAccess): the team's properties xml (UTF-16) in data; one tblTeamObject row per
+-- member of a team (IsTeam for a member team).
+CREATE TABLE IF NOT EXISTS tblTeam (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  name VARCHAR(255) NULL,
+  description TEXT NULL,
+  isGlobal TINYINT(1) NOT NULL DEFAULT 0,
+  isStandard TINYINT(1) NOT NULL DEFAULT 0,
+  data LONGBLOB NULL,
+  createdByID CHAR(36) NULL,
+  FolderGUID CHAR(36) NULL
+);
+
+-- The teams a team master job was scheduled on (TeamJobsDataAccess).
+CREATE TABLE IF NOT EXISTS ACOTeams (
+  ACO_ID CHAR(36) NOT NULL PRIMARY KEY,
+  MJ_Nr CHAR(36) NOT NULL,
+  TeamMemberID CHAR(36) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblTeamObject (
+  EntityID CHAR(36) NOT NULL PRIMARY KEY,
+  TeamID CHAR(36) NOT NULL,
+  ObjectID CHAR(36) NOT NULL,
+  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
+  IsExplicitMember TINYINT(1) NOT NULL DEFAULT 1,
+  IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
+);
+
+-- Task statistics of the agent jobs (JobStatsDataAccess); tblJobStats is the name DbTableManager moves them to
+-- history by, with the columns of its table definition.
+CREATE TABLE IF NOT EXISTS JobStats (
+  ID CHAR(36) NOT NULL PRIMARY KEY,
+  JobID CHAR(36) NULL,
+  TaskID CHAR(36) NULL,
+  AgentID CHAR(36) NULL,
+  MasterJobID CHAR(36) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  EndDateTime DATETIME NULL
+);
+
+-- The history keeps the statistics by agent job: MasterJobId of the table definition holds the agent job's id, which
+-- the clean-up removes them by (History.HistoryID; PerformanceHistory for the active statistics).
+CREATE OR REPLACE VIEW tblJobStats AS
+  SELECT MasterJobID AS masterjob_id, JobID AS MasterJobId, Status AS StatusCode, 0 AS Port, 1 AS NrJobs FROM JobStats;
+
+CREATE TABLE IF NOT EXISTS tblJobStatsHistory (
+  MasterJobId CHAR(36) NOT NULL,
+  StatusCode INT NOT NULL DEFAULT 0,
+  Port INT NOT NULL DEFAULT 0,
+  NrJobs INT NOT NULL DEFAULT 0
+);
+
+CREATE OR REPLACE VIEW History AS
+  SELECT MasterJobId AS HistoryID, StatusCode FROM tblJobStatsHistory;
+
+CREATE OR REPLACE VIEW PerformanceHistory AS
+  SELECT JobID AS HistoryID, Status FROM JobStats;
+
+-- Logs of the agent jobs' tasks (LogsDataAccess), their files are FileBlock rows; the file clean-up keeps the
+-- blocks of the open jobs of JobSummaryTable.
+CREATE TABLE IF NOT EXISTS Log (
+  Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+  JobGuid CHAR(36) NULL,
+  DateTime VARCHAR(20) NULL,
+  LogGuid CHAR(36) NULL,
+  FileSize BIGINT NOT NULL DEFAULT 0,
+  FileGuid CHAR(36) NULL,
+  TaskGuid CHAR(36) NULL,
+  Type INT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS LogFileReference (
+  Id INT NOT NULL,
+  FileReferenceId CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS JobSummaryTable (
+  JobId CHAR(36) NOT NULL,
+  Closed TINYINT(1) NOT NULL DEFAULT 0
+);
+
+-- Change sets of the agents' job sequences (ChangeSetsDataAccess, AgentDataAccess.TryUpdateChangeSet).
+CREATE TABLE IF NOT EXISTS CHANGES (
+  RowId CHAR(36) NOT NULL PRIMARY KEY,
+  AgentId CHAR(36) NOT NULL,
+  CSN INT NOT NULL DEFAULT 0,
+  FJSN INT NOT NULL DEFAULT 0,
+  LJSN INT NOT NULL DEFAULT 0,
+  final_jsn INT NOT NULL DEFAULT 0,
+  ParentCSN INT NOT NULL DEFAULT 0,
+  ParentLJSN INT NOT NULL DEFAULT 0,
+  IsActive TINYINT(1) NOT NULL DEFAULT 0,
+  StartDateTime DATETIME NULL,
+  StopDateTime DATETIME NULL,
+  ProcessGuid CHAR(36) NULL,
+  AutomationJobGuid CHAR(36) NULL,
+  CurrentProcessGuid CHAR(36) NULL,
+  CurrentJobStatus CHAR(36) NULL,
+  FinalProcessGuid CHAR(36) NULL
+);
+
+CREATE TABLE IF NOT EXISTS CHANGESPROCESSED (
+  CSN INT NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS AGENTJOBSTREAMSTATISTICS (
+  AutomationJobGuid CHAR(36) NULL,
+  FromChangeSetRowId CHAR(36) NULL,
+  StartDateTime DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS ChangeSet (
+  AgentJobId CHAR(36) NOT NULL,
+  AgentId CHAR(36) NOT NULL,
+  JSN INT NOT NULL DEFAULT 0
+);
+
+-- The schemas of runbook jobs and of the runs of recurring jobs (MasterJobSchemaDataAccess).
+CREATE TABLE IF NOT EXISTS JobSchema (
+  Id CHAR(36) NOT NULL PRIMARY KEY,
+  ParentId CHAR(36) NULL,
+  Status INT NOT NULL DEFAULT 0,
+  HeartbeatCount INT NOT NULL DEFAULT 0,
+  `Schema` LONGBLOB NULL,
+  StartDateTime DATETIME NULL,
+  EndDateTime DATETIME NULL,
+  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
+  ObsoleteDateTime DATETIME NULL
+);
+
+-- Procedures the data access calls by name (the command text is the procedure's name, the parameters its arguments).
+CREATE OR REPLACE PROCEDURE sj_MasterJobRecurringMethodGet(IN MasterJobGuid CHAR(36))
+  SELECT ScheduleDateTime, RecurringJobSchedule_Guid AS RecurringJobGuid, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid
+  FROM tblMasterJob WHERE Guid = MasterJobGuid;
+
+CREATE OR REPLACE PROCEDURE sj_MasterJobWhoGet(IN MasterJobGuid CHAR(36))
+  SELECT Who AS WhoNames, WhoGuids, IsTeam FROM tblMasterJob WHERE Guid = MasterJobGuid;
+
+CREATE OR REPLACE PROCEDURE sj_MasterJobDescriptionGet(IN MasterJobGuid CHAR(36))
+  SELECT Name AS Description FROM tblMasterJob WHERE Guid = MasterJobGuid;
+
+CREATE OR REPLACE PROCEDURE sj_MasterJobAgentIdsGet(IN MasterJobGuid CHAR(36))
+  SELECT AgentGUID AS AgentId FROM tblJobs WHERE MasterJobGUID = MasterJobGuid;
+
+-- The agent a master job runs on (MasterJobDataAccess.TryUpdateAgent): its who ids (UTF-16) and name.
+CREATE OR REPLACE PROCEDURE AutomationManager_UpdateMasterJobAgent(IN MasterJobGuid CHAR(36), IN ModuleGuid LONGBLOB, IN ModuleName VARCHAR(255))
+  UPDATE tblMasterJob SET WhoGuids = ModuleGuid, Who = ModuleName WHERE Guid = MasterJobGuid;
+
+-- An agent's deployment (first dispatcher, offline state) and its licence boundary (AgentDataAccess).
+CREATE TABLE IF NOT EXISTS tblAgentDeployment (
+  AgentID CHAR(36) NOT NULL PRIMARY KEY,
+  DeploymentXML LONGBLOB NULL
+);
+
+CREATE TABLE IF NOT EXISTS tblLicenseBoundary (
+  license_id INT NOT NULL,
+  id INT NOT NULL,
+  Boundary VARCHAR(255) NULL,
+  PRIMARY KEY (license_id, id)
+);
+
+-- An agent registered, updated and deleted by the dispatcher (AgentDataAccess: Insert_Agent, Update_Agent, Delete_Agent).
+CREATE OR REPLACE PROCEDURE Insert_Agent(IN componentID CHAR(36), IN agentName VARCHAR(50), IN domain VARCHAR(50), IN osName VARCHAR(100),
+  IN osMajorVer VARCHAR(50), IN servicePack VARCHAR(50), IN langID INT, IN systemInfo INT, IN systemType INT, IN validated INT, IN enabled INT,
+  IN freeSpaceTemp INT, IN freeSpaceProgramFiles INT, IN agentVersion VARCHAR(50), IN dispatcherId CHAR(36), IN isSslUsed INT,
+  IN machineID VARCHAR(255), IN osMinorVer VARCHAR(10), IN osBuildVer VARCHAR(10), IN isCrossed INT, IN communicationGUID CHAR(36),
+  IN encryptionLevel INT, IN dotNetReleaseNumber INT, IN extendedInfo LONGBLOB)
+  INSERT INTO Agent (Id, AgentId, Name, Domain, OSName, OSVersion, ServicePack, SystemType, Enabled, ClientVersion, CommunicationGUID, DotNetRelease)
+  VALUES (componentID, componentID, agentName, domain, osName, osMajorVer, servicePack, systemType, enabled, agentVersion, communicationGUID, dotNetReleaseNumber);
+
+CREATE OR REPLACE PROCEDURE Update_Agent(IN componentID CHAR(36), IN agentName VARCHAR(50), IN domain VARCHAR(50), IN osName VARCHAR(100),
+  IN osMajorVer VARCHAR(50), IN servicePack VARCHAR(50), IN langID INT, IN systemInfo INT, IN systemType INT, IN freeSpaceTemp INT,
+  IN freeSpaceProgramFiles INT, IN agentVersion VARCHAR(50), IN dispatcherId CHAR(36), IN isSslUsed INT, IN machineID VARCHAR(255),
+  IN isCrossed INT, IN communicationGUID CHAR(36), IN encryptionLevel INT, IN dotNetReleaseNumber INT, IN extendedInfo LONGBLOB)
+  UPDATE Agent SET Name = agentName, Domain = domain, OSName = osName, OSVersion = osMajorVer, ServicePack = servicePack,
+    SystemType = systemType, ClientVersion = agentVersion, CommunicationGUID = communicationGUID, DotNetRelease = dotNetReleaseNumber
+  WHERE Id = componentID;
+
+CREATE OR REPLACE PROCEDURE Delete_Agent(IN agentID CHAR(36))
+  DELETE FROM Agent WHERE Id = agentID;
+
+-- Logins of database (Wisdom) users and their security roles (LoginsDataAccess, RolesDataAccess): PersistedSetting
+-- rows "<login>\t\t" -> "<role id>\t...", and "\t\t" -> the role's rights xml.
+CREATE TABLE IF NOT EXISTS managementaccess (
+  login VARCHAR(255) NOT NULL PRIMARY KEY,
+  password VARCHAR(255) NULL,
+  type INT NULL,
+  flagfield BIGINT NOT NULL DEFAULT 0,
+  options LONGBLOB NULL,
+  seclastaccess DATETIME NULL
+);
+
+CREATE TABLE IF NOT EXISTS PersistedSetting (
+  Name VARCHAR(255) NOT NULL,
+  Value LONGTEXT NULL
+);
+
 -- ===== Licensing and usage =====
 -- Licence consumers, as the consumer SQL of the licence counts names them: an agent belongs to a catalog, its
 -- product, edition and consumer type (Type = the consumer element type weighed by the count). The usage
