@@ -75,6 +75,8 @@ namespace AddOnImporter.Tests
 
         public void Dispose()
         {
+            // the connections of this database's pools are no use once it is dropped
+            MySqlConnector.MySqlConnection.ClearAllPools();
             using (var dba = AdminClient())
             {
                 foreach (var sql in new[] { "DROP DATABASE IF EXISTS `" + Name + "`", "DROP USER IF EXISTS '" + UserName + "'@'%'" })

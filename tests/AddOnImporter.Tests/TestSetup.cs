@@ -26,7 +26,10 @@ namespace AddOnImporter.Tests
         internal static void Initialize()
         {
             // A registry of the test run's own (Mono keeps the registry in files), so no test sees another run's keys.
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "am-tests-registry-" + Guid.NewGuid().ToString("N")));
+            string run = Path.Combine(Path.GetTempPath(), "am-tests-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(run, "registry"));
+            // and a certificate store and key pairs of its own (Mono keeps them under the user's configuration folder)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(run, "config"));
             ExceptionHandler.ClearExceptionSinks();
             ExceptionHandler.AddExceptionSink<ConsoleExceptionSink>();
         }

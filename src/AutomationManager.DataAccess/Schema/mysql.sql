@@ -237,21 +237,6 @@ CREATE TABLE IF NOT EXISTS tblTrusts (
 
 -- ===== Components, repository, security (object model) =====
 
--- Agents as the agent list and the team members are read (AgentDataAccess.TryGetListByNameFilter, TeamDataAccess).
-CREATE TABLE IF NOT EXISTS Agents (
-  ID CHAR(36) NOT NULL PRIMARY KEY,
-  Name VARCHAR(50) NULL,
-  Licensed TINYINT(1) NOT NULL DEFAULT 0,
-  Status INT NOT NULL DEFAULT 0,
-  WTCOffset INT NOT NULL DEFAULT 0,
-  LastContactUTC DATETIME NULL
-);
-
--- [core].[Agents] (AgentDataAccess.TryGetData) holds the same agents: the agent entity takes Enabled as "not licensed",
--- ExpectedInterval as the WTC offset and LicenseCount as the status.
-CREATE OR REPLACE VIEW core_Agents AS
-  SELECT ID AS Id, Name, NOT Licensed AS Enabled, WTCOffset AS ExpectedInterval, Status AS LicenseCount FROM Agents;
-
 -- Teams (data: the team properties) and their members, agents or teams (TeamDataAccess).
 CREATE TABLE IF NOT EXISTS tblTeam (
   ID CHAR(36) NOT NULL PRIMARY KEY,
@@ -262,13 +247,6 @@ CREATE TABLE IF NOT EXISTS tblTeam (
   data LONGBLOB NULL,
   createdByID CHAR(36) NULL,
   FolderGUID CHAR(36) NULL
-);
-
-CREATE TABLE IF NOT EXISTS tblTeamObject (
-  EntityID CHAR(36) NOT NULL PRIMARY KEY,
-  TeamID CHAR(36) NOT NULL,
-  ObjectID CHAR(36) NOT NULL,
-  IsTeam TINYINT(1) NOT NULL DEFAULT 0
 );
 
 -- Dispatchers (DispatcherDataAccess); the identity check of a dispatcher (DatabaseIdentityProvider) orders by dtmCreationDate.
@@ -360,7 +338,8 @@ CREATE TABLE IF NOT EXISTS Agent (
   DotNetRelease INT NOT NULL DEFAULT 0,
   OWNERID CHAR(36) AS (Id) VIRTUAL,
   PROPERTIES LONGBLOB NULL,
-  UPDATEGUID CHAR(36) NULL
+  UPDATEGUID CHAR(36) NULL,
+  LastContactUTC DATETIME NULL
 );
 
 CREATE OR REPLACE VIEW tblAgent AS
@@ -373,7 +352,7 @@ CREATE OR REPLACE VIEW core_Agents AS
 
 CREATE OR REPLACE VIEW Agents AS
   SELECT Id AS ID, Name, Domain, Enabled, Licensed, Status, WTCOffset, primaryTeamID AS PrimaryTeamGUID, CommunicationGUID,
-         ClientVersion, OSName, OSVersion, DotNetRelease, SystemType FROM Agent;
+         ClientVersion, OSName, OSVersion, DotNetRelease, SystemType, LastContactUTC FROM Agent;
 
 CREATE TABLE IF NOT EXISTS tblMasterJob (
   Guid CHAR(36) NOT NULL PRIMARY KEY,
@@ -565,18 +544,6 @@ CREATE TABLE IF NOT EXISTS properties (
   PRIMARY KEY (type, `key`)
 );
 
--- Results of query tasks per agent (QueryResultsDataAccess, QueryImageDataAccess).
-CREATE TABLE IF NOT EXISTS _RESAGENTQUERYRESULTS (
-  ID CHAR(36) NOT NULL PRIMARY KEY,
-  MasterJobId CHAR(36) NULL,
-  AgentID CHAR(36) NULL,
-  AgentName VARCHAR(255) NULL,
-  QueryID CHAR(36) NULL,
-  VAR VARCHAR(256) NULL,
-  VAL VARCHAR(256) NULL,
-  elementOrder INT NOT NULL DEFAULT 0
-);
-
 -- (a table statement's IMAGE is the SQL Server type to MapCommandText: the column image is named by the view)
 CREATE TABLE IF NOT EXISTS QueryImages (
   AgentID CHAR(36) NULL,
@@ -590,33 +557,11 @@ CREATE TABLE IF NOT EXISTS QueryImages (
 CREATE OR REPLACE VIEW QueryImage AS
   SELECT AgentID, MJ_Nr, QueryIMG_Nr, AgentName, ACO_ID, ImageData AS image FROM QueryImages;
 
--- Teams (TeamDataAccess, TeamMembersDataAccess): the team's properties xml (UTF-16) in data; one tblTeamObject row per
--- member of a team (IsTeam for a member team).
-CREATE TABLE IF NOT EXISTS tblTeam (
-  ID CHAR(36) NOT NULL PRIMARY KEY,
-  name VARCHAR(255) NULL,
-  description TEXT NULL,
-  isGlobal TINYINT(1) NOT NULL DEFAULT 0,
-  isStandard TINYINT(1) NOT NULL DEFAULT 0,
-  data LONGBLOB NULL,
-  createdByID CHAR(36) NULL,
-  FolderGUID CHAR(36) NULL
-);
-
 -- The teams a team master job was scheduled on (TeamJobsDataAccess).
 CREATE TABLE IF NOT EXISTS ACOTeams (
   ACO_ID CHAR(36) NOT NULL PRIMARY KEY,
   MJ_Nr CHAR(36) NOT NULL,
   TeamMemberID CHAR(36) NOT NULL
-);
-
-CREATE TABLE IF NOT EXISTS tblTeamObject (
-  EntityID CHAR(36) NOT NULL PRIMARY KEY,
-  TeamID CHAR(36) NOT NULL,
-  ObjectID CHAR(36) NOT NULL,
-  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
-  IsExplicitMember TINYINT(1) NOT NULL DEFAULT 1,
-  IsEnabledMember TINYINT(1) NOT NULL DEFAULT 1
 );
 
 -- Task statistics of the agent jobs (JobStatsDataAccess); tblJobStats is the name DbTableManager moves them to
@@ -648,24 +593,6 @@ CREATE OR REPLACE VIEW History AS
 
 CREATE OR REPLACE VIEW PerformanceHistory AS
   SELECT JobID AS HistoryID, Status FROM JobStats;
-
--- Logs of the agent jobs' tasks (LogsDataAccess), their files are FileBlock rows; the file clean-up keeps the
--- blocks of the open jobs of JobSummaryTable.
-CREATE TABLE IF NOT EXISTS Log (
-  Id INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  JobGuid CHAR(36) NULL,
-  DateTime VARCHAR(20) NULL,
-  LogGuid CHAR(36) NULL,
-  FileSize BIGINT NOT NULL DEFAULT 0,
-  FileGuid CHAR(36) NULL,
-  TaskGuid CHAR(36) NULL,
-  Type INT NOT NULL DEFAULT 0
-);
-
-CREATE TABLE IF NOT EXISTS LogFileReference (
-  Id INT NOT NULL,
-  FileReferenceId CHAR(36) NULL
-);
 
 CREATE TABLE IF NOT EXISTS JobSummaryTable (
   JobId CHAR(36) NOT NULL,
@@ -810,16 +737,6 @@ CREATE TABLE IF NOT EXISTS Product (
 CREATE TABLE IF NOT EXISTS Catalog (
   CatalogId INT NOT NULL PRIMARY KEY,
   ProductId INT NOT NULL
-);
-
-CREATE TABLE IF NOT EXISTS Agent (
-  Id CHAR(36) NOT NULL PRIMARY KEY,
-  AgentId CHAR(36) NULL,
-  Name VARCHAR(255) NULL,
-  Description TEXT NULL,
-  CatalogId INT NULL,
-  SystemType INT NOT NULL DEFAULT 0,
-  AgentType INT NOT NULL DEFAULT 0
 );
 
 -- Usage collections (UsageDataAccess) and the usage reports made of them (ReportDataAccess); the data and the

@@ -9,7 +9,7 @@ namespace ELROVAN.AutomationManager.Workflows
         public const string SchemaNotRecurring = "A job for new agents cannot be recurring.";
         public const string InvalidNewAgentSchema = "The job template is not scheduled for new agents.";
         /// <summary>The schedule (When.ScheduleDateTime) of jobs that run when a new agent registers, as WhenNewAgent writes it.</summary>
-        public const string NewAgentJobParameter = "WhenNewAgent";
+        public const string NewAgentJobParameter = "agent";
     }
 
     internal static class Strings

@@ -69,6 +69,7 @@ namespace AddOnImporter.Tests.DataAccessCore
                 Assert.True(ClientPool.TryGetClient(out IDbClient client));
                 try
                 {
+                    SqlDialectTests.Execute(client, "DROP TABLE tblMasterJob"); // the shipped schema's table, not this definition's
                     Result result = new MasterJob().TryCreateTable(client);
                     Assert.True(result, result.Error);
                     SqlDialectTests.Execute(client, "INSERT INTO tblMasterJob (MasterJobId, Name) VALUES ('" + Guid.NewGuid() + "', 'job')");

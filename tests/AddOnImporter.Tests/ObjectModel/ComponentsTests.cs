@@ -41,7 +41,7 @@ namespace AddOnImporter.Tests.ObjectModel
             using (var db = new TestDatabase())
             {
                 db.RunScript(
-                    $"INSERT INTO Agents (ID, Name, Licensed, WTCOffset, Status) VALUES ('{pc1}', 'pc1', 1, 60, 2), ('{pc2}', 'pc2', 0, 0, 0), ('{pc3}', 'PC3', 1, 0, 0), ('{Guid.NewGuid()}', 'srv', 1, 0, 0);\n" +
+                    $"INSERT INTO Agent (Id, Name, Enabled, ExpectedInterval, LicenseCount) VALUES ('{pc1}', 'pc1', 0, 60, 2), ('{pc2}', 'pc2', 1, 0, 0), ('{pc3}', 'PC3', 1, 0, 0), ('{Guid.NewGuid()}', 'srv', 1, 0, 0);\n" +
                     $"INSERT INTO tblTeam (ID, name, description) VALUES ('{top}', 'Top', 'all'), ('{sub}', 'Sub', '');\n" +
                     $"INSERT INTO tblTeamObject (EntityID, TeamID, ObjectID, IsTeam) VALUES (UUID(), '{top}', '{pc1}', 0), (UUID(), '{top}', '{sub}', 1), (UUID(), '{sub}', '{pc2}', 0), (UUID(), '{sub}', '{pc3}', 0), (UUID(), '{sub}', '{pc1}', 0);\n");
 

@@ -20,8 +20,8 @@ namespace AddOnImporter.Tests.ObjectModel
         private static readonly Guid Agent1 = Guid.NewGuid(), Agent2 = Guid.NewGuid();
 
         private static string InsertMasterJob(string table, Guid id, int status, string extra = "", string values = "") =>
-            $"INSERT INTO {table} (MasterJobGuid, Status, Description, ModuleGuid, ModuleName, ScheduleDateTime, Who, WhoGuids, IsTeam, Tasks, StartDateTime, StopDateTime{extra}) VALUES " +
-            $"('{id}', {status}, 'Install office', '{Guid.NewGuid()}', 'Office', '20240101120000', 'pc1;pc2', CONVERT('{Agent1};{Agent2}' USING utf16le), 0, " +
+            $"INSERT INTO {table} (Guid, Status, Name, Description, Module_Guid, Module_Name, ScheduleDateTime, Who, WhoGuids, IsTeam, Tasks, StartDateTime, StopDateTime{extra}) VALUES " +
+            $"('{id}', {status}, 'Install office', 'Install office', '{Guid.NewGuid()}', 'Office', '20240101120000', 'pc1;pc2', CONVERT('{Agent1};{Agent2}' USING utf16le), 0, " +
             $"CONVERT('<Tasks><Task/></Tasks>' USING utf16le), '2024-01-01 12:00:00', '2024-01-01 13:02:03'{values});\n";
 
         [Fact]
@@ -30,9 +30,8 @@ namespace AddOnImporter.Tests.ObjectModel
             Guid active = Guid.NewGuid(), finished = Guid.NewGuid(), agentJob = Guid.NewGuid();
             using (var db = new TestDatabase())
             {
-                db.RunScript(InsertMasterJob("schedulerMasterJobs", active, 1, ", IsRecurring, Timeout", ", 1, 60") +
-                             InsertMasterJob("schedulerMasterJobsHistory", finished, 4) +
-                             $"INSERT INTO srvMasterJob (MasterJobGUID, Status, IsLocalTime) VALUES ('{active}', 1, 1);\n" +
+                db.RunScript(InsertMasterJob("tblMasterJob", active, 1, ", IsRecurring, Timeout, IsLocalTime", ", 1, 60, 1") +
+                             InsertMasterJob("tblMasterJobHistory", finished, 4) +
                              $"INSERT INTO Agents (ID, Name) VALUES ('{Agent1}', 'pc1');\n" +
                              $"INSERT INTO srvJob (JobGUID, MasterJobGUID, AgentGUID, AgentName, Status, Tasks, StartDateTime) VALUES " +
                              $"('{agentJob}', '{active}', '{Agent1}', 'pc1', 1, CONVERT('<Tasks><Task Status=\"1\"/></Tasks>' USING utf16le), '2024-01-01 12:00:01');\n");
@@ -80,7 +79,7 @@ namespace AddOnImporter.Tests.ObjectModel
             using (var snmp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
             using (var db = new TestDatabase())
             {
-                db.RunScript(InsertMasterJob("schedulerMasterJobsHistory", finished, 4));
+                db.RunScript(InsertMasterJob("tblMasterJobHistory", finished, 4));
                 int smtpPort = ((IPEndPoint)smtp.LocalEndpoint).Port, snmpPort = ((IPEndPoint)snmp.Client.LocalEndPoint).Port;
                 var global = new GlobalProperties(new PropertiesEntity { PropertiesXml =
                     "<Properties><JobNotificationSMTP Enable=\"true\"><JobStatus>Failed|Completed</JobStatus><server>127.0.0.1</server>" +

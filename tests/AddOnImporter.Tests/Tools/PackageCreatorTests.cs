@@ -24,7 +24,11 @@ namespace AddOnImporter.Tests.Tools
         public void UpdatePackageOfTaskletFilesIsOpenedByTheInstallerAsConnector()
         {
             DirectoryInfo tasklets = _folder.CreateSubdirectory("tasklets");
-            TestTasklets.WriteTskFile(Path.Combine(tasklets.FullName, "Restart.tsk"), null, TestTasklets.New("Restart").Export());
+            using (var signing = new TestCertificate("Tasklet signing test"))
+            {
+                var signer = TestTasklets.Signer(signing);
+                TestTasklets.WriteTskFile(Path.Combine(tasklets.FullName, "Restart.tsk"), signer, TestTasklets.New("Restart", signer).Export(signer));
+            }
             var settings = new PackageCreationSettings
             {
                 TaskletFolder = tasklets,

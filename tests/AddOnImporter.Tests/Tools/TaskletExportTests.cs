@@ -18,10 +18,10 @@ namespace AddOnImporter.Tests.Tools
         public void CatalogueTaskletIsExportedSignedToTskFileAndReadBack()
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".tsk");
-            var original = TestTasklets.New("Restart");
             using (var db = new TestDatabase())
             using (var signing = new TestCertificate("Tasklet signing test"))
             {
+                var original = TestTasklets.New("Restart", SigningCertificate(signing));
                 IDbClient client = null;
                 Assert.True(ClientPool.TryGetClient(out client));
                 try
@@ -56,7 +56,7 @@ namespace AddOnImporter.Tests.Tools
         {
             XmlDocument exported;
             using (var publisher = new TestCertificate("Another publisher"))
-                exported = TestTasklets.New("Stop").Export(SigningCertificate(publisher));
+                exported = TestTasklets.New("Stop", SigningCertificate(publisher)).Export(SigningCertificate(publisher));
 
             Tasklet received = Tasklet.FromXml(exported);
 
@@ -65,11 +65,6 @@ namespace AddOnImporter.Tests.Tools
             Assert.Null(received.Export());
         }
 
-        /// <summary>The certificate with its private key, as the program finds it in the store.</summary>
-        private static X509Certificate2 SigningCertificate(TestCertificate certificate)
-        {
-            Assert.True(X509CertificateHelper.Instance.TryGetCertificateWithPrivateKey(null, certificate.Certificate.Thumbprint, out X509Certificate2 withKey));
-            return withKey;
-        }
+        private static X509Certificate2 SigningCertificate(TestCertificate certificate) => TestTasklets.Signer(certificate);
     }
 }

@@ -14,11 +14,6 @@ namespace AddOnImporter.Tests.Tools
     /// </summary>
     internal sealed class TestCertificate : IDisposable
     {
-        static TestCertificate()
-        {
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "am-tests-config-" + Guid.NewGuid().ToString("N")));
-        }
-
         private readonly RSACryptoServiceProvider _key;
 
         public X509Certificate2 Certificate { get; }

@@ -56,7 +56,7 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
                     result = RunbookJobScheduler.TryCreate(dbClient, template, out RunbookJobScheduler runbookJobScheduler);
                     scheduler = runbookJobScheduler;
                 }
-                else if (template.When.ScheduleDateTime.ToLower().Equals("whennewagent"))
+                else if (template.When.ScheduleDateTime.ToLower().Equals("agent"))
                 {
                     result = NewAgentJobScheduler.TryCreate(dbClient, template, out NewAgentJobScheduler newAgent);
                     scheduler = newAgent;

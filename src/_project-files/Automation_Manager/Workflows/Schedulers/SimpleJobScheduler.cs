@@ -24,7 +24,7 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
             {
                 throw new ArgumentException("SimpleJobScheduler can only create a JobScheduler for a 'Runbook', not an indirect job");
             }
-            else if (template.When.ScheduleDateTime.Equals("WhenNewAgent"))
+            else if (template.When.ScheduleDateTime.Equals("agent"))
             {
                 throw new ArgumentException("SimpleJobScheduler can not create a JobScheduler for 'When a new device is registered', should be a 'NewAgentJobScheduler'");
             }
