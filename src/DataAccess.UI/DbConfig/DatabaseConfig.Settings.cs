@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using ELROVAN.UI.ComboBox;
 using ELROVAN.UI.SetCommands;
 using GalvoMex;
 
@@ -36,7 +35,7 @@ namespace ELROVAN.DataAccess.UI
         {
             for (int i = 0; i < cbDBType.Items.Count; i++)
             {
-                if (((ComboBoxItem<DbType>)cbDBType.Items[i]).Value == dbType)
+                if (((ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>)cbDBType.Items[i]).Value == dbType)
                 {
                     cbDBType.SelectedIndex = i;
                     break;
@@ -48,7 +47,7 @@ namespace ELROVAN.DataAccess.UI
         {
             for (int i = 0; i < cbDBProtocolEncryption.Items.Count; i++)
             {
-                if (((ComboBoxItem<bool>)cbDBProtocolEncryption.Items[i]).Value == protocolEncryption)
+                if (((ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<bool>)cbDBProtocolEncryption.Items[i]).Value == protocolEncryption)
                 {
                     cbDBProtocolEncryption.SelectedIndex = i;
                     break;
@@ -59,8 +58,8 @@ namespace ELROVAN.DataAccess.UI
         private void FillDatabaseProtocolEncryption()
         {
             cbDBProtocolEncryption.Items.Clear();
-            cbDBProtocolEncryption.Items.Add(new ComboBoxItem<bool>(Properties.Resources.Disabled, false));
-            cbDBProtocolEncryption.Items.Add(new ComboBoxItem<bool>(Properties.Resources.Enabled, true));
+            cbDBProtocolEncryption.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<bool>(Properties.Resources.Disabled, false));
+            cbDBProtocolEncryption.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<bool>(Properties.Resources.Enabled, true));
             cbDBProtocolEncryption.SelectedIndex = 0;
         }
 

@@ -369,27 +369,27 @@ namespace ELROVAN.DataAccess.UI
 
                 if (DbClient.MsSqlClient.Enabled)
                 {
-                    cbDBType.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DbType>(DbClient.MsSqlClient.Description, DbType.MSSQL));
+                    cbDBType.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>(DbClient.MsSqlClient.Description, DbType.MSSQL));
                 }
                 if (DbClient.MsSqlAzureClient.Enabled)
                 {
-                    cbDBType.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DbType>(DbClient.MsSqlAzureClient.Description, DbType.MSSQLAZURE));
+                    cbDBType.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>(DbClient.MsSqlAzureClient.Description, DbType.MSSQLAZURE));
                 }
                 if (DbClient.OracleClient.Enabled)
                 {
-                    cbDBType.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DbType>(DbClient.OracleClient.Description, DbType.ORACLE));
+                    cbDBType.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>(DbClient.OracleClient.Description, DbType.ORACLE));
                 }
                 if (DbClient.DB2Client.Enabled)
                 {
-                    cbDBType.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DbType>(DbClient.DB2Client.Description, DbType.DB2));
+                    cbDBType.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>(DbClient.DB2Client.Description, DbType.DB2));
                 }
                 if (DbClient.MySqlClient.Enabled)
                 {
-                    cbDBType.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DbType>(DbClient.MySqlClient.Description, DbType.MYSQL));
+                    cbDBType.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>(DbClient.MySqlClient.Description, DbType.MYSQL));
                 }
                 if (DbClient.MsSqlCeClient.Enabled)
                 {
-                    cbDBType.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DbType>(DbClient.MsSqlCeClient.Description, DbType.MSSQLCE));
+                    cbDBType.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>(DbClient.MsSqlCeClient.Description, DbType.MSSQLCE));
                 }
 
                 if (cbDBType.Items.Count > 0)
@@ -410,7 +410,7 @@ namespace ELROVAN.DataAccess.UI
             {
                 if (cbDBType.SelectedItem != null)
                 {
-                    dbType = ((ELROVAN.UI.ComboBox.ComboBoxItem<DbType>)cbDBType.SelectedItem).Value;
+                    dbType = ((ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DbType>)cbDBType.SelectedItem).Value;
                 }
             }
             catch (Exception ex)
@@ -428,7 +428,7 @@ namespace ELROVAN.DataAccess.UI
             {
                 if (cbDBProtocolEncryption.SelectedItem != null)
                 {
-                    returnValue = ((ELROVAN.UI.ComboBox.ComboBoxItem<bool>)cbDBProtocolEncryption.SelectedItem).Value;
+                    returnValue = ((ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<bool>)cbDBProtocolEncryption.SelectedItem).Value;
                 }
             }
             catch (Exception ex)

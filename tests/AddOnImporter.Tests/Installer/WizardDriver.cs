@@ -7,7 +7,7 @@ using System.Windows.Forms;
 using ELROVAN.AutomationManager.Updater.Uploader;
 using ELROVAN.DataAccess;
 using ELROVAN.DataAccess.UI;
-using ELROVAN.UI.ComboBox;
+using ComboBoxItem = ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<ELROVAN.DataAccess.DbType>;
 using ELROVAN.UI.Wizard;
 using Xunit;
 
@@ -44,7 +44,7 @@ namespace AddOnImporter.Tests.Installer
         {
             Assert.Equal("DbConfigPage", Page.Name);
             DatabaseConfig config = Find<DatabaseConfig>(c => true);
-            config.cbDBType.SelectedItem = config.cbDBType.Items.Cast<ComboBoxItem<DbType>>().Single(i => i.Value == DbType.MYSQL);
+            config.cbDBType.SelectedItem = config.cbDBType.Items.Cast<ComboBoxItem>().Single(i => i.Value == DbType.MYSQL);
             config.cbDBServer.Text = server;
             config.cbDBName.Text = database;
             config.txtDBUser.Text = user;

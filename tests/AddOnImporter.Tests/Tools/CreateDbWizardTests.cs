@@ -10,7 +10,7 @@ using ELROVAN.DataAccess.UI;
 using ELROVAN.DataAccess.UI.SetupWizard;
 using GalvoMex;
 using Xunit;
-using ComboBoxItem = ELROVAN.UI.ComboBox.ComboBoxItem<ELROVAN.DataAccess.DbType>;
+using ComboBoxItem = ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<ELROVAN.DataAccess.DbType>;
 
 namespace AddOnImporter.Tests.Tools
 {

@@ -8,7 +8,7 @@ using ELROVAN.DataAccess;
 using ELROVAN.DataAccess.UI;
 using Microsoft.Win32;
 using Xunit;
-using ComboBoxItem = ELROVAN.UI.ComboBox.ComboBoxItem<ELROVAN.DataAccess.DbType>;
+using ComboBoxItem = ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<ELROVAN.DataAccess.DbType>;
 
 namespace AddOnImporter.Tests.Tools
 {

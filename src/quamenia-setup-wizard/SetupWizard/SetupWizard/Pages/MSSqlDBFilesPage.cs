@@ -24,13 +24,13 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
 
 
       this.cbDatafileAutoGrow.Items.Clear();
-      this.cbDatafileAutoGrow.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>("MB", DatabaseFileGrowType.MB));
-      this.cbDatafileAutoGrow.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>("%", DatabaseFileGrowType.Percentage));
+      this.cbDatafileAutoGrow.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DatabaseFileGrowType>("MB", DatabaseFileGrowType.MB));
+      this.cbDatafileAutoGrow.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DatabaseFileGrowType>("%", DatabaseFileGrowType.Percentage));
       this.cbDatafileAutoGrow.SelectedIndex = 0;
 
       this.cbLogfileAutoGrow.Items.Clear();
-      this.cbLogfileAutoGrow.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>("MB", DatabaseFileGrowType.MB));
-      this.cbLogfileAutoGrow.Items.Add(new ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>("%", DatabaseFileGrowType.Percentage));
+      this.cbLogfileAutoGrow.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DatabaseFileGrowType>("MB", DatabaseFileGrowType.MB));
+      this.cbLogfileAutoGrow.Items.Add(new ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DatabaseFileGrowType>("%", DatabaseFileGrowType.Percentage));
       this.cbLogfileAutoGrow.SelectedIndex = 0;
     }
 
@@ -85,12 +85,12 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
       this.CollectedData.CreateDatabaseInfo.DatafileInformation.FilePath = this.txtDataFile.Text.Trim();
       this.CollectedData.CreateDatabaseInfo.DatafileInformation.InitialSize = this.nudDataFileSize.Value;
       this.CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowSize = this.nudAutoGrowDataFile.Value;
-      this.CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowType = ((ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>)this.cbDatafileAutoGrow.SelectedItem).Value;
+      this.CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowType = ((ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DatabaseFileGrowType>)this.cbDatafileAutoGrow.SelectedItem).Value;
 
       this.CollectedData.CreateDatabaseInfo.LogfileInformation.FilePath = this.txtLogFile.Text.Trim();
       this.CollectedData.CreateDatabaseInfo.LogfileInformation.InitialSize = this.nudLogFileSize.Value;
       this.CollectedData.CreateDatabaseInfo.LogfileInformation.AutoGrowSize = this.nudAutoGrowLogFile.Value;
-      this.CollectedData.CreateDatabaseInfo.LogfileInformation.AutoGrowType = ((ELROVAN.UI.ComboBox.ComboBoxItem<DatabaseFileGrowType>)this.cbLogfileAutoGrow.SelectedItem).Value;
+      this.CollectedData.CreateDatabaseInfo.LogfileInformation.AutoGrowType = ((ELROVAN.AutomationManager.DataAccess.UI.ComboBoxItem<DatabaseFileGrowType>)this.cbLogfileAutoGrow.SelectedItem).Value;
     }
 
     protected override bool Validate()
