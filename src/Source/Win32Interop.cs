@@ -18,7 +18,7 @@ namespace ELROVAN.AutomationManager.SystemInterop
         public const ushort PROCESSOR_ARCHITECTURE_UNKNOWN = 65535;
         private static object _lock = new object();
         private static bool _versionInitialized;
-        private static Kernel32.OSVERSIONINFOEX _OsVersion;
+        private static Common.OperatingSystem.OSVERSIONINFOEX _OsVersion;
         private const int VER_SUITE_TERMINAL = 16;
         private static bool? _IsWoW64Process;
 
@@ -51,7 +51,7 @@ namespace ELROVAN.AutomationManager.SystemInterop
             return Netapi32.GetMachineNetBiosDomain();
         }
 
-        private static Kernel32.OSVERSIONINFOEX OSVersion
+        private static Common.OperatingSystem.OSVERSIONINFOEX OSVersion
         {
             get
             {

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
+using ELROVAN.AutomationManager.Common.OperatingSystem;
 
 namespace ELROVAN.AutomationManager.SystemInterop
 {
@@ -10,23 +11,6 @@ namespace ELROVAN.AutomationManager.SystemInterop
     /// </summary>
     public static class Kernel32
     {
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        public struct OSVERSIONINFOEX
-        {
-            public int dwOSVersionInfoSize;
-            public int dwMajorVersion;
-            public int dwMinorVersion;
-            public int dwBuildNumber;
-            public int dwPlatformId;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 128)]
-            public string szCSDVersion;
-            public short wServicePackMajor;
-            public short wServicePackMinor;
-            public short wSuiteMask;
-            public byte wProductType;
-            public byte wReserved;
-        }
-
         [StructLayout(LayoutKind.Sequential)]
         public struct MEMORYSTATUSEX
         {
