@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Xml;
@@ -26,23 +25,9 @@ namespace AddOnImporter.Tests.Installer
     {
         private static X509Certificate2 _certificate;
 
-        /// <summary>A throw-away signing certificate (Mono.Security builds it: Mono has no CertificateRequest).</summary>
-        public static X509Certificate2 Certificate
-        {
-            get
-            {
-                if (_certificate != null)
-                    return _certificate;
-                var rsa = new RSACryptoServiceProvider(2048);
-                Type type = Type.GetType("Mono.Security.X509.X509CertificateBuilder, Mono.Security, Version=4.0.0.0, Culture=neutral, PublicKeyToken=0738eb9f132ed756", true);
-                object builder = Activator.CreateInstance(type, (byte)3);
-                foreach (var p in new Dictionary<string, object> { { "SerialNumber", new byte[] { 1, 2, 3, 4 } }, { "IssuerName", "CN=Installer Tests" }, { "SubjectName", "CN=Installer Tests" },
-                             { "NotBefore", DateTime.UtcNow.AddDays(-1) }, { "NotAfter", DateTime.UtcNow.AddYears(1) }, { "SubjectPublicKey", rsa } })
-                    type.GetProperty(p.Key).SetValue(builder, p.Value);
-                byte[] raw = (byte[])type.GetMethod("Sign", new[] { typeof(AsymmetricAlgorithm) }).Invoke(builder, new object[] { rsa });
-                return _certificate = new X509Certificate2(raw).CopyWithPrivateKey(rsa);
-            }
-        }
+        /// <summary>A throw-away signing certificate, in the test run's own certificate store.</summary>
+        public static X509Certificate2 Certificate =>
+            _certificate ?? (_certificate = Tools.TestTasklets.Signer(new Tools.TestCertificate("Installer Tests")));
 
         public static byte[] Encode(string xml)
         {
