@@ -45,7 +45,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                                         Guid dispatcherId,
                                         out DispatcherEntity dispatcherEntity)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
             dispatcherEntity = null;
 
             IDataReader reader = null;
@@ -100,7 +100,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetList(out DispatcherList dispatcherList)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
             dispatcherList = null;
 
             IDbClient dbClient = null;
@@ -131,7 +131,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetList(IDbClient dbClient, out DispatcherList dispatcherList)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
             dispatcherList = null;
 
             IDataReader reader = null;
@@ -185,7 +185,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetDispatchersWithRole(IDbClient dbClient, DispatcherRoleType role, out DispatcherList dispatcherList)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
             dispatcherList = null;
 
             IDataReader reader = null;
@@ -274,7 +274,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result IsRoleAssignedToDispatcher(IDbClient dbClient, DispatcherRoleType role, Guid dispatcherGuid, out bool isAssigned)
         {
-            Result result = new DataOKResult(0);
+            Result result = EmptyResult.Empty;
             isAssigned = false;
             
             IDataReader reader = null;
@@ -339,7 +339,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetDispatcherProperties(IDbClient dbClient, Guid dispatcherId, Guid currentUpdateGuid, out PropertiesEntity properties)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
             properties = null;
 
             IDataReader reader = null;
@@ -405,7 +405,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             DispatcherEntity dispatcherEntity,
             NetworkInterfaceInfo netInfo)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -454,7 +454,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             DispatcherEntity dispatcherEntity,
             NetworkInterfaceInfo netInfo)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -506,7 +506,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryDelete(IDbClient dbClient, Guid dispatcherId)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -535,7 +535,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <param name="dispatcherId"></param>
         public static Result TryLogoff(IDbClient dbClient, Guid dispatcherId)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -565,7 +565,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryCheckIsOnline(IDbClient dbClient, Guid dispatcherId, out bool online)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
             online = false;
 
             IDataReader reader = null;
@@ -628,7 +628,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             NetworkInterfaceInfo netInfo,
             ConnectionInfo connectionInfo)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -677,7 +677,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetStatus(IDbClient dbClient, Guid dispactherId, out int status)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
             status = -1;
 
             IDataReader reader = null;
@@ -723,7 +723,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryUpdateWtcOffset(IDbClient dbClient, Guid dispatcherId, int wtcOffset)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -755,7 +755,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryUpdateProtocolEncryption(IDbClient dbClient, Guid dispatcherId, bool hasEncryption)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -889,7 +889,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TrySetAsRoleServiceProvider(IDbClient dbClient, Guid dispatcherId, string oldValue, SettingType roleService, bool settingExists)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -939,7 +939,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryUnSetAsRoleServiceProvider(IDbClient dbClient, Guid dispatcherId, SettingType roleService, SettingType trigger)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -1005,7 +1005,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryCheckActive(IDbClient dbClient, int interval, DbIntervalType intervalType)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             try
             {
@@ -1041,7 +1041,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
         /// <returns></returns>
         public static Result TryGetTelemetryList(IDbClient dbClient, out DispatchersTelemetryEntity telemetry)
         {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOKResult;
 
             telemetry = null;
 

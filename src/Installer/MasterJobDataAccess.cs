@@ -58,7 +58,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     cmd.CommandText = sb.ToString();
 
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
-                    if (result.IsOk)
+                    if (result.Success)
                     {
                         while (dataReader.Read())
                         {
@@ -74,7 +74,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     }
                 }
 
-                if (result.IsOk)
+                if (result.Success)
                     result = new DataOKResult(masterJobIds.Count);
             }
             catch (Exception ex)
@@ -87,7 +87,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 dbClient.CloseReader(ref dataReader);
             }
 
-            if (!result.IsOk)
+            if (!result.Success)
             {
                 masterJobIds = null;
             }
@@ -199,7 +199,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
 
-                    if (result.IsOk)
+                    if (result.Success)
                     {
                         List<Guid> subtasks = new List<Guid>();
 
@@ -255,7 +255,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     cmd.CommandText = String.Format("SELECT Guid from {1} where ParentMasterjob = '{0:B}'", masterJobGuid, history ? MasterJobDbTable.TableName : ActiveMasterJobDbTable.TableName);
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
 
-                    if (result.IsOk)
+                    if (result.Success)
                     {
                         var masterJobs = new List<Guid>();
                         while (dataReader.Read())
@@ -390,7 +390,7 @@ AND LastModified > @newerThanDate";
 
 
                     result = dbClient.TryExecuteReader(cmd, out dataReader);
-                    if (!result.IsOk)
+                    if (!result.Success)
                     {
                         return result;
                     }

@@ -29,7 +29,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             return _dbSupportsAddOnHelp;
         }
         public static Result TryGetFileId(IDbClient dbClient, Guid helpFileId, out Guid fileId) {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOK;
             fileId = Guid.Empty;
             IDataReader reader = null;
             try {
@@ -57,7 +57,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             return result;
         }
         public static Result TryGetData(IDbClient dbClient, Guid helpFileId, out HelpFileEntity helpFile) {
-            Result result = new FailedResult("Not executed");
+            Result result = Result.NotOK;
             helpFile = null;
             IDataReader reader = null;
             try {

@@ -36,7 +36,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsOk)
+                    if (result.IsSuccessful)
                     {
                         teamMemberships = new List<TeamMemberEntity>();
 
@@ -90,7 +90,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsOk)
+                    if (result.IsSuccessful)
                     {
                         if (reader.Read())
                         {
@@ -141,7 +141,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsOk)
+                    if (result.IsSuccessful)
                     {
                         if (reader.Read())
                         {
@@ -184,7 +184,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsOk)
+                    if (result.IsSuccessful)
                     {
                         childTeams = new List<Guid>();
 
@@ -239,7 +239,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     result = dbClient.TryExecute(dbCommand, true);
                 }
 
-                if (result.IsOk && !result.HasRecordsAffected)
+                if (result.IsSuccessful && !result.HasRecordsAffected)
                 {
                     using (IDbCommand dbCommand = dbClient.GetCommand())
                     {
@@ -254,7 +254,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                         result = dbClient.TryExecute(dbCommand, true);
 
-                        if (result.IsOk)
+                        if (result.IsSuccessful)
                         {
                             newTeamMember = true;
                         }
@@ -360,7 +360,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
 
-                    if (result.IsOk)
+                    if (result.IsSuccessful)
                     {
                         bool teamPropertiesRetrieved = false;
 

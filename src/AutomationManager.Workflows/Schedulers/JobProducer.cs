@@ -23,7 +23,7 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
         public static Core.Result TryCreateSchema(IDbClient dbClient,
             IJobTemplate template)
         {
-            Core.Result result = Core.Result.OKResult;
+            var result = Core.Result.OKResult;
 
             var transactionStarted = false;
 
@@ -142,7 +142,7 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
         public static Core.Result TryCreateMasterJob(IDbClient dbClient,
             IJobTemplate template)
         {
-            Core.Result result = Core.Result.OKResult;
+            var result = Core.Result.OKResult;
 
             ELROVANDiagnostics.Trace("In TryCreateMasterJob '{0}'", template.Description);
             var transactionStarted = false;

@@ -29,7 +29,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Containers
             {
                 result = ClientPool.TryGetClient(out dbClient);
 
-                if (result.IsOk)
+                if (result.IsSuccess)
                     result = TryGetFolders(dbClient, folderType, out folders);
             }
             catch (Exception ex)

@@ -25,7 +25,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Containers
             try
             {
                 result = ClientPool.TryGetClient(out dbClient);
-                if (result.IsOk)
+                if (result.IsSuccess)
                     result = TryLoad(dbClient, out teamFolderTree);
             }
             catch (Exception ex)
@@ -48,7 +48,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Containers
             try
             {
                 result = FoldersDataAccess.TryGetData(dbClient, FolderType.Team, out List<FolderEntity> folderEntities);
-                if (result.IsOk)
+                if (result.IsSuccess)
                 {
                     teamFolderTree = new TeamFolderTree(folderEntities);
                     result = new DataOKResult(1);

@@ -14,7 +14,7 @@ namespace ELROVAN.DataAccess.DbClient {
       const int DoneProgress = 100;
       const int DoneSubProgress = 16;
 
-      Result result = Result.OKResult;
+      var result = Result.OKResult;
       var curProgress = 0;
       var dbNameExists = false;
       var loginNameExists = false;

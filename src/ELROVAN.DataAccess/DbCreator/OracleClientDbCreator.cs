@@ -16,7 +16,7 @@ namespace ELROVAN.DataAccess.DbClient {
       const int DoneProgress = 100;
       const int DoneSubProgress = 20;
 
-      Result result = Result.OKResult;
+      var result = Result.OKResult;
 
       var curProgress = 0;
 

@@ -76,7 +76,7 @@ namespace ELROVAN.AutomationManager.Licensing.Consumers
 
                         result = dbClient.TryExecuteReader(command, out reader);
 
-                        if (!result.IsOk)
+                        if (!result.Success)
                         {
                             break;
                         }

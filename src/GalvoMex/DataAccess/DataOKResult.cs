@@ -6,5 +6,9 @@ namespace GalvoMex.DataAccess
 	public class DataOKResult : OKResult
 	{
 		public DataOKResult(int recordsAffected = 0) : base(recordsAffected) { }
+
+		public enum Types { NoData }
+
+		public DataOKResult(Types type) : base(0) { }
 	}
 }

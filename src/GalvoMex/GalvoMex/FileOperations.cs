@@ -204,7 +204,7 @@ namespace GalvoMex
 					waitForIdleInput,
 					out process,
 					forceRunElevated);
-				if (result.IsOk &&
+				if (result.IsOK &&
 					waitForExit)
 				{
 					exitCode = WaitForProcessExit(process);
@@ -312,7 +312,7 @@ namespace GalvoMex
 				e.HandleException();
 			}
 
-			if (result.IsOk == false)
+			if (result.Success == false)
 			{
 				if (process != null)
 				{
@@ -338,7 +338,7 @@ namespace GalvoMex
 			try
 			{
 				result = Execute(processStart, waitForIdleInput, out process);
-				if (result.IsOk &&
+				if (result.IsOK &&
 					waitForExit)
 				{
 					exitCode = WaitForProcessExit(process);

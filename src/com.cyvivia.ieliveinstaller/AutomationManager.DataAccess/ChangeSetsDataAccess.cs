@@ -29,7 +29,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryGetChangeSet(IDbClient dbClient, Guid agentId, int csn, out ChangeSetEntity changeSetEntity)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
             changeSetEntity = default(ChangeSetEntity);
             IDataReader dr = null;
 
@@ -95,7 +95,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryGetActiveChangeSet(IDbClient dbClient, Guid agentId, out ChangeSetEntity changeSetEntity)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
             changeSetEntity = default(ChangeSetEntity);
             IDataReader dr = null;
 
@@ -156,7 +156,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryGetLastChangeSet(IDbClient dbClient, Guid agentId, out Guid rowId)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
             rowId = Guid.Empty;
             IDataReader dr = null;
 
@@ -296,7 +296,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryGetParentSequence(IDbClient dbClient, Guid agentId, int csn, out ChangeSetInfo parentSequence)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
             parentSequence = default(ChangeSetInfo);
             IDataReader dr = default(IDataReader);
 
@@ -349,7 +349,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryGetNewCSN(IDbClient dbClient, Guid agentId, out int newCSN)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
             newCSN = 0;
             IDataReader dr = default(IDataReader);
 
@@ -402,7 +402,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryGetChildChangeSets(IDbClient dbClient, Guid agentId, ChangeSetInfo sequence, out List<int> childCSNs)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
             childCSNs = default(List<int>);
             IDataReader dr = default(IDataReader);
 
@@ -467,7 +467,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryInsertChangeSet(IDbClient dbClient, Guid agentId, ChangeSetEntity changeSetEntity)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
 
             try
             {
@@ -511,7 +511,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryUpdateChangeSet(IDbClient dbClient, Guid rowId, AgentJobChangeSetInfo changeSetInfo)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
 
             try
             {
@@ -578,7 +578,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryCloseChangeSet(IDbClient dbClient, Guid rowId)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
 
             try
             {
@@ -610,7 +610,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryDeleteForAgent(IDbClient dbClient, Guid agentId)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
 
             try
             {
@@ -642,7 +642,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TrySetCurrentProcessGuid(IDbClient dbClient, Guid rowId, Guid currentProcessGuid)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
 
             try
             {
@@ -678,7 +678,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TrySetFinalProcessGuid(IDbClient dbClient, Guid rowId, Guid currentProcessGuid, Guid finalProcessGuid)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
 
             try
             {
@@ -715,7 +715,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Result instance.</returns>
         public static Result TryResetProcessGuid(IDbClient dbClient, Guid currentProcessGuid)
         {
-            Result result = new DataOKResult(0);
+            var result = Result.Empty();
 
             try
             {

@@ -31,7 +31,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         public static Result TryGetWakeOnLanTasks(IDbClient dbClient, out Int32 utcOffset, out List<WOLTask> tasks)
         {
             #region Initialize
-            Result result = Result.OKResult;
+            var result = Result.OK;
             tasks = null;
             IDataReader dataReader = null;
             utcOffset = 0;

@@ -25,7 +25,22 @@ namespace GalvoMex
 		/// <value>
 		/// The ok result.
 		/// </value>
-		public static OKResult OKResult { get { return OKResult.Instance; } }
+		public static Result OKResult { get { return GalvoMex.OKResult.Instance; } }
+
+		/// <summary>The ok result (<see cref="OKResult"/>).</summary>
+		public static Result OK { get { return OKResult; } }
+
+		/// <summary>A new failed result "Not executed", the start value of an operation not run yet.</summary>
+		public static Result NotOKResult { get { return new FailedResult("Not executed"); } }
+
+		/// <summary>The same as <see cref="NotOKResult"/>.</summary>
+		public static Result NotOK { get { return NotOKResult; } }
+
+		/// <summary>A new failed result "Not done.".</summary>
+		public static FailedResult FailedResult { get { return new FailedResult("Not done."); } }
+
+		/// <summary>A new successful data result with no records affected.</summary>
+		public static Result Empty() { return new GalvoMex.DataAccess.DataOKResult(0); }
 
 		/// <summary>
 		/// Whether the result was successful.
@@ -74,6 +89,18 @@ namespace GalvoMex
 		///   <c>true</c> if [is failed]; otherwise, <c>false</c>.
 		/// </value>
 		public bool IsFailed { get { return !IsOk; } }
+
+		/// <summary>The same as <see cref="IsOk"/>.</summary>
+		public bool IsSuccessful { get { return IsOk; } }
+
+		/// <summary>The same as <see cref="IsOk"/>.</summary>
+		public bool IsSuccess { get { return IsOk; } }
+
+		/// <summary>The same as <see cref="IsOk"/>.</summary>
+		public bool Success { get { return IsOk; } }
+
+		/// <summary>The same as <see cref="IsOk"/>.</summary>
+		public bool IsOK { get { return IsOk; } }
 
 		/// <summary>
 		/// Gets the name of the class type.

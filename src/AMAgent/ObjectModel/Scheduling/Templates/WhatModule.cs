@@ -43,7 +43,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
             try
             {
-                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).IsOk)
+                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).Success)
                 {
                     result = TryLoad(dbClient, moduleIds, inputParameters, null, out whatModule);
                 }

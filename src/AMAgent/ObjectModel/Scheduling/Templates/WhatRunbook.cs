@@ -26,7 +26,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
             try
             {
-                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).IsOk)
+                if ((result = Datastore.ClientPool.TryGetClient(out dbClient)).Success)
                 {
                     result = TryLoad(dbClient, runbookId, inputParameters, out whatRunbook);
                 }

@@ -100,7 +100,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>Returns the result of the operation.</returns>
         public static Result TryDeleteJobStatsForAgent(IDbClient dbClient, Guid agentId)
         {
-            Result result = Result.OKResult;
+            var result = Result.OKResult;
 
             try
             {
@@ -132,7 +132,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// <returns>The result of the operation.</returns>
         public static Result TryDeleteSelectedInTempTable(IDbClient dbClient, string tempTableName, bool history)
         {
-            Result result = Result.OKResult;
+            var result = Result.OKResult;
 
             try
             {

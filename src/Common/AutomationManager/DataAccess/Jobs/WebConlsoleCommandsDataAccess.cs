@@ -131,7 +131,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// </remarks>
         public static Result TryDeleteAllCommands(IDbClient dbClient)
         {
-            Result result = Result.OKResult;
+            var result = Result.OKResult;
 
             try
             {
@@ -166,7 +166,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
         /// </remarks>
         public static Result TryDeleteCommands(IDbClient dbClient, IEnumerable<Guid> masterJobIds)
         {
-            Result result = Result.OKResult;
+            var result = Result.OKResult;
 
             try
             {

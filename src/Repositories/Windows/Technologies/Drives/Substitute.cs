@@ -72,7 +72,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
         /// <returns></returns>
         public override Result TryMake()
         {
-            Result result = new FailedResult("Not done.");
+            Result result = Result.FailedResult;
             string ex = null;
             bool bResult = false;
 
@@ -122,7 +122,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
         /// <returns></returns>
         public override Result TryUnMake(bool force)
         {
-            Result result = new FailedResult("Not done.");
+            Result result = Result.FailedResult;
             string ex = null;
             bool bResult = false;
 

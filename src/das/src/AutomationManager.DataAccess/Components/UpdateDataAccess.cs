@@ -17,7 +17,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
     {
         public static Result TryGetTestResource(IDbClient dbClient, string fileName, out Guid fileId, out string crcValue)
         {
-            Result result = Result.OKResult;
+            var result = Result.OK;
             fileId = Guid.Empty;
             crcValue = String.Empty; 
             IDataReader reader = null;
@@ -63,7 +63,7 @@ WHERE [name] = @sProductName";
 
         public static Result TryGetMsiComponentDeployment(IDbClient dbClient, ComponentType component, out Guid updateGuid)
         {
-            Result result = Result.OKResult;
+            var result = Result.OK;
             updateGuid = Guid.Empty;
             IDataReader reader = null;
             try
@@ -129,7 +129,7 @@ ORDER BY [date] DESC";
 
         public static Result TryGetAgentUpdates(IDbClient dbClient, out List<UpdateFileEntity> updates)
         {
-            Result result = Result.OKResult;
+            var result = Result.OK;
             updates = null;
             IDataReader reader = null;
             try
@@ -197,7 +197,7 @@ ORDER BY [date] DESC";
 
         public static Result TryGetDispatcherUpdates(IDbClient dbClient, out List<UpdateFileEntity> updates)
         {
-            Result result = Result.OKResult;
+            var result = Result.OK;
             updates = null;
             IDataReader reader = null;
             try
@@ -254,7 +254,7 @@ ORDER BY [date] DESC";
         
         public static Result TryGetComponentUpdates(IDbClient dbClient, out List<UpdateFileEntity> updates)
         {
-            Result result = Result.OKResult;
+            var result = Result.OK;
             updates = null;
             IDataReader reader = null;
             try

@@ -54,7 +54,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Common
                             dbLevel = reader.GetInt("dblevel", 0);
                             elrovan = new DataOKResult();
                         }
-                        else elrovan = new DataOKResult(0);
+                        else elrovan = new DataOKResult(DataOKResult.Types.NoData);
 
                         reader.Close();
                     }
