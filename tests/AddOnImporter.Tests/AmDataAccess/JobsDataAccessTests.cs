@@ -25,7 +25,6 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
-                db.AddJobsSectionTables();
                 var masterJob = new MasterJobEntity
                 {
                     MasterJobGuid = Guid.NewGuid(), Description = "Deploy", ScheduleDateTime = " 20240101120000 ", IsNow = true, ModuleGuid = Guid.NewGuid(),
@@ -56,7 +55,6 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
-                db.AddJobsSectionTables();
                 Guid masterJob = Guid.NewGuid(), agent = Guid.NewGuid(), task = Guid.NewGuid();
                 db.Execute($"INSERT INTO srvMasterJob (MasterJobGUID, Status, IsLocalTime, IsNow) VALUES ('{masterJob}', 1, 0, 1)");
                 db.Execute($"INSERT INTO Agents (ID, Name, WTCOffset) VALUES ('{agent}', 'pc1', 60)");
@@ -99,7 +97,6 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
-                db.AddJobsSectionTables();
                 Guid masterJob = Guid.NewGuid(), agent = Guid.NewGuid(), query = Guid.NewGuid();
 
                 // a log's file is kept in file blocks and restored through its log id

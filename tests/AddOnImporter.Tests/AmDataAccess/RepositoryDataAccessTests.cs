@@ -17,7 +17,6 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
-                db.AddJobsSectionTables();
                 Guid root = Guid.NewGuid(), sub = Guid.NewGuid(), project = Guid.NewGuid(), runbook = Guid.NewGuid(), resource = Guid.NewGuid(), file = Guid.NewGuid();
                 db.Execute($"INSERT INTO Folder VALUES ('{root}', 3, 'b projects', NULL), ('{sub}', 3, 'A sub', '{root}'), ('{Guid.NewGuid()}', 1, 'modules', NULL)");
                 db.Execute($"INSERT INTO tblProjects VALUES ('{project}', 'Deploy', 'all', 1, {AmDb.Utf16("<properties><p>1</p></properties>")}, '{sub}')");

@@ -16,7 +16,6 @@ namespace AddOnImporter.Tests.AmDataAccess
         {
             using (var db = new AmDb())
             {
-                db.AddJobsSectionTables();
                 // the roles of a login: rows named "login<TAB><TAB>", valued "roleId<TAB>..."
                 Guid admins = Guid.NewGuid(), operators = Guid.NewGuid();
                 db.Execute($"INSERT INTO PersistedSetting VALUES ('corp\\\\admin\\t\\t', '{admins}\\tAdmins'), ('corp\\\\admin\\t\\tx', '{operators}\\tOps'), ('other\\t\\t', '{operators}\\tOps')");
