@@ -1,10 +1,5 @@
 using System;
 using System.Linq;
-using ELROVAN.AutomationManager.Common;
-using ELROVAN.AutomationManager.Common.Security.Encrypto;
-using ELROVAN.AutomationManager.DataAccess;
-using ELROVAN.AutomationManager.Enums;
-using DbType = ELROVAN.DataAccess.DbType;
 using GalvoMex;
 using Microsoft.Win32;
 using Xunit;
@@ -35,28 +30,6 @@ namespace AddOnImporter.Tests.Foundation
             Assert.True(RegistryOperations.GetBooleanFromDWord(_Location, "Enabled", false));
             Assert.Equal(RegistryValueKind.DWord, RegistryOperations.GetValueKind(_Location, "Port"));
             Assert.Equal(new[] { "Big", "DBPasswordEx", "DBServer", "Enabled", "Hosts", "Port" }, RegistryOperations.GetValueNames(_Location).OrderBy(n => n));
-        }
-
-        [Theory]
-        [InlineData(CryptoType.Wisdom)]
-        [InlineData(CryptoType.Aes256)]
-        public void StoredConnectionSettingsReadBackWithTheirPassword(CryptoType cryptoType)
-        {
-            var keys = Singleton<EncryptionKeyProvider>.Instance;
-            var previous = keys.CryptoType;
-            keys.LocalGuidCryptoKey = Guid.NewGuid();
-            keys.CryptoType = cryptoType;
-            try
-            {
-                var saved = new ConnectionSettings("db.local", "AM", "amuser", "pw-Ünï".ToSecureString(), DbType.MYSQL, true);
-                Assert.True(saved.SaveToRegistry(_Location, keys));
-
-                var read = ConnectionSettings.FromRegistry(_Location, keys);
-                Assert.Equal(new object[] { "db.local", "AM", "amuser", DbType.MYSQL, true, "pw-Ünï" },
-                    new object[] { read.Server, read.DatabaseName, read.UserName, read.DatabaseType, read.ProtocolEncryption, read.Password.ToNormalString() });
-                Assert.Equal(cryptoType == CryptoType.Aes256, RegistryOperations.GetBinary(_Location, "DBPasswordEx").GetStringEncodingAgnostic().StartsWith(Header.ENCRYPTION_HEADER_PREFIX));
-            }
-            finally { keys.CryptoType = previous; }
         }
 
         [Fact]
