@@ -178,7 +178,7 @@ namespace AddOnImporter
                     }         
                 }
             }      
-            _addons = foundAddOns;
+            _addons = foundAddOns.Count > 0 ? foundAddOns : null; // no add-ons: the pages list the plain tasklets
             _addonTasklets = foundAddOnTasklets;
             _tasklets = foundTasklets;
         }

@@ -87,7 +87,7 @@ namespace AddOnImporter.Tests.Installer
         /// A connector: PackageCreator makes the payload (tasklet files) and its manifest package.xml; the NuGet
         /// pack adds the .nuspec (packageType registry_based_connector) and console_login.xcp.
         /// </summary>
-        private static string Connector(string folder, string id, string version, IDictionary<string, byte[]> payload)
+        public static string Connector(string folder, string id, string version, IDictionary<string, byte[]> payload)
         {
             string tasklets = Directory.CreateDirectory(Path.Combine(folder, "payload")).FullName;
             foreach (var file in payload)

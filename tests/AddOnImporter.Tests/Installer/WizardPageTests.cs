@@ -108,6 +108,28 @@ namespace AddOnImporter.Tests.Installer
         }
 
         [Fact]
+        public void TheContentsPageListsThePlainTaskletsOfAConnectorWithoutAddOns()
+        {
+            using (var db = new TestDatabase(initializeDatastore: false))
+            using (var wizard = new WizardDriver())
+            {
+                db.RunScript("INSERT INTO dbinfo (dblevel) VALUES (64)");
+                wizard.Browse(SolutionPackages.Connector(_folder, "Tests.Tasklets", "1.0.0", new Dictionary<string, byte[]>
+                {
+                    { "plain.tsk", SolutionPackages.TaskletFile(SolutionPackages.Tasklet(Guid.NewGuid(), 1, "Plain", Guid.Empty, Guid.Empty)) }
+                }));
+                wizard.Next();
+                wizard.Next();
+                wizard.EnterDatabase(TestDatabase.Server, db.Name, db.UserName, db.Password);
+                wizard.Next();
+
+                Assert.Equal("DisplayContentsPage", wizard.Page.Name);
+                Assert.Equal("Plain", Assert.Single(wizard.Find<ListView>(l => true).Items.Cast<ListViewItem>()).Text);
+                Assert.Equal(WizardButtons.Back | WizardButtons.Next, wizard.Form.Buttons);
+            }
+        }
+
+        [Fact]
         public void TheComparePageShowsEachTaskletAsUpgradeDowngradeOrOverwrite()
         {
             using (var db = new TestDatabase(initializeDatastore: false))
