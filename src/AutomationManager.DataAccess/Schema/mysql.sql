@@ -7,6 +7,19 @@ CREATE TABLE IF NOT EXISTS dbinfo (
   dblevel INT NOT NULL
 );
 
+-- What the database settings dialog's Test checks (DatabaseClientFactory): the tables WmdbVersion and
+-- DatabaseContentGroup, and the MSIInstaller version of the database, at least 5.4.2.2.
+CREATE TABLE IF NOT EXISTS WmdbVersion (
+  ContentType VARCHAR(50) NOT NULL PRIMARY KEY,
+  Version VARCHAR(50) NOT NULL
+);
+
+CREATE TABLE IF NOT EXISTS DatabaseContentGroup (
+  ContentType VARCHAR(50) NOT NULL PRIMARY KEY
+);
+
+INSERT IGNORE INTO WmdbVersion (ContentType, Version) VALUES ('MSIInstaller', '5.4.2.2');
+
 CREATE TABLE IF NOT EXISTS SettingData (
   SettingType INT NOT NULL,
   Target CHAR(36) NOT NULL,

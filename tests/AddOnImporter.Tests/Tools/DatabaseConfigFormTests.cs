@@ -17,7 +17,7 @@ namespace AddOnImporter.Tests.Tools
         [Fact]
         public void SettingsAreTestedSavedAndReadByTheInstallersStart()
         {
-            using (var db = new TestDatabase(withSchema: false, initializeDatastore: false))
+            using (var db = new TestDatabase(initializeDatastore: false))
             try
             {
                 using (var form = new DatabaseConfigForm(ComponentType.Console, Config.ConsoleRegistryKey, null, DataAccessHelper.ConsoleEncryptionKeyProvider))
@@ -36,6 +36,7 @@ namespace AddOnImporter.Tests.Tools
                     Assert.Contains("Access denied", shown[0]);
 
                     config.txtDBPassword.Text = db.Password;
+                    Assert.Equal(new[] { ELROVAN.AutomationManager.DataAccess.Properties.Resources.ConnectionTestSucceeded }, MessageBoxes.CloseWhile(((Button)form.Controls.Find("btnTest", true).Single()).PerformClick));
                     Assert.Empty(MessageBoxes.CloseWhile(((Button)form.Controls.Find("btnOK", true).Single()).PerformClick));
                     Assert.Equal(DialogResult.OK, form.DialogResult);
                 }
