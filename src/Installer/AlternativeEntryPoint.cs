@@ -32,6 +32,7 @@ namespace AddOnImporter
         public string DbPassword { get; set; }
         public int DbType { get; set; }
         public bool DbProtocolEncryption { get; set; }
+        public string PackagePath { get; set; }
 
         public AlternativeEntryPoint()
         {
@@ -96,6 +97,8 @@ namespace AddOnImporter
                 }
                 if (this.m_datastoreInitialized)
                 {
+                    if (!string.IsNullOrEmpty(this.PackagePath))
+                        PackageResource.InitializeFromLocation(this.PackagePath);
                     Singleton<TaskletImportManager>.Instance.ReportProgress = new TaskletImportManager.FireReportProgressDelegate(ReportProgress);
                     Result result = Singleton<TaskletImportManager>.Instance.Import();
                     if (result)

@@ -65,11 +65,11 @@ namespace AddOnImporter.Tests.Installer
             using (var db = new TestDatabase(initializeDatastore: false))
             {
                 db.RunScript("INSERT INTO dbinfo (dblevel) VALUES (64)");
-                Assert.True(PackageResource.InitializeFromLocation(SolutionPackages.Connector(_folder, out _)));
                 AddOnHelper.SetCurrentDBLevel(0); // a host process starts without a level read
 
                 var entryPoint = new AlternativeEntryPoint
                 {
+                    PackagePath = SolutionPackages.Connector(_folder, out _),
                     DbServer = TestDatabase.Server,
                     DbName = db.Name,
                     DbUsername = db.UserName,
