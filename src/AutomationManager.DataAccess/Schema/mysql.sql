@@ -635,18 +635,20 @@ CREATE TABLE IF NOT EXISTS ChangeSet (
   JSN INT NOT NULL DEFAULT 0
 );
 
--- The schemas of runbook jobs and of the runs of recurring jobs (MasterJobSchemaDataAccess).
-CREATE TABLE IF NOT EXISTS JobSchema (
-  Id CHAR(36) NOT NULL PRIMARY KEY,
-  ParentId CHAR(36) NULL,
-  Status INT NOT NULL DEFAULT 0,
-  HeartbeatCount INT NOT NULL DEFAULT 0,
-  `Schema` LONGBLOB NULL,
-  StartDateTime DATETIME NULL,
-  EndDateTime DATETIME NULL,
-  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
-  ObsoleteDateTime DATETIME NULL
-);
+-- The schemas of runbook jobs and of the runs of recurring jobs (MasterJobSchemaDataAccess): the master jobs'
+-- own rows (JobProducer writes a master job's schema to tblMasterJob, MasterJobSchema reads it there), with the
+-- two columns only these statements use; a runbook job's parent is its runbook master job.
+ALTER TABLE tblMasterJob ADD COLUMN IF NOT EXISTS HeartbeatCount INT NOT NULL DEFAULT 0,
+  ADD COLUMN IF NOT EXISTS ObsoleteDateTime DATETIME NULL;
+
+CREATE OR REPLACE VIEW JobSchema AS
+  SELECT Guid AS Id, RunBookJob_Guid AS ParentId, Status, HeartbeatCount, Tasks AS `Schema`, StartDateTime,
+         StopDateTime AS EndDateTime, Obsolete AS IsObsolete, ObsoleteDateTime FROM tblMasterJob;
+
+-- The master jobs as AgentDataAccess.TryGetEveryBootJobs names them (EveryBoot: the schedule, as WhenEveryBoot writes it).
+CREATE OR REPLACE VIEW mastjob AS
+  SELECT Guid AS masterjobguid, Status AS jobstatus, ScheduleDateTime AS EveryBoot, IsTeam AS EveryBootContainsTeams,
+         WhoGuids AS EveryBootWho FROM tblMasterJob;
 
 -- Procedures the data access calls by name (the command text is the procedure's name, the parameters its arguments).
 CREATE OR REPLACE PROCEDURE sj_MasterJobRecurringMethodGet(IN MasterJobGuid CHAR(36))

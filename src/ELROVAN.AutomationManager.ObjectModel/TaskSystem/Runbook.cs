@@ -493,7 +493,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 						{
 							foreach (XmlNode xmlJob in xmlJobs.ChildNodes)
 							{
-								if (!XmlOperations.GetBoolNodeValue(xmlJob, "deleted"))
+								if (XmlOperations.GetBoolNodeValue(xmlJob, "deleted"))
 								{
 									continue;
 								}
@@ -618,7 +618,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 
 					foreach (XmlNode parameter in tasks.ChildNodes)
 					{
-						if (XmlOperations.GetBoolAttributeValue(parameter, "deleted"))
+						if (!XmlOperations.GetBoolNodeValue(parameter, "deleted"))
 						{
 							XmlNodeList childParameter = parameter.SelectNodes("jobcontainer");
 							if (childParameter != null)
@@ -637,7 +637,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 							}
 						}
 
-						if (!XmlOperations.GetBoolNodeValue(parameter, "deleted"))
+						if (XmlOperations.GetBoolNodeValue(parameter, "deleted"))
 						{
 							continue;
 						}

@@ -36,7 +36,7 @@ namespace AddOnImporter.Tests.ObjectModel
             var link = $"<ValuePath><Link ReferenceElement=\"{ModuleId}\" ReferenceContainer=\"module\" LinkType=\"3\"><ReferenceName>app</ReferenceName></Link></ValuePath>";
             var properties = XmlOperations.CreateDocument(
                 "<runbook><rbparameters>" + Param("product", "visio", links: link) + "</rbparameters><jobs>" +
-                $"<job><deleted>true</deleted><guid>{JobId}</guid><JobInstanceGuid>{JobId}</JobInstanceGuid><Who type=\"modules\"><Name>first</Name></Who>" +
+                $"<job><guid>{JobId}</guid><JobInstanceGuid>{JobId}</JobInstanceGuid><Who type=\"modules\"><Name>first</Name></Who>" +
                 JobTasks() + "</job></jobs></runbook>", XmlEncodingType.UTF_16);
 
             Assert.True(Runbook.TryCreate((ELROVAN.DataAccess.DbClient.IDbClient)null, new RunbookData { Guid = RunbookId, Name = "Office", Properties = properties }, out Runbook runbook));

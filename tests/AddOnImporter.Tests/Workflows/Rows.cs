@@ -70,12 +70,15 @@ namespace AddOnImporter.Tests.Workflows
             return id;
         }
 
-        /// <summary>A runbook of one job running a module on the agents it is invoked on.</summary>
-        public static Guid Runbook(string name, Guid module)
+        /// <summary>A runbook of one job per module, each running its module on the agents the runbook is invoked on.</summary>
+        public static Guid Runbook(string name, params Guid[] modules)
         {
             Guid id = Guid.NewGuid();
-            string properties = "<runbook><jobs><job><guid>" + Guid.NewGuid() + "</guid><Name>Step 1</Name><Who type=\"modules\"><MemberList type=\"agent\"/></Who>" +
-                                "<JobInstanceGuid>" + module + "</JobInstanceGuid></job></jobs></runbook>";
+            string properties = "<runbook><jobs>";
+            for (int i = 0; i < modules.Length; i++)
+                properties += "<job><guid>" + Guid.NewGuid() + "</guid><Name>Step " + (i + 1) + "</Name><Who type=\"modules\"><MemberList type=\"agent\"/></Who>" +
+                              "<JobInstanceGuid>" + modules[i] + "</JobInstanceGuid></job>";
+            properties += "</jobs></runbook>";
             Execute("INSERT INTO tblRunBooks (GUID, strName, strDescription, ysnEnabled, imgProperties) VALUES (@id, @name, '', 1, @properties)",
                 "@id", id, "@name", name, "@properties", Encoding.Unicode.GetBytes(properties));
             return id;

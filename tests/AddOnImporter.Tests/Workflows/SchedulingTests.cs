@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Text;
 using System.Xml;
 using ELROVAN.AutomationManager.Entities.Jobs;
 using ELROVAN.AutomationManager.Enums;
@@ -6,6 +8,7 @@ using ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs;
 using ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates;
 using ELROVAN.AutomationManager.Workflows;
 using ELROVAN.AutomationManager.Workflows.Schedulers;
+using ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core;
 using ELROVAN.DataAccess.DbClient;
 using GalvoMex;
 using Xunit;
@@ -33,6 +36,30 @@ namespace AddOnImporter.Tests.Workflows
             }
         }
 
+        [Fact]
+        public void MasterJobForTwoAgentsReadsBackWithBoth()
+        {
+            using (new TestDatabase())
+            {
+                Guid pc1 = Rows.Agent("PC1"), pc2 = Rows.Agent("PC2");
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    Assert.True(WhatModule.TryLoad(client, Rows.Module("Install Office"), null, out WhatModule what).HasRecordsAffected);
+                    var who = new WhoSettings(new[] { new WhoItem(pc1, "PC1", false), new WhoItem(pc2, "PC2", false) });
+                    var template = new JobTemplate("Office", new JobInvoker(JobInvokerType.InvokeManual), what, new WhenImmediate(false), who, MasterJobFlags.NoFlags);
+                    Assert.True(SchedulerFactory.TryCreateScheduler(client, template, out JobScheduler scheduler));
+
+                    Result result = scheduler.TryScheduleOrQueueNextJob(client, out Guid masterJobId, TransactionProcessor.ProcessOnlyStrategy);
+
+                    Assert.True(result, result.Error);
+                    Assert.True(MasterJob.TryLoad(client, masterJobId, false, out MasterJob masterJob).HasRecordsAffected);
+                    Assert.Equal(new[] { pc1, pc2 }.OrderBy(id => id), masterJob.Who.Items.Select(item => item.Id).OrderBy(id => id));
+                }
+                finally { ClientPool.ReturnClient(ref client); }
+            }
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -47,6 +74,25 @@ namespace AddOnImporter.Tests.Workflows
                 Assert.Equal(!limitedToSchedules, (bool)result);
                 Assert.Equal(Guid.Empty, agentJobId);
                 Assert.Equal(0, Rows.Count("tblMasterJob"));
+            }
+        }
+
+        [Fact]
+        public void RunbookOfTwoJobsInvokedOnAnAgentCreatesItsFirstRunbookJobWithItsAgentJob()
+        {
+            using (new TestDatabase())
+            {
+                Guid agent = Rows.Agent("PC1"), runbook = Rows.Runbook("Deploy", Rows.Module("Install Office"), Rows.Module("Configure Office"));
+
+                Result result = RunbookMasterJobWorkflows.TryInvokeRunbook(runbook, agent.ToString(), new XmlDocument(), JobInvokerType.InvokeManual, null, out Guid runbookMasterJob);
+
+                Assert.True(result, result.Error);
+                Assert.Equal(1, Rows.Count("tblMasterJob", "Guid = @id AND IsRunBook = 1", "@id", runbookMasterJob));
+                // its first job only: a master job of the runbook master job running the first module, with the agent job on the agent
+                var tasks = (byte[])Rows.Scalar("SELECT Tasks FROM tblMasterJob WHERE RunBookJob_Guid = @id", "@id", runbookMasterJob);
+                Assert.Contains("<Name>Install Office</Name>", Encoding.Unicode.GetString(tasks));
+                Assert.Equal(1, Rows.Count("srvJob J JOIN tblMasterJob M ON M.Guid = J.MasterJobGUID", "M.RunBookJob_Guid = @id AND J.AgentGUID = @agent",
+                    "@id", runbookMasterJob, "@agent", agent));
             }
         }
 
@@ -95,7 +141,7 @@ namespace AddOnImporter.Tests.Workflows
                     Result result = SchedulerFactory.TryCreateScheduler(client, template, out JobScheduler chosen);
 
                     Assert.Equal(scheduler, chosen.GetType().Name);
-                    if (chosen is BluePrintJobScheduler && schedule != "every boot")
+                    if (chosen is BluePrintJobScheduler)
                     {
                         // the blue print: a master job with the template's schedule, that makes the jobs
                         Assert.True(result, result.Error);

@@ -151,7 +151,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 using (IDbCommand dbCommand = dbClient.GetCommand())
                 {
                     dbCommand.CommandType = CommandType.Text;
-                    dbCommand.CommandText = string.Format("SELECT COUNT(*) FROM aJobAgent WHERE agentID=@agentId AND jasID IN {0}", JobStatusHelper.NotFinishedStateSql);
+                    dbCommand.CommandText = string.Format("SELECT COUNT(*) AS Column1 FROM aJobAgent WHERE agentID=@agentId AND jasID IN {0}", JobStatusHelper.NotFinishedStateSql);
                     dbCommand.AddParameterWithValue("@agentId", agentId);
 
                     result = dbClient.TryExecuteReader(dbCommand, out dataReader, true);

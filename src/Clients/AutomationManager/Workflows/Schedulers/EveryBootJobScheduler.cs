@@ -131,9 +131,9 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
             else if (schema.When.IsRecurring)                                            {
                 throw new ArgumentException(string.Format("Mater job '{0}': Run-once-per-Boot jobs MUST be recurring.", schema.MasterJobId.ToELROVANString()));
             }
-            else if ( ! schema.When.ScheduleDateTime.StartsWith("* * * *") )
+            else if ( ! schema.When.ScheduleDateTime.StartsWith("AtEveryBoot") )
             {
-                throw new ArgumentException(string.Format("Mater job '{0}': Run-once-per-Boot jobs MUST start with (* * * *).", schema.MasterJobId.ToELROVANString()));
+                throw new ArgumentException(string.Format("Mater job '{0}': Run-once-per-Boot jobs MUST start with (AtEveryBoot).", schema.MasterJobId.ToELROVANString()));
             }  
         }
     }

@@ -39,16 +39,12 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             {
                 using IDbCommand cmd = dbClient.GetCommand();
 
-                string resumedOperator = string.Empty;
-
-                if (!resumed)
-                {
-                    resumedOperator = $"Eq";
-                }
-
-                string commandText = $"SELECT masterjobguid, EveryBootContainsTeams, EveryBootWho FROM mastjob WHERE jobstatus IN {JobStatusHelper.NotFinishedStateSql} AND EveryBoot = @EveryBoot{resumedOperator} AND tmsmstrid = @TenantId";
+                string commandText = $"SELECT masterjobguid, EveryBootContainsTeams, EveryBootWho FROM mastjob WHERE jobstatus IN {JobStatusHelper.NotFinishedStateSql} AND EveryBoot LIKE @EveryBoot";
 
                 cmd.CommandText = commandText;
+
+                // the schedules WhenEveryBoot writes: a boot runs the jobs of every boot and of every boot or resume, a resume only the latter
+                cmd.AddParameterWithValue("@EveryBoot", resumed ? "AtEveryBootOrResume" : "AtEveryBoot%");
 
                 cmd.CommandType = CommandType.Text;
 

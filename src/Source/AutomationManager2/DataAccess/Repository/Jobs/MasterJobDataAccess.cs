@@ -217,7 +217,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
       foreach (Guid guid in guids)
       {
-        result += string.Format("{0},", guid.ToELROVANString());
+        result += string.Format("{0};", guid.ToELROVANString());
       }
 
       if (result.Length > 0)
