@@ -97,8 +97,12 @@ namespace AddOnImporter
                 }
                 if (this.m_datastoreInitialized)
                 {
-                    if (!string.IsNullOrEmpty(this.PackagePath))
-                        PackageResource.InitializeFromLocation(this.PackagePath);
+                    if (!string.IsNullOrEmpty(this.PackagePath) && !PackageResource.InitializeFromLocation(this.PackagePath))
+                    {
+                        this.m_progressStatus = IMPORT_COMPLETED_FAILED;
+                        this.m_progressMessage = "Solution package is invalid.";
+                        return;
+                    }
                     Singleton<TaskletImportManager>.Instance.ReportProgress = new TaskletImportManager.FireReportProgressDelegate(ReportProgress);
                     Result result = Singleton<TaskletImportManager>.Instance.Import();
                     if (result)

@@ -88,6 +88,28 @@ namespace AddOnImporter.Tests.Installer
         }
 
         [Fact]
+        public void AFileThatIsNoPackageEndsTheHeadlessImportFailedAndWritesNothing()
+        {
+            using (var db = new TestDatabase(initializeDatastore: false))
+            {
+                db.RunScript("INSERT INTO dbinfo (dblevel) VALUES (64)");
+                AddOnHelper.SetCurrentDBLevel(0);
+                string path = Path.Combine(_folder, "x.nupkg");
+                File.WriteAllText(path, "not a package");
+
+                var entryPoint = new AlternativeEntryPoint { PackagePath = path, DbServer = TestDatabase.Server, DbName = db.Name, DbUsername = db.UserName, DbPassword = Protect(db.Password), DbType = (int)ELROVAN.DataAccess.DbType.MYSQL };
+                Assert.True(entryPoint.StartImportTasklets());
+                Stopwatch watch = Stopwatch.StartNew();
+                while (entryPoint.ProgressStatus == 1 && watch.Elapsed < TimeSpan.FromSeconds(60))
+                    Thread.Sleep(50);
+
+                Assert.Equal(3, entryPoint.ProgressStatus);
+                Assert.Equal("Solution package is invalid.", entryPoint.ProgressMessage); // as the package page shows it
+                Assert.Equal("0", db.Scalar("SELECT COUNT(*) FROM Audit_Log"));
+            }
+        }
+
+        [Fact]
         public void OnlySignedTaskletContentIsRead()
         {
             var tasklet = SolutionPackages.Tasklet(Guid.NewGuid(), 1, "Signed", Guid.Empty, Guid.Empty);
