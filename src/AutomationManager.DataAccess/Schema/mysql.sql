@@ -523,8 +523,9 @@ CREATE OR REPLACE VIEW schedulerMasterJobsHistory AS
          IsTeam, IsProject, IsRunBook, IsRunBookJob, RunBookJob_Guid AS RunBookJobGuid, IsScheduledInParallel, Timeout,
          Module_Guid AS ModuleGuid, Module_Name AS ModuleName, JobInvoker, JobInvokerInfo, StartDateTime, StopDateTime, Tasks FROM tblMasterJobHistory;
 
+-- The blue prints of the jobs for new agents (the schedule WhenNewAgent writes, WorkflowsStrings.NewAgentJobParameter).
 CREATE OR REPLACE VIEW sj_MasterJob AS
-  SELECT Guid AS MasterJobGuid, Status AS JobStatus FROM tblMasterJob;
+  SELECT Guid AS MasterJobGuid, Status AS JobStatus FROM tblMasterJob WHERE ScheduleDateTime = 'agent';
 
 CREATE OR REPLACE VIEW WorkflowMasterJobs AS
   SELECT Guid AS MasterJobId, Status AS StatusId, IsRunBook AS IsRunbook, Obsolete, ToBeAborted FROM tblMasterJob;
@@ -546,8 +547,10 @@ CREATE OR REPLACE VIEW ScriptExecution AS
   SELECT JobGUID AS JobGuid, AgentGUID AS AgentGuid FROM tblJobs
   UNION ALL SELECT JobGUID, AgentGUID FROM tblJobsHistory;
 
+-- The agents' boot jobs: those of the master jobs invoked by InvokeBoot (JobInvokerType 8).
 CREATE OR REPLACE VIEW aJobAgent AS
-  SELECT JobGUID AS jobID, AgentGUID AS agentID, Status AS jasID FROM tblJobs;
+  SELECT J.JobGUID AS jobID, J.AgentGUID AS agentID, J.Status AS jasID FROM tblJobs J
+  JOIN tblMasterJob M ON M.Guid = J.MasterJobGUID WHERE M.JobInvoker = 8;
 
 -- Properties of agents and teams by key (PropertiesDataAccess).
 CREATE TABLE IF NOT EXISTS properties (

@@ -64,6 +64,30 @@ namespace AddOnImporter.Tests.Workflows
         }
 
         [Fact]
+        public void NewAgentGetsOnlyTheJobsForNewAgents()
+        {
+            using (new TestDatabase())
+            {
+                Guid other = Rows.Agent("PC1");
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    Assert.True(WhatModule.TryLoad(client, Rows.Module("Baseline"), null, out WhatModule what).HasRecordsAffected);
+                    foreach (var (name, when) in new (string, WhenSettings)[] { ("Welcome", new WhenNewAgent()), ("Patch", new WhenImmediate(false)), ("On boot", new WhenEveryBoot(false)) })
+                        Assert.True(SchedulerFactory.TryCreateScheduler(client, new JobTemplate(name, new JobInvoker(JobInvokerType.InvokeManual), what, when,
+                            name == "Welcome" ? new WhoSettings() : new WhoSettings(other, "PC1", false), MasterJobFlags.NoFlags), out _));
+                }
+                finally { ClientPool.ReturnClient(ref client); }
+                Guid agentId = Guid.NewGuid();
+
+                Result result = AgentWorkflows.TryLogOn(Guid.NewGuid(), NewAgent(agentId, "PC7"), "DISP1", false, new LicenseSummary(), CryptoType.Aes256, Guid.Empty, out _);
+
+                Assert.True(result, result.Error);
+                Assert.Equal("Welcome", Rows.Scalar("SELECT GROUP_CONCAT(M.Description) FROM srvJob J JOIN schedulerMasterJobs M ON M.MasterJobGuid = J.MasterJobGUID WHERE J.AgentGUID = @id", "@id", agentId));
+            }
+        }
+
+        [Fact]
         public void LogOnOfAnAgentCreatesItsBootJobs()
         {
             using (new TestDatabase())
@@ -83,6 +107,32 @@ namespace AddOnImporter.Tests.Workflows
                     Assert.True(result, result.Error);
                     Assert.Equal(1, Rows.Count("srvJob J JOIN schedulerMasterJobs M ON M.MasterJobGuid = J.MasterJobGUID",
                         "J.AgentGUID = @id AND M.JobInvoker = @invoker", "@id", agent, "@invoker", (int)JobInvokerType.InvokeBoot));
+                }
+                finally { ClientPool.ReturnClient(ref client); }
+            }
+        }
+
+        [Fact]
+        public void PendingJobsOfAnAgentDoNotHoldBackItsBootJobs()
+        {
+            using (new TestDatabase())
+            {
+                Guid agent = Rows.Agent("PC7");
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    Assert.True(WhatModule.TryLoad(client, Rows.Module("Baseline"), null, out WhatModule what).HasRecordsAffected);
+                    foreach (WhenSettings when in new WhenSettings[] { new WhenEveryBoot(false), new WhenScheduled(DateTime.Now.AddDays(7), true, false) })
+                        Assert.True(SchedulerFactory.TryCreateScheduler(client, new JobTemplate("Baseline", new JobInvoker(JobInvokerType.InvokeManual), what, when, new WhoSettings(agent, "PC7", false), MasterJobFlags.NoFlags), out _));
+                    string bootJobs = "srvJob J JOIN schedulerMasterJobs M ON M.MasterJobGuid = J.MasterJobGUID";
+
+                    Result result = AgentWorkflows.TryCreateBootJobs(client, agent, "PC7", false);
+
+                    Assert.True(result, result.Error);
+                    Assert.Equal(1, Rows.Count(bootJobs, "J.AgentGUID = @id AND M.JobInvoker = @invoker", "@id", agent, "@invoker", (int)JobInvokerType.InvokeBoot));
+                    // the boot job has not run yet: no second one
+                    Assert.True(AgentWorkflows.TryCreateBootJobs(client, agent, "PC7", false));
+                    Assert.Equal(1, Rows.Count(bootJobs, "J.AgentGUID = @id AND M.JobInvoker = @invoker", "@id", agent, "@invoker", (int)JobInvokerType.InvokeBoot));
                 }
                 finally { ClientPool.ReturnClient(ref client); }
             }
