@@ -658,6 +658,11 @@ CREATE OR REPLACE VIEW JobSchema AS
   SELECT Guid AS Id, RunBookJob_Guid AS ParentId, Status, HeartbeatCount, Tasks AS `Schema`, StartDateTime,
          StopDateTime AS EndDateTime, Obsolete AS IsObsolete, ObsoleteDateTime FROM tblMasterJob;
 
+-- The same once a master job is moved to history: the finished runbook jobs, a runbook master job as it is finished.
+CREATE OR REPLACE VIEW JobSchemaHistory AS
+  SELECT Guid AS Id, RunBookJob_Guid AS ParentId, Status, Tasks AS `Schema`, StartDateTime, StopDateTime AS EndDateTime,
+         Obsolete AS IsObsolete FROM tblMasterJobHistory;
+
 -- The master jobs as AgentDataAccess.TryGetEveryBootJobs names them (EveryBoot: the schedule, as WhenEveryBoot writes it).
 CREATE OR REPLACE VIEW mastjob AS
   SELECT Guid AS masterjobguid, Status AS jobstatus, ScheduleDateTime AS EveryBoot, IsTeam AS EveryBootContainsTeams,

@@ -59,13 +59,36 @@ namespace AddOnImporter.Tests.Workflows
 
         /// <summary>The agent reports its job's status and the status of a task.</summary>
         public Result Report(JobStatusType jobStatus, JobStatusType taskStatus, Guid taskId, out AgentJobStatusResult status)
+            => Report(AgentJobId, MasterJobId, jobStatus, taskStatus, taskId, out status);
+
+        public Result Report(Guid agentJobId, Guid masterJobId, JobStatusType jobStatus, JobStatusType taskStatus, Guid taskId, out AgentJobStatusResult status)
         {
-            var job = new JobEntity { JobGuid = AgentJobId, MasterJobGuid = MasterJobId, AgentGuid = AgentId, AgentName = "PC1", JobStatus = jobStatus };
+            var job = new JobEntity { JobGuid = agentJobId, MasterJobGuid = masterJobId, AgentGuid = AgentId, AgentName = "PC1", JobStatus = jobStatus };
             // the job's tasks as the agent sends them: the task with its statistics flag and id
             var tasks = XmlOperations.CreateDocument("<Tasks><Task Status=\"" + taskStatus + "\"><TaskDetails><Statistics>yes</Statistics><TaskGUID>" + taskId +
                                                      "</TaskGUID></TaskDetails></Task></Tasks>");
             var task = new JobTaskEntity { ActiveTaskGuid = taskId, ActiveTaskStatus = taskStatus, Activity = "Running", TasksXml = tasks };
             return AgentJobWorkflows.TryUpdate(Client, job, task, 1, false, jobStatus.InFinishedState(), out status);
+        }
+
+        /// <summary>
+        /// A runbook of two modules invoked on the agent and run to its end: the agent runs each runbook job, the
+        /// queued transactions are processed. The runbook master job's id.
+        /// </summary>
+        public Guid RunRunbook()
+        {
+            Guid runbook = Rows.Runbook("Deploy", Rows.Module("Copy Setup"), Rows.Module("Run Setup"));
+            Result result = RunbookMasterJobWorkflows.TryInvokeRunbook(runbook, AgentId.ToString(), new XmlDocument(), JobInvokerType.InvokeManual, null, out Guid runbookMasterJobId);
+            Assert.True(result, result.Error);
+            for (int i = 0; i < 2; i++)
+            {
+                Guid masterJobId = Guid.Parse(Rows.Scalar("SELECT Guid FROM tblMasterJob WHERE RunBookJob_Guid = @id", "@id", runbookMasterJobId).ToString());
+                Guid agentJobId = Guid.Parse(Rows.Scalar("SELECT JobGUID FROM srvJob WHERE MasterJobGUID = @id", "@id", masterJobId).ToString());
+                Assert.True(Report(agentJobId, masterJobId, JobStatusType.Active, JobStatusType.Active, Guid.NewGuid(), out _));
+                Assert.True(Report(agentJobId, masterJobId, JobStatusType.Completed, JobStatusType.Completed, Guid.NewGuid(), out _));
+                ProcessQueued();
+            }
+            return runbookMasterJobId;
         }
 
         /// <summary>What the transaction queue's worker does with the queued transactions.</summary>

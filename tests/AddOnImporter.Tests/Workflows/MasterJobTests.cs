@@ -102,6 +102,59 @@ namespace AddOnImporter.Tests.Workflows
         }
 
         [Fact]
+        public void RunbookRunToItsEndIsFinishedInHistoryWithItsStopTime()
+        {
+            using (var store = new JobsDatastore())
+            {
+                Guid runbookMasterJob = store.RunRunbook();
+
+                Assert.Equal(2, Rows.Count("tblMasterJobHistory", "RunBookJob_Guid = @id", "@id", runbookMasterJob));
+                Assert.Equal(1, Rows.Count("tblMasterJobHistory", "Guid = @id AND Status = @status AND StopDateTime IS NOT NULL",
+                    "@id", runbookMasterJob, "@status", (int)JobStatusType.Completed));
+            }
+        }
+
+        [Fact]
+        public void FinishedRunbookIsExportedWithItsRunbookJobsAndTheyCanBePutOnHold()
+        {
+            using (var store = new JobsDatastore())
+            {
+                Guid runbookMasterJob = store.RunRunbook();
+                Assert.True(MasterJob.TryLoad(store.Client, runbookMasterJob, true, out MasterJob masterJob).HasRecordsAffected);
+
+                Result result = MasterJobWorkflows.TryExport(store.Client, true, true, masterJob, out XmlDocument report);
+                Assert.True(result, result.Error);
+                // the runbook master job, then each runbook job with its agent job
+                Assert.Equal(3, report.SelectNodes("//MasterJob").Count);
+                Assert.Equal(2, report.SelectNodes("//MasterJob/AgentsInformation/Agent[Name='PC1']").Count);
+                // the same finished runbook jobs, for a recurring runbook that scheduled nothing
+                result = RecurringMasterJobWorkflows.TryPutOnHold(store.Client, Guid.NewGuid(), runbookMasterJob);
+                Assert.True(result, result.Error);
+            }
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void RunbookMasterJobCleanupDeletesTheObsoleteRows(bool history)
+        {
+            using (var store = new JobsDatastore())
+            {
+                if (history)
+                {
+                    Assert.True(store.Report(JobStatusType.Active, JobStatusType.Active, Guid.NewGuid(), out _));
+                    Assert.True(store.Report(JobStatusType.Completed, JobStatusType.Completed, Guid.NewGuid(), out _));
+                    store.ProcessQueued();
+                }
+                Rows.Execute("UPDATE " + (history ? "tblMasterJobHistory" : "tblMasterJob") + " SET Obsolete = 1");
+
+                Result result = RunbookMasterJobWorkflows.TryCleanupSelectedRunbookMasterJobs(store.Client, Guid.Empty, "cleanup", history);
+                Assert.True(result, result.Error);
+                Assert.Equal(JobStatusType.Unknown, store.MasterJobStatus(history));
+            }
+        }
+
+        [Fact]
         public void HistoryCleanupRemovesTheAgentJobsOfFinishedMasterJobs()
         {
             using (var store = new JobsDatastore())

@@ -30,7 +30,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbCommand.CommandType = CommandType.Text;
 
                     dbCommand.AddParameterWithValue( "@MasterJobSchemaId", runbookMasterJobId );
-                    dbCommand.CommandText = "SELECT  JS_MJE.Id FROM JobSchema  JS_MJE INNER JOIN JobSchema  JS_RBJ ON JS_MJE.ParentId = JS_RBJ.Id WHERE  JS_RBJ.ParentId = @MasterJobSchemaId AND JS_RBJ.Status >= 5 AND JS_MJE.IsObsolete = 0";
+                    dbCommand.CommandText = "SELECT Id FROM JobSchemaHistory WHERE ParentId = @MasterJobSchemaId AND IsObsolete = 0";
 
                     result = dbClient.TryExecuteReader( dbCommand, out dataReader );
 
@@ -203,7 +203,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         startDateTimeColumn = ", StartDateTime = getUTCDate() ";
                     }
 
-                    string sql = string.Format( " UPDATE JobSchema SET Status = @Status, Schema = @Schema, EndDateTime = COALESCE(EndDateTime, getUTCDate() ) WHERE Id = @Id", startDateTimeColumn );
+                    string sql = string.Format( " UPDATE JobSchemaHistory SET Status = @Status, Schema = @Schema, EndDateTime = COALESCE(EndDateTime, getUTCDate() ) WHERE Id = @Id", startDateTimeColumn );
 
                     dbCommand.CommandType = CommandType.Text;
                     dbCommand.CommandText = sql;
@@ -320,6 +320,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 else
                 {
                     selectSql = string.Format( "SELECT Id, Schema, StartDateTime, NULL AS EndDateTime, IsObsolete INTO {0} FROM JobSchema WHERE IsObsolete = 1", tempTableName );
+                }
+                if( dbClient.Type == DbType.MYSQL )
+                {
+                    selectSql = string.Format( "CREATE TEMPORARY TABLE {0} AS {1}", tempTableName, selectSql.Replace( " INTO " + tempTableName, string.Empty ) );
                 }
 
                 using( IDbCommand dbCommand = dbClient.GetCommand() )
@@ -439,7 +443,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     }
                     using( IDbCommand dbCommand = dbClient.GetCommand() )
                     {
-                        string sql = string.Format( "UPDATE JobSchema SET Status = 2, HeartbeatCount = @HeartbeatCount WHERE ParentId in ({0}) AND status >= 5", guidCollectionAsString.ToString() );
+                        string sql = string.Format( "UPDATE JobSchema SET Status = 2, HeartbeatCount = @HeartbeatCount WHERE ParentId in ({0}) AND status >= 5", guidCollectionAsString.ToString().TrimEnd( ',' ) );
 
                         dbCommand.CommandType = CommandType.Text;
                         dbCommand.CommandText = sql;
