@@ -88,32 +88,7 @@ namespace AddOnImporter.Tests.Workflows
         }
 
         [Fact]
-        public void LogOnOfAnAgentCreatesItsBootJobs()
-        {
-            using (new TestDatabase())
-            {
-                Guid agent = Rows.Agent("PC7");
-                Assert.True(ClientPool.TryGetClient(out IDbClient client));
-                try
-                {
-                    Assert.True(WhatModule.TryLoad(client, Rows.Module("Baseline"), null, out WhatModule what).HasRecordsAffected);
-                    var template = new JobTemplate("Baseline at boot", new JobInvoker(JobInvokerType.InvokeManual), what, new WhenEveryBoot(false), new WhoSettings(agent, "PC7", false), MasterJobFlags.NoFlags);
-                    Assert.True(SchedulerFactory.TryCreateScheduler(client, template, out _));
-                    // the job of the last boot has run
-                    Rows.Execute("UPDATE tblJobs SET Status = @done", "@done", (int)JobStatusType.Completed);
-
-                    Result result = AgentWorkflows.TryCreateBootJobs(client, agent, "PC7", false);
-
-                    Assert.True(result, result.Error);
-                    Assert.Equal(1, Rows.Count("srvJob J JOIN schedulerMasterJobs M ON M.MasterJobGuid = J.MasterJobGUID",
-                        "J.AgentGUID = @id AND M.JobInvoker = @invoker", "@id", agent, "@invoker", (int)JobInvokerType.InvokeBoot));
-                }
-                finally { ClientPool.ReturnClient(ref client); }
-            }
-        }
-
-        [Fact]
-        public void PendingJobsOfAnAgentDoNotHoldBackItsBootJobs()
+        public void LogOnOfAnAgentCreatesItsBootJobsWhilePendingJobsWait()
         {
             using (new TestDatabase())
             {
