@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using GalvoMex;
 using GalvoMex.ExceptionHandling;
@@ -30,6 +31,11 @@ namespace AddOnImporter.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(run, "registry"));
             // and a certificate store and key pairs of its own (Mono keeps them under the user's configuration folder)
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(run, "config"));
+            // and a file dialog state of its own: Mono's dialog reopens the folder it last showed (kept in ~/.mono/mwf_config)
+            // and spins on Open when that folder is gone since, such as another checkout's.
+            Type dialogConfig = Type.GetType("System.Windows.Forms.MWFConfig+MWFConfigInstance, System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
+            foreach (string field in new[] { "default_file_name", "full_file_name" })
+                dialogConfig?.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, Path.Combine(run, "mwf_config"));
             ExceptionHandler.ClearExceptionSinks();
             ExceptionHandler.AddExceptionSink<ConsoleExceptionSink>();
         }
