@@ -429,67 +429,10 @@ CREATE TABLE IF NOT EXISTS tblJobs (
   CurrentActivity VARCHAR(255) NULL
 );
 
-CREATE TABLE IF NOT EXISTS tblMasterJobHistory (
-  Guid CHAR(36) NOT NULL PRIMARY KEY,
-  masterjob_id CHAR(36) AS (Guid) VIRTUAL,
-  Name VARCHAR(255) NULL,
-  Description VARCHAR(255) NULL,
-  RecurringJobSchedule_Guid CHAR(36) NULL,
-  ScheduleDateTime VARCHAR(50) NULL,
-  IsRecurring TINYINT(1) NOT NULL DEFAULT 0,
-  IsNow TINYINT(1) NOT NULL DEFAULT 0,
-  IsLocalTime TINYINT(1) NOT NULL DEFAULT 0,
-  IsWol TINYINT(1) NOT NULL DEFAULT 0,
-  IsRunBook TINYINT(1) NOT NULL DEFAULT 0,
-  RecurringSchedule LONGBLOB NULL,
-  Who VARCHAR(255) NULL,
-  WhoGuids LONGBLOB NULL,
-  WhoGroup TINYINT(1) NOT NULL DEFAULT 0,
-  Tasks LONGBLOB NULL,
-  Module_Guid CHAR(36) NULL,
-  Module_Name VARCHAR(255) NULL,
-  Status INT NOT NULL DEFAULT 0,
-  Active TINYINT(1) NOT NULL DEFAULT 0,
-  Enabled TINYINT(1) NOT NULL DEFAULT 1,
-  Obsolete TINYINT(1) NOT NULL DEFAULT 0,
-  ToBeAborted TINYINT(1) NOT NULL DEFAULT 0,
-  Flags INT NOT NULL DEFAULT 0,
-  JobInvoker_Guid CHAR(36) NULL,
-  JobInvoker INT NOT NULL DEFAULT 0,
-  JobInvokerInfo VARCHAR(255) NULL,
-  IsProject TINYINT(1) NOT NULL DEFAULT 0,
-  IsUseCachedJob TINYINT(1) NOT NULL DEFAULT 0,
-  IsUseGroupPolicy TINYINT(1) NOT NULL DEFAULT 0,
-  SavedDateTime TINYINT(1) NOT NULL DEFAULT 0,
-  OriginalDateTime DATETIME NULL,
-  StartDateTime DATETIME NULL,
-  StopDateTime DATETIME NULL,
-  IsScheduledInParallel TINYINT(1) NOT NULL DEFAULT 0,
-  IsTeam TINYINT(1) NOT NULL DEFAULT 0,
-  Timeout INT NOT NULL DEFAULT 0,
-  IsRunBookJob TINYINT(1) NOT NULL DEFAULT 0,
-  RunBookJob_Guid CHAR(36) NULL,
-  RunBookProperties LONGBLOB NULL
-);
+-- The history tables take the rows moved from their current tables as they are.
+CREATE TABLE IF NOT EXISTS tblMasterJobHistory LIKE tblMasterJob;
 
-CREATE TABLE IF NOT EXISTS tblJobsHistory (
-  JobGUID CHAR(36) NOT NULL PRIMARY KEY,
-  MasterJobGUID CHAR(36) NOT NULL,
-  masterjob_id CHAR(36) AS (MasterJobGUID) VIRTUAL,
-  Guid CHAR(36) AS (JobGUID) VIRTUAL,
-  MasterJob CHAR(36) AS (MasterJobGUID) VIRTUAL,
-  AgentGUID CHAR(36) NULL,
-  AgentName VARCHAR(255) NULL,
-  IsObsolete TINYINT(1) NOT NULL DEFAULT 0,
-  CSN INT NOT NULL DEFAULT 0,
-  JSN INT NOT NULL DEFAULT 0,
-  Tasks LONGBLOB NULL,
-  StartDateTime DATETIME NULL,
-  StopDateTime DATETIME NULL,
-  Status INT NOT NULL DEFAULT 0,
-  ActiveTaskGUID VARCHAR(38) NULL,
-  CurrentActivity VARCHAR(255) NULL
-);
+CREATE TABLE IF NOT EXISTS tblJobsHistory LIKE tblJobs;
 
 CREATE OR REPLACE VIEW srvJob AS
   SELECT JobGUID, MasterJobGUID, AgentGUID, AgentName, IsObsolete, CSN, JSN, Tasks, StartDateTime, StopDateTime, Status,
