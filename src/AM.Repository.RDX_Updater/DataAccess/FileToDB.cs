@@ -363,6 +363,11 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
                                     progress.SpeedBps = speedBps;
 
                                     ok = fileInfo.ProgressCallback(null, progress);
+
+                                    if (!ok)
+                                    {
+                                        result = new FailedResult(new OperationCanceledException());
+                                    }
                                 }
                                 catch
                                 {
