@@ -97,7 +97,10 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
                     if (customModules != null)
                     {
-                        customModules.TryGetValue(moduleId, out module);
+                        if (customModules.TryGetValue(moduleId, out module) && module != null)
+                        {
+                            result = new DataOKResult(1);
+                        }
                     }
 
                     if (module == null)
