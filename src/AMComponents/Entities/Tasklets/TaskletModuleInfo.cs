@@ -47,6 +47,8 @@ namespace ELROVAN.AutomationManager.Entities.Tasklets
             ModuleGuid = Guid.Empty;
             ModuleName = string.Empty;
             ModuleFolderPath = string.Empty;
+            ModuleVersion = string.Empty;
+            ModuleVersionComment = string.Empty;
         }
     }
 }
