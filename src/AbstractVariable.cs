@@ -10,6 +10,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
     public abstract class AbstractVariable<T> where T : VariableValue, new()
     {
         private VariableValue _value;
+        private XmlNode _valueXml;
 
         /// <summary>
         ///     The Variable XML Node
@@ -43,15 +44,17 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
                     var xmlDoc = this.Xml.OwnerDocument;
                     if (xmlDoc != null)
                     {
-                        if (this._value != null && this._value.Xml != null)
+                        var importedXml = this.Xml.OwnerDocument.ImportNode(value.Xml, true);
+                        if (this._valueXml != null)
                         {
-                            this.Xml.ReplaceChild(this.Xml.OwnerDocument.ImportNode(value.Xml, true),
-                                this._value.Xml);
+                            this.Xml.ReplaceChild(importedXml,
+                                this._valueXml);
                         }
                         else
                         {
-                            this.Xml.AppendChild(this.Xml.OwnerDocument.ImportNode(value.Xml, true));
+                            this.Xml.AppendChild(importedXml);
                         }
+                        this._valueXml = importedXml;
                     }
                     this._value = value;
                 }
@@ -65,6 +68,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
         {
             this.Xml = xml;
             this._value = (VariableValue) VariableValue.Create<T>(this.Xml.SelectSingleNode("Value"));
+            this._valueXml = this._value != null ? this._value.Xml : null;
         }
 
     }
