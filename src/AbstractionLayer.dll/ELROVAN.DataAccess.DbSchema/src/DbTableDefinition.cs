@@ -107,6 +107,10 @@ namespace ELROVAN.DataAccess.DbSchema
             {
                 sbCommandText.AppendFormat(" {0}", PrimaryKey.GetDefinitionSql(dbType));
             }
+            else if (sbCommandText.ToString().EndsWith(", "))
+            {
+                sbCommandText.Length -= 2;
+            }
             sbCommandText.Append(" )");
             return sbCommandText.ToString();
         }
