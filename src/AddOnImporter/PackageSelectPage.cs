@@ -138,7 +138,9 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
                 MessageBox.Show(text, title, MessageBoxButtons.OK, MessageBoxIcon.Hand);
 
                 lblExtracting.Visible = false;
-                this.SetWizardButtons((WizardButtons.Next));
+                btnExtractionPath.Enabled = true;
+                this.EnableCancelButton(true);
+                this.DisplayContent_SetInactive();
             }
             else
             {
