@@ -208,13 +208,14 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
         public void UpdateAgentCommunicationInfo(Guid agentGuid, Guid communicationGUID, CryptoType cryptoType, Version version)
         {
             AgentChangeInfo aci;
-            if (_agentChangeInfoList.TryGetValue(agentGuid, out aci))
-            {
-                aci.UpdateCommunicationGuid(communicationGUID);
-                aci.UpdateCryptoType(cryptoType);
-                aci.UpdateAgentVersion(version);
-                aci.IsChanged = true;
-            }
+            lock (_agentChangeInfoListLock)
+                if (_agentChangeInfoList.TryGetValue(agentGuid, out aci))
+                {
+                    aci.UpdateCommunicationGuid(communicationGUID);
+                    aci.UpdateCryptoType(cryptoType);
+                    aci.UpdateAgentVersion(version);
+                    aci.IsChanged = true;
+                }
         }
 
         private string GetAgentCommunicationValidation(Guid communicationGUID, CryptoType cryptoType)
