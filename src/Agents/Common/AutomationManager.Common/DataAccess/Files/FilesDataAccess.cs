@@ -38,12 +38,12 @@ namespace ELROVAN.AutomationManager.DataAccess.Files
                 int numberOfBlocks = -1;
                 int blockSize = chunkSize;
                 result = Result.OKResult;
-                int bytesToStore = (int)source.Length - (int)source.Position;
-                int bytesStored = 0;
+                long bytesToStore = source.Length - source.Position;
+                long bytesStored = 0;
                 while (bytesStored < bytesToStore)
                 {
                     numberOfBlocks++;
-                    blockSize = Math.Min(blockSize, bytesToStore - bytesStored);
+                    blockSize = (int)Math.Min(blockSize, bytesToStore - bytesStored);
 
                     byte[] buffer = new byte[blockSize];
                     int readAmount = source.Read(buffer, 0, buffer.Length);
