@@ -568,7 +568,9 @@ namespace ELROVAN.AutomationManager.Workflows
                 return new FailedResult(UserMessages.MasterJobNotSpecified);
             }
 
-            Result result = TryExportMasterJob(dbClient, includeOverview, includeDetailed, masterJob, null, exportDocument);
+            Result result = masterJob.IsRunBook
+                ? TryExportMasterJob(dbClient, includeOverview, includeDetailed, masterJob, null, exportDocument)
+                : Result.OKResult;
 
             if (result)
             {
@@ -942,7 +944,7 @@ namespace ELROVAN.AutomationManager.Workflows
         //---------------------------------------------------------------------
         private static Result TryExportOverviewResults(IDbClient dbClient, Guid masterjobId, AgentJob agentJob, XmlNode parentNode)
         {
-            const string xPathTask = "Task[@type='{0}']";
+            string xPathTask = MasterJobFields.TASK_DESC + "[" + BuildingBlockFields.GUID + "='{0}']";
 
             try
             {
@@ -1466,7 +1468,9 @@ namespace ELROVAN.AutomationManager.Workflows
 
                         foreach (Guid logId in logRefs)
                         {
-                            TryExportLogFileContent(dbClient, taskLogNode, TaskDetailFields.TASK_LOG_ENTRYID, logId);
+                            result = TryExportLogFileContent(dbClient, taskLogNode, TaskDetailFields.TASK_LOG_ENTRYID, logId);
+                            if (!result)
+                                break;
                         }
                     }
                 }
