@@ -86,8 +86,10 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
                                     {
                                         using (MemoryStream ms = new MemoryStream(tasklet.Entity.Icon16.IconData.Uncompress()))
                                         {
-                                            Icon icon = new Icon(ms);
-                                            imgList16.Images.Add(imgName, icon);
+                                            using (Icon icon = new Icon(ms))
+                                            {
+                                                imgList16.Images.Add(imgName, icon);
+                                            }
                                         }
                                     }
                                 }
