@@ -270,12 +270,20 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                         {
                             if (TryAddExplicitTeamMemberToProperties(teamProperties, memberId).HasRecordsAffected)
                             {
-                                TrySaveTeamProperties(dbClient, teamId, teamProperties);
+                                Result saveResult = TrySaveTeamProperties(dbClient, teamId, teamProperties);
+                                if (!saveResult.IsSuccessful)
+                                {
+                                    result = saveResult;
+                                }
                             }
                         }
                         else if (TryRemoveTeamMemberFromProperties(teamProperties, memberId).HasRecordsAffected)
                         {
-                            TrySaveTeamProperties(dbClient, teamId, teamProperties);
+                            Result saveResult = TrySaveTeamProperties(dbClient, teamId, teamProperties);
+                            if (!saveResult.IsSuccessful)
+                            {
+                                result = saveResult;
+                            }
                         }
                     }
                 }
@@ -320,7 +328,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     {
                         if (TryRemoveTeamMemberFromProperties(teamProperties, memberId).HasRecordsAffected)
                         {
-                            TrySaveTeamProperties(dbClient, teamId, teamProperties);
+                            Result saveResult = TrySaveTeamProperties(dbClient, teamId, teamProperties);
+                            if (!saveResult.IsSuccessful)
+                            {
+                                result = saveResult;
+                            }
                         }
                     }
                 }
