@@ -95,7 +95,7 @@ namespace ELROVAN.AutomationManager.Entities.Components
 	        {
                 return false;
 	        }
-            return ((other.Version == Version));
+            return ((other.Version == Version) && (other.Crypto == Crypto));
         }
 
         public override string ToString()
