@@ -63,8 +63,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         {
                             if (firstRow)
                             {
-                                var databaseTime = dataReader.GetDateTime("utcoffset");
-                                utcOffset = (int)DateTime.Now.Subtract(databaseTime).TotalSeconds;
+                                utcOffset = Convert.ToInt32(dataReader["utcoffset"]);
                                 firstRow = false;
                             }
 
@@ -204,6 +203,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                                 }
                                 dataReader.Close();
                                 result = new DataOKResult(queryResults.Count);
+                            }
+                            else
+                            {
+                                break;
                             }
                         }
                     }
