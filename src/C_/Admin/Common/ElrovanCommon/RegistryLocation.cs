@@ -196,7 +196,7 @@ namespace GalvoMex
         {
             if (other == null) return false;
             if (ReferenceEquals(this, other)) return true;
-            return GetHashCode().Equals(other.GetHashCode());
+            return string.Equals(ConstructUniqueID(this), ConstructUniqueID(other));
         }
 
         public override int GetHashCode()
