@@ -18,6 +18,8 @@ namespace ELROVAN.AutomationManager.Common
         private delegate string FunctionParser(List<string> parameters);
         private static readonly Dictionary<string, FunctionParser> _FunctionParsers;
         private static readonly Dictionary<string, FunctionParser> _SpecialfunctionParsers;
+        // Functions of a text: empty parentheses still hand them an empty text.
+        private static readonly string[] _TextFunctions = { "DATETIME", "UPPER", "LOWER" };
         #endregion
 
         #region Constructor
@@ -150,12 +152,14 @@ namespace ELROVAN.AutomationManager.Common
             try
             {
 
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SystemEnclosure"));
-
-                foreach (var enclosure in searcher.Get())
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new SelectQuery("Win32_SystemEnclosure")))
+                using (ManagementObjectCollection enclosures = searcher.Get())
                 {
-                    var assetTag = enclosure["SMBIOSAssetTag"].ToString();
-                    result = assetTag;
+                    foreach (var enclosure in enclosures)
+                    {
+                        var assetTag = enclosure["SMBIOSAssetTag"].ToString();
+                        result = assetTag;
+                    }
                 }
             }
             catch (Exception ex)
@@ -245,7 +249,10 @@ namespace ELROVAN.AutomationManager.Common
                                 openParenthesis + 1,
                                 closeParenthesis - openParenthesis - 1);
 
-                            parameters.AddRange(parameterText.Split(new[] {','}, StringSplitOptions.None));
+                            if (parameterText.Length > 0 || _TextFunctions.Contains(functionName.ToUpper()))
+                            {
+                                parameters.AddRange(parameterText.Split(new[] {','}, StringSplitOptions.None));
+                            }
                         }
                     }
 
@@ -327,18 +334,18 @@ namespace ELROVAN.AutomationManager.Common
 
                     // DateEntity - Replace every DateEntity in the format string
                     result = result.Replace("::DAY_OF_WEEK::", "ddd");
-                    result = result.Replace("::DAY_OF_WEEK_NUMBER::", "d");
+                    result = result.Replace("::DAY_OF_WEEK_NUMBER::", "'" + ((int)DateTime.Now.DayOfWeek).ToString(CultureInfo.InvariantCulture) + "'");
                     result = result.Replace("::DAY_OF_MONTH::", "dd");
                     result = result.Replace("::MONTH::", "MM");
-                    result = result.Replace("::DATE_LONG::", DateTime.Now.ToLongDateString());
-                    result = result.Replace("::DATE_SHORT::", DateTime.Now.ToShortDateString());
-                    result = result.Replace("::TIME_LONG::", DateTime.Now.ToLongTimeString());
-                    result = result.Replace("::TIME_SHORT::", DateTime.Now.ToShortTimeString());
+                    result = result.Replace("::DATE_LONG::", "'" + DateTime.Now.ToLongDateString() + "'");
+                    result = result.Replace("::DATE_SHORT::", "'" + DateTime.Now.ToShortDateString() + "'");
+                    result = result.Replace("::TIME_LONG::", "'" + DateTime.Now.ToLongTimeString() + "'");
+                    result = result.Replace("::TIME_SHORT::", "'" + DateTime.Now.ToShortTimeString() + "'");
                     result = result.Replace("::WEEK_OF_MONTH::", DateTime.Now.ToWeekNumber().ToString());
-                    result = result.Replace("::DAY_OF_WEEK_FULL::", DateTime.Now.DayOfWeek.ToString());
-                    result = result.Replace("::TIME_24::", "HH:mm:ss");
+                    result = result.Replace("::DAY_OF_WEEK_FULL::", "'" + DateTime.Now.DayOfWeek.ToString() + "'");
                     result = result.Replace("::TIME_24_OPTIONAL_SECONDS::", "::TIME_24::");
                     result = result.Replace("::TIME_12_OPTIONAL_SECONDS::", "::TIME_24::");
+                    result = result.Replace("::TIME_24::", "HH:mm:ss");
 
                     var time = DateTime.Now;
                     result =
@@ -582,10 +589,10 @@ namespace ELROVAN.AutomationManager.Common
             {
                 if (parameters.Count >= 2)
                 {
-                    if (double.TryParse(parameters[0].Trim(), NumberStyles.AllowDecimalPoint,
+                    if (double.TryParse(parameters[0].Trim(), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign,
                         CultureInfo.InvariantCulture, out double valueMin))
                     {
-                        if (double.TryParse(parameters[1].Trim(), NumberStyles.AllowDecimalPoint,
+                        if (double.TryParse(parameters[1].Trim(), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign,
                             CultureInfo.InvariantCulture, out double valueMax))
                         {
                             result = Math.Min(valueMin, valueMax).ToString(CultureInfo.InvariantCulture);
@@ -614,10 +621,10 @@ namespace ELROVAN.AutomationManager.Common
             {
                 if (parameters.Count >= 2)
                 {
-                    if (double.TryParse(parameters[0].Trim(), NumberStyles.AllowDecimalPoint,
+                    if (double.TryParse(parameters[0].Trim(), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign,
                         CultureInfo.InvariantCulture, out double value))
                     {
-                        if (double.TryParse(parameters[1].Trim(), NumberStyles.AllowDecimalPoint,
+                        if (double.TryParse(parameters[1].Trim(), NumberStyles.AllowDecimalPoint | NumberStyles.AllowLeadingSign,
                             CultureInfo.InvariantCulture, out double valueMax))
                         {
                             result = Math.Max(value, valueMax).ToString(CultureInfo.InvariantCulture);
@@ -691,9 +698,9 @@ namespace ELROVAN.AutomationManager.Common
                                         sb.Append(buffer, 0, readBytes);
                                         if ((index = sb.ToString().IndexOf(findValue, StringComparison.InvariantCultureIgnoreCase)) != -1)
                                         {
-                                            if (index + length > (sb.ToString().Length - 1))
+                                            if (index + position + length > (sb.ToString().Length - 1))
                                             {
-                                                readBytes = sr.ReadBlock(buffer, 0, length);
+                                                readBytes = sr.ReadBlock(buffer, 0, Math.Min(buffer.Length, index + position + length - sb.Length));
                                                 sb.Append(buffer, 0, readBytes);
                                             }
                                             result = sb.ToString().Substring(index + position, length);
@@ -979,8 +986,8 @@ namespace ELROVAN.AutomationManager.Common
             if (buffer[0] == 0xef && buffer[1] == 0xbb && buffer[2] == 0xbf) return Encoding.UTF8;
             if (buffer[0] == 0xff && buffer[1] == 0xfe) return Encoding.Unicode; //UTF-16LE
             if (buffer[0] == 0xfe && buffer[1] == 0xff) return Encoding.BigEndianUnicode; //UTF-16BE
-            if (buffer[0] == 0 && buffer[1] == 0 && buffer[2] == 0xfe && buffer[3] == 0xff) return Encoding.UTF32;
-            return Encoding.ASCII;
+            if (buffer[0] == 0 && buffer[1] == 0 && buffer[2] == 0xfe && buffer[3] == 0xff) return new UTF32Encoding(true, true);
+            return Encoding.UTF8;
         }
     }
 }
