@@ -182,7 +182,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         cmd.Parameters.Clear();
                         cmd.AddParameterWithValue("@MasterID", masterJobId);
 
-                        result = dbClient.TryExecute(cmd);
+                        var deleteResult = dbClient.TryExecute(cmd);
+
+                        if (result)
+                            result = deleteResult;
                     }
                 }
             }
