@@ -94,9 +94,17 @@ namespace ELROVAN.AutomationManager.DataAccess.UI
             try
             {
                 var conSetting = connectionSettings;
+                var databaseName = conSetting.DatabaseName;
                 conSetting.DatabaseName = string.Empty;
 
-                result = DatabaseClientFactory.TryConnectDbClient(connectionSettings, out dbClient);
+                try
+                {
+                    result = DatabaseClientFactory.TryConnectDbClient(conSetting, out dbClient);
+                }
+                finally
+                {
+                    conSetting.DatabaseName = databaseName;
+                }
 
                 if (result)
                 {
