@@ -33,7 +33,7 @@ namespace ELROVAN.AutomationManager.DataAccess.UI
 
             try
             {
-                var identity = WindowsIdentity.GetCurrent();
+                using (var identity = WindowsIdentity.GetCurrent())
 
                 if (identity != null)
                 {
@@ -94,8 +94,8 @@ namespace ELROVAN.AutomationManager.DataAccess.UI
                 string programName = Environment.GetCommandLineArgs()[0];
 
                 // Fill In Command Line Arguments ...
-                string arguments = string.Join(" ", Environment.GetCommandLineArgs(), 1,
-                    Environment.GetCommandLineArgs().Length - 1);
+                string arguments = string.Join(" ",
+                    Environment.GetCommandLineArgs().Skip(1).Select(a => QuoteArgument(a)).ToArray());
 
                 // Fill In Current Directory ...
                 string currentDirectory = Environment.CurrentDirectory;
@@ -109,6 +109,29 @@ namespace ELROVAN.AutomationManager.DataAccess.UI
             }
 
             return result;
+        }
+
+        private static string QuoteArgument(string argument)
+        {
+            if (argument.Length > 0 && argument.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+                return argument;
+
+            var quoted = "\"";
+            var backslashes = 0;
+            foreach (var c in argument)
+            {
+                if (c == '\\')
+                {
+                    backslashes++;
+                    continue;
+                }
+                if (c == '"')
+                    quoted += new string('\\', backslashes * 2 + 1) + c;
+                else
+                    quoted += new string('\\', backslashes) + c;
+                backslashes = 0;
+            }
+            return quoted + new string('\\', backslashes * 2) + "\"";
         }
     }
 }
