@@ -33,6 +33,12 @@ namespace ELROVAN.OperatingSystem.USBSupport
 
         private DriveDetectorEventHandler DriveDetected;
 
+        public event DriveDetectorEventHandler DeviceArrived
+        {
+            add { DriveDetected += value; }
+            remove { DriveDetected -= value; }
+        }
+
         public event DriveDetectorEventHandler DeviceRemoved;
 
         #endregion
