@@ -8,6 +8,7 @@ namespace ELROVAN.AutomationManager.Common
     public static string HumanFormat(this TimeSpan span)
     {
       if (span == TimeSpan.Zero) return "0 minutes";
+      if (span < TimeSpan.Zero) return "-" + span.Duration().HumanFormat();
 
       var sb = new StringBuilder();
       if (span.Days > 0)
@@ -18,7 +19,8 @@ namespace ELROVAN.AutomationManager.Common
         sb.AppendFormat(" {0} minute{1}", span.Minutes, span.Minutes > 1 ? "s" : String.Empty);
       if (span.Seconds > 0)
         sb.AppendFormat(" {0} second{1}", span.Seconds, span.Seconds > 1 ? "s" : String.Empty);
-      return sb.ToString();
+      var result = sb.ToString().TrimStart();
+      return result.Length > 0 ? result : "0 minutes";
     }
   }
 }
