@@ -34,6 +34,10 @@ namespace ELROVAN.AutomationManager.Common.TimedExecution
             {
               var now = DateTime.UtcNow;
               var timeDelta = (now.TimeOfDay - _preferredTimeOfDay).Duration();
+              if (timeDelta > TimeSpan.FromHours(12))
+              {
+                timeDelta = TimeSpan.FromDays(1) - timeDelta;
+              }
 
               if (!(timeDelta.TotalMinutes < 60))
               {
@@ -51,9 +55,9 @@ namespace ELROVAN.AutomationManager.Common.TimedExecution
           }
         }
       }
-      catch (Exception)
+      catch (Exception ex)
       {
-        ELROVANDiagnostics.TraceError("Error {0} ");
+        ELROVANDiagnostics.TraceError("Error {0} ", ex);
       }
     }
   }
