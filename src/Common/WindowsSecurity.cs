@@ -62,7 +62,13 @@ namespace ELROVAN.AutomationManager.Common
       {
         var app = Environment.GetCommandLineArgs()[0];
 
-        var args = String.Join(" ", Environment.GetCommandLineArgs(), 1, Environment.GetCommandLineArgs().Length - 1);
+        var cmdArgs = Environment.GetCommandLineArgs();
+        var quotedArgs = new string[cmdArgs.Length - 1];
+        for (int i = 1; i < cmdArgs.Length; i++)
+        {
+          quotedArgs[i - 1] = QuoteArgument(cmdArgs[i]);
+        }
+        var args = String.Join(" ", quotedArgs);
         var dir = Environment.CurrentDirectory;
 
         returnValue = (bool)FileOperations.Execute(
@@ -80,6 +86,37 @@ namespace ELROVAN.AutomationManager.Common
       }
 
       return returnValue;
+    }
+
+    private static string QuoteArgument(string arg)
+    {
+      if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '\n', '\v', '"' }) < 0)
+      {
+        return arg;
+      }
+      var sb = new System.Text.StringBuilder("\"");
+      int backslashes = 0;
+      foreach (char c in arg)
+      {
+        if (c == '\\')
+        {
+          backslashes++;
+          continue;
+        }
+        if (c == '"')
+        {
+          sb.Append('\\', backslashes * 2 + 1);
+        }
+        else
+        {
+          sb.Append('\\', backslashes);
+        }
+        sb.Append(c);
+        backslashes = 0;
+      }
+      sb.Append('\\', backslashes * 2);
+      sb.Append('"');
+      return sb.ToString();
     }
   }
 }
