@@ -58,7 +58,8 @@ namespace ELROVAN.AutomationManager.ObjectModel.Networking
                     IPAddress newIpAddress = IPAddress.Parse(broadcastAddress);
                     if (newIpAddress != null)
                     {
-                        UdpClient client = new UdpClient();
+                        using (UdpClient client = new UdpClient())
+                        {
                         client.Connect(newIpAddress, remotePort);
                         byte[] buffer2 = new byte[102];
                         for (int count = 0; count < 6; count++)
@@ -73,6 +74,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Networking
                             }
                         }
                         client.Send(buffer2, buffer2.Length);
+                        }
                     }
                 }
             }
