@@ -187,6 +187,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Trusts
                 ExceptionHandler.HandleException(ex);
                 result = new FailedResult(ex);
             }
+            finally
+            {
+                dbClient.CloseReader(ref dr);
+            }
 
             return result;
         }
