@@ -122,9 +122,11 @@ namespace ELROVAN.DataAccess.UI
                 }
 
                 cbDBServer.Text = value.Server;
+                cbDBName.Tag = null;
                 cbDBName.Text = value.DatabaseName;
                 chkWindowsAuthentication.Checked = EnableAuthentication(value.DatabaseType) && string.IsNullOrEmpty(value.UserName);
                 txtDBUser.Text = value.UserName;
+                (txtDBPassword.Tag as System.Security.SecureString).TryDispose(false);
                 txtDBPassword.Tag = value.Password == null ? null : value.Password.Copy();
 
                 txtDBPassword.Text = string.Empty.PadRight(14, ' '); // just display a string with length 14, the real password is kept inside the Tag property
