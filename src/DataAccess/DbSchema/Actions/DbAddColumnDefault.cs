@@ -82,7 +82,7 @@ namespace ELROVAN.DataAccess.DbSchema.Actions
                 StringBuilder sqlBuilder = new StringBuilder("select dc.name from sys.tables dt ");
                 sqlBuilder.Append("inner join sys.default_constraints dc on dt.object_id = dc.parent_object_id ");
                 sqlBuilder.Append("inner join sys.columns cols on cols.name = @memberName ");
-                sqlBuilder.Append("and cols.object_id = dt.object_id where dt.name = @tableName");
+                sqlBuilder.Append("and cols.object_id = dt.object_id and dc.parent_column_id = cols.column_id where dt.name = @tableName");
                     
                 dbCommand.CommandText = sqlBuilder.ToString();
                 if (dbClient.Type == DbType.MYSQL)
@@ -103,7 +103,7 @@ namespace ELROVAN.DataAccess.DbSchema.Actions
                         constraints.Add(dataReader.GetString("name"));
                     }
                 }
-                dataReader.Close();
+                if (dataReader != null) dataReader.Close();
             }
             return result;
         }
