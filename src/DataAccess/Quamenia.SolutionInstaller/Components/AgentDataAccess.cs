@@ -248,6 +248,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                 using (var command = dbClient.GetCommand())
                 {
                     var agentIdString = agentIds.Aggregate(string.Empty, (current, agentId) => current + $@"'{agentId}',");
+                    if (agentIdString.Length == 0)
+                    {
+                        agents = new List<AgentBaseEntity>();
+                        return new DataOKResult(0);
+                    }
                     var sqlText = $@"SELECT [id],
                                        [Name],
                                        [Enabled],
