@@ -198,8 +198,8 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             try
             {
                 IEnumerable<JobUsageEntity> historyJobs, activeJobs;
-                TryGetJobsInRange(dbClient, startDateTime, stopDateTime, true, out historyJobs);
-                TryGetJobsInRange(dbClient, startDateTime, stopDateTime, false, out activeJobs);
+                Result historyStatus = TryGetJobsInRange(dbClient, startDateTime, stopDateTime, true, out historyJobs);
+                Result activeStatus = TryGetJobsInRange(dbClient, startDateTime, stopDateTime, false, out activeJobs);
 
                 if(historyJobs == null)
                     jobs = activeJobs;
@@ -208,7 +208,12 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 else
                     jobs = historyJobs.Concat(activeJobs);
 
-                status = Result.OKResult;
+                if(!(bool)historyStatus)
+                    status = historyStatus;
+                else if(!(bool)activeStatus)
+                    status = activeStatus;
+                else
+                    status = Result.OKResult;
             }
             catch(Exception ex)
             {
@@ -1048,7 +1053,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             try
             {
                 if(!dbClient.TransactionPending)
-                    transactionStarted = (bool)dbClient.TryBeginTransaction();
+                {
+                    status = dbClient.TryBeginTransaction();
+                    transactionStarted = (bool)status;
+                }
 
                 if(transactionStarted || dbClient.TransactionPending)
                 {
