@@ -75,9 +75,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 			{
 				return result;
 			}
-			RNGCryptoServiceProvider random = new RNGCryptoServiceProvider();
 			byte[] key = new byte[32];
-			random.GetBytes(key);
+			using (RNGCryptoServiceProvider random = new RNGCryptoServiceProvider())
+			{
+				random.GetBytes(key);
+			}
 			setting = new Setting();
 			setting.Value = "create";
 			setting.BinaryData = key;
