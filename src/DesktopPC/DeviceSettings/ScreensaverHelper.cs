@@ -58,9 +58,9 @@ namespace ELROVAN.OperatingSystem.Utils
         {
             get
             {
-                return
-                    RegistryOperations.ValueExists(RegistryHive.CurrentUser, /* Control Panel\Desktop*/
-                        "Control Panel\\Desktop", /* ScreenSaveActive */"ScreenSaveActive");
+                bool active = false;
+                SystemParametersInfo(SPI_GETSCREENSAVEACTIVE, 0, ref active, 0);
+                return active;
             }
         }
 
