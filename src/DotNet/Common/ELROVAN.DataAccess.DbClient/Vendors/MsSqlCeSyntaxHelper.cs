@@ -147,7 +147,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
         public override string DateAdd(string columnName, DbIntervalType intervalType, string interval)
         {
             string strIntervalType = IntervalTypeToString(intervalType);
-            return string.Format("DATEADD({0}, {1}, {2})", intervalType, interval, columnName);
+            return string.Format("DATEADD({0}, {1}, {2})", strIntervalType, interval, columnName);
         }
 
         public override string UtcDateTime(string columnName)
