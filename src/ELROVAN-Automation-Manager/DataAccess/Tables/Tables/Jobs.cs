@@ -66,7 +66,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
                         builder.AppendLine("([JobNum] [int] NOT NULL,");
                         for (int i = 0; i < columns.Count; i++)
                         {
-                            builder.AppendLine(columns[i] + " ");
+                            builder.AppendLine(columns[i] + (i < columns.Count - 1 ? "," : ")"));
                         }
                         DbCreateTable dbCreateTable = new DbCreateTable(TableName, builder.ToString());
                         result = dbCreateTable.TryExecute(dbClient);
