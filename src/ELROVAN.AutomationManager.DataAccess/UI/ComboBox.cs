@@ -36,6 +36,9 @@ namespace ELROVAN.AutomationManager.DataAccess.UI
 				selectedIndex++;
 			}
 
+			if (selectedIndex == comboBox.Items.Count)
+				selectedIndex = -1;
+
 			comboBox.SelectedIndex = selectedIndex;
 		}
 
