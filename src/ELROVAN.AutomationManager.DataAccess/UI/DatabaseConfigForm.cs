@@ -159,7 +159,12 @@ namespace ELROVAN.AutomationManager.DataAccess.UI
 					var newConnectionSettings = new ConnectionSettings(databaseConfig1.ConnectionSettings);
 					if (newConnectionSettings.SaveToRegistry(_registryLocation, _encryptionKeyProvider))
 					{
-						TryCheckDatabaseTables();
+						var result = TryCheckDatabaseTables();
+						if (!result)
+						{
+							MessageBox.Show(string.Format(Properties.Resources.DatabaseConnectError, "\r\n\r\n" + result.Error), AssemblyInfoFactory.ForEntryAssembly().Product, MessageBoxButtons.OK, MessageBoxIcon.Error);
+							return;
+						}
 						DialogResult = DialogResult.OK;
 						Close();
 					}
