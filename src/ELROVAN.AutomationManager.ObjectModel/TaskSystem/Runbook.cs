@@ -475,7 +475,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 				{
 					this.Key = runBookData.Guid;
 					this.Name = runBookData.Name;
-					this.Description = runBookData.Name;
+					this.Description = runBookData.Description;
 
 					if (runBookData.Properties?.DocumentElement != null)
 					{
