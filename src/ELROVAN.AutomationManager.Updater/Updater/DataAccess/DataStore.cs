@@ -191,9 +191,14 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
             componentList = new List<ComponentData>();
             Result result;
             List<ComponentData> dispatchersList;
-            if (TryGetDispatchers(out dispatchersList))
+            result = TryGetDispatchers(out dispatchersList);
+            if (result)
             {
                 componentList.AddRange(dispatchersList);
+            }
+            else
+            {
+                return result;
             }
 
             List<ComponentData> consolesList;
