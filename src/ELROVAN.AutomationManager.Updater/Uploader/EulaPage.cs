@@ -36,6 +36,7 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
             if (stream != null)
             {
                 rtbEula.LoadFile(stream, RichTextBoxStreamType.RichText);
+                stream.Dispose();
             }
 
             ActiveControl = rbtNotAccept;
