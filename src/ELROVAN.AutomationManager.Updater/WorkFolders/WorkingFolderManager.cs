@@ -12,6 +12,10 @@ namespace ELROVAN.AutomationManager.Updater.Shared
             try
             {
                 CleanUpFolder(path);
+                if (Directory.Exists(path) == true)
+                {
+                    throw new IOException("Working folder could not be cleaned: " + path);
+                }
                 if (Directory.Exists(path) == false)
                 {
                     Directory.CreateDirectory(path);
