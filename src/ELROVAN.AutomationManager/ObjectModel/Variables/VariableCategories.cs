@@ -46,6 +46,10 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
 
             if (Xml != null && List != null)
             {
+                result = List.Find(cs => cs.Guid.Equals(categoryId) ||
+                                         cs.Name.ToLowerInvariant().Equals(categoryName.ToLowerInvariant()));
+                if (result != null) { return result; }
+
                 XmlNode node = XmlOperations.CreateNode(Xml, "Category");
                 XmlOperations.CreateGuidNode(node, "GUID", categoryId);
                 XmlOperations.CreateNode(node, "Name", categoryName);
@@ -82,7 +86,8 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
                 VariableCategory category = this.Get(categoryName);
                 if (category != null && !category.Name.Equals(LN.LWT83014) && this.Xml != null)
                 {
-                    XmlNode node = this.Xml.SelectSingleNode(string.Format("Category[Name='{0}']", category.Name));
+                    XmlNode node = this.Xml.ChildNodes.Cast<XmlNode>().FirstOrDefault(n => n.Name == "Category" &&
+                                        n["Name"] != null && n["Name"].InnerText == category.Name);
                     if (node != null)
                     {
                         this.Xml.RemoveChild(node);
