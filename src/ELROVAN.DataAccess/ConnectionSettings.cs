@@ -41,6 +41,8 @@ namespace ELROVAN.DataAccess
                    connectionSettings.Password, connectionSettings.DatabaseType, connectionSettings.ProtocolEncryption,
                    connectionSettings.UseWindowsAuthentication)
         {
+            LogIndividualSQLStatements = connectionSettings.LogIndividualSQLStatements;
+            LogLocation = connectionSettings.LogLocation;
         }
 
         /// <summary>
