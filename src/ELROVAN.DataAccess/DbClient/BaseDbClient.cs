@@ -185,6 +185,7 @@ namespace ELROVAN.DataAccess.DbClient
         {
             if (_transaction != null)
             {
+                _nestedTransactions = 0;
                 RollbackTransaction();
             }
             CloseConnection();
@@ -349,6 +350,7 @@ namespace ELROVAN.DataAccess.DbClient
             if (IsConnectionLost(ex) || (ex is DbException && !IsConnected))
             {
                 _transaction = null;
+                _nestedTransactions = 0;
                 CloseConnection();
                 return new NotConnectedResult(ex);
             }
@@ -502,11 +504,13 @@ namespace ELROVAN.DataAccess.DbClient
         {
             DbTransaction transaction = _transaction;
             _transaction = null;
+            bool committed = false;
             try
             {
                 if (outcome == TransactionOutcome.Commit)
                 {
                     transaction.Commit();
+                    committed = true;
                 }
                 else
                 {
@@ -516,7 +520,7 @@ namespace ELROVAN.DataAccess.DbClient
             finally
             {
                 transaction.Dispose();
-                OnTransactionStateChanged(outcome == TransactionOutcome.Commit ? DbTransactionState.Committed : DbTransactionState.RolledBack);
+                OnTransactionStateChanged(committed ? DbTransactionState.Committed : DbTransactionState.RolledBack);
             }
         }
 
