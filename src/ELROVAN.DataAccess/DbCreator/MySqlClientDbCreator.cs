@@ -109,7 +109,7 @@ namespace ELROVAN.DataAccess.DbClient {
       try {
         using (var command = dbClient.GetCommand()) {
           command.CommandText = string.Format(Resources.MySqlClientDbCreator_TryAddLoginAccountCmdFormat,
-            dbUserName, dbPassword.ToNormalString());
+            EscapeSqlLiteral(dbUserName), EscapeSqlLiteral(dbPassword.ToNormalString()));
           result = dbClient.TryExecute(command, true);
         }
       }
@@ -120,16 +120,20 @@ namespace ELROVAN.DataAccess.DbClient {
       return result;
     }
 
+    private static string EscapeSqlLiteral(string value) {
+      return value?.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\"", "\\\"");
+    }
+
     private Result TrySetDatabaseOwner(IDbClient dbClient, string dbUserName, string dbName) {
       Result result;
       try {
         using (var command = dbClient.GetCommand()) {
-          command.CommandText = string.Format(Resources.MySqlClientDbCreator_TrySetDbOwnerCmdFormat, dbName, dbUserName);
+          command.CommandText = string.Format(Resources.MySqlClientDbCreator_TrySetDbOwnerCmdFormat, dbName, EscapeSqlLiteral(dbUserName));
           result = dbClient.TryExecute(command, true);
         }
         if (result)
           using (var command = dbClient.GetCommand()) {
-            command.CommandText = string.Format(Resources.MySqlClientDbCreator_TrySetDbOwnerCmdFormat2, dbUserName);
+            command.CommandText = string.Format(Resources.MySqlClientDbCreator_TrySetDbOwnerCmdFormat2, EscapeSqlLiteral(dbUserName));
             result = dbClient.TryExecute(command, true);
           }
         if (result) {
