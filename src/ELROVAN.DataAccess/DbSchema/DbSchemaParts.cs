@@ -74,7 +74,7 @@ namespace ELROVAN.DataAccess.DbSchema
                 }
                 if (value is DateTime)
                 {
-                    return string.Format("'{0:yyyy-MM-dd HH:mm:ss}'", value);
+                    return string.Format(CultureInfo.InvariantCulture, "'{0:yyyy-MM-dd HH:mm:ss}'", value);
                 }
                 if (value is Enum)
                 {
