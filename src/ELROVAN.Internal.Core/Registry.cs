@@ -189,6 +189,7 @@ public class RegistryMonitor : IDisposable {
 			lock (this._threadLock) {
 				if (!this.IsMonitoring) {
 					this._eventTerminate.Reset();
+					this._eventReInit.Set();
 					this._thread = new Thread(this.MonitorThreaded) {
 						Name = "QuameniaRegistryMonitor",
 						IsBackground = true
@@ -318,6 +319,10 @@ public class RegistryMonitor : IDisposable {
 
 	public void Dispose() {
 		this.Stop();
+
+		foreach (var item in this._monitorList.Values)
+			item.Dispose();
+		this._monitorList.Clear();
 
 		_eventTerminate?.Dispose();
 		_eventReInit?.Dispose();
