@@ -130,13 +130,13 @@ namespace ELROVAN.OperatingSystem.DriveManagement
             {
                 foreach (ManagementObject drive in searcher.Get())
                 {
-                    string driveType = (string)drive.Properties["DriveType"].Value;
+                    string driveType = Convert.ToString(drive.Properties["DriveType"].Value, CultureInfo.InvariantCulture);
                     string driveLetter;
 
                     if (driveType.Equals("2", StringComparison.InvariantCultureIgnoreCase) || driveType.Equals("5", StringComparison.InvariantCultureIgnoreCase))
                     {
                         driveLetter = (string)drive.Properties["DeviceID"].Value;
-                        string driveDetailsQuery = string.Format("SELECT * FROM Win32_LogicalDiskToPartition WHERE Dependent=\"Win32_LogicalDisk.DeviceID=\\\"{0}\\\"\"", driveLetter.Replace(@":", ""));
+                        string driveDetailsQuery = string.Format("SELECT * FROM Win32_LogicalDiskToPartition WHERE Dependent=\"Win32_LogicalDisk.DeviceID=\\\"{0}\\\"\"", driveLetter);
                         using (var searcher2 = new ManagementObjectSearcher() { Query = new ObjectQuery(driveDetailsQuery), Scope = scope, Options = options })
                         {
                             // A drive can be associated with more than one partition
@@ -149,7 +149,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
                                 {
                                     foreach (ManagementObject disk in searcher3.Get())
                                     {
-                                        var name = (string)disk.Properties["DeviceID"].Value;
+                                        var name = driveLetter;
                                         result.Add(char.ToUpperInvariant(name[0]));
                                     }
                                 }
@@ -239,7 +239,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
                 current = currentDrives[drive.DriveLetter];
             }
 
-            if (current != null && keepExisting)
+            if (current != null)
             {
                 if (current.Equals(drive))
                 {
@@ -478,7 +478,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
                     handle = probe.DangerousGetHandle();
                     int b = NativeMethods.DeviceIoControl(handle, NativeMethods.IOCTL.IOCTL_STORAGE_GET_MEDIA_TYPES, IntPtr.Zero, 0, ref disk_geometry, Marshal.SizeOf(disk_geometry), out bytesReturned, IntPtr.Zero);
                     int lastWin32Error = Marshal.GetLastWin32Error();
-                    NativeMethods.CloseHandle(handle);
+                    probe.Close();
 
                     if (b != 0 || lastWin32Error == ERROR_MORE_DATA)
                     {
