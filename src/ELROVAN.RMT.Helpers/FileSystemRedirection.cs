@@ -143,8 +143,8 @@ namespace ELROVAN.OperatingSystem
                 if (Environment.OSVersion.Version.IsWinSrv2008R2OrWin7OrGreater())
                     exceptions.Add(Path.Combine(_System32, "LogFiles"));
                 fileSystemPath = fileSystemPath.ReplacePath(_System32, _System3264, exceptions);
-                fileSystemPath = fileSystemPath.ReplacePath(Path.Combine(_Windir, "Microsoft.NET"),
-                    Path.Combine(_System3264, "Microsoft.NET"));
+                fileSystemPath = fileSystemPath.ReplacePath(Path.Combine(_Windir, "Microsoft.NET", "Framework64"),
+                    Path.Combine(_Windir, "Microsoft.NET", "Framework"));
             }
             return fileSystemPath;
         }
