@@ -309,6 +309,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 
             if (modelParameters.Count() <= 0) return;
 
+            foreach (Parameter modelParam in modelParameters)
+            {
+                modelParam.NoInput = true;
+            }
+
             foreach (var jobInputParameter in inputParameters)
             {
                 member = jobInputParameter.Type.ToLower();
@@ -320,6 +325,9 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                 foreach (var jobParameter in jobInputParameter.JobParameters)
                 {
                     var jobParameterName    = jobParameter.Name.Trim().ToUpper();
+
+                    member = jobInputParameter.Type.ToLower();
+                    containerGuid = jobInputParameter.TaskContainerGuid;
 
                     foreach (Parameter modelParam in modelParameters)
                     {
@@ -333,8 +341,6 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                         var modelParameterBelongsTo = modelParam.Container.Parent.Type.ToLower();
                         var modelParameterKey       = modelParam.Container.Parent.Key;
                         var modelJobGuid            = modelParam.Container.Parent.JobGuid;
-
-                        modelParam.NoInput = true;
 
                         if (
                             (!member.Equals(modelParameterBelongsTo)) ||
