@@ -76,7 +76,7 @@ namespace ELROVAN.AutomationManager.Workflows
 						return Result.OKResult;
 					}
 
-					activeJob = masterJobStatus == JobStatusType.Aborting;
+					activeJob = masterJobStatus == JobStatusType.Active;
 				}
 
 				if (activeJob == true && currentTask.ActiveTaskStatus == JobStatusType.Active)
@@ -486,6 +486,10 @@ namespace ELROVAN.AutomationManager.Workflows
 							{
 								TryUpdateCurrentActivity(dbClient, executingJobId, string.Format(Strings.AgentJobWorkflows_TrySelectJobs_InProgress_SelectedHistoryRows, returnValue.RecordsAffected));
 							}
+						}
+						else
+						{
+							return returnValue;
 						}
 					}
 				}
