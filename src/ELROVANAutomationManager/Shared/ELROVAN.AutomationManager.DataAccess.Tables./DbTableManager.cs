@@ -371,7 +371,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables
                             }
                             if (!string.IsNullOrEmpty(columnName))
                             {
-                                command = string.Format("DROP TRIGGER {0}_id_trigger;CREATE TRIGGER {0}_id_trigger AFTER INSERT OR UPDATE ON {0} FOR EACH ROW WHEN (new.{1} <> new.{2}) BEGIN UPDATE {0} SET {1} = new.{2} where {3} = new.{3}; END; /", tableName, columnName, pkColumns);
+                                command = string.Format("DROP TRIGGER {0}_id_trigger;CREATE TRIGGER {0}_id_trigger AFTER INSERT OR UPDATE ON {0} FOR EACH ROW WHEN (new.{1} <> new.{2}) BEGIN UPDATE {0} SET {1} = new.{2} where {3} = new.{3}; END; /", tableName, columnName, pkColumns, tableName + "_id");
                                 command = DatabaseTableHelper.MapCommandText(dbClient.Type, command);
                                 cmd.CommandType = CommandType.Text;
                                 cmd.CommandText = command;
