@@ -33,6 +33,8 @@ namespace GalvoMex.Collections
 
             protected override void InsertItem(int index, ComplexTreeNode<TSubject> item)
             {
+                if (item != null && item.Parent == _Owner && IndexOf(item) < index)
+                    index--;
                 Detach(item);
                 base.InsertItem(index, item);
                 item.Parent = _Owner;
