@@ -73,7 +73,7 @@ namespace GalvoMex.Collections
             string message;
 
             if (n.Visited == true)
-                return n.Root != root;
+                return !list.Contains(n);
 
             n.Visited = true;
             n.Root = root;
@@ -94,7 +94,7 @@ namespace GalvoMex.Collections
 
             list.Add(n);
 
-            return true;
+            return false;
         }
     }
 }
