@@ -27,11 +27,13 @@ namespace GalvoMex.SystemDiagnostics
             const int tokenGroupsClass = 2;
             var tokenLength = 0;
             var logonSessionString = string.Empty;
+            WindowsIdentity identity = null;
             try
             {                
                 ELROVANDiagnostics.TraceDebug("TokeninformationHelper");
 
-                var tokenHandle = GetIdentityToken();
+                identity = WindowsIdentity.GetCurrent();
+                var tokenHandle = identity.Token;
 
                 Win32Native.GetTokenInformation(tokenHandle, tokenGroupsClass,
                                                 IntPtr.Zero, tokenLength, out tokenLength);
@@ -91,6 +93,13 @@ namespace GalvoMex.SystemDiagnostics
             catch (Exception e)
             {
                 ELROVANDiagnostics.TraceWarning("TokenInformation.GetLogonSessionId Logon Session ID: {0}", e.Message);
+            }
+            finally
+            {
+                if (identity != null)
+                {
+                    identity.Dispose();
+                }
             }
 
             return logonSessionString;
