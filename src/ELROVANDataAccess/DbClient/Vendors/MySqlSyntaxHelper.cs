@@ -204,7 +204,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
         /// <returns>The SQL text to convert a field to INT.</returns>
         public override string ConvertToInt(string fieldname)
         {
-            return $"cast({fieldname} as INT)";
+            return $"cast({fieldname} as SIGNED)";
         }
 
         /// <summary>
