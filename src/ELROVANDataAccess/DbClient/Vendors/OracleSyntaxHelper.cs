@@ -37,7 +37,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
             {
                 #region SQL String Builder
                 StringBuilder sb = new StringBuilder();
-                sb.Append(string.Format("SELECT\r\n\t{0} \r\nFROM\r\n\t{1} \r\n", select, from));
+                sb.Append(string.Format("SELECT * FROM (\r\nSELECT\r\n\t{0} \r\nFROM\r\n\t{1} \r\n", select, from));
                 if (!string.IsNullOrEmpty(where))
                 {
                     sb.Append(string.Format("WHERE\r\n\t{0} \r\n", where));
@@ -50,7 +50,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
                 {
                     sb.Append(string.Format("ORDER BY\r\n\t{0} \r\n", orderBy));
                 }
-                sb.Append(string.Format("WHERE ROWNUM <= {0}", top));
+                sb.Append(string.Format(") WHERE ROWNUM <= {0}", top));
                 #endregion
                 query = sb.ToString();
             }
@@ -76,12 +76,12 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
             try
             {
                 StringBuilder sb = new StringBuilder();
-                sb.Append(string.Format("DELETE S FROM (\r\nSELECT \r\nT.* \r\nFROM \r\n\t{0} T\r\n", from));
+                sb.Append(string.Format("DELETE FROM {0} WHERE ROWID IN (SELECT S.RID FROM (\r\nSELECT \r\nT.ROWID RID \r\nFROM \r\n\t{0} T\r\n", from));
                 if (!string.IsNullOrEmpty(where))
                 {
                     sb.Append(string.Format("WHERE\r\n\t{0} \r\n", where));
                 }
-                sb.Append(string.Format(" \r\n)S WHERE ROWNUM <=\r\n\t{0}\r\n", top));
+                sb.Append(string.Format(" \r\n)S WHERE ROWNUM <=\r\n\t{0}\r\n)", top));
                 query = sb.ToString();
             }
             catch (Exception exc)
@@ -212,7 +212,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
             string intervalTypeString = IntervalTypeToString(intervalType);
             string operatorString = OperatorTypeToString(operatorType);
 
-            return $"({columnName} - sys_extract_utc(systimestamp)) {operatorString} {interval}{intervalTypeString}";
+            return $"(sys_extract_utc(systimestamp) - {columnName}) {operatorString} interval '{interval}' {intervalTypeString}";
         }
 
         /// <summary>
