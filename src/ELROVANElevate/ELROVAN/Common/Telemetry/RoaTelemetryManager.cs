@@ -123,7 +123,7 @@ namespace ELROVAN.AutomationManager.Common.Telemetry
                     var bTasks = b.Tasks;
                     foreach (var key in a.Tasks.Keys)
                     {
-                        bTasks[key] += a.Tasks[key];
+                        bTasks[key] = bTasks.ContainsKey(key) ? bTasks[key] + a.Tasks[key] : a.Tasks[key];
                     }
                     return b;
                 });
