@@ -507,7 +507,7 @@ namespace GalvoMex {
 				decimal intFormat;
 				bool isInt = decimal.TryParse(original, out intFormat);
 
-				if (isInt) {
+				if (isInt || original != null) {
 					if (DateTime.TryParseExact(original, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None, out retval)) {
 
                         if (retval.Ticks == 3155378975999990000L)
@@ -842,6 +842,7 @@ namespace GalvoMex {
 			}
 			catch (Exception ex) {
                 ExceptionHandler.HandleException(ex);
+                throw;
 			}
 
 			return retval;
