@@ -125,7 +125,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     string typeUpdate = string.Empty;
                     if (agentActivation.SystemType != AutomationManager.Enums.SystemType.Workstation)
                     {
-                        typeUpdate = ", Client = 1";
+                        typeUpdate = ", Client = 1, SystemType = @SystemType, SSL = @SSL";
                     }
 
                     string sql =
