@@ -98,7 +98,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
             if (!string.IsNullOrEmpty(whoGuids))
             {
                 var ids = whoGuids.Split(';');
-                var names = whoNames.Split(';');
+                var names = (whoNames ?? string.Empty).Split(';');
                 for (int i = 0, z = 0; z < ids.Length; z++)
                 {
                     var id = ids[z];
