@@ -43,7 +43,8 @@ namespace ELROVAN.AutomationManager.Common.TimedExecution
 
         public bool TaskExists(Guid taskID)
         {
-            return TimedTasks.FirstOrDefault(t => t.ID.Equals(taskID)) != null;
+            lock (_lockMe)
+                return TimedTasks.FirstOrDefault(t => t.ID.Equals(taskID)) != null;
         }
 
         public Guid Register(string name, TimedExecution execution, TimeSpan interval)
@@ -89,10 +90,13 @@ namespace ELROVAN.AutomationManager.Common.TimedExecution
 
         public void TasksCompletedStatus(out int taskCount, out int tasksCompleted)
         {
-            taskCount = TimedTasks.Count;
-            tasksCompleted = 0;
-            var timedTaskList = TimedTasks.Where(t => !t.IsBusy);
-            tasksCompleted = timedTaskList.Count();
+            lock (_lockMe)
+            {
+                taskCount = TimedTasks.Count;
+                tasksCompleted = 0;
+                var timedTaskList = TimedTasks.Where(t => !t.IsBusy);
+                tasksCompleted = timedTaskList.Count();
+            }
         }
 
         public void RunTaskAsap(Guid taskID)
