@@ -152,7 +152,7 @@ namespace GalvoMex.TaskSystem
         {
             FireProgressChanged(new ProgressChangedEventArgs(100, $"{Name} Finished Processing"));
 
-            Outcome = (bool)e.Result ? TaskOutcome.Success : TaskOutcome.Failed;
+            Outcome = e.Error == null && !e.Cancelled && (bool)e.Result ? TaskOutcome.Success : TaskOutcome.Failed;
             State = TaskState.Finished;
 
             Waiter.Set();
@@ -354,16 +354,22 @@ namespace GalvoMex.TaskSystem
         /// <returns>Always returns <c>true</c></returns>
         public bool Run(object taskRunParameters, bool waitForFinish)
         {
-            foreach (var task in _tasks.Values)
-            {
-                task.Run(taskRunParameters);
-            }
-
             // Special case for our special WaitAllTask here, because it clobbers the entire point of this function otherwise
-            if (waitForFinish)
+            if (waitForFinish && !_tasks.ContainsKey(typeof(WaitForAllTasks)))
             {
                 _tasks.Add(typeof(WaitForAllTasks), _waiterTask);
                 _waiterTask.TaskProgress += new Task.OnTaskProgress(t_TaskProgress);
+            }
+
+            foreach (var task in _tasks.Values)
+            {
+                if (task == _waiterTask)
+                    continue;
+                task.Run(taskRunParameters);
+            }
+
+            if (waitForFinish)
+            {
                 _waiterTask.Run(null);
             }
 
