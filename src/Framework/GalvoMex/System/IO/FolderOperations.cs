@@ -179,7 +179,11 @@ namespace GalvoMex
                     }
 
                     destSubDirName = Path.Combine(destFolder, destSubDirName);
-                    CopyFolder(subDir, destSubDirName, folderCopied, fileCopied);
+                    result = CopyFolder(subDir, destSubDirName, folderCopied, fileCopied);
+                    if (result == false)
+                    {
+                        return result;
+                    }
                 }
 
                 result = Result.OKResult;
