@@ -163,6 +163,7 @@ namespace GalvoMex
 		{
 			if (osVersion == null)
 				osVersion = Environment.OSVersion.Version;
+			osVersion = GetRealOSVersion(osVersion);
 
 			return !IsWorkStation && osVersion.IsVersion(6, 2);
 		}
@@ -380,6 +381,7 @@ namespace GalvoMex
 		{
 			if (osVersion == null)
 				osVersion = Environment.OSVersion.Version;
+			osVersion = GetRealOSVersion(osVersion);
 
 			return IsWorkStation && osVersion.IsVersion(6, 2);
 		}
