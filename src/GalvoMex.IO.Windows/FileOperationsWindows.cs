@@ -116,6 +116,11 @@ namespace GalvoMex.IO.Windows
             {
                 startIndex = 1;
             }
+            else if (parts[0].Length == 2 && parts[0][1] == Path.VolumeSeparatorChar)
+            {
+                // Skip drive part.
+                startIndex = 1;
+            }
 
             for (int i = startIndex; i < parts.Length; i++)
             {
@@ -149,6 +154,12 @@ namespace GalvoMex.IO.Windows
                     parts[0] = string.Format(@"{0}{0}{1}", parts[0], Path.DirectorySeparatorChar);
                     startIndex = 1;
                 }
+                else if (parts[0].Length == 2 && parts[0][1] == Path.VolumeSeparatorChar)
+                {
+                    // Skip drive part.
+                    parts[0] = parts[0] + Path.DirectorySeparatorChar;
+                    startIndex = 1;
+                }
 
                 for (int i = startIndex; i < parts.Length; i++)
                 {
@@ -159,10 +170,11 @@ namespace GalvoMex.IO.Windows
 
             result = Path.Combine(parts);
 
-            // If it was a UNC share path then we need to manually fix-up the string array.
-            if (filePath.StartsWith(string.Format(@"{0}{0}?", Path.DirectorySeparatorChar)))
+            // If it was a UNC share path or a rooted path then we need to manually restore the leading separators.
+            int leadingSeparators = filePath.Length - filePath.TrimStart(Path.DirectorySeparatorChar).Length;
+            if (leadingSeparators > 0)
             {
-                result = string.Format(@"{0}{1}", Path.DirectorySeparatorChar, result);
+                result = new string(Path.DirectorySeparatorChar, leadingSeparators) + result;
             }
             return result;
         }
@@ -605,10 +617,14 @@ namespace GalvoMex.IO.Windows
             try
             {
                 int splitAt = filePath.LastIndexOf(Path.DirectorySeparatorChar);
-                if (splitAt > 0)
+                if (splitAt >= 0)
                 {
                     // Set the file name after the last path part.
                     result = filePath.Substring(splitAt + 1);
+                }
+                else
+                {
+                    result = filePath;
                 }
             }
             catch (Exception ex)
@@ -675,7 +691,7 @@ namespace GalvoMex.IO.Windows
                 result = this.Execute(filePath, arguments, workingDirectory, windowStyle, waitForIdleInput, out process, forceRunElevated);
                 if (result)
                 {
-                    if (waitForExit)
+                    if (waitForExit && process != null)
                     {
                         exitCode = this.WaitForProcessExit(process);
                     }
