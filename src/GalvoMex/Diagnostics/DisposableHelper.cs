@@ -107,7 +107,7 @@ namespace GalvoMex
                     throw new ArgumentNullException(nameof(obj));
                 }
 
-                return obj.GetHashCode();
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(obj);
             }
         }
     }
