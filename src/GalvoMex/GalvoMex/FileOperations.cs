@@ -205,7 +205,8 @@ namespace GalvoMex
 					out process,
 					forceRunElevated);
 				if (result.IsOK &&
-					waitForExit)
+					waitForExit &&
+					process != null)
 				{
 					exitCode = WaitForProcessExit(process);
 				}
@@ -297,7 +298,7 @@ namespace GalvoMex
 				}
 
 				// Wait until the GUI window is loaded
-				if (waitForIdleInput)
+				if (waitForIdleInput && process != null)
 				{
 					// NOTE: WaitForInputIdle does NOT work on a process without a window!
 					// So use ONLY on a visible window!
@@ -339,7 +340,8 @@ namespace GalvoMex
 			{
 				result = Execute(processStart, waitForIdleInput, out process);
 				if (result.IsOK &&
-					waitForExit)
+					waitForExit &&
+					process != null)
 				{
 					exitCode = WaitForProcessExit(process);
 				}
@@ -405,7 +407,7 @@ namespace GalvoMex
 				string rawFilePath = Environment.ExpandEnvironmentVariables(filePath);
 				filePath = rawFilePath;
 
-				if (Path.IsPathRooted(filePath) == false)
+				if (Path.IsPathRooted(filePath))
 				{
 					// NOTE:
 					// Even if the file doesn't exist, GetFullPath STILL works and transforms the path
