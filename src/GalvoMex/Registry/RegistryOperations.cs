@@ -40,7 +40,12 @@ namespace GalvoMex
         /// </example>
         public static string CombineKey(params string[] keys)
         {
-            return CombineKey(string.Empty, keys);
+            if (keys == null || keys.Length == 0)
+                return CombineKey(string.Empty, keys);
+            var combinedKey = keys[0];
+            for (var i = 1; i < keys.Length; i++)
+                combinedKey = CombineKey(combinedKey, keys[i]);
+            return combinedKey;
         }
 
         /// <summary>
@@ -487,8 +492,8 @@ namespace GalvoMex
             bool renamed = false;
             try
             {
-                CopySubKeyTree(sourceHive, sourceView, sourceKeyName, targetHive, targetView, targetKeyName, createVolatile);
-                renamed = DeleteKey(sourceHive, sourceView, sourceKeyName);
+                if (CopySubKeyTree(sourceHive, sourceView, sourceKeyName, targetHive, targetView, targetKeyName, createVolatile))
+                    renamed = DeleteKey(sourceHive, sourceView, sourceKeyName);
             }
             catch (Exception)
             {
@@ -1242,7 +1247,7 @@ namespace GalvoMex
             var result = defaultValue;
             try
             {
-                result = (long)GetObject(hive, view, key, valueName, defaultValue);
+                result = Convert.ToInt64(GetObject(hive, view, key, valueName, defaultValue));
             }
             catch (Exception ex)
             {
@@ -1315,7 +1320,7 @@ namespace GalvoMex
             var result = defaultValue;
             try
             {
-                result = (int)GetObject(hive, view, key, valueName, defaultValue);
+                result = Convert.ToInt32(GetObject(hive, view, key, valueName, defaultValue));
             }
             catch (Exception ex)
             {
