@@ -61,8 +61,8 @@ namespace GalvoMex.Security
             if (read < IV_SIZE)
                 throw new CryptographicException("The encrypted data is too short.");
 
-            var aes = CreateAes(key);
-            return new CryptoStream(encrypted, aes.CreateDecryptor(aes.Key, iv), CryptoStreamMode.Read);
+            using (var aes = CreateAes(key))
+                return new CryptoStream(encrypted, aes.CreateDecryptor(aes.Key, iv), CryptoStreamMode.Read);
         }
 
         private static Aes CreateAes(byte[] key)
