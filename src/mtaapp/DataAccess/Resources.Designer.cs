@@ -327,7 +327,7 @@ namespace ELROVAN.DataAccess.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to CREATE USER [{0}] FOR LOGIN [{0}]; EXEC sp_addrolemember N&apos;db_owner&apos;, N&apos;{0}&apos;.
+        ///   Looks up a localized string similar to CREATE USER [{0}] FOR LOGIN [{0}]; EXEC sp_addrolemember N&apos;db_owner&apos;, N&apos;{1}&apos;.
         /// </summary>
         internal static string msSqlSpAddRoleMemberCommand {
             get {

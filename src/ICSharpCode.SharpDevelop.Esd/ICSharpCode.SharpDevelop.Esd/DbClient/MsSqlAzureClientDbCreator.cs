@@ -150,7 +150,7 @@ namespace ELROVAN.DataAccess.DbClient
                     Int32 maxSizeInMB = (Int32)createDbProperties.MaxDatabaseSize;
 
                     dbCommand.CommandText = String.Format(Properties.Resources.msSqlCreateDatabaseCommand_02,
-                        createDbProperties.DatabaseName, maxSizeInMB);
+                        EscapeIdentifier(createDbProperties.DatabaseName), maxSizeInMB);
 
                     result = dbClient.TryExecute(dbCommand, true);
                 }
@@ -176,7 +176,7 @@ namespace ELROVAN.DataAccess.DbClient
                     String escapedPassword = plainPassword == null ? null : plainPassword.Replace("'", "''");
 
                     dbCommand.CommandText = String.Format(Properties.Resources.msSqlCreateLoginCommand_03,
-                        loginName, escapedPassword);
+                        EscapeIdentifier(loginName), escapedPassword);
 
                     result = dbClient.TryExecute(dbCommand, true);
                 }
@@ -199,7 +199,7 @@ namespace ELROVAN.DataAccess.DbClient
                 using (IDbCommand sspAddRoleMemberCommand = dbClient.GetCommand())
                 {
                     sspAddRoleMemberCommand.CommandText = String.Format(Properties.Resources.msSqlSpAddRoleMemberCommand,
-                        loginName);
+                        EscapeIdentifier(loginName), loginName.Replace("'", "''"));
 
                     result = dbClient.TryExecute(sspAddRoleMemberCommand, true);
                 }
@@ -209,7 +209,7 @@ namespace ELROVAN.DataAccess.DbClient
                     using (IDbCommand allowUserOnlyCommand = dbClient.GetCommand())
                     {
                         allowUserOnlyCommand.CommandText = String.Format(Properties.Resources.msSqlDenyLowPermissionsCommand,
-                            loginName);
+                            EscapeIdentifier(loginName));
 
                         result = dbClient.TryExecute(allowUserOnlyCommand, true);
                     }
@@ -222,6 +222,11 @@ namespace ELROVAN.DataAccess.DbClient
             }
 
             return result;
+        }
+
+        private static String EscapeIdentifier(String name)
+        {
+            return name == null ? null : name.Replace("]", "]]");
         }
     }
 }
