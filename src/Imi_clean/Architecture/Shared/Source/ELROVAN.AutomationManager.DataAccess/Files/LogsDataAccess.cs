@@ -52,7 +52,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Files
                                                     )";
 
                     command.AddParameterWithValue("@jobGuid", logEntity.JobGuid);
-                    command.AddParameterWithValue("@dateTime", logEntity.DateTime.ToString("yyyyMMdd HH:mm:ss"));
+                    command.AddParameterWithValue("@dateTime", logEntity.DateTime.ToString("yyyyMMdd HH:mm:ss", CultureInfo.InvariantCulture));
                     command.AddParameterWithValue("@logGuid", logEntity.LogGuid);
                     command.AddParameterWithValue("@fileSize", logEntity.FileSize.ToString(CultureInfo.InvariantCulture));
                     command.AddParameterWithValue("@fileGuid", logEntity.FileGuid);
