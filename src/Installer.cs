@@ -92,7 +92,7 @@ namespace ELROVAN.AutomationManager.SystemInterop
             try
             {
                 uint strLen;
-                if (WTSQuerySessionInformationA(IntPtr.Zero, WTS_CURRENT_SESSION, WTSInfoClass.WTSWinStationName, out buffer, out strLen))
+                if (WTSQuerySessionInformationW(IntPtr.Zero, WTS_CURRENT_SESSION, WTSInfoClass.WTSWinStationName, out buffer, out strLen))
                 {
 
                     wstation = Marshal.PtrToStringAuto(buffer);
@@ -146,6 +146,8 @@ namespace ELROVAN.AutomationManager.SystemInterop
                 if (WTSQuerySessionInformationW(IntPtr.Zero, WTS_CURRENT_SESSION, WTSInfoClass.WTSDomainName, out buffer, out strLen))
                 {
                     dom = Marshal.PtrToStringAuto(buffer);
+                    WTSFreeMemory(buffer);
+                    buffer = IntPtr.Zero;
                 }
                 if (WTSQuerySessionInformationW(IntPtr.Zero, WTS_CURRENT_SESSION, WTSInfoClass.WTSUserName, out buffer, out strLen))
                 {
