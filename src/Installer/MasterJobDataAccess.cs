@@ -40,7 +40,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                     if (top >= 1)
                     {
-                        sb = new StringBuilder(dbClient.GetTopSelectSql(100, MasterJobDbTable.C_GUID,
+                        sb = new StringBuilder(dbClient.GetTopSelectSql((int)top, MasterJobDbTable.C_GUID,
                             ActiveMasterJobDbTable.TableName,
                             $"Status IN {JobStatusHelper.FinishedStateSql}",
                             $"Status,LastModified", string.Empty));
@@ -212,7 +212,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                         foreach (var subtask in subtasks)
                         {
-                            TryDeleteMasterJob(dbClient, subtask, history);
+                            result = TryDeleteMasterJob(dbClient, subtask, history);
+                            if (!result.Success)
+                                return result;
                         }
                     }
 
@@ -412,6 +414,12 @@ AND LastModified > @newerThanDate";
 
                     while (dataReader.Read())
                     {
+                                if (dbClient.Type == DbType.MYSQL || dbClient.Type == DbType.DB2 || dbClient.Type == DbType.ORACLE || dbClient.Type == DbType.MSSQLCE)
+                                {
+                                    if (!dataReader.IsDBNull(0))
+                                        Func(new Tuple<String, Int32>(dataReader.GetString(0), 1));
+                                    continue;
+                                }
                                 var doc1 = dataReader.GetXmlDocument("CompletedTasks", XmlEncodingType.UTF_16);
                                 var tasks = doc1.SelectNodes("//task");
 
