@@ -9,14 +9,19 @@ namespace AddOnImporter
     {
         public static Package Package { get; private set; }
 
+        private static Stream packageStream;
+
         internal static bool InitializeFromLocation(string packagePath)
         {
             if (packagePath == null) throw new ArgumentNullException("packagePath");
 
-            Package = new Package(File.OpenRead(packagePath), "PACKAGE_KEY_PLACEHOLDER");
+            var stream = File.OpenRead(packagePath);
+            if (packageStream != null) packageStream.Dispose();
+            packageStream = stream;
+            Package = new Package(stream, "PACKAGE_KEY_PLACEHOLDER");
             GalvoMex.Singleton<TaskletImportManager>.Reset(); // the contents listed are those of this package
 
-            try { Package.Archive.Scan(); } catch (nsoftware.IPWorksZip.IPWorksZipException) { return false; } // not an archive: no package
+            try { Package.Archive.Scan(); } catch (nsoftware.IPWorksZip.IPWorksZipException) { packageStream.Dispose(); packageStream = null; return false; } // not an archive: no package
 
             if (Package.ContainsFile("console_login.xcp"))
             {
