@@ -57,7 +57,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
 					{
 						valid = false;
 
-						JobStatusType status = JobStatusType.Unknown;
+						JobStatusType status = previousMember is RunbookJob ? ((RunbookJob)previousMember).MasterJobStatus : (previousMember is Task ? (previousMember as Task).Status : JobStatusType.Unknown);
 						JobStatusType expectedStatus = (JobStatusType)int.Parse(this.Value);
 
 						ELROVANDiagnostics.Trace(string.Format("{0} {1} {2}", Job.GetStatusText(status), this.Operator, Job.GetStatusText(expectedStatus)));
