@@ -67,7 +67,8 @@ namespace ELROVAN.AutomationManager.Entities.Security
                 return;
             }
 
-            XmlOperations.SetNodeValue(authenticationNode, ELEMENT_WISDOM_PASSWORD, WisdomPasswordEncrypted);
+            XmlNode wisdomPasswordNode = XmlOperations.SetNodeValue(authenticationNode, ELEMENT_WISDOM_PASSWORD, WisdomPasswordEncrypted);
+            XmlOperations.SetEnumAttributeValue(wisdomPasswordNode, ATTRIBUTE_ENCRYPTION_TYPE, RemoteEncryptionType);
 
         }
         #endregion
