@@ -30,7 +30,14 @@ namespace GalvoMex
 
             if ((attributes != null) && (attributes.Length != 0))
             {
-                value = attributes[0].GetType().GetProperty(property).GetValue(attributes[0], null).ToString();
+                foreach (var info in attributes[0].GetType().GetProperties())
+                {
+                    if (info.PropertyType == typeof(string))
+                    {
+                        value = (string)info.GetValue(attributes[0], null);
+                        break;
+                    }
+                }
             }
 
             return value;
@@ -68,7 +75,13 @@ namespace GalvoMex
                 string value;
                 bool squareLocked;
 
-                if (_attributeValueCache.TryGetValue(propertyKey, out value) == false)
+                bool found;
+                lock (_attributeValueCacheLock)
+                {
+                    found = _attributeValueCache.TryGetValue(propertyKey, out value);
+                }
+
+                if (found == false)
                 {
                     squareLocked = false;
 
