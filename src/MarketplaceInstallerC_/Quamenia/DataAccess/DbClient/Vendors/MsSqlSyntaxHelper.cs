@@ -53,7 +53,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 		public override string DateAdd(string columnName, DbIntervalType intervalType, string interval)
 		{
 			var tIntervalType = IntervalTypeToString(intervalType);
-			return String.Format("DATEADD({0}, {1}, {2})", intervalType, interval, columnName);
+			return String.Format("DATEADD({0}, {1}, {2})", tIntervalType, interval, columnName);
 		}
 
 		public override string UtcDateTime(string columnName)
@@ -166,7 +166,7 @@ namespace ELROVAN.DataAccess.DbClient.Vendors
 				}
 				if (IsSqlServerV2005OrHigher())
 				{
-					cmdString.Append(String.Format("SELECT * FROM (SELECT ROW_NUMBER() OVER({0}) AS rn, {1} FROM {2}", orderBy, select, from));
+					cmdString.Append(String.Format("SELECT * FROM (SELECT ROW_NUMBER() OVER(ORDER BY {0}) AS rn, {1} FROM {2}", orderBy, select, from));
 					if (!String.IsNullOrEmpty(where))
 					{
 						cmdString.Append(String.Format(" WHERE {0}", where));
