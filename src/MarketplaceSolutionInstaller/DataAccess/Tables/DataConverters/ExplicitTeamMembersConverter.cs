@@ -98,7 +98,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.DataConverters
                     dbCommand.CommandText =
 @"
 SELECT
-    [Guid],
+    [AgentGuid],
     [IsPotentialMember]
 FROM [AgentTeam]
 WHERE ([TeamGuid] = @pTeamGuid)
@@ -112,8 +112,8 @@ WHERE ([TeamGuid] = @pTeamGuid)
                         List<AgentMembership> agentMemberships = new List<AgentMembership>();
                         while (dataReader.Read())
                         {
-                            Guid agentGuid = dataReader.GetGuid("Guid");
-                            bool isExplicitMember = dataReader.GetBoolean("IsPotentialMember");
+                            Guid agentGuid = dataReader.GetGuid("AgentGuid");
+                            bool isExplicitMember = !dataReader.GetBoolean("IsPotentialMember");
 
                             agentMemberships.Add(new AgentMembership(agentGuid, isExplicitMember));
                         }
