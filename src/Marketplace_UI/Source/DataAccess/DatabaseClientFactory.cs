@@ -159,7 +159,9 @@ namespace ELROVAN.AutomationManager.DataAccess {
                         try {
                            currentVersion = new Version(currentVersionText);
                         }
-                        catch { }
+                        catch (Exception exception) {
+                           result = new FailedResult(exception);
+                        }
                      }
 
                      dataReader.Close();
