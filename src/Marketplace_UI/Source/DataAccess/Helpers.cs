@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Win32;
 using GalvoMex;
 
@@ -84,20 +85,21 @@ namespace ELROVAN.AutomationManager.DataAccess
       public static string GetMsiProperty(string msiFile, string property)
       {
          string data = string.Empty;
+         object msiInstaller = null, db = null, view = null, parameters = null, record = null;
          try
          {
             // late bound: the Windows Installer automation object has no interop assembly here
-            var msiInstaller = Activator.CreateInstance(Type.GetTypeFromProgID("WindowsInstaller.Installer"));
+            msiInstaller = Activator.CreateInstance(Type.GetTypeFromProgID("WindowsInstaller.Installer"));
             if (msiInstaller != null)
             {
-               var db = ComInvoke(msiInstaller, "OpenDatabase", BindingFlags.InvokeMethod, msiFile, 0);
+               db = ComInvoke(msiInstaller, "OpenDatabase", BindingFlags.InvokeMethod, msiFile, 0);
                var query = "SELECT `Value` FROM `Property` WHERE `Property` = ?";
-               var view = ComInvoke(db, "OpenView", BindingFlags.InvokeMethod, query);
-               var parameters = ComInvoke(msiInstaller, "CreateRecord", BindingFlags.InvokeMethod, 1);
+               view = ComInvoke(db, "OpenView", BindingFlags.InvokeMethod, query);
+               parameters = ComInvoke(msiInstaller, "CreateRecord", BindingFlags.InvokeMethod, 1);
                ComInvoke(parameters, "StringData", BindingFlags.SetProperty, 1, property ?? string.Empty);
                ComInvoke(view, "Execute", BindingFlags.InvokeMethod, parameters);
 
-               var record = ComInvoke(view, "Fetch", BindingFlags.InvokeMethod);
+               record = ComInvoke(view, "Fetch", BindingFlags.InvokeMethod);
                if (record != null)
                {
                   data = (string)ComInvoke(record, "StringData", BindingFlags.GetProperty, 1);
@@ -108,12 +110,39 @@ namespace ELROVAN.AutomationManager.DataAccess
          {
             ExceptionHandler.HandleException(ex);
          }
+         finally
+         {
+            if (view != null)
+            {
+               try
+               {
+                  ComInvoke(view, "Close", BindingFlags.InvokeMethod);
+               }
+               catch (Exception ex)
+               {
+                  ExceptionHandler.HandleException(ex);
+               }
+            }
+            ReleaseCom(record);
+            ReleaseCom(parameters);
+            ReleaseCom(view);
+            ReleaseCom(db);
+            ReleaseCom(msiInstaller);
+         }
          return data;
       }
 
       private static object ComInvoke(object target, string name, BindingFlags flags, params object[] args)
       {
          return target.GetType().InvokeMember(name, flags, null, target, args);
+      }
+
+      private static void ReleaseCom(object comObject)
+      {
+         if (comObject != null && Marshal.IsComObject(comObject))
+         {
+            Marshal.ReleaseComObject(comObject);
+         }
       }
    }
 }
