@@ -124,9 +124,9 @@ namespace ELROVAN.OperatingSystem.FileSystem
                             fShortcut.ExecutablePath = fi.FullName;
                             fShortcut.WorkingDirectory = fi.DirectoryName;
                             fShortcut.Arguments = "";
-                            DesktopManager.SetIconData(fShortcut, IconExtractor.GetIconForFile(fi.FullName, 0, new int[] { 16, 32 }));
                             fShortcut.Location = root.FullName;
                             fShortcut.ShortcutName = Path.GetFileNameWithoutExtension(fi.Name);
+                            DesktopManager.SetIconData(fShortcut, IconExtractor.GetIconForFile(fi.FullName, 0, new int[] { 16, 32 }));
                         }
                         catch (Exception e)
                         {
@@ -167,15 +167,14 @@ namespace ELROVAN.OperatingSystem.FileSystem
                             fShortcut.Arguments = "";
                             StringBuilder url = new StringBuilder(1024);
                             DesktopManager.GetPrivateProfileString("InternetShortcut", "URL", "", url, 1024, fi.FullName);
+                            fShortcut.Location = root.FullName;
+                            fShortcut.ShortcutName = Path.GetFileNameWithoutExtension(fi.Name);
                             DesktopManager.SetIconData(fShortcut, IconExtractor.GetIconForFile(url.ToString(), 0, new int[] { 16, 32 }));
 
                             if (fShortcut.Icon == "")
                             {
                                 DesktopManager.SetIconData(fShortcut, IconExtractor.GetIconFromFiletype(Path.GetExtension(url.ToString()), new int[] { 16, 32 }));
                             }
-
-                            fShortcut.Location = root.FullName;
-                            fShortcut.ShortcutName = Path.GetFileNameWithoutExtension(fi.Name);
                         }
                         catch (Exception e)
                         {
@@ -186,17 +185,25 @@ namespace ELROVAN.OperatingSystem.FileSystem
                         break;
 
                     case ".oldlnk":
+                        fShortcut = null;
+                        ShellLink linkWrapper = null;
                         try
                         {
-                            ShellLink linkWrapper = new ShellLink(fi.FullName);
+                            linkWrapper = new ShellLink(fi.FullName);
 
                             fShortcut = new FileSystemShortcut();
+                            fShortcut.ExecutablePath = fi.FullName;
+                            fShortcut.Arguments = linkWrapper.Arguments;
+                            fShortcut.WorkingDirectory = linkWrapper.WorkingDirectory;
+                            fShortcut.Location = root.FullName;
+                            fShortcut.ShortcutName = Path.GetFileNameWithoutExtension(fi.Name);
+                            fShortcut.ResolvedExecutable = Path.GetFileName(linkWrapper.Target);
 
                             if (!string.IsNullOrEmpty(linkWrapper.IconPath))
                             { 
                                 if(File.Exists(linkWrapper.IconPath))
                                 {
-                                    if (Path.GetExtension(linkWrapper.IconPath).ToLower().Equals(".dll"))
+                                    if (Path.GetExtension(linkWrapper.IconPath).ToLower().Equals(".ico"))
                                     {
 
                                     try
@@ -264,23 +271,19 @@ namespace ELROVAN.OperatingSystem.FileSystem
                                 }
                             }
 
-                            fShortcut.ExecutablePath = fi.FullName;
-
-
-                            fShortcut.Arguments = linkWrapper.Arguments;
-                            fShortcut.WorkingDirectory = linkWrapper.WorkingDirectory;
-                            fShortcut.Location = root.FullName;
-                            fShortcut.ShortcutName = Path.GetFileNameWithoutExtension(fi.Name);
-                            fShortcut.ResolvedExecutable = Path.GetFileName(linkWrapper.Target);
-                            linkWrapper.Dispose();
-
                         }
                         catch (Exception e)
                         {
                             ExceptionHandler.HandleException(e);
                         }
+                        finally
+                        {
+                            if (linkWrapper != null)
+                                linkWrapper.Dispose();
+                        }
 
-                        yield return fShortcut;
+                        if (fShortcut != null)
+                            yield return fShortcut;
                         break;
 
                     default:
