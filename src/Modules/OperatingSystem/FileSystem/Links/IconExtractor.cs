@@ -129,7 +129,8 @@ namespace ELROVAN.OperatingSystem.FileSystem.Links
                     }
 
                     using (var icon = Icon.FromHandle(handle))
-                    using (var bitmap = new Bitmap(icon.ToBitmap(), size, size))
+                    using (var source = icon.ToBitmap())
+                    using (var bitmap = new Bitmap(source, size, size))
                     using (var png = new MemoryStream())
                     {
                         bitmap.Save(png, ImageFormat.Png);
