@@ -120,6 +120,7 @@ namespace GalvoMex.Registry.Interop
 						bufferSize = lpcbData;
 					}
 					data = new byte[bufferSize];
+					lpcbData = bufferSize;
 					retVal = RegQueryValueEx(hkey, valueName, null, ref type, data, ref lpcbData);
 				}
 				while (retVal == 234);
