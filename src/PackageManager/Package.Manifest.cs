@@ -30,7 +30,7 @@ namespace PackageManager
                 string name = Path.GetFileName(path);
                 string realName = Uri.UnescapeDataString(name);
                 string target = path;
-                if (realName != name)
+                if (realName != name && realName != "." && realName != ".." && Path.GetFileName(realName) == realName)
                 {
                     target = Path.Combine(folder, realName);
                     if (Directory.Exists(path))
