@@ -204,6 +204,14 @@ namespace PackageManager
                         {
                             DirectoryCopy(backupTempFolder, extractionFolder, true);
                         }
+                        if (Directory.Exists(backupTempFolder))
+                        {
+                            WorkingFolderManager.CleanUpFolder(backupTempFolder);
+                        }
+                    }
+                    if (tempFolder != null && Directory.Exists(tempFolder))
+                    {
+                        WorkingFolderManager.CleanUpFolder(tempFolder);
                     }
                 }
                 Archive.Dispose();
@@ -362,6 +370,7 @@ namespace PackageManager
                 catch (Exception ex)
                 {
                     ExceptionHandler.HandleException(ex);
+                    throw;
                 }
             }
 
