@@ -145,8 +145,8 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
 
             if (!this.IsPassed)
             {
-                result = this.Operand.Equals(parameter.Name, System.StringComparison.OrdinalIgnoreCase) |
-                    this.Value.Contains(parameter.ReferenceFormat, System.StringComparison.OrdinalIgnoreCase);
+                result = string.Equals(this.Operand, parameter.Name, System.StringComparison.OrdinalIgnoreCase) |
+                    (this.Value?.Contains(parameter.ReferenceFormat, System.StringComparison.OrdinalIgnoreCase) == true);
             }
 
             return result;
