@@ -50,7 +50,7 @@ namespace GalvoMex.IO
             string outPath;
             try
             {
-                if (parts[0].ToUpper().Equals(LongPath.AppDataEnvironmentVariableAllUpper))
+                if (parts.Length > 1 && parts[0].ToUpper().Equals(LongPath.AppDataEnvironmentVariableAllUpper))
                 {
                     if (Enum.TryParse(parts[1], out Environment.SpecialFolder specialFolder))
                     {
@@ -401,6 +401,10 @@ namespace GalvoMex.IO
                 if (pos > 0)
                 {
                     file = filePath.Substring(pos + 1);
+                }
+                else if (pos < 0)
+                {
+                    file = filePath;
                 }
             }
             catch (Exception e)
