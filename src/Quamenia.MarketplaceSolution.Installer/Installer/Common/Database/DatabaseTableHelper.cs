@@ -26,7 +26,7 @@ namespace ELROVAN.AutomationManager.DataAccess
                         commandText = commandText.Replace("ON [PRIMARY]", "");
                         commandText = commandText.Replace("decimal", "DECIMAL");
                         commandText = commandText.Replace("numeric", "DECIMAL");
-                        commandText = commandText.Replace("money", "DECIMAL");
+                        commandText = commandText.Replace("money", "DECIMAL(19,4)");
                         commandText = commandText.Replace("WITH (NOLOCK)", "");
                         commandText = commandText.Replace("nvarchar", "NVARCHAR");
                         commandText = commandText.Replace("float", "FLOAT");
