@@ -15,15 +15,18 @@ namespace ELROVAN.AutomationManager.Common.OperatingSystem
             {
 
                 OSWmiQuery osMgmtService = new OSWmiQuery();
-                ManagementObjectCollection objSet = osMgmtService.WmiExecQuery("select * from Win32_ComputerSystem");
+                using (ManagementObjectCollection objSet = osMgmtService.WmiExecQuery("select * from Win32_ComputerSystem"))
+                {
                 if (objSet.Count.Equals(0)) { return ""; }
 
                 foreach (ManagementBaseObject mbo in objSet)
+                using (mbo)
                 {
                     strHostDomainNameArr = mbo["Domain"].ToString().Split('.');
 
                     strDomain = strHostDomainNameArr.Length.Equals(0) ? mbo["Domain"].ToString().ToUpper().Trim() : strHostDomainNameArr[0].ToUpper().Trim();
 
+                }
                 }
 
             }
@@ -44,8 +47,10 @@ namespace ELROVAN.AutomationManager.Common.OperatingSystem
             var oQuery = new SelectQuery(pstrQuery);
 
             // Use the ManagementObjectSearcher class to execuete the given WQL query.
-            var oMOSearcher = new ManagementObjectSearcher(scope, oQuery);
-            return oMOSearcher.Get();
+            using (var oMOSearcher = new ManagementObjectSearcher(scope, oQuery))
+            {
+                return oMOSearcher.Get();
+            }
         }
     }
 }
