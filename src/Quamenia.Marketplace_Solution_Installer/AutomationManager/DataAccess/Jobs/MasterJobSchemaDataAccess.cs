@@ -203,7 +203,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         startDateTimeColumn = ", StartDateTime = getUTCDate() ";
                     }
 
-                    string sql = string.Format( " UPDATE JobSchemaHistory SET Status = @Status, Schema = @Schema, EndDateTime = COALESCE(EndDateTime, getUTCDate() ) WHERE Id = @Id", startDateTimeColumn );
+                    string sql = string.Format( " UPDATE JobSchemaHistory SET Status = @Status, Schema = @Schema{0}, EndDateTime = COALESCE(EndDateTime, getUTCDate() ) WHERE Id = @Id", startDateTimeColumn );
 
                     dbCommand.CommandType = CommandType.Text;
                     dbCommand.CommandText = sql;
@@ -368,11 +368,11 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 {
                     if( history )
                     {
-                        selectSql = "DELETE JobSchemaHistory FROM JobSchemaHistory INNER JOIN {0} ON JobSchemaHistory.Id = {0}.Id;";
+                        selectSql = string.Format( "DELETE JobSchemaHistory FROM JobSchemaHistory INNER JOIN {0} ON JobSchemaHistory.Id = {0}.Id;", tempTableName );
                     }
                     else
                     {
-                        selectSql = "DELETE JobSchema FROM JobSchema INNER JOIN {0} ON JobSchema.Id = {0}.Id;";
+                        selectSql = string.Format( "DELETE JobSchema FROM JobSchema INNER JOIN {0} ON JobSchema.Id = {0}.Id;", tempTableName );
                     }
                     result = Result.OKResult;
                 }
