@@ -103,7 +103,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                         result = TryGetDirectAndIndirectTeams(dbClient, agentId, out teams);
                     }
 
-                    result = TryGetEveryBootJobsToSchedule(dbClient, everyBootJobs, agentId, teams, out bootJobs);
+                    if (result)
+                    {
+                        result = TryGetEveryBootJobsToSchedule(dbClient, everyBootJobs, agentId, teams, out bootJobs);
+                    }
                 }
                 else
                 {
