@@ -42,7 +42,7 @@ IsCancelRequested = 0 AND IsSynchronizedConfig = 1 AND JobProgressState <> 3 AND
                         masterJobs = new List<MasterJobInfo>();
                         while (reader.Read()) {
                             DateTime dateDue = reader.GetString("NonResponseDate").ToDate(Constants.NullDate);
-                            DateTime lastResponse = reader.GetBoolean("LastResponse") ? DateTime.Now : reader.GetDateTime("LastResponse");
+                            DateTime lastResponse = reader.IsDBNull(reader.GetOrdinal("LastResponse")) ? DateTime.UtcNow : reader.GetDateTime("LastResponse");
                             TimeSpan timeDiff = lastResponse.Subtract(dateDue);
 
                             if (timeDiff.TotalSeconds > 0) {
