@@ -619,7 +619,7 @@ namespace GalvoMex.IO.Windows
         public void WriteAllBytes(string path, byte[] bytes)
         {
             using (FileStream stream = new FileStream(
-                LongHelper.CreateFile(path, FileAccess.Write, FileShare.None, FileMode.CreateNew),
+                LongHelper.CreateFile(path, FileAccess.Write, FileShare.None, FileMode.Create),
                 System.IO.FileAccess.Write))
             {
                 using (BinaryWriter writer = new BinaryWriter(stream))
