@@ -33,7 +33,7 @@ namespace ELROVAN.AutomationManager.Workflows.TransactionHandlers
                 {
                     Guid scheduledRunbookMasterJobId;
 
-                    result = recurringJobScheduler.TryScheduleOrQueueNextJob(dbClient, out scheduledRunbookMasterJobId, TransactionProcessor.ProcessOrQueueStrategy);
+                    result = recurringJobScheduler.TryScheduleOrQueueNextJob(dbClient, out scheduledRunbookMasterJobId, strategy);
                 }
             }
             catch (Exception exception)
