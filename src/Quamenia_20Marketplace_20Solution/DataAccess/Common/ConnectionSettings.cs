@@ -226,6 +226,7 @@ namespace ELROVAN.AutomationManager.DataAccess
             }
             catch (Exception ex)
             {
+                success = false;
                 ExceptionHandler.HandleException(ex);
             }
             return success;
