@@ -244,7 +244,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.DataConverters
                                 Guid variableId = reader.GetGuid("ID");
                                 string variableValue = reader.GetString("Value");
 
-                                XmlDocument valueDoc = XmlOperations.CreateDocument(string.Format(XML_DETAIL, variableValue), XmlEncodingType.UTF_16);
+                                XmlDocument valueDoc = XmlOperations.CreateDocument(string.Format(XML_DETAIL, System.Security.SecurityElement.Escape(variableValue)), XmlEncodingType.UTF_16);
 
                                 globalVariablesContainer.UpdateVariable(variableId, valueDoc.DocumentElement);
                             }
@@ -333,7 +333,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.DataConverters
 
                         if (container != null)
                         {
-                            XmlDocument valueDoc = XmlOperations.CreateDocument(string.Format(XML_DETAIL, tmpVariable.VariableValue), XmlEncodingType.UTF_16);
+                            XmlDocument valueDoc = XmlOperations.CreateDocument(string.Format(XML_DETAIL, System.Security.SecurityElement.Escape(tmpVariable.VariableValue)), XmlEncodingType.UTF_16);
                             container.UpdateVariable(tmpVariable.VariableId, valueDoc.DocumentElement);
                         }
                     }
