@@ -33,11 +33,11 @@ namespace GalvoMex.Msi
                 upgradeCodeStr.Substring(28, 2).StringReverse() +
                 upgradeCodeStr.Substring(30, 2).StringReverse();
 
-            string locationInRegistry = string.Format(@"SOFTWARE\Classes\Installer\Products\{0}", productCode32.ToUpper());
+            string locationInRegistry = string.Format(@"SOFTWARE\Classes\Installer\UpgradeCodes\{0}", productCode32.ToUpper());
 
             string valueName;
 
-            //HKEY_LOCAL_MACHINE\Software\Classes\Installer\Products\D7EAB7D62D2363E42BA727F424F3FF14
+            //HKEY_LOCAL_MACHINE\Software\Classes\Installer\UpgradeCodes\D7EAB7D62D2363E42BA727F424F3FF14
             foreach (String valueName_loopVariable in RegistryOperations.GetValueNames(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64, locationInRegistry))
             {
                 valueName = valueName_loopVariable;
