@@ -43,7 +43,7 @@ public partial class BrowsePackagePage : InternalWizardPage
         openFileDialog.Title = ("Locate solution file.");
         openFileDialog.Filter = ("Quamenia Marketplace Solutions|*.ps1|Nuget Packages|*.nupkg");
         openFileDialog.CheckFileExists = (true);
-        previousFile = openFileDialog.FileName;
+        previousFile = this.txtNuPkgFile.Text;
         if (openFileDialog.ShowDialog() == DialogResult.OK)
         {
             if (!string.IsNullOrEmpty(previousFile) && !previousFile.Equals(openFileDialog.FileName) && (AddOnImporter.PackageResource.Package != null))
