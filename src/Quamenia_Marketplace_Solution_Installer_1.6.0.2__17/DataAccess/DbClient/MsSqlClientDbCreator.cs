@@ -243,7 +243,7 @@ namespace ELROVAN.DataAccess.DbClient
 						}
 						else
 						{
-							dbCommand.CommandText = $"exec sp_changedbowner @loginame = {loginName}";
+							dbCommand.CommandText = $"exec sp_changedbowner @loginame = '{EscapeLiteral(loginName)}'";
 						}
 						result = dbClient.TryExecute(dbCommand, useTransaction: true);
 					}
