@@ -47,7 +47,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
         {
             unchecked
             {
-                return (Value.GetHashCode() * 397) ^ SettingOrigin.GetHashCode();
+                return Value != null ? Value.GetHashCode() : 0;
             }
         }
 
