@@ -63,7 +63,8 @@ namespace ELROVAN.OperatingSystem.DriveManagement
         /// <returns></returns>
         public override int GetHashCode()
         {
-            return (LocalDevice + TargetPath).GetHashCode();
+            return StringComparer.InvariantCultureIgnoreCase.GetHashCode(LocalDevice)
+                ^ StringComparer.InvariantCultureIgnoreCase.GetHashCode(TargetPath);
         }
 
         /// <summary>
@@ -82,7 +83,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
 
                 if (TargetPath.Like(Constants.UncPattern) || TargetPath.Like(Constants.DevicePattern))
                 {
-                    bResult = DefineDosDevice((uint)DDDFlags.DDD_RAW_TARGET_PATH, realLetter, String.Format(@"\??\{0}", TargetPath.Substring(0, 2)));
+                    bResult = DefineDosDevice((uint)DDDFlags.DDD_RAW_TARGET_PATH, realLetter, String.Format(@"\??\{0}", TargetPath));
                     if (!bResult)
                     {
                         bResult = DefineDosDevice((uint)0x0, realLetter, TargetPath);
