@@ -37,6 +37,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 		                        [StatusId] = @statusId
                             WHERE
                                 [MasterJobId] = @masterjobId
+                                AND [StatusId] NOT IN {JobStatusHelper.FinishedStateSql}
                         COMMIT TRAN";
 
                     cmd.CommandType = System.Data.CommandType.Text;
@@ -171,7 +172,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                                     break;
                             }
 
-                            totalJobs++;
+                            totalJobs += count;
                         }
 
                         dataReader.Close();
