@@ -339,6 +339,10 @@ namespace ELROVAN.AutomationManager.Workflows
 							}
 							sequence = new ChangeSetInfo(parentSequence.CSN, parentSequence.JSN);
 						}
+						else
+						{
+							break;
+						}
 					} while (sequence.CSN != 0);
 				}
 
@@ -562,7 +566,7 @@ namespace ELROVAN.AutomationManager.Workflows
 							XmlNode tasksNode = node.SelectSingleNode(".//Tasks");
 							if(tasksNode != null)
 							{
-								tasksNode.RemoveChild(snapshotSkipConfigNode);
+								node.RemoveChild(snapshotSkipConfigNode);
 							}
 						}
 						if(taskTemplate.DocumentElement != null)
