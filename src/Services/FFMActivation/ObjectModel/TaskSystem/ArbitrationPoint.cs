@@ -597,7 +597,10 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            unchecked
+            {
+                return (ForeignKey.GetHashCode() * 397) ^ (Parent != null ? Parent.GetHashCode() : 0);
+            }
         }
     }
 }
