@@ -251,13 +251,21 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
             groupNames = null;
             try
             {
-                PrincipalSearcher searcher = new PrincipalSearcher(new GroupPrincipal(new PrincipalContext(ContextType.Domain, Environment.UserDomainName)));
-                groupNames = new List<string>();
-                foreach (var result in searcher.FindAll())
+                using (PrincipalContext context = new PrincipalContext(ContextType.Domain, Environment.UserDomainName))
+                using (GroupPrincipal groupFilter = new GroupPrincipal(context))
+                using (PrincipalSearcher searcher = new PrincipalSearcher(groupFilter))
+                using (PrincipalSearchResult<Principal> results = searcher.FindAll())
                 {
-                    groupNames.Add(string.Format(@"{0}\{1}", result.Context.Name, result.SamAccountName));
+                    groupNames = new List<string>();
+                    foreach (var result in results)
+                    {
+                        using (result)
+                        {
+                            groupNames.Add(string.Format(@"{0}\{1}", result.Context.Name, result.SamAccountName));
+                        }
+                    }
+                    groupNames.Sort();
                 }
-                groupNames.Sort();
             }
             catch (Exception ex)
             {
