@@ -213,7 +213,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
 			{
 				bool	enabled = reader.GetBoolean("enabled");
 				
-				if(!enabled) continue;
+				if(enabledOnly && !enabled) continue;
 				
 				TaskletEntity tasklet = new TaskletEntity();
 
