@@ -94,6 +94,7 @@ namespace ELROVAN.OperatingSystem.FileSystem
                             executable.Arguments = "";
                             executable.WorkingDirectory = "";
                             executable.ExecutablePath = file.FullName;
+                            executable.ResolvedExecutable = file.Name;
                             executable.Location = root.FullName;
                             yield return executable;
                             break;
@@ -134,7 +135,7 @@ namespace ELROVAN.OperatingSystem.FileSystem
                                         // those right here.
                                         try
                                         {
-                                            Icon icoFile = new Icon(link.IconPath);
+                                            using (Icon icoFile = new Icon(link.IconPath))
                                             using (MemoryStream ms = new MemoryStream())
                                             {
                                                 icoFile.Save(ms);
@@ -181,17 +182,18 @@ namespace ELROVAN.OperatingSystem.FileSystem
                                 }
                                 else
                                 {
+                                    string iconTarget = link.Target;
                                     if (System.IO.Directory.Exists(link.Target))
                                     {
                                         // .lnk was pointing to a folder
-                                        link.Target = "%SystemRoot%\\system32\\folder.ico";
+                                        iconTarget = "%SystemRoot%\\system32\\folder.ico";
                                     }
 
                                     // Target and iconPath can contain environment variables
                                     // We chack to see if Target contains a comma, 
                                     // Target can contain index of icon (integer id) from file, before splliting into array
                                     // We check splitArray length to confirm it contained an icon id
-                                    var splitArray = link.Target.Split(',');
+                                    var splitArray = iconTarget.Split(',');
                                     if (splitArray.Length == 2)
                                     {
                                         int.TryParse(splitArray[1], out iconIndex);
