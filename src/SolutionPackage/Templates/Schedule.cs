@@ -186,6 +186,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
                 }
             }
 
+            if (this.RescheduleStrategy == null)
+            {
+                return null;
+            }
+
             return this.RescheduleStrategy.GetNextRecurringScheduleDate(scheduleDate.Value, IsLocalTime, isFirstSchedule);
         }
 
