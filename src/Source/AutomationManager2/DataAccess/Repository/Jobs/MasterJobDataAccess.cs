@@ -186,7 +186,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
           }
           else
           {
-            newMasterJob.RecurringJobGuid = null;
+            newMasterJob.RunBookJobGuid = null;
             cmd.AddParameterWithValue("@RunBookJobGuid", DBNull.Value);
           }
 
@@ -360,7 +360,7 @@ WHERE
         {
           string extraWhereClause = string.Empty;
 
-          if (currentStatus == default(JobStatusType))
+          if (currentStatus != default(JobStatusType))
           {
             extraWhereClause = @" AND [Status] = @CurrentStatus";
           }
