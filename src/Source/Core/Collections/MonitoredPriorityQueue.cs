@@ -12,6 +12,8 @@ namespace GalvoMex.Collections
     private readonly AutoResetEvent _entryAdded = new AutoResetEvent(false);
     private readonly ManualResetEvent _stop = new ManualResetEvent(false);
     private readonly object _lockMe = new object();
+    private readonly object _monitorLock = new object();
+    private Thread _reader;
 
     protected MonitoredPriorityQueue()
     {
@@ -29,8 +31,24 @@ namespace GalvoMex.Collections
     /// <param name="priority">Thread priority.</param>
     public void StartMonitoring(ThreadPriority priority = ThreadPriority.Normal)
     {
-      _stop.Reset();
-      new Thread(QueueReaderThreaded) { Name = GetType().Name, IsBackground = true, Priority = priority }.Start();
+      lock (_monitorLock)
+      {
+        if (_reader != null && _reader.IsAlive)
+        {
+          // already running, or restarted from within ItemDequeued: keep the single reader thread...
+          if (_stop.WaitOne(0) == false || _reader == Thread.CurrentThread)
+          {
+            _stop.Reset();
+            return;
+          }
+
+          _reader.Join();
+        }
+
+        _stop.Reset();
+        _reader = new Thread(QueueReaderThreaded) { Name = GetType().Name, IsBackground = true, Priority = priority };
+        _reader.Start();
+      }
     }
 
     /// <summary>
