@@ -16,6 +16,7 @@ namespace GalvoMex.Collections
     private readonly object _lockMe = new object();
     private volatile bool _isDisposed;
     private bool _isActive;
+    private Thread _reader;
     private readonly Queue<TQueueEntry> _queue;
 
     protected MonitoredQueue()
@@ -55,10 +56,22 @@ namespace GalvoMex.Collections
       }
 
 
+      // let a previous reader observe the stop signal and exit before re-arming it...
+      Thread previous = _reader;
+      if (previous != null && previous == Thread.CurrentThread)
+      {
+        // restarted from within ItemDequeued: the current reader keeps reading...
+        _stop.Reset();
+        return;
+      }
+      if (previous != null)
+        previous.Join();
+
       _stop.Reset();
 
 
-      new Thread(QueueReaderThreaded) { Name = GetType().Name, IsBackground = true, Priority = priority }.Start();
+      _reader = new Thread(QueueReaderThreaded) { Name = GetType().Name, IsBackground = true, Priority = priority };
+      _reader.Start();
     }
 
 
