@@ -416,6 +416,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
 				            folderId = dataReader.GetGuid("FolderGUID");
 				            result = new DataOKResult(1);
 				        }
+				        else
+				        {
+				            result = new DataOKResult(0);
+				        }
 
 				        dataReader.Close();
 				    }
