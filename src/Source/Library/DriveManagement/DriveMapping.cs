@@ -224,7 +224,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
       {
         return false;
       }
-      if (!string.Equals(leftHandSide.FriendlyName, GetFriendlyName(TargetPath), StringComparison.InvariantCultureIgnoreCase))
+      if (!string.Equals(leftHandSide.FriendlyName, FriendlyName, StringComparison.InvariantCultureIgnoreCase))
       {
         return false;
       }
@@ -422,7 +422,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
           }
           catch (Exception ex)
           {
-            result = new FailedResult(ex.Message);
+            ELROVANDiagnostics.TraceInfo("No network connection found for drive '{0}': {1}", driveMapping.LocalDevice, ex.Message);
           }
           break;
 
@@ -562,7 +562,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
         {
           // Trace that the connection of this drive failed.
           Win32Exception exception = new Win32Exception(result);
-          ELROVANDiagnostics.TraceError("Failed to map drive: {0}->{1}", LocalDevice, this.TargetPath, exception.ToString());
+          ELROVANDiagnostics.TraceError("Failed to map drive: {0}->{1}: {2}", LocalDevice, this.TargetPath, exception.ToString());
           return new FailedResult(exception);
         }
         else
