@@ -219,7 +219,7 @@ namespace ELROVAN.AutomationManager.Workflows.Security
          AllowImportBuildingBlock = fullAccess;
          AllowAuditTrail = fullAccess;
          AllowScheduling = fullAccess;
-         LimitTaskDetails = !fullAccess;
+         LimitTaskDetails = false;
          AllowAddOns = fullAccess;
          InheritPrimaryTeamAccess = fullAccess;
          AllowRemoteConsole = fullAccess;
