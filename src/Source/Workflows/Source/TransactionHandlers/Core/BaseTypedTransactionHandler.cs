@@ -17,7 +17,7 @@ namespace ELROVAN.AutomationManager.Workflows.TransactionHandlers.Core
             if (typedTransaction != null)
                 result = TryProcess(dbClient, typedTransaction, strategy);
             else
-                result = new FailedResult("Invalid transaction {0}.");
+                result = new FailedResult(string.Format("Invalid transaction {0}.", transaction));
 
             return result;
         }
