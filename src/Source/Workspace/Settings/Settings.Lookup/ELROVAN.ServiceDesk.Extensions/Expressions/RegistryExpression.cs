@@ -94,14 +94,15 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
         #region Private Methods
 
         /// <summary>
-        ///     Converts the value to either an int or itself for eventual comparison
+        ///     Converts the value to either an int, a long or itself for eventual comparison
         /// </summary>
         /// <param name="value"></param>
         /// <param name="kind"></param>
         /// <returns></returns>
         private IComparable MakeComparable(string value, RegistryValueKind kind)
         {
-            if (kind == RegistryValueKind.DWord || kind == RegistryValueKind.QWord) return value.ToInt(0);
+            if (kind == RegistryValueKind.DWord) return value.ToInt(0);
+            if (kind == RegistryValueKind.QWord) return long.TryParse(value, out var number) ? number : 0L;
             return value;
         }
 
