@@ -98,7 +98,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
                         cmd.AddParameterWithValue("loginId", 1);
                         cmd.CommandType = CommandType.Text;
 
-                        cmd.CommandText = "update tblLogins set WindowsAccountType = @loginType";
+                        cmd.CommandText = "update tblLogins set WindowsAccountType = @loginType where LoginID = @loginId";
 
                         cmd.AddParameterWithValue("loginType", WindowsAccountType.Wisdom);
 
