@@ -108,7 +108,10 @@ namespace ELROVAN.AutomationManager.Tasklets
                 certificateInfo = null;
 				if (TaskletDecoder.DecodeContent(importBytes, out rawXMLBytes, out certificateInfo))
                 {
-                    XmlDocument packageXML = XmlOperations.CreateDocument(Encoding.ASCII.GetString(rawXMLBytes));
+                    string xmlText;
+                    using (StreamReader xmlReader = new StreamReader(new MemoryStream(rawXMLBytes), Encoding.UTF8, true))
+                        xmlText = xmlReader.ReadToEnd();
+                    XmlDocument packageXML = XmlOperations.CreateDocument(xmlText);
 
 					//	legacy addon.xml is just a <tasklet> node
 					//	< 1.1 has the structure <addons> + <addon> + <tasklets>, it may contain embedded help
