@@ -169,6 +169,7 @@ namespace GalvoMex.Obsolete
             {
                 if (value.Length > 0)
                 {
+                    value = (byte[])value.Clone();
                     int iFromByte = value.GetLowerBound(0);
                     int iTillByte = value.GetUpperBound(0);
                     if (salt)
@@ -434,7 +435,7 @@ namespace GalvoMex.Obsolete
                 result = new string('\0', bytes.Length / 2);
                 GCHandle pinnedArray = GCHandle.Alloc(result, GCHandleType.Pinned);
                 IntPtr pointer = pinnedArray.AddrOfPinnedObject();
-                Marshal.Copy(bytes, 0, pointer, bytes.Length);
+                Marshal.Copy(bytes, 0, pointer, result.Length * 2);
                 pinnedArray.Free();
             }
             catch (Exception eEx)
@@ -452,7 +453,7 @@ namespace GalvoMex.Obsolete
                 result = new char[bytes.Length / 2];
                 GCHandle pinnedArray = GCHandle.Alloc(result, GCHandleType.Pinned);
                 IntPtr pointer = pinnedArray.AddrOfPinnedObject();
-                Marshal.Copy(bytes, 0, pointer, bytes.Length);
+                Marshal.Copy(bytes, 0, pointer, result.Length * 2);
                 pinnedArray.Free();
             }
             catch (Exception eEx)
