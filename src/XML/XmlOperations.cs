@@ -151,7 +151,7 @@ namespace GalvoMex
             
             try
             {
-                return TryFixAndCreateDocument(xml.Split(new[] { Environment.NewLine }, StringSplitOptions.None), preserveWhitespace, lineNumber, linePosition, out document);
+                return TryFixAndCreateDocument(xml.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None), preserveWhitespace, lineNumber, linePosition, out document);
             }
             catch (Exception exception)
             {
@@ -1445,9 +1445,7 @@ namespace GalvoMex
 
                 XmlNode newNode = node.OwnerDocument.CreateElement(newName);
 
-                if (node.ParentNode == null)
-                    node.OwnerDocument.ReplaceChild(newNode, node);
-                else
+                if (node.ParentNode != null)
                     node.ParentNode.ReplaceChild(newNode, node);
 
                 foreach (XmlNode childNode in node.ChildNodes.Cast<XmlNode>().ToList())
