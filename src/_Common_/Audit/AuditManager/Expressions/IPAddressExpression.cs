@@ -252,7 +252,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
 
                 if (mask.Contains(rangeSeparator))
                 {
-                    mask = mask.Replace(rangeSeparator, rangeSeparatorBetween);
+                    mask = "(?:" + mask.Replace(rangeSeparator, rangeSeparatorBetween) + ")";
                 }
 
                 if (mask.Contains(nonNumberString))
@@ -266,7 +266,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
                     strPattern.Append(@"\.");
             }
 
-            return new Regex(strPattern.ToString());
+            return new Regex("^(?:" + strPattern.ToString() + ")$");
         }
 
         private string GetPaddedString(string original)
@@ -281,7 +281,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
 
             for (int i = 0; i < values.Length; i++)
             {
-                match = GetRegexp(values[i]).IsMatch(agentValue);
+                match = GetRegexp(values[i]).IsMatch(agentValue.Trim());
 
                 if (match)
                     break;
