@@ -26,7 +26,7 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
             }
             else
             {
-                ToString();
+                _name = _id.ToString();
             }
         }
         #endregion			
