@@ -92,6 +92,8 @@ namespace GalvoMex
 							}
 						}
 
+						var subFoldersCopied = true;
+
 						foreach (var subFolder in LongDirectory.EnumerateDirectories(sourceFolder))
 						{
 							var subFolderName = Path.GetFileName(subFolder);
@@ -100,11 +102,11 @@ namespace GalvoMex
 							{
 								var destSubFolder = Path.Combine(destFolder, subFolderName);
 
-								CopyFolder(subFolder, destSubFolder, folderCopied, fileCopied);
+								subFoldersCopied &= CopyFolder(subFolder, destSubFolder, folderCopied, fileCopied);
 							}
 						}
 
-						isSuccessful = true;
+						isSuccessful = subFoldersCopied;
 					}
 				}
 			}
