@@ -87,7 +87,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Repository
                             resourceFile.ProductName = dr.GetString("ProductName");
                             resourceFile.FolderID = dr.GetGuid("FolderID");
                             resourceFile.FileInfo.FileName = dr.GetString("FileName");
-                            resourceFile.Enabled = true;
+                            resourceFile.Enabled = dr.GetBoolean("Enabled");
                             resourceFile.FileInfo.FileID = dr.GetGuid("FileID");
                             resourceFile.ResourceType = dr.GetIntAsEnum<ResourceTypes>("ResourceType"); ;
                             resourceFile.Version = dr.GetString("Version");
