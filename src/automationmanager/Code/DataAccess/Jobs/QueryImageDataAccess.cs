@@ -74,7 +74,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 {
                     if (queryImage.Image.DocumentElement != null)
                     {
-                        strQueryXml = queryImage.Image.DocumentElement.InnerXml.Trim();
+                        strQueryXml = queryImage.Image.DocumentElement.OuterXml.Trim();
                     }
                 }
 
