@@ -444,7 +444,10 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
 
                     case RoleProviderActionType.NoActionRequired:
                     {
-                        returnValue = new DataOKResult(0);
+                        if (returnValue)
+                        {
+                            returnValue = new DataOKResult(0);
+                        }
                     }
                     break;
                 }                
@@ -471,7 +474,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
 
                 if (returnValue)
                 {
-                    TrySetAsRoleServiceProvider(dbClient, dispatcherId, DispatcherRoleType.TelemetryCollector, SettingType.TELEMETRY_COLLECTOR, SettingType.UNKNOWN, out isSet);
+                    returnValue = TrySetAsRoleServiceProvider(dbClient, dispatcherId, DispatcherRoleType.TelemetryCollector, SettingType.TELEMETRY_COLLECTOR, SettingType.UNKNOWN, out isSet);
                 }
             }
             catch (Exception ex)
