@@ -111,7 +111,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Notification
             if (entity.StopDateTime != null && entity.StartDateTime != null)
             {
                 TimeSpan duration = entity.StopDateTime.Value.Subtract(entity.StartDateTime.Value);
-                Duration = string.Format("{0}:{1}:{2}", duration.Hours.ToString("00"), duration.Minutes.ToString("00"), duration.Seconds.ToString("00"));
+                Duration = string.Format("{0}:{1}:{2}", ((int)duration.TotalHours).ToString("00"), duration.Minutes.ToString("00"), duration.Seconds.ToString("00"));
             }
             else Duration = "Running";
             What = entity.ModuleName;
