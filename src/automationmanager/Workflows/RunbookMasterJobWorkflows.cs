@@ -222,6 +222,7 @@ namespace ELROVAN.AutomationManager.Workflows
             {
                 new FailedResult(ex);
                 ExceptionHandler.HandleException(ex);
+                throw;
             }
 
         }
