@@ -219,7 +219,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             string corepackCols;
             if(_dbSupportsCorePack)
             {
-                corepackCols = $@",[PackName]=@PackName";
+                corepackCols = $@",[PackName]=@PackName,[IsCorePackMember]=@IsCorePackMember";
             }
             else
             {
