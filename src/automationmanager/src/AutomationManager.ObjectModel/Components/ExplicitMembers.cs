@@ -32,7 +32,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
                     }
                     else
                     {
-                        ELROVANDiagnostics.TraceError("Error reading team member id. Invalid data '{0}'", node.ToString());
+                        ELROVANDiagnostics.TraceError("Error reading team member id. Invalid data '{0}'", node.OuterXml);
                     }
                 }
             }
@@ -64,7 +64,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
         {
             if (IsMember(member))
             {
-                XmlNode node = Xml.SelectSingleNode($"//member[@id='{member.MemberID.ToELROVANString()}']");
+                XmlNode node = Xml.SelectSingleNode($"member[@id='{member.MemberID.ToELROVANString()}']");
                 if (node != null)
                 {
                     Xml.RemoveChild(node);
