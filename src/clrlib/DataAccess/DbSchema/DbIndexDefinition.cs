@@ -106,7 +106,11 @@ namespace ELROVAN.DataAccess.DbSchema
             var columns = string.Join(", ", this.Columns.Select(column => column.GetDefinitionSql(dbType)));
             var onPrimary = DbHelper.GetOnPrimarySql(dbType);
 
-            return string.Format("CREATE {0}INDEX [{1}] ON [{2}] ({3}){4}", clustered, this.Name, this.TableName, columns, onPrimary);
+            var format = dbType == DbType.MYSQL || dbType == DbType.DB2 || dbType == DbType.ORACLE
+                ? "CREATE {0}INDEX {1} ON {2} ({3}){4}"
+                : "CREATE {0}INDEX [{1}] ON [{2}] ({3}){4}";
+
+            return string.Format(format, clustered, this.Name, this.TableName, columns, onPrimary);
         }
     }
 }
