@@ -160,11 +160,11 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                         var guids = XmlOperations.GetNodeValue(whoXml, "./MemberListOriginal");
                         var isTeam = memberListXml != null && XmlOperations.GetAttributeValue(memberListXml, Constants.MemberListTypeAttribute) == Constants.TeamTypeAttributeValue;
 
-                        _who = new WhoSettings(guids, isTeam);
+                        _originalWho = new WhoSettings(guids, isTeam);
                     }
                 }
 
-                return _who;
+                return _originalWho;
             }
             set
             {
