@@ -240,7 +240,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                     cmd.CommandType = CommandType.Text;
 
-                    cmd.AddParameterWithValue("ParentCSN", Constants.ZeroGuid);
+                    cmd.AddParameterWithValue("ParentCSN", 0);
 
                     if (agentId.IsValid())
                     {
