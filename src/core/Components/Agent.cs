@@ -971,7 +971,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
 						if (string.IsNullOrEmpty(userName))
 						{
 							userName = setting.Value;
-							userName = userName.Length > 1 ? userName.Substring(1) : "";
+							userName = userName.Length > 2 ? userName.Substring(2) : "";
 						}
 
 						doc = XmlOperations.CreateDocument(setting.Data1, XmlEncodingType.UTF_16);
