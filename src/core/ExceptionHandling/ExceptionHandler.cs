@@ -176,7 +176,7 @@ namespace GalvoMex
         private static void Exception(Exception ex, string message, string source)
         {
             if (_SinksEnabled)
-                using (var sinks = _ExceptionSinks.GetEnumerator())
+                using (var sinks = CopySinks().GetEnumerator())
                     while (sinks.MoveNext())
                         if (ex == null) 
                             sinks.Current.LogException(message, source);
@@ -184,6 +184,12 @@ namespace GalvoMex
                             sinks.Current.LogException(ex, message, source);
 
             ELROVANDiagnostics.TraceWithException(ELROVANDiagnostics.LogSeverity.Error, ex, source, message);
+        }
+
+        private static List<ExceptionSink> CopySinks()
+        {
+            lock (_LockMe)
+                return new List<ExceptionSink>(_ExceptionSinks);
         }
 
         /// <summary>
@@ -357,6 +363,7 @@ namespace GalvoMex
         /// </summary>
         private class SinkDisableHelper : IDisposable
         {
+            private bool _Acquired;
             /// <summary>
             /// Initializes a new instance of the SinkDisableHelper
             /// </summary>
@@ -364,7 +371,10 @@ namespace GalvoMex
             {
                 ELROVANDiagnostics.TraceWarning("SinkDisableHelper entering semaphore on thread {0}.", Thread.CurrentThread.ManagedThreadId);
                 if (_Semaphore.Wait(TimeSpan.FromMinutes(1)))
+                {
+                    _Acquired = true;
                     _SinksEnabled = false;
+                }
             }
 
             /// <summary>
@@ -373,8 +383,11 @@ namespace GalvoMex
             public void Dispose()
             {
                 ELROVANDiagnostics.TraceWarning("SinkDisableHelper released semaphore on thread {0}.", Thread.CurrentThread.ManagedThreadId);
-                _Semaphore.Release();
+                if (!_Acquired)
+                    return;
+                _Acquired = false;
                 _SinksEnabled = true;
+                _Semaphore.Release();
             }
         }
     }
