@@ -45,7 +45,7 @@ namespace GalvoMex
         /// </summary>
         /// <param name="date"></param>
         /// <returns></returns>
-        public static int ToYearWeekNumber(this DateTime date) { return date.Year*100 + date.ToWeekNumber(); }
+        public static int ToYearWeekNumber(this DateTime date) { return CombineYearWeek(date, date.ToWeekNumber()); }
 
         /// <summary>
         /// Gets the year and week number.
@@ -55,7 +55,22 @@ namespace GalvoMex
         /// <returns></returns>
         public static int ToYearWeekNumber(this DateTime date, CultureInfo cultureInfo)
         {
-            return date.Year*100 + date.ToWeekNumber(cultureInfo);
+            return CombineYearWeek(date, date.ToWeekNumber(cultureInfo));
+        }
+
+        private static int CombineYearWeek(DateTime date, int week)
+        {
+            int year = date.Year;
+            if (week >= 52 && date.Month == 1)
+            {
+                year--;
+            }
+            else if (week == 1 && date.Month == 12)
+            {
+                year++;
+            }
+
+            return year*100 + week;
         }
     }
 }
