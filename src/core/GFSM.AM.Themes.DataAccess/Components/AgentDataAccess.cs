@@ -241,7 +241,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     PropertiesEntity propertiesEntity;
                     result = TryGetAgentPropertiesForAtp(dbClient, agentId, out propertiesEntity, name, domain);
 
-                    if (result.IsOk)
+                    if (result.IsOk && propertiesEntity != null)
                     {
                         agentId = propertiesEntity.OwnerID;
 
@@ -314,14 +314,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     {
                         query += @" 
 						WHERE DateDiff(Hour,	[LASTUPDATEDUTC], getutcdate()) <= @LASTUPDATEDUTCHOURS
-												AND LOWER([PROPERTIES]) LIKE @USERNAMECHECK";
+												AND LOWER(CONVERT(NVARCHAR(MAX), [PROPERTIES])) LIKE @USERNAMECHECK";
                     }
                     else // for maintenance mode
                     {
                         query += @"
 						WHERE PROPERTIES.exist('declare namespace AgentProperties=""http://elrovan.com/tlscomponent/AgentProperties/1.0.0.0"" 
-											(/AgentProperties:AgentProperties/AgentProperties:ConsoleUsers/AgentProperties:User/AgentProperties:UserInfo[fn:lower-case(AgentProperties:UserName) eq ($UN)])')";
-                        dbCommand.AddParameterWithValue("@UN", string.Format("<UserName>{0}</UserName>", personIdentifier.Trim().ToLower()));
+											(/AgentProperties:AgentProperties/AgentProperties:ConsoleUsers/AgentProperties:User/AgentProperties:UserInfo[fn:lower-case((AgentProperties:UserName)[1]) eq sql:variable(""@UN"")])')";
+                        dbCommand.AddParameterWithValue("@UN", personIdentifier.Trim().ToLower());
                     }
 
                     dbCommand.CommandText = query;
@@ -389,12 +389,12 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     dbCommand.AddParameterWithValue("@USERNAMECHECK", string.Format("%{0}%", un));
 
                     // add command parameters
-                    dbCommand.AddParameterWithValue("@UN", string.Format("<UserName>{0}</UserName>", un));
+                    dbCommand.AddParameterWithValue("@UN", un);
                     dbCommand.CommandText = @"
                         SELECT OWNERID,NAME,STATUS,ENABLED,PROPERTIES,UPDATEGUID
 						FROM AGENT WITH (NOLOCK)
 						WHERE PROPERTIES.exist('declare namespace AgentProperties=""http://elrovan.com/tlscomponent/AgentProperties/1.0.0.0"" 
-											(/AgentProperties:AgentProperties/AgentProperties:ConsoleUsers/AgentProperties:User/AgentProperties:UserInfo[fn:lower-case(AgentProperties:UserName) eq ($UN)])')";
+											(/AgentProperties:AgentProperties/AgentProperties:ConsoleUsers/AgentProperties:User/AgentProperties:UserInfo[fn:lower-case((AgentProperties:UserName)[1]) eq sql:variable(""@UN"")])')";
                     // execute the command
                     result = dbClient.TryExecuteReader(dbCommand, out dataReader);
                     if (result.IsOk)
