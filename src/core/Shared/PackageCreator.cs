@@ -196,7 +196,7 @@ namespace ELROVAN.AutomationManager.Updater.Shared
                             }
                             if (!string.IsNullOrWhiteSpace(fileVersion))
                             {
-                                XmlOperations.CreateNode(childNode, Package.INFO_NODE_FILEVERSION, fileVersion.Replace(".", "").Replace(", ", "."));
+                                XmlOperations.CreateNode(childNode, Package.INFO_NODE_FILEVERSION, fileVersion.Replace(", ", ".").Replace(".", ""));
                             }
 
                             string destinationPath = GetDestinationPath(fileType, file.Name);
