@@ -137,7 +137,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Security
                         {
                             if (dataReader.Read())
                             {
-                                if (login.Contains("."))
+                                if (authenticationType == AuthenticationTypes.Windows)
                                 {
                                     isAuthenticated = true;
 
