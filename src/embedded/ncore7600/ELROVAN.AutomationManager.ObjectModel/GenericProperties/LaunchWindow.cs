@@ -26,12 +26,14 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
 
         // agent state info
         private TimeType _timeType;
+        private TimeSpan _dispatcherUtcTimeOffset;
         
         // volatile state
         private bool _lastWindowAvailability;
 
         public LaunchWindow(XmlNode node, TimeSpan dispatcherUtcTimeOffset)
         {
+            _dispatcherUtcTimeOffset = dispatcherUtcTimeOffset;
             if (node != null)
             {
                 string value = XmlOperations.GetNodeValue(node, "WindowRestrictions");
@@ -83,7 +85,8 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
                     }
                     catch (Exception e)
                     {
-                        MessageBox.Show(e.ToString());
+                        ELROVANDiagnostics.TraceInfo("Launch window monitoring error: " + e);
+                        WaitHandle.WaitAny(new[] { token.WaitHandle, _stopEvent.WaitHandle }, 5000);
                     }
                 }
                 
@@ -95,7 +98,9 @@ namespace ELROVAN.AutomationManager.ObjectModel.GenericProperties
         private Dictionary<DayOfWeek, BitArray> WindowRestrictions { get; set; }
 
         // can be overriden by deriving subclasses
-        protected virtual DateTime Now => DateTime.Now;
+        protected virtual DateTime Now => _timeType == TimeType.DispatcherUtcTime
+            ? DateTime.UtcNow + _dispatcherUtcTimeOffset
+            : DateTime.Now;
 
         public virtual bool IsActive()
         {
