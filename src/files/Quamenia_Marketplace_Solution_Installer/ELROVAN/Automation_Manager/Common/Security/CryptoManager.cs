@@ -80,7 +80,7 @@ namespace ELROVAN.AutomationManager.Common.Security
 		/// <returns>string if further error information is not regarded important</returns>
 		private Result Decrypt(byte[] rawEncryptedData, object[] cryptoKeys, out SecureString decryptedString)
 		{
-			Result result = null;
+			Result result = new FailedResult(StringResources.CryptoManager_couldNotCreateHeader);
 			ICryptoAlgorithm algorithm = null;
 
 			decryptedString = null;
