@@ -275,11 +275,11 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
 
                 using (FileStream fs = new FileStream(fileInfo.Info.FullName, FileMode.Open, FileAccess.Read))
                 {
-                    int length = (int)fs.Length;
+                    long length = fs.Length;
 
-                    int remaining = length;
+                    long remaining = length;
 
-                    int pos = 0;
+                    long pos = 0;
 
                     bool ok = true;
 
@@ -299,7 +299,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
                     {
                         if (remaining < blockSize)
                         {
-                            blockSize = remaining;
+                            blockSize = (int)remaining;
                         }
 
                         byte[] block = new byte[blockSize];
