@@ -53,7 +53,8 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
 					if (!lvContent.SmallImageList.Images.ContainsKey(iconKey))
 					{
 						using (var ms = new MemoryStream(tasklet.Entity.Icon16.IconData.Uncompress()))
-							lvContent.SmallImageList.Images.Add(iconKey, new Icon(ms));
+						using (var icon = new Icon(ms))
+							lvContent.SmallImageList.Images.Add(iconKey, icon);
 					}
 				}
 				item.ImageKey = iconKey;
