@@ -109,7 +109,10 @@ namespace ELROVAN.AutomationManager.Tasklets
 				byte[] decodedTaskData;
 				if (TaskletDecoder.DecodeContent(importBytes, out decodedTaskData, out certificateInfo))
 				{
-					XmlNode tasksNode = XmlOperations.CreateDocument(Encoding.ASCII.GetString(decodedTaskData)).DocumentElement.SelectSingleNode("Tasks");
+					string xmlText;
+					using (StreamReader xmlReader = new StreamReader(new MemoryStream(decodedTaskData), Encoding.UTF8, true))
+						xmlText = xmlReader.ReadToEnd();
+					XmlNode tasksNode = XmlOperations.CreateDocument(xmlText).DocumentElement.SelectSingleNode("Tasks");
 					if (tasksNode != null)
 					{
 						foreach (XmlNode taskNode in tasksNode.ChildNodes)
