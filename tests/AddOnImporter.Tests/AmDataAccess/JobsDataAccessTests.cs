@@ -137,5 +137,25 @@ namespace AddOnImporter.Tests.AmDataAccess
                 Assert.Equal(0L, Convert.ToInt64(db.Scalar("SELECT COUNT(*) FROM WebConsoleCommands")));
             }
         }
+
+        [Fact]
+        public void ALogInsertedUnderACultureWithAnotherTimeSeparatorKeepsItsTimeWithColons()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            using (var db = new AmDb())
+            {
+                try
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("fi-FI");   // time separator "."
+                    var log = new LogEntity { LogGuid = Guid.NewGuid(), JobGuid = Guid.NewGuid(), FileGuid = Guid.NewGuid(), DateTime = new DateTime(2024, 5, 6, 7, 8, 9), FileSize = 5, Type = 1 };
+                    AmDb.Ok(LogsDataAccess.TryInsertLog(db.Client, log));
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                }
+                Assert.Equal("20240506 07:08:09", db.Scalar("SELECT DateTime FROM Log"));
+            }
+        }
     }
 }
