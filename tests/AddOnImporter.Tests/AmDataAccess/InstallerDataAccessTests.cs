@@ -139,6 +139,23 @@ namespace AddOnImporter.Tests.AmDataAccess
             }
         }
 
+        [Fact]
+        public void AnUpdatedAddOnStoresItsNewCorePackMembership()
+        {
+            using (var db = new AmDb())
+            {
+                Guid id = Guid.NewGuid();
+                AddOnEntity addon = AddOnEntity.FromEmbeddedPackageXml(XmlOperations.CreateDocument(string.Format(
+                    "<addon><guid>{0}</guid><name>Files</name><packname>Core</packname><corepack>true</corepack><buildversion>1.2</buildversion>" +
+                    "<taskletsguid>{1}</taskletsguid><tasklets><tasklet>copy.tsk</tasklet></tasklets></addon>", id, Guid.NewGuid())).DocumentElement);
+                AmDb.Ok(AddOnsDataAccess.TrySaveAddOn(db.Client, addon));
+                addon.IsCorePackMember = false;
+                AmDb.Ok(AddOnsDataAccess.TrySaveAddOn(db.Client, addon));   // exists: updated
+
+                Assert.Equal(0L, Convert.ToInt64(db.Scalar("SELECT IsCorePackMember FROM Addons")));
+            }
+        }
+
         [Theory]
         [InlineData(0, false, false, false)]
         [InlineData(61, false, false, false)]
