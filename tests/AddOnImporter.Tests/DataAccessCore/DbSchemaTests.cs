@@ -63,6 +63,23 @@ namespace AddOnImporter.Tests.DataAccessCore
             };
         }
 
+        public sealed class GadgetsAttribute : DbTableAttribute { public GadgetsAttribute(string tableName) : base(tableName) { } }
+
+        [Gadgets("Gadgets")]
+        public class GadgetsWithoutPrimaryKey : DbTableDefinition
+        {
+            public override IEnumerable<DbColumnDefinition> Columns => new DbColumnDefinition[]
+            {
+                new DbIntColumnDefinition("Size", false, 0),
+            };
+
+            public override DbPrimaryKeyDefinition PrimaryKey => null;
+
+            public override IEnumerable<DbIndexDefinition> Indexes => Enumerable.Empty<DbIndexDefinition>();
+
+            public override IEnumerable<DbTableRevision> GetTableRevisions => Enumerable.Empty<DbTableRevision>();
+        }
+
         /// <summary>A schema manager of the test whose database level is kept in memory.</summary>
         private sealed class WidgetManager<T> : DbTableManager<T> where T : DbTableAttribute
         {
@@ -123,6 +140,25 @@ namespace AddOnImporter.Tests.DataAccessCore
 
                     // a database already at the level: nothing to do
                     Assert.True(new WidgetManager<WidgetsV2Attribute>(level, 2).TryCheck(client));
+                }
+                finally
+                {
+                    ClientPool.ReturnClient(ref client);
+                }
+            }
+        }
+
+        [Fact]
+        public void TableWithoutPrimaryKeyIsCreatedFromItsDefinition()
+        {
+            using (var db = new TestDatabase(withSchema: false))
+            {
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    Result result = new GadgetsWithoutPrimaryKey().TryCreateTable(client);
+                    Assert.True(result, result.Error);
+                    Assert.True(client.TryTableExists("Gadgets", out bool exists) && exists);
                 }
                 finally
                 {
