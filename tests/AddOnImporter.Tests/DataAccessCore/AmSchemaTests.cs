@@ -83,6 +83,28 @@ namespace AddOnImporter.Tests.DataAccessCore
             }
         }
 
+        /// <summary>A master job table at level 38 is upgraded through revision 39 (MySQL column changes).</summary>
+        [Fact]
+        public void MasterJobTableIsUpgradedThroughRevision39()
+        {
+            using (var db = new TestDatabase())
+            {
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    SqlDialectTests.Execute(client, "DROP TABLE tblMasterJob");
+                    Result result = new MasterJob().TryCreateTable(client);
+                    Assert.True(result, result.Error);
+                    result = new MasterJob().TryUpdateTable(client, 38);
+                    Assert.True(result, result.Error);
+                }
+                finally
+                {
+                    ClientPool.ReturnClient(ref client);
+                }
+            }
+        }
+
         [Fact]
         public void FinishedMasterJobIsMovedToHistoryWithItsFinishStatus()
         {
