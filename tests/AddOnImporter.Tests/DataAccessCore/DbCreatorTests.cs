@@ -62,5 +62,37 @@ namespace AddOnImporter.Tests.DataAccessCore
                 }
             }
         }
+
+        [Fact]
+        public void CreatesALoginWhoseNameHasAnApostrophe()
+        {
+            string name = "amtest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
+            string login = "o'neil_" + name.Substring(7);
+            var properties = new CreateDbProperties
+            {
+                DatabaseName = name,
+                LoginInformation = new DatabaseLoginInformation { UserName = login, Password = "Pw-Orbit-1".ToSecureString() }
+            };
+            try
+            {
+                using (var dba = TestDatabase.AdminClient())
+                {
+                    Result result = new MySqlClientDbCreator().TryCreateDatabase(dba, properties, out IConnectionSettings settings);
+                    Assert.True(result, result.Error);
+                    using (var client = new MySqlClient(settings))
+                    {
+                        SqlDialectTests.Execute(client, "CREATE TABLE Owned (Id INT)");
+                    }
+                }
+            }
+            finally
+            {
+                using (var dba = TestDatabase.AdminClient())
+                {
+                    SqlDialectTests.Execute(dba, "DROP DATABASE IF EXISTS `" + name + "`");
+                    SqlDialectTests.Execute(dba, "DROP USER IF EXISTS '" + login.Replace("'", "''") + "'@'%'");
+                }
+            }
+        }
     }
 }
