@@ -57,6 +57,34 @@ namespace AddOnImporter.Tests.DataAccessCore
             }
         }
 
+        /// <summary>A client disconnected inside a nested transaction commits the next transaction begun on it.</summary>
+        [Fact]
+        public void TransactionAfterDisconnectingInsideANestedOneIsCommitted()
+        {
+            using (var db = new TestDatabase(withSchema: false))
+            {
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                Assert.True(ClientPool.TryGetClient(out IDbClient other));
+                try
+                {
+                    SqlDialectTests.Execute(client, "CREATE TABLE Notes (Id INT NOT NULL PRIMARY KEY)");
+                    Assert.True(client.TryBeginTransaction());
+                    Assert.True(client.TryBeginTransaction());
+                    client.Disconnect();
+
+                    Assert.True(client.TryBeginTransaction());
+                    SqlDialectTests.Execute(client, "INSERT INTO Notes VALUES (1)");
+                    Assert.True(client.TryCommitTransaction());
+                    Assert.Single(SqlDialectTests.Rows(other, "SELECT Id FROM Notes"));
+                }
+                finally
+                {
+                    ClientPool.ReturnClient(ref other);
+                    ClientPool.ReturnClient(ref client);
+                }
+            }
+        }
+
         [Theory]
         [InlineData(false, "Access denied")]
         [InlineData(true, "Unable to connect")]
