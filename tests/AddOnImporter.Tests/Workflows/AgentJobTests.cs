@@ -51,6 +51,17 @@ namespace AddOnImporter.Tests.Workflows
         }
 
         [Fact]
+        public void RunningAgentJobOfAnActiveMasterJobIsReportedActive()
+        {
+            using (var store = new JobsDatastore())
+            {
+                Assert.True(store.Report(JobStatusType.Active, JobStatusType.Active, Guid.NewGuid(), out AgentJobStatusResult status));
+                Assert.Equal(JobStatusType.Active, store.MasterJobStatus());
+                Assert.Equal(AgentJobStatusResult.Active, status);
+            }
+        }
+
+        [Fact]
         public void FinishedAgentJobsTheirStatisticsAndLogsAreCleanedUp()
         {
             using (var store = new JobsDatastore())
