@@ -157,5 +157,17 @@ namespace AddOnImporter.Tests.AmDataAccess
                 Assert.Equal("20240506 07:08:09", db.Scalar("SELECT DateTime FROM Log"));
             }
         }
+
+        [Fact]
+        public void QueryImageIsLoadedAsItWasStored()
+        {
+            using (var db = new AmDb())
+            {
+                var image = XmlOperations.CreateDocument("<Query><Os>Linux</Os><Disk>C:</Disk></Query>");
+                AmDb.Ok(QueryImageDataAccess.TryInsertQueryImage(db.Client, new QueryImageEntity { MasterJobId = Guid.NewGuid(), QueryId = Guid.NewGuid(), AgentId = Guid.NewGuid(), AgentName = "pc1", Image = image }, out Guid id));
+                AmDb.Ok(QueryImageDataAccess.TryGetQueryImage(db.Client, id, out XmlDocument loaded));
+                Assert.Equal(image.DocumentElement.OuterXml, loaded.DocumentElement.OuterXml);
+            }
+        }
     }
 }
