@@ -35,6 +35,23 @@ namespace AddOnImporter.Tests.ObjectModel
         }
 
         [Fact]
+        public void LogOffWithoutAUserNameKeepsTheLastConsoleUser()
+        {
+            Guid agentId = Guid.NewGuid();
+            using (new TestDatabase())
+            {
+                WithClient(client =>
+                {
+                    Assert.True(Agent.TrySetLoggedOnUser(client, agentId, true, "LAB\\operator", DateTime.UtcNow));
+                    Assert.True(Agent.TrySetLoggedOnUser(client, agentId, false, null, DateTime.UtcNow));
+                    Assert.True(ELROVAN.AutomationManager.DataAccess.Common.SettingDataAccess.TryGetSetting(client, SettingType.AGENTLASTKNOWNCONSOLEUSER, agentId, out ELROVAN.AutomationManager.Entities.Setting setting));
+                    Assert.Equal("0:LAB\\operator", setting.Value);
+                    return 0;
+                });
+            }
+        }
+
+        [Fact]
         public void AgentsAndTeamsWithTheirMembersLoad()
         {
             Guid pc1 = Guid.NewGuid(), pc2 = Guid.NewGuid(), pc3 = Guid.NewGuid(), top = Guid.NewGuid(), sub = Guid.NewGuid();
