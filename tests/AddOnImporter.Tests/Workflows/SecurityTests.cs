@@ -88,6 +88,20 @@ namespace AddOnImporter.Tests.Workflows
         }
 
         [Fact]
+        public void DatabaseUserWithADotInItsNameIsCheckedByItsPassword()
+        {
+            using (new TestDatabase())
+            {
+                Login("j.doe", "Secret-1");
+
+                Assert.True(SecurityManager.TryAuthenticate(Request("j.doe", "Secret-1"), null, out bool authenticated));
+                Assert.True(authenticated);
+                Assert.True(SecurityManager.TryAuthenticate(Request("j.doe", "wrong"), null, out authenticated));
+                Assert.False(authenticated);
+            }
+        }
+
+        [Fact]
         public void WithoutLoginsEveryoneHasFullAccess()
         {
             using (new TestDatabase())
