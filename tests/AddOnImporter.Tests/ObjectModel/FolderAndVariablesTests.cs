@@ -70,5 +70,18 @@ namespace AddOnImporter.Tests.ObjectModel
             global = new VariablesContainer(global.Xml);
             Assert.Equal("General", global.GetVariable(host).Category.Name);
         }
+
+        // The value of a variable is changed twice; the XML keeps the last value.
+        [Fact]
+        public void VariableValueIsUpdatedTwice()
+        {
+            var global = new VariablesContainer(null);
+            var host = global.AddVariable("Host", "", global.GetCategory(Guid.Empty), VariableType.Text, Value("<UserName>srv1</UserName>")).Guid;
+            global.UpdateVariable(host, Value("<UserName>srv2</UserName>"));
+            global.UpdateVariable(host, Value("<UserName>srv3</UserName>"));
+
+            global = new VariablesContainer(global.Xml);
+            Assert.Equal("srv3", ((TextValue)global.GetVariable(host).Value).Text);
+        }
     }
 }
