@@ -76,6 +76,7 @@ namespace AddOnImporter.Tests.ObjectModel
         // Team rules match an agent by its addresses (any of them) and operating system.
         [Theory]
         [InlineData("And", "IP", "LIKE", "10.1.*.*", true)]
+        [InlineData("And", "IP", "LIKE", "0.1.2.3", false)]
         [InlineData("And", "IP", "SUBNET", "192.168.5.0#IPv4#255.255.255.0", false)]
         [InlineData("Or", "IP", "SUBNET", "192.168.6.0#IPv4#255.255.255.0", true)]
         [InlineData("And", "MacAddress", "==", "aa-bb-cc-00-11-22;00-11-22-33-44-55", true)]
