@@ -91,6 +91,26 @@ namespace AddOnImporter.Tests.ObjectModel
             Assert.Equal(resolved, module.Parameters[0].Values.Value1);
         }
 
+        // The values entered for a job when it is scheduled go to the job's module parameters.
+        [Fact]
+        public void JobInputValuesGoToTheModuleParameters()
+        {
+            var module = Module.LoadModulesFromTasks(XmlOperations.CreateDocument(JobTasks(), XmlEncodingType.UTF_16)).Values.Single();
+            var ecosystem = new TaskEcosystem();
+            ecosystem.AddMember(module);
+            var input = new JobInputParameter { Type = "module", TaskContainerGuid = module.Key, JobGuid = module.JobGuid };
+            input.JobParameters.Add(new JobParameter { Name = "product", Value1 = "x", TaskContainerGuid = RunbookId.ToString(), TaskContainerType = "runbook" });
+            input.JobParameters.Add(new JobParameter { Name = "app", Value1 = "word" });
+            input.JobParameters.Add(new JobParameter { Name = "path", Value1 = "D:\\word" });
+
+            ecosystem.ProcessInputParameters(new JobInputParameterList { input });
+
+            var parameters = module.Parameters.Cast<Parameter>().ToDictionary(p => p.Name);
+            Assert.Equal("word D:\\word", parameters["app"].Values.Value1 + " " + parameters["path"].Values.Value1);
+            Assert.False(parameters["app"].NoInput);
+            Assert.False(parameters["path"].NoInput);
+        }
+
         [Fact]
         public void XmlBuildersWriteTasksJobsAndParameters()
         {
