@@ -208,7 +208,7 @@ namespace ELROVAN.OperatingSystem.FileSystem
 
                                     try
                                     {
-                                            Icon t = new Icon(linkWrapper.IconPath);
+                                            using (Icon t = new Icon(linkWrapper.IconPath))
                                             using (MemoryStream ms = new MemoryStream())
                                             {
                                                 t.Save(ms);
