@@ -834,7 +834,7 @@ namespace GalvoMex.IO.Windows
                 result = this.Execute(processStart, waitForIdleInput, out process);
                 if (result)
                 {
-                    if (waitForExit)
+                    if (waitForExit && process != null)
                     {
                         exitCode = this.WaitForProcessExit(process);
                     }
