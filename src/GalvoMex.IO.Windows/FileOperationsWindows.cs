@@ -199,7 +199,7 @@ namespace GalvoMex.IO.Windows
             // Try to handle environment variables as special folders first (that have folder options).
             try
             {
-                if (parts[0].ToUpper().Equals(FileOperations.EnvironmentVariables))
+                if (parts.Length > 1 && parts[0].ToUpper().Equals(FileOperations.EnvironmentVariables))
                 {
                     if (Enum.TryParse(parts[1], out Environment.SpecialFolder substitution))
                     {
