@@ -60,5 +60,24 @@ namespace AddOnImporter.Tests.Foundation
             Assert.True(RegistryOperations.TryParseHive("HKLM", out RegistryHive hive) && hive == RegistryHive.LocalMachine);
             Assert.False(RegistryOperations.TryParseHive("HKXX", out hive));
         }
+
+        [Fact]
+        public void RenamingAKeyOntoItselfKeepsItsValues()
+        {
+            RegistryOperations.SetString(_Location, "DBServer", "db.local");
+
+            Assert.False(RegistryOperations.RenameRegistrykey(_Location.Hive, _Location.View, _Location.Key, _Location.Hive, _Location.View, _Location.Key));
+            Assert.Equal("db.local", RegistryOperations.GetString(_Location, "DBServer"));
+        }
+
+        [Fact]
+        public void DWordAndQWordAreReadFromTheOtherStoredFormats()
+        {
+            RegistryOperations.SetString(_Location, "Port", "3306");
+            RegistryOperations.SetDWord(_Location, "Size", 42);
+
+            Assert.Equal(3306, RegistryOperations.GetDWord(_Location, "Port", 0));
+            Assert.Equal(42L, RegistryOperations.GetQWord(_Location, "Size", 0));
+        }
     }
 }
