@@ -79,6 +79,13 @@ namespace AddOnImporter.Tests.Foundation
             Assert.False(XmlOperations.TryCreateDocument("<Root>", out document));
         }
 
+        [Fact]
+        public void InvalidCharactersPastTheFirstLineAreRepairedWhateverTheLineBreaks()
+        {
+            Assert.True(XmlOperations.TryCreateDocument("<Root>\r<A>x\u0001y</A>\r</Root>", out XmlDocument document));
+            Assert.Equal("x\u0001y", document.DocumentElement.GetNodeValue("A"));
+        }
+
         public class Package
         {
             public string Name { get; set; }
