@@ -58,5 +58,17 @@ namespace AddOnImporter.Tests.Foundation
             Assert.Contains("missing", missing.Error);
             Assert.Equal("a_b", FileOperations.ReplaceInvalidFileNameChars("a/b", "_"));
         }
+
+        [Fact]
+        public void CopyingAFolderFailsWhenASubfolderCannotBeCopied()
+        {
+            var src = Path.Combine(_Root, "src");
+            var dest = Path.Combine(_Root, "copy");
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(dest, "sub"), "a file where the subfolder goes");
+
+            Assert.False(FolderOperations.CopyFolder(src, dest));
+            Assert.False(LongFolderOperations.CopyFolder(src, dest));
+        }
     }
 }
