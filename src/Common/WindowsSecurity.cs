@@ -19,7 +19,7 @@ namespace ELROVAN.AutomationManager.Common
       bool adminRole = false;
       try
       {
-        var identity = WindowsIdentity.GetCurrent();
+        using (var identity = WindowsIdentity.GetCurrent())
         if (identity != null)
         { 
           adminRole = new WindowsPrincipal(identity).IsInRole(WindowsBuiltInRole.Administrator);
