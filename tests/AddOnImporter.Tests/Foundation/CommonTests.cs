@@ -98,6 +98,19 @@ namespace AddOnImporter.Tests.Foundation
         }
 
         [Fact]
+        public void FunctionsWithEmptyParenthesesAreReplaced()
+        {
+            Assert.Equal("PC " + Environment.MachineName, "PC #[GetComputerName()]".ParseFunctions());
+        }
+
+        [Fact]
+        public void DateTimeFunctionWritesTheDayOfTheWeek()
+        {
+            var day = DateTime.Now.DayOfWeek;
+            Assert.Equal(day + " " + (int)day, "#[DateTime(::DAY_OF_WEEK_FULL:: ::DAY_OF_WEEK_NUMBER::)]".ParseFunctions());
+        }
+
+        [Fact]
         public void TimeHelpersFormatAndCompareTimesOfDay()
         {
             Assert.Equal("1 day 2 hours 3 minutes 4 seconds", new TimeSpan(1, 2, 3, 4).HumanFormat().Trim());
