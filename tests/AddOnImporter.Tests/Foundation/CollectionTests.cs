@@ -34,6 +34,28 @@ namespace AddOnImporter.Tests.Foundation
             Assert.Single(TopologicalSorter.Sort(new[] { new Step("a", "missing") }));
         }
 
+        [Fact]
+        public void TopologicalSortAcceptsAChainOfThree()
+        {
+            var chain = new[] { new Step("a", "b"), new Step("b", "c"), new Step("c") };
+
+            Assert.Equal(new[] { "c", "b", "a" }, TopologicalSorter.Sort(chain, throwOnError: true).Cast<Step>().Select(s => s.Name));
+        }
+
+        [Fact]
+        public void TreeNodeAddedAgainToItsParentMovesToTheEnd()
+        {
+            var parent = new ComplexTreeNode<string>("parent");
+            var first = new ComplexTreeNode<string>("first");
+            parent.Children.Add(first);
+            parent.Children.Add(new ComplexTreeNode<string>("second"));
+
+            parent.Children.Add(first);
+
+            Assert.Equal(new[] { "second", "first" }, parent.Children.Select(c => c.Subject));
+            Assert.Same(parent, first.Parent);
+        }
+
         private class Folder
         {
             public int Id, ParentId;
