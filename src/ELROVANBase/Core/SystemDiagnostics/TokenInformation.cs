@@ -10,17 +10,6 @@ namespace GalvoMex.SystemDiagnostics
         {
             ELROVANDiagnostics.AddCategoryAssociation(typeof(TokenInformation), "Core");
         }
-        private static IntPtr GetIdentityToken()
-        {
-            var identity = WindowsIdentity.GetCurrent();
-
-            if (identity == null)
-            {
-                throw new Exception("Can not get the identity token");
-            }
-
-            return identity.Token;
-        }
 
         public static string GetLogonSessionId()
         {
