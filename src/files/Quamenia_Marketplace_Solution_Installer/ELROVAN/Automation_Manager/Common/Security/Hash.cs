@@ -67,9 +67,11 @@ namespace ELROVAN.AutomationManager.Common.Security
 
 		private static byte[] CalculateHash(string password, byte[] salt, int iterations)
 		{
-			Rfc2898DeriveBytes deriveBytes = new Rfc2898DeriveBytes(Encoding.ASCII.GetBytes(password), salt, 16);
-			deriveBytes.IterationCount = iterations;
-			return deriveBytes.GetBytes(Pbkdf2OutputLength);
+			using (Rfc2898DeriveBytes deriveBytes = new Rfc2898DeriveBytes(Encoding.ASCII.GetBytes(password), salt, 16))
+			{
+				deriveBytes.IterationCount = iterations;
+				return deriveBytes.GetBytes(Pbkdf2OutputLength);
+			}
 		}
 
 		private static byte[] CalculateSalt()
