@@ -180,7 +180,7 @@ namespace ELROVAN.AutomationManager.Tasklets
                 }
             }
 
-            return FromEntity(entity);
+            return entity != null ? FromEntity(entity) : null;
         }
 
         public static Tasklet FromEmbeddedPackageXml(XmlNode taskletNode, XmlNode helpfilesNode, bool markAsELROVANTasklet)
