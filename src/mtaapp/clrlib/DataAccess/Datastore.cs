@@ -163,6 +163,7 @@ namespace ELROVAN
                 {
                     // Get rid of NULL chars since Replace doesn't seem to be able to find the NULL char.
                     data = data.Replace('\0', ' ');
+                    fixedData = data;
 
                     if (length > 0 && data.Length > length)
                     {
