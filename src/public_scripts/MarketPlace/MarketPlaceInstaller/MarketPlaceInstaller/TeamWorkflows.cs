@@ -72,7 +72,7 @@ namespace ELROVAN.AutomationManager.Workflows
                         }
                     }
                 }
-                if (membershipIsNew)
+                if (membershipIsNew && result)
                 {
                     ELROVANDiagnostics.Trace(string.Format("ServerTrace: (TrySetMember) {0}", team.Name));
                     result = TryProcessDirectNewMember(dbClient, team, member);
