@@ -135,15 +135,18 @@ namespace ELROVAN.AutomationManager.Tasklets
 				long length = helpFileInfo.Length;
 				if (FileOperations.TryGetFileInfo(helpfilePath, out helpFileInfo) && TryGetHelpFileStream(helpfilePath, out var fileStream))
 				{
-					using (MemoryStream memoryStream = new MemoryStream())
+					using (fileStream)
 					{
-						fileStream.CopyTo(memoryStream);
-						helpBytes = memoryStream.ToArray();
-						memoryStream.Close();
-						memoryStream.TryDispose(false);
+						using (MemoryStream memoryStream = new MemoryStream())
+						{
+							fileStream.CopyTo(memoryStream);
+							helpBytes = memoryStream.ToArray();
+							memoryStream.Close();
+							memoryStream.TryDispose(false);
+						}
+						fileStream.Close();
+						fileStream.TryDispose(false);
 					}
-					fileStream.Close();
-					fileStream.TryDispose(false);
 					crc32Hash = TryGetCRC32FromBytes(helpBytes);
 					result = true;
 				}
