@@ -29,7 +29,11 @@ namespace ELROVAN.AutomationManager.Tasklets
 			Result result = Result.OKResult;
 			foreach (Tasklet item in this)
 			{
-				result = TaskletsDataAccess.TrySaveTasklet(dbClient, item.Entity);
+				Result itemResult = TaskletsDataAccess.TrySaveTasklet(dbClient, item.Entity);
+				if (result)
+				{
+					result = itemResult;
+				}
 			}
 			return result;
 		}
