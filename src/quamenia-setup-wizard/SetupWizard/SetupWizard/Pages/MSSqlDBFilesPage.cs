@@ -112,12 +112,12 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
 
     private void btnBrowseDataFolder_Click(object sender, EventArgs e)
     {
-      this.txtDataFile.Text = Path.Combine(this.SelectFolder(Path.GetDirectoryName(this.txtDataFile.Text)), Path.GetFileName(this.txtDataFile.Text));
+      this.txtDataFile.Text = Path.Combine(this.SelectFolder(string.IsNullOrWhiteSpace(this.txtDataFile.Text) ? string.Empty : Path.GetDirectoryName(this.txtDataFile.Text)) ?? string.Empty, Path.GetFileName(this.txtDataFile.Text));
     }
 
     private void btnBrowseTransactionLogFolder_Click(object sender, EventArgs e)
     {
-      this.txtLogFile.Text = Path.Combine(this.SelectFolder(Path.GetDirectoryName(this.txtLogFile.Text)), Path.GetFileName(this.txtLogFile.Text));
+      this.txtLogFile.Text = Path.Combine(this.SelectFolder(string.IsNullOrWhiteSpace(this.txtLogFile.Text) ? string.Empty : Path.GetDirectoryName(this.txtLogFile.Text)) ?? string.Empty, Path.GetFileName(this.txtLogFile.Text));
     }
 
     private string GetDefaultDataLocation()
