@@ -108,7 +108,7 @@ namespace GalvoMex.IO.Windows
 			}
 			else if(dir.IndexOf(@"\\?\", StringComparison.Ordinal)==0)
 			{
-				int slashIndex = dir.IndexOf(@"\", 3, StringComparison.Ordinal);
+				int slashIndex = dir.IndexOf(@"\", 4, StringComparison.Ordinal);
 				if(dir.LastIndexOf(@"\", dir.Length-1, StringComparison.Ordinal)==slashIndex)
 				{
 					return Directory.Exists(dir);
