@@ -13,6 +13,7 @@ namespace GalvoMex.ExceptionHandling
 		#region Fields
 
 		private static readonly Dictionary<int, Dictionary<int, ThreadSinkDisabler>> _ThreadSinkDisablers = new Dictionary<int, Dictionary<int, ThreadSinkDisabler>>();
+		private static readonly object _ThreadSinkDisablersLock = new object();
 
 		#endregion
 
@@ -20,27 +21,33 @@ namespace GalvoMex.ExceptionHandling
 
 		public static bool HasDisablersForThread(int threadId)
 		{
-			return _ThreadSinkDisablers.ContainsKey(threadId);
+			lock (_ThreadSinkDisablersLock) return _ThreadSinkDisablers.ContainsKey(threadId);
 		}
 
 		public static void RegisterHelper(ThreadSinkDisabler helper)
 		{
-			Dictionary<int, ThreadSinkDisabler> disablers;
-			if (!_ThreadSinkDisablers.TryGetValue(helper.ThreadId, out disablers))
+			lock (_ThreadSinkDisablersLock)
 			{
-				disablers = new Dictionary<int, ThreadSinkDisabler>();
-				_ThreadSinkDisablers.Add(helper.ThreadId, disablers);
+				Dictionary<int, ThreadSinkDisabler> disablers;
+				if (!_ThreadSinkDisablers.TryGetValue(helper.ThreadId, out disablers))
+				{
+					disablers = new Dictionary<int, ThreadSinkDisabler>();
+					_ThreadSinkDisablers.Add(helper.ThreadId, disablers);
+				}
+				helper.SequenceNumber = disablers.Count;
+				disablers.Add(helper.SequenceNumber, helper);
 			}
-			helper.SequenceNumber = disablers.Count;
-			disablers.Add(helper.SequenceNumber, helper);
 		}
 
 		private static void RemoveNewerHelpers(int threadId, int minimumSeqno)
 		{
-			Dictionary<int, ThreadSinkDisabler> disablers;
-			if (!_ThreadSinkDisablers.TryGetValue(threadId, out disablers)) return;
-			disablers.Keys.ToList().Where(k => k >= minimumSeqno).ForEach(m => _ThreadSinkDisablers[threadId].Remove(m));
-			if (_ThreadSinkDisablers[threadId].Count == 0) _ThreadSinkDisablers.Remove(threadId);
+			lock (_ThreadSinkDisablersLock)
+			{
+				Dictionary<int, ThreadSinkDisabler> disablers;
+				if (!_ThreadSinkDisablers.TryGetValue(threadId, out disablers)) return;
+				disablers.Keys.ToList().Where(k => k >= minimumSeqno).ForEach(m => _ThreadSinkDisablers[threadId].Remove(m));
+				if (_ThreadSinkDisablers[threadId].Count == 0) _ThreadSinkDisablers.Remove(threadId);
+			}
 		}
 
 		#endregion
