@@ -53,7 +53,16 @@ namespace ELROVAN.FileSystem
                 pUniversalNameInfo = Marshal.AllocHGlobal(bufferSize);
 
                 //get the universal path into buffer
-                if (WNetGetUniversalName(path, UNIVERSAL_NAME_INFO_LEVEL, pUniversalNameInfo, ref bufferSize) == (int)WNetGetUniversalNameError.RESULT_OK)
+                int result = WNetGetUniversalName(path, UNIVERSAL_NAME_INFO_LEVEL, pUniversalNameInfo, ref bufferSize);
+                if (result == (int)WNetGetUniversalNameError.ERROR_MORE_DATA)
+                {
+                    //buffer was too small, bufferSize now holds the required size
+                    Marshal.FreeHGlobal(pUniversalNameInfo);
+                    pUniversalNameInfo = IntPtr.Zero;
+                    pUniversalNameInfo = Marshal.AllocHGlobal(bufferSize);
+                    result = WNetGetUniversalName(path, UNIVERSAL_NAME_INFO_LEVEL, pUniversalNameInfo, ref bufferSize);
+                }
+                if (result == (int)WNetGetUniversalNameError.RESULT_OK)
                 {
                     universalPath = Marshal.PtrToStringAuto(((UNIVERSALNAMEINFO) Marshal.PtrToStructure(pUniversalNameInfo, typeof (UNIVERSALNAMEINFO))).lpUniversalName);
                 }
