@@ -121,7 +121,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
 					result = TeamMembersDataAccess.TryIsMemberOfTeam(dbClient, teamId, memberId, out isMemberOfChildTeam);
 				}
 
-				if (!isMemberOfChildTeam)
+				if (result && !isMemberOfChildTeam)
 				{
 					result = TeamMembersDataAccess.TryGetChildTeams(dbClient, teamId, out List<Guid> childTeams);
 					if (result.HasRecordsAffected)
