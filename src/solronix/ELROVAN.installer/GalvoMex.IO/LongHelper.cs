@@ -54,7 +54,7 @@ namespace GalvoMex.IO
         {
             if (low < 0)
             {
-                return (high << 32) - low;
+                return (high << 32) + (low & 0xFFFFFFFF);
             }
 
             return (high << 32) + low;
@@ -137,7 +137,7 @@ namespace GalvoMex.IO
             using (var handle = CreateFile(path))
             using (var streamWriter = new FileStream(handle, FileAccess.ReadWrite))
             {
-                var typeName = Encoding.ASCII.GetBytes($"\x7fELF");
+                var typeName = Encoding.ASCII.GetBytes($"\u007fELF");
                 streamWriter.Write(typeName, 0, typeName.Length);
             }
         }
@@ -750,9 +750,10 @@ namespace GalvoMex.IO
             var capacity = buffer.Capacity;
             uint length;
 
-            while ((length = Interop.GetShortPathName(longName, buffer, (uint)capacity)) != 0)
+            while ((length = Interop.GetShortPathName(longName, buffer, (uint)capacity)) > capacity)
             {
-                break;
+                capacity = (int)length;
+                buffer.EnsureCapacity(capacity);
             }
 
             if (length == 0)
