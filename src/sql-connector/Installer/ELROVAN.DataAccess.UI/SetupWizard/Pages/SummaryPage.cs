@@ -20,8 +20,8 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
         {
             StringBuilder summText = new StringBuilder();
             summText.AppendLine(Resources.SetupSummary);
-            summText.AppendLineFormat(Resources.DBType, CollectedData.DBAConnectionSettings.Server.Replace(@"\", @"\\"));
-            summText.AppendLineFormat(Resources.DatabaseName, CollectedData.CreateDatabaseInfo.DatabaseName.Replace(@"\", @"\\"));
+            summText.AppendLineFormat(Resources.DBType, CollectedData.DBAConnectionSettings.Server.Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}"));
+            summText.AppendLineFormat(Resources.DatabaseName, CollectedData.CreateDatabaseInfo.DatabaseName.Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}"));
             summText.AppendLineFormat(Resources.Encryption, CollectedData.DBAConnectionSettings.ProtocolEncryption ? Resources.Yes : Resources.No);
 
             switch (CollectedData.DBAConnectionSettings.DatabaseType)
@@ -29,11 +29,11 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
                 case DbType.MSSQL:
                     summText.AppendLine();
                     summText.AppendLineFormat(Resources.TransactionLog);
-                    summText.AppendLineFormat(Resources.DatabaseFile, CollectedData.CreateDatabaseInfo.DatafileInformation.FilePath.Replace(@"\", @"\\"));
+                    summText.AppendLineFormat(Resources.DatabaseFile, CollectedData.CreateDatabaseInfo.DatafileInformation.FilePath.Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}"));
                     summText.AppendLineFormat(Resources.InitialSize, CollectedData.CreateDatabaseInfo.DatafileInformation.InitialSize);
                     summText.AppendLineFormat(Resources.AutoGrowthSize, CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowSize, CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowType == Granularity.KB ? Resources.lblKB : Resources.lblMB);
                     summText.AppendLine();
-                    summText.AppendLineFormat(Resources.dbDatabaseFile, CollectedData.CreateDatabaseInfo.LogfileInformation.FilePath.Replace(@"\", @"\\"));
+                    summText.AppendLineFormat(Resources.dbDatabaseFile, CollectedData.CreateDatabaseInfo.LogfileInformation.FilePath.Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}"));
                     summText.AppendLineFormat(Resources.InitialSize, CollectedData.CreateDatabaseInfo.LogfileInformation.InitialSize);
                     summText.AppendLineFormat(Resources.AutoGrowthSize, CollectedData.CreateDatabaseInfo.LogfileInformation.AutoGrowSize, CollectedData.CreateDatabaseInfo.LogfileInformation.AutoGrowType == Granularity.KB ? Resources.lblKB : Resources.lblMB);
                     break;
@@ -49,7 +49,7 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
                     {
                         summText.AppendLine();
                         summText.AppendLineFormat(Resources.TransactionLog);
-                        summText.AppendLineFormat(Resources.DatabaseFile, CollectedData.CreateDatabaseInfo.DatafileInformation.FilePath.Replace(@"\", @"\\"));
+                        summText.AppendLineFormat(Resources.DatabaseFile, CollectedData.CreateDatabaseInfo.DatafileInformation.FilePath.Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}"));
                         summText.AppendLineFormat(Resources.InitialSize, CollectedData.CreateDatabaseInfo.DatafileInformation.InitialSize);
                         summText.AppendLineFormat(Resources.AutoGrowthSize, CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowSize, CollectedData.CreateDatabaseInfo.DatafileInformation.AutoGrowType == Granularity.KB ? Resources.lblKB : Resources.lblMB);
                     }
@@ -63,7 +63,7 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
                 }
                 else
                 {
-                    summText.AppendLineFormat(Resources.DataAccessLoggedByUser, CollectedData.CreateDatabaseInfo.LoginInformation.UserName.Replace(@"\", @"\\"));
+                    summText.AppendLineFormat(Resources.DataAccessLoggedByUser, CollectedData.CreateDatabaseInfo.LoginInformation.UserName.Replace(@"\", @"\\").Replace("{", @"\{").Replace("}", @"\}"));
                     summText.AppendLineFormat(Resources.DataAccessLoggedPassword);
                 }
 
