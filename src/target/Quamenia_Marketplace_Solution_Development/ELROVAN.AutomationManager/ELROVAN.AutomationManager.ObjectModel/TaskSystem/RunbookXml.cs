@@ -53,7 +53,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                 XmlNode parameters = GalvoMex.XmlOperations.CreateNode(jobsXml, AMFields.PARAMETERS_NODE);
                 foreach (IParameter p in runbook.Parameters)
                 {
-                    parameters.AppendChild(p.Xml);
+                    parameters.AppendChild(tasksXml.ImportNode(p.Xml, true));
                 }
 
                 foreach (ITaskSystemContainer o in e.AllMembersRecursive)
@@ -415,6 +415,8 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                         //Find the jobs node
                         if (GalvoMex.XmlOperations.NodeExist(taskNode, AMFields.JOBS_NODE))
                             jobsNode = taskNode.SelectSingleNode(AMFields.JOBS_NODE);
+                        else
+                            jobsNode = null;
                         
 
                         if (jobsNode != null)
