@@ -132,7 +132,8 @@ namespace ELROVAN.AutomationManager.Tasklets
 
         public static Tasklet FromXml(XmlDocument taskletDoc, XmlNode helpfilesNode)
         {
-            Tasklet tasklet = FromEntity(TaskletEntity.FromXml(taskletDoc));
+            TaskletEntity entity = TaskletEntity.FromXml(taskletDoc);
+            Tasklet tasklet = entity != null ? FromEntity(entity) : null;
             if (tasklet != null)
             {
                 tasklet.LoadHelpFileFromEmbeddedPackageXml(helpfilesNode);
