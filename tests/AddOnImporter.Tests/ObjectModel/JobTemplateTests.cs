@@ -54,5 +54,16 @@ namespace AddOnImporter.Tests.ObjectModel
             Assert.True(copy.SelectOneAgent && copy.ScheduleInParallel);
             Assert.Equal(30, copy.Timeout);
         }
+
+        [Fact]
+        public void ReappliedTaskWithoutJobsLeavesTheJobGuidOfTheTaskBeforeIt()
+        {
+            Guid jobTask = Guid.NewGuid();
+            var tasks = XmlOperations.CreateDocument("<Tasks><Task><Jobs><Guid>" + jobTask + "</Guid></Jobs></Task><Task/></Tasks>", XmlEncodingType.UTF_16);
+
+            var what = new WhatReapplyTasks(tasks, "reapply");
+
+            Assert.Equal(jobTask, XmlOperations.GetGuidNodeValue(what.Tasks.SelectSingleNode("Tasks/Task/Jobs"), "Guid"));
+        }
     }
 }
