@@ -30,7 +30,7 @@ namespace ELROVAN.AutomationManager.Tasklets
         {
             Tasklet tasklet = null;
             TaskletContent taskletContent;
-            if (TaskletContentHelper.InitializeFromEncodedContent(entity.EncodedContent, out taskletContent))
+            if (entity != null && TaskletContentHelper.InitializeFromEncodedContent(entity.EncodedContent, out taskletContent))
             {
                 tasklet = new Tasklet(entity, taskletContent);
             }
@@ -132,8 +132,7 @@ namespace ELROVAN.AutomationManager.Tasklets
 
         public static Tasklet FromXml(XmlDocument taskletDoc, XmlNode helpfilesNode)
         {
-            TaskletEntity entity = TaskletEntity.FromXml(taskletDoc);
-            Tasklet tasklet = entity != null ? FromEntity(entity) : null;
+            Tasklet tasklet = FromEntity(TaskletEntity.FromXml(taskletDoc));
             if (tasklet != null)
             {
                 tasklet.LoadHelpFileFromEmbeddedPackageXml(helpfilesNode);
@@ -181,7 +180,7 @@ namespace ELROVAN.AutomationManager.Tasklets
                 }
             }
 
-            return entity != null ? FromEntity(entity) : null;
+            return FromEntity(entity);
         }
 
         public static Tasklet FromEmbeddedPackageXml(XmlNode taskletNode, XmlNode helpfilesNode, bool markAsELROVANTasklet)
