@@ -10,7 +10,7 @@ namespace AddOnImporter.Tests
 {
     /// <summary>
     /// A fresh MariaDB database for a test, created with the product's own MySQL database creator (database and login)
-    /// and loaded with the schema that ships with the program (AutomationManager.DataAccess/Schema/mysql.sql).
+    /// and loaded with the schema that ships with the program (ELROVAN/AutomationManager/DataAccess/Schema/mysql.sql).
     /// The server is the one .ci/run starts: AM_TEST_DB_SERVER (127.0.0.1), AM_TEST_DB_USER / AM_TEST_DB_PASSWORD (amtest).
     /// </summary>
     internal sealed class TestDatabase : IDisposable
@@ -43,7 +43,7 @@ namespace AddOnImporter.Tests
             }
 
             if (withSchema)
-                RunScript(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutomationManager.DataAccess", "Schema", "mysql.sql")));
+                RunScript(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ELROVAN", "AutomationManager", "DataAccess", "Schema", "mysql.sql")));
             if (initializeDatastore)
                 Assert.True(Datastore.Initialize(Settings, new ELROVAN.AutomationManager.DataAccess.TableNameProvider()));
         }
