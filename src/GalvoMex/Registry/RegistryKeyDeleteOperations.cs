@@ -69,9 +69,9 @@ namespace GalvoMex.Registry
 						if (registryKeyDeleteOperations.GetKeyInfo().SubKeyCount > 0)
 						{
 							string[] subKeyNames = registryKeyDeleteOperations.GetSubKeyNames();
-							for (int num = 0; num < subKeyNames.Length; num++)
+							for (int index = 0; index < subKeyNames.Length; index++)
 							{
-								string name = subKeyNames[num];
+								string name = subKeyNames[index];
 								registryKeyDeleteOperations.DeleteSubKeyInternal(name);
 							}
 						}

@@ -663,25 +663,23 @@ namespace ELROVAN.AutomationManager.Workflows
 
                 XmlNode nd = XmlOperations.CreateNode(exportDocument.DocumentElement, MasterJobFields.GROUP_MAIN_INFORMATION);
 
-                XmlNode nd1 = ExportMasterJobInfo(masterJob, nd);
-                
-                XmlNode nd2 = nd1;
+                XmlNode masterJobNode = ExportMasterJobInfo(masterJob, nd);
 
-                if (nd2 == null)
+                if (masterJobNode == null)
                 {
                     return new DataOKResult(1);
                 }
 
                 if (masterJob.Who.IsTeam)
                 {
-                    result = TryExportTeamsInfo(dbClient, masterJob, xmlGlobalCustomProperties, nd2);
+                    result = TryExportTeamsInfo(dbClient, masterJob, xmlGlobalCustomProperties, masterJobNode);
                     if (!result)
                     {
                         return result;
                     }
                 }
 
-                XmlNode nd3 = XmlOperations.CreateNode(nd2, MasterJobFields.GROUP_AGENTS_INFORMATION);
+                XmlNode agentsNode = XmlOperations.CreateNode(masterJobNode, MasterJobFields.GROUP_AGENTS_INFORMATION);
 
                 if (agentJobs == null)
                 {
@@ -699,7 +697,7 @@ namespace ELROVAN.AutomationManager.Workflows
 
                 foreach (AgentJob agj in agentJobs)
                 {
-                    ExportAgentsInfo(agj, xmlGlobalCustomProperties, nd3); 
+                    ExportAgentsInfo(agj, xmlGlobalCustomProperties, agentsNode); 
                 }
 
                 if (includeOverview)
@@ -740,7 +738,7 @@ namespace ELROVAN.AutomationManager.Workflows
 
             try
             {
-                XmlNode nd4 = XmlOperations.CreateNode(parentNode, MasterJobFields.GROUP_TEAM_INFORMATION);
+                XmlNode teamNode = XmlOperations.CreateNode(parentNode, MasterJobFields.GROUP_TEAM_INFORMATION);
 
                 result = WhoResolver.TryResolve(dbClient, masterJob.Who, out var members);
 
@@ -751,17 +749,17 @@ namespace ELROVAN.AutomationManager.Workflows
 
                 foreach (ITeamMember rtm in members)
                 {
-                    XmlNode nd5 = XmlOperations.CreateNode(nd4, MasterJobFields.TEAM_MEMBER_INFO);
+                    XmlNode memberNode = XmlOperations.CreateNode(teamNode, MasterJobFields.TEAM_MEMBER_INFO);
 
-                    XmlOperations.SetGuidNodeValue(nd5, MemberFields.ID, rtm.MemberID);
-                    XmlOperations.SetNodeValue(nd5, MemberFields.NAME, rtm.Name);
-                    XmlOperations.SetNodeValue(nd5, MemberFields.DESCRIPTION, rtm.Description);
+                    XmlOperations.SetGuidNodeValue(memberNode, MemberFields.ID, rtm.MemberID);
+                    XmlOperations.SetNodeValue(memberNode, MemberFields.NAME, rtm.Name);
+                    XmlOperations.SetNodeValue(memberNode, MemberFields.DESCRIPTION, rtm.Description);
 
                     if (xmlGlobalCustomProperties != null)
                     {
                         if (xmlGlobalCustomProperties.DocumentElement != null)
                         {
-                            XmlOperations.ImportXmlNode(nd5, xmlGlobalCustomProperties.DocumentElement.CloneNode(true));
+                            XmlOperations.ImportXmlNode(memberNode, xmlGlobalCustomProperties.DocumentElement.CloneNode(true));
                         }
                     }
                 }
@@ -862,8 +860,8 @@ namespace ELROVAN.AutomationManager.Workflows
                     XmlOperations.SetNodeValue(nd, MasterJobFields.SP_DATE, masterJob.StopDateTime.Value.ToString(DataEntityConstants.DefaultDateFormat));
                 }
 
-                XmlNode nd2 = XmlOperations.SetNodeValue(nd, JobFields.STATE, Job.GetStatusText(masterJob.Status));
-                XmlOperations.SetEnumAttributeValue(nd2, JobFields.STATE_ID, masterJob.Status);
+                XmlNode stateNode = XmlOperations.SetNodeValue(nd, JobFields.STATE, Job.GetStatusText(masterJob.Status));
+                XmlOperations.SetEnumAttributeValue(stateNode, JobFields.STATE_ID, masterJob.Status);
             }
             catch (Exception exception)
             {
@@ -892,8 +890,8 @@ namespace ELROVAN.AutomationManager.Workflows
                     XmlOperations.SetNodeValue(nd, MasterJobFields.SP_DATE, agentJob.StopDateTime.Value.ToString(DataEntityConstants.DefaultDateFormat));
                 }
 
-                XmlNode nd2 = XmlOperations.SetNodeValue(nd, JobFields.STATE, Job.GetStatusText(agentJob.Status));
-                XmlOperations.SetIntAttributeValue(nd2, JobFields.STATE_ID, (int)agentJob.Status);
+                XmlNode stateNode = XmlOperations.SetNodeValue(nd, JobFields.STATE, Job.GetStatusText(agentJob.Status));
+                XmlOperations.SetIntAttributeValue(stateNode, JobFields.STATE_ID, (int)agentJob.Status);
 
                 if (xmlGlobalCustomProperties != null)
                 {
@@ -968,37 +966,37 @@ namespace ELROVAN.AutomationManager.Workflows
                             if ((tk.Type.StartsWith(AMTypes.SYS_TYPE_INVOKE_AGENT) == false) &&
                                 (tk.Type.StartsWith(AMTypes.SYS_TYPE_INVOKE_AGENT_FROM_ADD_IN) == false))
                             {
-                                XmlNode nd2 =
+                                XmlNode taskNode =
                                     parentNode.SelectSingleNode(string.Format(xPathTask, tk.Guid.ToELROVANString()));
 
-                                if (nd2 == null)
+                                if (taskNode == null)
                                 {
-                                    nd2 = XmlOperations.CreateNode(parentNode, MasterJobFields.TASK_DESC);
+                                    taskNode = XmlOperations.CreateNode(parentNode, MasterJobFields.TASK_DESC);
 
-                                    XmlOperations.CreateGuidNode(nd2, BuildingBlockFields.GUID, tk.Guid);
-                                    XmlOperations.CreateNode(nd2, CommonFields.TYPE, tk.Type);
-                                    XmlOperations.CreateNode(nd2, TaskFields.DESCRIPTION, tk.Description);
-                                    XmlOperations.CreateNode(nd2, TaskFields.COMMENT, tk.Comments);
+                                    XmlOperations.CreateGuidNode(taskNode, BuildingBlockFields.GUID, tk.Guid);
+                                    XmlOperations.CreateNode(taskNode, CommonFields.TYPE, tk.Type);
+                                    XmlOperations.CreateNode(taskNode, TaskFields.DESCRIPTION, tk.Description);
+                                    XmlOperations.CreateNode(taskNode, TaskFields.COMMENT, tk.Comments);
                                 }
 
-                                XmlNode nd3 = nd2.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                                XmlNode agentsResultNode = taskNode.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
 
-                                if (nd3 == null)
+                                if (agentsResultNode == null)
                                 {
-                                    nd3 = XmlOperations.CreateNode(nd2, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                                    agentsResultNode = XmlOperations.CreateNode(taskNode, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
                                 }
 
-                                XmlNode nd4 = nd3.SelectSingleNode(string.Format(MasterJobFields.GROUP_JOB_AGENT_SEARCH, agentJob.AgentId.ToELROVANString()));
+                                XmlNode agentNode = agentsResultNode.SelectSingleNode(string.Format(MasterJobFields.GROUP_JOB_AGENT_SEARCH, agentJob.AgentId.ToELROVANString()));
 
-                                if (nd4 == null)
+                                if (agentNode == null)
                                 {
-                                    nd4 = XmlOperations.CreateNode(nd3, AgentJobFields.GROUP_JOB_AGENT);
+                                    agentNode = XmlOperations.CreateNode(agentsResultNode, AgentJobFields.GROUP_JOB_AGENT);
 
-                                    XmlOperations.CreateGuidNode(nd4, AgentJobFields.ID, agentJob.AgentId);
-                                    XmlOperations.CreateNode(nd4, AgentJobFields.NAME, agentJob.AgentName);
+                                    XmlOperations.CreateGuidNode(agentNode, AgentJobFields.ID, agentJob.AgentId);
+                                    XmlOperations.CreateNode(agentNode, AgentJobFields.NAME, agentJob.AgentName);
                                 }
 
-                                XmlNode nd5 = XmlOperations.CreateNode(nd4, AgentJobFields.GROUP_JOB_AGENT_SUMMARY);
+                                XmlNode summaryNode = XmlOperations.CreateNode(agentNode, AgentJobFields.GROUP_JOB_AGENT_SUMMARY);
 
                                 if (agentJob.Tasks == null)
                                 {
@@ -1012,12 +1010,12 @@ namespace ELROVAN.AutomationManager.Workflows
 
                                 foreach (XmlNode param in agentJob.Tasks.DocumentElement.ChildNodes)
                                 {
-                                    Task tk2 = new Task(param);
-                                    if (tk2.Guid == tk.Guid)
+                                    Task matchingTask = new Task(param);
+                                    if (matchingTask.Guid == tk.Guid)
                                     {
-                                        if (tk2.Status != JobStatusType.Unknown)
+                                        if (matchingTask.Status != JobStatusType.Unknown)
                                         {
-                                            XmlOperations.CreateNode(nd5, JobFields.STATE, Job.GetStatusText(tk2.Status));
+                                            XmlOperations.CreateNode(summaryNode, JobFields.STATE, Job.GetStatusText(matchingTask.Status));
                                         }
 
                                         break;
@@ -1040,56 +1038,54 @@ namespace ELROVAN.AutomationManager.Workflows
 
                                 foreach (QueryResultEntity drow in datarows)
                                 {
-                                    XmlNode nd6 = parentNode.SelectSingleNode(string.Format(MasterJobFields.QUERY_INFO_XPATH, tk.Guid.ToELROVANString()));
+                                    XmlNode queryInfoNode = parentNode.SelectSingleNode(string.Format(MasterJobFields.QUERY_INFO_XPATH, tk.Guid.ToELROVANString()));
 
-                                    if (nd6 == null)
+                                    if (queryInfoNode == null)
                                     {
-                                        nd6 = XmlOperations.CreateNode(parentNode, MasterJobFields.GROUP_QUERY_INFO);
+                                        queryInfoNode = XmlOperations.CreateNode(parentNode, MasterJobFields.GROUP_QUERY_INFO);
 
-                                        XmlOperations.CreateGuidNode(nd6, BuildingBlockFields.GUID, tk.Guid);
-                                        XmlOperations.CreateNode(nd6, CommonFields.TYPE, tk.Type);
-                                        XmlOperations.CreateNode(nd6, TaskFields.DESCRIPTION, tk.Description);
-                                        XmlOperations.CreateNode(nd6, TaskFields.COMMENT, tk.Comments);
+                                        XmlOperations.CreateGuidNode(queryInfoNode, BuildingBlockFields.GUID, tk.Guid);
+                                        XmlOperations.CreateNode(queryInfoNode, CommonFields.TYPE, tk.Type);
+                                        XmlOperations.CreateNode(queryInfoNode, TaskFields.DESCRIPTION, tk.Description);
+                                        XmlOperations.CreateNode(queryInfoNode, TaskFields.COMMENT, tk.Comments);
                                     }
 
-                                    XmlNode nd7 = nd6.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                                    XmlNode queryAgentsResultNode = queryInfoNode.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
 
-                                    if (nd7 == null)
+                                    if (queryAgentsResultNode == null)
                                     {
-                                        nd7 = XmlOperations.CreateNode(nd6, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                                        queryAgentsResultNode = XmlOperations.CreateNode(queryInfoNode, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
                                     }
 
-                                    XmlNode nd8 = nd7.SelectSingleNode(string.Format(MasterJobFields.GROUP_JOB_AGENT_SEARCH, drow.AgentID.ToELROVANString()));
+                                    XmlNode queryAgentNode = queryAgentsResultNode.SelectSingleNode(string.Format(MasterJobFields.GROUP_JOB_AGENT_SEARCH, drow.AgentID.ToELROVANString()));
 
-                                    if (nd8 == null)
+                                    if (queryAgentNode == null)
                                     {
-                                        nd8 = XmlOperations.CreateNode(nd7, AgentJobFields.GROUP_JOB_AGENT);
+                                        queryAgentNode = XmlOperations.CreateNode(queryAgentsResultNode, AgentJobFields.GROUP_JOB_AGENT);
 
-                                        XmlOperations.CreateGuidNode(nd8, AgentJobFields.ID, drow.AgentID);
-                                        XmlOperations.CreateNode(nd8, AgentJobFields.NAME, drow.AgentName);
+                                        XmlOperations.CreateGuidNode(queryAgentNode, AgentJobFields.ID, drow.AgentID);
+                                        XmlOperations.CreateNode(queryAgentNode, AgentJobFields.NAME, drow.AgentName);
                                     }
 
-                                    XmlNode nd9 = XmlOperations.CreateNode(nd8, AgentJobFields.GROUP_JOB_AGENT_SUMMARY);
+                                    XmlNode querySummaryNode = XmlOperations.CreateNode(queryAgentNode, AgentJobFields.GROUP_JOB_AGENT_SUMMARY);
 
-                                    XmlOperations.CreateNode(nd9, MasterJobFields.VALUE_VAR, drow.Var);
-                                    XmlOperations.CreateNode(nd9, MasterJobFields.VALUE_VAL, drow.Val);
+                                    XmlOperations.CreateNode(querySummaryNode, MasterJobFields.VALUE_VAR, drow.Var);
+                                    XmlOperations.CreateNode(querySummaryNode, MasterJobFields.VALUE_VAL, drow.Val);
                                 }
                             }
                         }
                     }
                 }
 
-                Result result2 = Result.OKResult;
-
-                return result2;
+                return Result.OKResult;
             }
             catch (Exception exception)
             {
-                Result result3 = new FailedResult(exception);
+                Result result = new FailedResult(exception);
 
                 ExceptionHandler.HandleException(exception);
 
-                return result3;
+                return result;
             }
         }
 
@@ -1100,7 +1096,7 @@ namespace ELROVAN.AutomationManager.Workflows
                 if ((agentJobs.Count > 0) && (parentNode != null))
                 {
                     XmlNode nd = XmlOperations.CreateNode(parentNode, MasterJobFields.GROUP_JOBS_TRACELOG);
-                    XmlNode nd3 = XmlOperations.CreateNode(parentNode, MasterJobFields.GROUP_JOBS_PARAMETER);
+                    XmlNode parametersNode = XmlOperations.CreateNode(parentNode, MasterJobFields.GROUP_JOBS_PARAMETER);
 
                     using (IEnumerator<AgentJob> enumerator = agentJobs.GetEnumerator())
                     {
@@ -1112,7 +1108,7 @@ namespace ELROVAN.AutomationManager.Workflows
                             if (!result)
                                 return result;
 
-                            result = TryExportParameters(agentJob, nd3);
+                            result = TryExportParameters(agentJob, parametersNode);
                             if (!result)
                                 return result;
                         }
@@ -1172,83 +1168,83 @@ namespace ELROVAN.AutomationManager.Workflows
                                 (task.Type.StartsWith(AMTypes.SYS_TYPE_INVOKE_AGENT) == false) &&
                                 (task.Type.StartsWith(AMTypes.SYS_TYPE_INVOKE_AGENT_FROM_ADD_IN) == false))
                             {
-                                XmlNode xmlNode3 =
+                                XmlNode taskTraceNode =
                                     parentNode.SelectSingleNode(
                                         string.Format(MasterJobFields.TASK_TRACE_XPATH, task.Guid.ToELROVANString()));
 
-                                if (xmlNode3 == null)
+                                if (taskTraceNode == null)
                                 {
-                                    xmlNode3 = XmlOperations.CreateNode(parentNode, MasterJobFields.TASK_TRACE);
+                                    taskTraceNode = XmlOperations.CreateNode(parentNode, MasterJobFields.TASK_TRACE);
 
                                     if (valueOfParentGuid != Guid.Empty)
                                     {
-                                        XmlOperations.SetGuidAttributeValue(xmlNode3,
+                                        XmlOperations.SetGuidAttributeValue(taskTraceNode,
                                             MasterJobFields.TaskTrace.PARENT_GUID, valueOfParentGuid);
                                     }
 
                                     if (valueOfRequiredGuid != Guid.Empty)
                                     {
-                                        XmlOperations.SetGuidAttributeValue(xmlNode3,
+                                        XmlOperations.SetGuidAttributeValue(taskTraceNode,
                                             MasterJobFields.TaskTrace.REQUIRED_GUID, valueOfRequiredGuid);
                                     }
 
-                                    XmlOperations.CreateGuidNode(xmlNode3, BuildingBlockFields.GUID, task.Guid);
-                                    XmlOperations.CreateNode(xmlNode3, CommonFields.TYPE, task.Type);
-                                    XmlOperations.CreateNode(xmlNode3, TaskFields.DESCRIPTION, task.Description);
-                                    XmlOperations.CreateNode(xmlNode3, TaskFields.COMMENT, task.Comments);
+                                    XmlOperations.CreateGuidNode(taskTraceNode, BuildingBlockFields.GUID, task.Guid);
+                                    XmlOperations.CreateNode(taskTraceNode, CommonFields.TYPE, task.Type);
+                                    XmlOperations.CreateNode(taskTraceNode, TaskFields.DESCRIPTION, task.Description);
+                                    XmlOperations.CreateNode(taskTraceNode, TaskFields.COMMENT, task.Comments);
                                 }
 
-                                XmlNode xmlNode4 = xmlNode3.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                                XmlNode agentsResultNode = taskTraceNode.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
 
-                                if (xmlNode4 == null)
+                                if (agentsResultNode == null)
                                 {
-                                    xmlNode4 = XmlOperations.CreateNode(xmlNode3, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                                    agentsResultNode = XmlOperations.CreateNode(taskTraceNode, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
                                 }
 
-                                XmlNode xmlNode5 = XmlOperations.CreateNode(xmlNode4, AgentJobFields.GROUP_JOB_AGENT);
+                                XmlNode agentNode = XmlOperations.CreateNode(agentsResultNode, AgentJobFields.GROUP_JOB_AGENT);
 
-                                XmlOperations.CreateGuidNode(xmlNode5, AgentJobFields.ID, agentJob.AgentId);
-                                XmlOperations.CreateNode(xmlNode5, AgentJobFields.NAME, agentJob.AgentName);
+                                XmlOperations.CreateGuidNode(agentNode, AgentJobFields.ID, agentJob.AgentId);
+                                XmlOperations.CreateNode(agentNode, AgentJobFields.NAME, agentJob.AgentName);
 
-                                XmlNode xmlNode6 = XmlOperations.CreateNode(xmlNode5, TaskDetailFields.GROUP_TASK_DETAIL);
+                                XmlNode taskDetailNode = XmlOperations.CreateNode(agentNode, TaskDetailFields.GROUP_TASK_DETAIL);
 
                                 if (agentJob.Status != JobStatusType.Unknown)
                                 {
-                                    XmlOperations.CreateNode(xmlNode6, JobFields.STATE,
+                                    XmlOperations.CreateNode(taskDetailNode, JobFields.STATE,
                                         Job.GetStatusText(agentJob.Status));
                                 }
 
                                 string nodeValue = XmlOperations.GetNodeValue(xmlNode, TaskDetailFields.GROUP_TASK_DETAIL);
 
-                                XmlOperations.CreateNode(xmlNode6, TaskDetailFields.GROUP_TASK_DETAIL, nodeValue);
+                                XmlOperations.CreateNode(taskDetailNode, TaskDetailFields.GROUP_TASK_DETAIL, nodeValue);
 
                                 if ((task.Type == AMTypes.SYS_TYPE_STOP_TEST) ||
                                     (task.Type == AMTypes.SYS_TYPE_STOP_WARNING))
                                 {
-                                    string nodeValue3 =
+                                    string message =
                                         XmlOperations.GetNodeValue(xmlNode, TaskDetailFields.MESSAGE);
 
-                                    XmlOperations.CreateNode(xmlNode6, TaskDetailFields.RESULT, nodeValue3);
+                                    XmlOperations.CreateNode(taskDetailNode, TaskDetailFields.RESULT, message);
 
-                                    Result result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.QUERY_RESULT,
+                                    Result result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.QUERY_RESULT,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.QUERY_ID));
                                     if (!result)
                                         return result;
 
-                                    result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.LOG_ENTRY,
+                                    result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.LOG_ENTRY,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.LOG_ENTRY_ID));
                                     if (!result)
                                         return result;
 
-                                    string nodeValue2 =
+                                    string completePath =
                                         XmlOperations.GetNodeValue(xmlNode, TaskDetailFields.COMPLETE_PATH);
-                                    if (string.IsNullOrEmpty(nodeValue2) == false)
+                                    if (string.IsNullOrEmpty(completePath) == false)
                                     {
-                                        XmlNode xmlNode7 = XmlOperations.CreateNode(xmlNode6, TaskDetailFields.GROUP_RESULT);
+                                        XmlNode resultNode = XmlOperations.CreateNode(taskDetailNode, TaskDetailFields.GROUP_RESULT);
 
-                                        XmlOperations.CreateNode(xmlNode7, CommonFields.VALUE, nodeValue2);
+                                        XmlOperations.CreateNode(resultNode, CommonFields.VALUE, completePath);
 
-                                        result = TryExportLogFileContent(dbClient, xmlNode7, CommonFields.CONTENT,
+                                        result = TryExportLogFileContent(dbClient, resultNode, CommonFields.CONTENT,
                                             XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.RESULT_ID));
                                         if (!result)
                                             return result;
@@ -1268,7 +1264,7 @@ namespace ELROVAN.AutomationManager.Workflows
                                          (task.Type == AMTypes.SYS_TYPE_OLE_QUERY) ||
                                          (task.Type == AMTypes.SYS_TYPE_WMI_QUERY))
                                 {
-                                    Result result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.QUERY_RESULT,
+                                    Result result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.QUERY_RESULT,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.QUERY_ID));
 
                                     if (!result)
@@ -1276,13 +1272,13 @@ namespace ELROVAN.AutomationManager.Workflows
                                 }
                                 else if (task.Type == AMTypes.SYS_TYPE_SQL_QUERY)
                                 {
-                                    Result result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.QUERY_RESULT,
+                                    Result result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.QUERY_RESULT,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.QUERY_ID));
 
                                     if (!result)
                                         return result;
 
-                                    result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.LOG_ENTRY,
+                                    result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.LOG_ENTRY,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.LOG_ENTRY_ID));
 
                                     if (!result)
@@ -1291,25 +1287,25 @@ namespace ELROVAN.AutomationManager.Workflows
                                 else if ((task.Type == AMTypes.SYS_TYPE_COMMANDLINE) ||
                                          (task.Type == AMTypes.SYS_TYPE_WSHELL))
                                 {
-                                    Result result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.QUERY_RESULT,
+                                    Result result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.QUERY_RESULT,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.OUTPUT_ID));
                                     if (!result)
                                         return result;
 
-                                    result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.LOG_ENTRY,
+                                    result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.LOG_ENTRY,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.ERROR_OUTPUT_ID));
                                     if (!result)
                                         return result;
 
-                                    string nodeValue4 =
+                                    string resultText =
                                         XmlOperations.GetNodeValue(xmlNode, TaskDetailFields.RESULT_TEXT);
-                                    if (string.IsNullOrEmpty(nodeValue4) == false)
+                                    if (string.IsNullOrEmpty(resultText) == false)
                                     {
-                                        XmlNode xmlNode7 = XmlOperations.CreateNode(xmlNode6, TaskDetailFields.GROUP_RESULT);
+                                        XmlNode resultNode = XmlOperations.CreateNode(taskDetailNode, TaskDetailFields.GROUP_RESULT);
 
-                                        XmlOperations.CreateNode(xmlNode7, CommonFields.VALUE, nodeValue4);
+                                        XmlOperations.CreateNode(resultNode, CommonFields.VALUE, resultText);
 
-                                        result = TryExportLogFileContent(dbClient, xmlNode7, CommonFields.CONTENT,
+                                        result = TryExportLogFileContent(dbClient, resultNode, CommonFields.CONTENT,
                                             XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.RESULT_OUTPUT_ID));
                                         if (!result)
                                             return result;
@@ -1317,14 +1313,14 @@ namespace ELROVAN.AutomationManager.Workflows
                                 }
                                 else if (task.Type == AMTypes.SYS_TYPE_DCLICK_MISSING)
                                 {
-                                    Result result = TryExportLogFileContent(dbClient, xmlNode6, TaskDetailFields.QUERY_RESULT,
+                                    Result result = TryExportLogFileContent(dbClient, taskDetailNode, TaskDetailFields.QUERY_RESULT,
                                         XmlOperations.GetGuidNodeValue(xmlNode, TaskDetailFields.RESULT_ID));
                                     if (!result)
                                         return result;
                                 }
                                 else if (task.Type == AMTypes.SYS_TYPE_INVOKE_NEXT_RUNBOOKJOB)
                                 {
-                                    Result result = TryExportLoggings(dbClient, xmlNode6, agentJob.JobID, task.Guid);
+                                    Result result = TryExportLoggings(dbClient, taskDetailNode, agentJob.JobID, task.Guid);
                                     if (!result)
                                         return result;
                                 }
@@ -1332,74 +1328,72 @@ namespace ELROVAN.AutomationManager.Workflows
                                 continue;
                             }
 
-                            XmlNode xmlNode8 = parentNode.SelectSingleNode(
+                            XmlNode taskLogNode = parentNode.SelectSingleNode(
                                 string.Format(MasterJobFields.TASK_LOG_XPATH, task.Guid.ToELROVANString()));
 
-                            if (xmlNode8 == null)
+                            if (taskLogNode == null)
                             {
-                                xmlNode8 = XmlOperations.CreateNode(parentNode, MasterJobFields.TASK_LOG);
+                                taskLogNode = XmlOperations.CreateNode(parentNode, MasterJobFields.TASK_LOG);
 
                                 if (valueOfParentGuid != Guid.Empty)
                                 {
-                                    XmlOperations.SetGuidAttributeValue(xmlNode8,
+                                    XmlOperations.SetGuidAttributeValue(taskLogNode,
                                         MasterJobFields.TaskTrace.PARENT_GUID, valueOfParentGuid);
                                 }
 
                                 if (valueOfRequiredGuid != Guid.Empty)
                                 {
-                                    XmlOperations.SetGuidAttributeValue(xmlNode8,
+                                    XmlOperations.SetGuidAttributeValue(taskLogNode,
                                         MasterJobFields.TaskTrace.REQUIRED_GUID, valueOfRequiredGuid);
                                 }
 
-                                XmlOperations.CreateGuidNode(xmlNode8, BuildingBlockFields.GUID, task.Guid);
-                                XmlOperations.CreateNode(xmlNode8, CommonFields.TYPE, task.Type);
-                                XmlOperations.CreateNode(xmlNode8, TaskFields.DESCRIPTION, task.Description);
-                                XmlOperations.CreateNode(xmlNode8, TaskFields.COMMENT, task.Comments);
+                                XmlOperations.CreateGuidNode(taskLogNode, BuildingBlockFields.GUID, task.Guid);
+                                XmlOperations.CreateNode(taskLogNode, CommonFields.TYPE, task.Type);
+                                XmlOperations.CreateNode(taskLogNode, TaskFields.DESCRIPTION, task.Description);
+                                XmlOperations.CreateNode(taskLogNode, TaskFields.COMMENT, task.Comments);
                             }
 
-                            XmlNode xmlNode9 = xmlNode8.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                            XmlNode logAgentsResultNode = taskLogNode.SelectSingleNode(AgentJobFields.GROUP_JOB_AGENTS_RESULT);
 
-                            if (xmlNode9 == null)
+                            if (logAgentsResultNode == null)
                             {
-                                xmlNode9 = XmlOperations.CreateNode(xmlNode8, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
+                                logAgentsResultNode = XmlOperations.CreateNode(taskLogNode, AgentJobFields.GROUP_JOB_AGENTS_RESULT);
                             }
 
-                            XmlNode xmlNode10 = XmlOperations.CreateNode(xmlNode9, AgentJobFields.GROUP_JOB_AGENT);
+                            XmlNode logAgentNode = XmlOperations.CreateNode(logAgentsResultNode, AgentJobFields.GROUP_JOB_AGENT);
 
-                            XmlOperations.CreateGuidNode(xmlNode10, AgentJobFields.ID, agentJob.AgentId);
-                            XmlOperations.CreateNode(xmlNode10, AgentJobFields.NAME, agentJob.AgentName);
+                            XmlOperations.CreateGuidNode(logAgentNode, AgentJobFields.ID, agentJob.AgentId);
+                            XmlOperations.CreateNode(logAgentNode, AgentJobFields.NAME, agentJob.AgentName);
 
-                            XmlNode xmlNode11 = XmlOperations.CreateNode(xmlNode10, TaskDetailFields.GROUP_TASK_DETAIL);
+                            XmlNode logTaskDetailNode = XmlOperations.CreateNode(logAgentNode, TaskDetailFields.GROUP_TASK_DETAIL);
 
-                            Guid guidNodeValue2 = XmlOperations.GetGuidNodeValue(xmlNode, TaskTraceFields.QUERY_LOG_GUID);
-                            if (guidNodeValue2.IsValid())
+                            Guid queryLogGuid = XmlOperations.GetGuidNodeValue(xmlNode, TaskTraceFields.QUERY_LOG_GUID);
+                            if (queryLogGuid.IsValid())
                             {
-                                XmlOperations.CreateGuidNode(xmlNode11, TaskTraceFields.QUERY_LOG_ID, guidNodeValue2);
+                                XmlOperations.CreateGuidNode(logTaskDetailNode, TaskTraceFields.QUERY_LOG_ID, queryLogGuid);
                             }
 
-                            string type2 = task.Type;
-
-                            if (!(type2 == AMTypes.SYS_TYPE_SAVE_ATTRIBUTES))
+                            if (!(task.Type == AMTypes.SYS_TYPE_SAVE_ATTRIBUTES))
                             {
                                 continue;
                             }
 
-                            Guid guidNodeValue3 =
+                            Guid saveAttributesId =
                                 XmlOperations.GetGuidNodeValue(xmlNode, TaskTraceFields.SAVE_ATTRIBUTES_ID);
                             
-                            if (!guidNodeValue3.IsValid())
+                            if (!saveAttributesId.IsValid())
                             {
                                 continue;
                             }
                             
-                            var result2 = TryExportLogFileContent(dbClient, xmlNode11, TaskTraceFields.SAVE_ATTRIBUTES_ID, guidNodeValue3);
+                            var saveAttributesResult = TryExportLogFileContent(dbClient, logTaskDetailNode, TaskTraceFields.SAVE_ATTRIBUTES_ID, saveAttributesId);
 
-                            if (result2)
+                            if (saveAttributesResult)
                             {
                                 continue;
                             }
 
-                            return result2;
+                            return saveAttributesResult;
                         }
                     }
 
@@ -1554,9 +1548,9 @@ namespace ELROVAN.AutomationManager.Workflows
 
         private static Result TryExportParameters(AgentJob agentJob, XmlNode parentNode)
         {
-            XmlNode nd5 = null;
-            XmlNode nd6 = null;
-            XmlNode nd7 = null;
+            XmlNode requiredParametersNode = null;
+            XmlNode deletedParametersNode = null;
+            XmlNode agentNode = null;
             XmlNode param_del = null;
             
             try
@@ -1574,24 +1568,24 @@ namespace ELROVAN.AutomationManager.Workflows
                                 continue;
                             }
 
-                            if (nd7 == null)
+                            if (agentNode == null)
                             {
-                                nd7 = XmlOperations.CreateNode(parentNode, AgentJobFields.AGENT);
+                                agentNode = XmlOperations.CreateNode(parentNode, AgentJobFields.AGENT);
 
-                                XmlOperations.CreateGuidNode(nd7, AgentJobFields.ID, agentJob.AgentId);
-                                XmlOperations.CreateNode(nd7, AgentJobFields.NAME, agentJob.AgentName);
+                                XmlOperations.CreateGuidNode(agentNode, AgentJobFields.ID, agentJob.AgentId);
+                                XmlOperations.CreateNode(agentNode, AgentJobFields.NAME, agentJob.AgentName);
                             }
 
                             if (XmlOperations.GetBoolAttributeValue(param, XstBaseFields.ATTRIBUTE_ISDELETED))
                             {
-                                nd5 = null;
+                                requiredParametersNode = null;
 
-                                if (nd6 == null)
+                                if (deletedParametersNode == null)
                                 {
-                                    nd6 = XmlOperations.CreateNode(nd7, ParametersField.GROUP_PARAMETERS_DELETED);
+                                    deletedParametersNode = XmlOperations.CreateNode(agentNode, ParametersField.GROUP_PARAMETERS_DELETED);
                                 }
 
-                                param_del = XmlOperations.CreateNode(nd6, ParametersField.PARAMETER_DELETED);
+                                param_del = XmlOperations.CreateNode(deletedParametersNode, ParametersField.PARAMETER_DELETED);
 
                                 XmlOperations.CreateNode(param_del, BuildingBlockFields.GUID, XmlOperations.GetNodeValue(param, BuildingBlockFields.PARENT_TASK_GUID));
                                 XmlOperations.CreateNode(param_del, CommonFields.NAME, XmlOperations.GetNodeValue(param, BuildingBlockFields.PARENT_TASK_NAME));
@@ -1603,19 +1597,19 @@ namespace ELROVAN.AutomationManager.Workflows
                                 continue;
                             }
 
-                            if (nd5 == null)
+                            if (requiredParametersNode == null)
                             {
                                 if (param_del != null)
                                 {
-                                    nd5 = XmlOperations.CreateNode(param_del, ParametersField.GROUP_PARAMETERS_REQUIRED);
+                                    requiredParametersNode = XmlOperations.CreateNode(param_del, ParametersField.GROUP_PARAMETERS_REQUIRED);
                                 }
                                 else
                                 {
-                                    nd5 = XmlOperations.CreateNode(nd7, ParametersField.GROUP_PARAMETERS_REQUIRED);
+                                    requiredParametersNode = XmlOperations.CreateNode(agentNode, ParametersField.GROUP_PARAMETERS_REQUIRED);
                                 }
                             }
 
-                            XmlNode param_req = XmlOperations.CreateNode(nd5, ParametersField.PARAMETER_REQUIRED);
+                            XmlNode param_req = XmlOperations.CreateNode(requiredParametersNode, ParametersField.PARAMETER_REQUIRED);
 
                             XmlOperations.CreateNode(param_req, BuildingBlockFields.GUID, XmlOperations.GetNodeValue(param, BuildingBlockFields.REQUIRED_TASK_GUID));
                             XmlOperations.CreateNode(param_req, CommonFields.NAME, XmlOperations.GetNodeValue(param, BuildingBlockFields.REQUIRED_TASK_NAME));

@@ -17,52 +17,52 @@ namespace ELROVAN.DataAccess.DbClient
 		{
 			MsSqlClient msSqlClient;
 			msSqlClient = dbClient as MsSqlClient ?? throw new ArgumentException(Resources.InvalidDbClientType, "dbClient");
-			MsSqlClient msSqlClient2 = null;
+			MsSqlClient newDatabaseClient = null;
 			Result result = default;
-			int num = 0;
+			int progress = 0;
 			try
 			{
-				bool flag;
+				bool databaseExists;
 				var dbProgessInfo = new DbProgessInfo(Resources.CheckDatabaseName);
-				progressCallBack(num, dbProgessInfo);
-				result = msSqlClient.TryDatabaseNameExists(createDbProperties.DatabaseName, out flag);
-				if (result && flag)
+				progressCallBack(progress, dbProgessInfo);
+				result = msSqlClient.TryDatabaseNameExists(createDbProperties.DatabaseName, out databaseExists);
+				if (result && databaseExists)
 				{
 					result = new FailedResult(Resources.DatabaseNameAlreadyExists, createDbProperties.DatabaseName);
 				}
 				dbProgessInfo.Result = result;
-				num += 11;
-				progressCallBack(num, dbProgessInfo);
+				progress += 11;
+				progressCallBack(progress, dbProgessInfo);
 				if (!result)
 				{
 					return result;
 				}
 				dbProgessInfo = new DbProgessInfo(Resources.CheckLoginName);
-				progressCallBack(num, dbProgessInfo);
-				bool flag2;
+				progressCallBack(progress, dbProgessInfo);
+				bool loginExists;
 				if (!createDbProperties.LoginInformation.UseWindowsAuthentication)
 				{
-					result = msSqlClient.TryLoginAccountExists(createDbProperties.LoginInformation.UserName, out flag2);
-					if (result && flag2)
+					result = msSqlClient.TryLoginAccountExists(createDbProperties.LoginInformation.UserName, out loginExists);
+					if (result && loginExists)
 					{
 						result = new FailedResult(Resources.LoginNameAlreadyExists, createDbProperties.LoginInformation.UserName);
 					}
 				}
 				else
 				{
-					result = msSqlClient.TryLoginAccountExists(createDbProperties.LoginInformation.WindowsAccount, out flag2);
+					result = msSqlClient.TryLoginAccountExists(createDbProperties.LoginInformation.WindowsAccount, out loginExists);
 				}
 				dbProgessInfo.Result = result;
-				num += 11;
-				progressCallBack(num, dbProgessInfo);
+				progress += 11;
+				progressCallBack(progress, dbProgessInfo);
 				if (!result)
 				{
 					return result;
 				}
-				if (!flag2)
+				if (!loginExists)
 				{
 					dbProgessInfo = new DbProgessInfo(Resources.CreateLogin);
-					progressCallBack(num, dbProgessInfo);
+					progressCallBack(progress, dbProgessInfo);
 					if (!createDbProperties.LoginInformation.UseWindowsAuthentication)
 					{
 						result = TryCreateLoginAccount(msSqlClient, createDbProperties.LoginInformation.UserName, createDbProperties.LoginInformation.Password);
@@ -72,8 +72,8 @@ namespace ELROVAN.DataAccess.DbClient
 						result = TryCreateWindowsLoginAccount(msSqlClient, createDbProperties.LoginInformation.WindowsAccount);
 					}
 					dbProgessInfo.Result = result;
-					num += 11;
-					progressCallBack(num, dbProgessInfo);
+					progress += 11;
+					progressCallBack(progress, dbProgessInfo);
 					if (!result)
 					{
 						return result;
@@ -101,11 +101,11 @@ namespace ELROVAN.DataAccess.DbClient
 				}
 
 				dbProgessInfo = new DbProgessInfo(Resources.CreateDatabase);
-				progressCallBack(num, dbProgessInfo);
+				progressCallBack(progress, dbProgessInfo);
 				result = TryCreatePhysicalDatabase(msSqlClient, createDbProperties);
 				dbProgessInfo.Result = result;
-				num += 11;
-				progressCallBack(num, dbProgessInfo);
+				progress += 11;
+				progressCallBack(progress, dbProgessInfo);
 				if (!result)
 				{
 					return result;
@@ -113,8 +113,8 @@ namespace ELROVAN.DataAccess.DbClient
 				dbProgessInfo = new DbProgessInfo(Resources.SetDatabaseCollation);
 				result = TryEnsureProperCollation(msSqlClient, createDbProperties.DatabaseName);
 				dbProgessInfo.Result = result;
-				num += 11;
-				progressCallBack(num, dbProgessInfo);
+				progress += 11;
+				progressCallBack(progress, dbProgessInfo);
 				if (!result)
 				{
 					return result;
@@ -122,21 +122,21 @@ namespace ELROVAN.DataAccess.DbClient
 				dbProgessInfo = new DbProgessInfo(Resources.SetDatabaseOptions);
 				result = TrySetRecoveryOptions(msSqlClient, createDbProperties.DatabaseName);
 				dbProgessInfo.Result = result;
-				num += 11;
-				progressCallBack(num, dbProgessInfo);
+				progress += 11;
+				progressCallBack(progress, dbProgessInfo);
 				if (!result)
 				{
 					return result;
 				}
-				if (!flag2)
+				if (!loginExists)
 				{
 					dbProgessInfo = new DbProgessInfo(Resources.SetDefaultDatabaseForLogin);
-					progressCallBack(num, dbProgessInfo);
+					progressCallBack(progress, dbProgessInfo);
 					string defaultDatabaseName = createDbProperties.LoginInformation.UseWindowsAuthentication ? createDbProperties.LoginInformation.WindowsAccount : createDbProperties.LoginInformation.UserName;
 					result = TrySetDefaultDatabaseForLogin(msSqlClient, defaultDatabaseName, createDbProperties.DatabaseName);
 					dbProgessInfo.Result = result;
-					num += 11;
-					progressCallBack(num, dbProgessInfo);
+					progress += 11;
+					progressCallBack(progress, dbProgessInfo);
 					if (!result)
 					{
 						return result;
@@ -144,27 +144,27 @@ namespace ELROVAN.DataAccess.DbClient
 				}
 				else
 				{
-					num += 22;
+					progress += 22;
 				}
 				dbProgessInfo = new DbProgessInfo(Resources.ChangeDatabaseContext);
-				msSqlClient2 = new MsSqlClient(new DbConnectionSettings(msSqlClient.ConnectionSettings)
+				newDatabaseClient = new MsSqlClient(new DbConnectionSettings(msSqlClient.ConnectionSettings)
 				{
 					DatabaseName = createDbProperties.DatabaseName
 				}, null, null, Guid.Empty);
-				result = msSqlClient2.TryConnect();
+				result = newDatabaseClient.TryConnect();
 				dbProgessInfo.Result = result;
-				num += 11;
-				progressCallBack(num, dbProgessInfo);
+				progress += 11;
+				progressCallBack(progress, dbProgessInfo);
 				if (!result)
 				{
 					return result;
 				}
 
 				dbProgessInfo = new DbProgessInfo(Resources.ChangeDatabaseOwner);
-				result = createDbProperties.LoginInformation.UseWindowsAuthentication ? TrySetCurrentDatabaseOwnerForWindowsAccount(msSqlClient2, createDbProperties.LoginInformation.WindowsAccount) : TrySetCurrentDatabaseOwner(msSqlClient2, createDbProperties.LoginInformation.UserName);
+				result = createDbProperties.LoginInformation.UseWindowsAuthentication ? TrySetCurrentDatabaseOwnerForWindowsAccount(newDatabaseClient, createDbProperties.LoginInformation.WindowsAccount) : TrySetCurrentDatabaseOwner(newDatabaseClient, createDbProperties.LoginInformation.UserName);
 				dbProgessInfo.Result = result;
-				num += 11;
-				progressCallBack(num, dbProgessInfo);
+				progress += 11;
+				progressCallBack(progress, dbProgessInfo);
 				if (!result)
 				{
 					return result;
@@ -179,9 +179,9 @@ namespace ELROVAN.DataAccess.DbClient
 			}
 			finally
 			{
-				if (msSqlClient2 != null)
+				if (newDatabaseClient != null)
 				{
-					msSqlClient2.Dispose();
+					newDatabaseClient.Dispose();
 				}
 			}
 			return result;
@@ -230,14 +230,14 @@ namespace ELROVAN.DataAccess.DbClient
 				result = dbClient.TryGetServerVersion(out string serverVersion);
 				if (result)
 				{
-					string[] array = serverVersion.Split(new char[1]
+					string[] versionParts = serverVersion.Split(new char[1]
 					{
 						'.'
 					}, 3);
-					Array.Resize(ref array, 3);
+					Array.Resize(ref versionParts, 3);
 					using (IDbCommand dbCommand = dbClient.GetCommand())
 					{
-						if (int.Parse(array[0]) >= 9)
+						if (int.Parse(versionParts[0]) >= 9)
 						{
 							dbCommand.CommandText = $"exec sp_changedbowner '{EscapeLiteral(loginName)}'";
 						}
@@ -249,9 +249,9 @@ namespace ELROVAN.DataAccess.DbClient
 					}
 					if (!result)
 					{
-						using IDbCommand dbCommand2 = dbClient.GetCommand();
-						dbCommand2.CommandText = $"create user [{EscapeIdentifier(loginName)}] for login [{EscapeIdentifier(loginName)}] with default_schema = [dbo];";
-						result = dbClient.TryExecute(dbCommand2, useTransaction: true);
+						using IDbCommand createUserCommand = dbClient.GetCommand();
+						createUserCommand.CommandText = $"create user [{EscapeIdentifier(loginName)}] for login [{EscapeIdentifier(loginName)}] with default_schema = [dbo];";
+						result = dbClient.TryExecute(createUserCommand, useTransaction: true);
 					}
 				}
 			}
@@ -288,21 +288,21 @@ namespace ELROVAN.DataAccess.DbClient
 				result = dbClient.TryGetServerVersion(out string serverVersion);
 				if (result)
 				{
-					string[] array = serverVersion.Split(new char[1]
+					string[] versionParts = serverVersion.Split(new char[1]
 					{
 						'.'
 					}, 3);
-					Array.Resize(ref array, 3);
+					Array.Resize(ref versionParts, 3);
 					using (IDbCommand dbCommand = dbClient.GetCommand())
 					{
 						dbCommand.CommandText = $"alter database [{EscapeIdentifier(dbName)}] set recovery simple";
 						result = dbClient.TryExecute(dbCommand, useTransaction: true);
 					}
-					if (!result && int.Parse(array[0]) >= 11)
+					if (!result && int.Parse(versionParts[0]) >= 11)
 					{
-						using IDbCommand dbCommand2 = dbClient.GetCommand();
-						dbCommand2.CommandText = $"alter database [{EscapeIdentifier(dbName)}] set auto_close off";
-						result = dbClient.TryExecute(dbCommand2, useTransaction: true);
+						using IDbCommand autoCloseCommand = dbClient.GetCommand();
+						autoCloseCommand.CommandText = $"alter database [{EscapeIdentifier(dbName)}] set auto_close off";
+						result = dbClient.TryExecute(autoCloseCommand, useTransaction: true);
 					}
 				}
 			}
@@ -320,7 +320,7 @@ namespace ELROVAN.DataAccess.DbClient
 			IDataReader dataReader = null;
 			try
 			{
-				string text = string.Empty;
+				string collation = string.Empty;
 				using (IDbCommand dbCommand = dbClient.GetCommand())
 				{
 					dbCommand.CommandText = $"select [collation_name] from sys.databases where [name]='{EscapeLiteral(dbName)}'";
@@ -329,17 +329,17 @@ namespace ELROVAN.DataAccess.DbClient
 					{
 						if (dataReader.Read())
 						{
-							text = dataReader.GetString("collation_name", null) ?? Resources.DefaultDatabaseCollation;
+							collation = dataReader.GetString("collation_name", null) ?? Resources.DefaultDatabaseCollation;
 						}
 						dbClient.CloseReader(ref dataReader);
 					}
 				}
-				if (result && text.Contains("SQL_", StringComparison.InvariantCultureIgnoreCase))
+				if (result && collation.Contains("SQL_", StringComparison.InvariantCultureIgnoreCase))
 				{
-					text = text.Replace("SQL_", "CI_", StringComparison.InvariantCultureIgnoreCase);
-					using IDbCommand dbCommand2 = dbClient.GetCommand();
-					dbCommand2.CommandText = $"ALTER DATABASE [{EscapeIdentifier(dbName)}] COLLATE {text};";
-					result = dbClient.TryExecute(dbCommand2, useTransaction: true);
+					collation = collation.Replace("SQL_", "CI_", StringComparison.InvariantCultureIgnoreCase);
+					using IDbCommand collateCommand = dbClient.GetCommand();
+					collateCommand.CommandText = $"ALTER DATABASE [{EscapeIdentifier(dbName)}] COLLATE {collation};";
+					result = dbClient.TryExecute(collateCommand, useTransaction: true);
 				}
 			}
 			catch (Exception ex)

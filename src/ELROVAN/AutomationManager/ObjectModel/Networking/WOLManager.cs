@@ -114,13 +114,13 @@ namespace ELROVAN.AutomationManager.ObjectModel.Networking
             newTasks = null;
             try
             {
-                int num;
+                int utcOffset;
                 List<WOLTask> wakeOnLanTasks;
-                Result result = MasterJobDataAccess.TryGetWakeOnLanTasks(dbClient, out num, out wakeOnLanTasks);
+                Result result = MasterJobDataAccess.TryGetWakeOnLanTasks(dbClient, out utcOffset, out wakeOnLanTasks);
                 if (result)
                 {
                     newTasks = new WOLTaskList {
-                        UTCOffset = num
+                        UTCOffset = utcOffset
                     };
                     foreach (WOLTask task in wakeOnLanTasks)
                     {
