@@ -155,7 +155,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
                     dbCommand.AddParameterWithValue("@agentId", agentId);
 
                     result = dbClient.TryExecuteReader(dbCommand, out dataReader, true);
-                    if ((bool)result)
+                    if (result)
                     {
                         countEveryBootJobs = 0;
                         if (dataReader.Read())

@@ -16,12 +16,12 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
   {
     public static Result TryGetDeploymentStatus(IDbClient dbClient, Guid agentId, out bool isRegistered, out bool isNewAgent, out string firstDispatcher, out Guid communicationGUID)
     {
-      Result result = (Result) null;
+      Result result = null;
       isRegistered = false;
       isNewAgent = false;
-      firstDispatcher = (string) null;
+      firstDispatcher = null;
       communicationGUID = Guid.Empty;
-      IDataReader reader = (IDataReader) null;
+      IDataReader reader = null;
       try
       {
         using (IDbCommand command = dbClient.GetCommand())
@@ -29,16 +29,16 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
           string str = "SELECT AG.CommunicationGUID, AG.Description, AGD.DeploymentXML FROM tblAgent AS AG LEFT JOIN tblAgentDeployment AS AGD ON AG.ID = AGD.AgentID WHERE (AG.ID = @AgentId)";
           command.CommandType = CommandType.Text;
           command.CommandText = str;
-          command.AddParameterWithValue("AgentId", (object) agentId);
-          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          command.AddParameterWithValue("AgentId", agentId);
+          if (result = dbClient.TryExecuteReader(command, out reader, true))
           {
-            XmlDocument xmlDocument = (XmlDocument) null;
+            XmlDocument xmlDocument = null;
             if (reader.Read())
             {
               isRegistered = true;
               xmlDocument = reader.GetXmlDocument("DeploymentXML");
               communicationGUID = reader.GetGuid("CommunicationGUID");
-              result = (Result) new DataOKResult(1);
+              result = new DataOKResult(1);
             }
             else
               isNewAgent = true;
@@ -47,14 +47,14 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
             {
               if (XmlOperations.NodeExist(xmlDocument.DocumentElement, "agentIP/Offline"))
                 isNewAgent = true;
-              firstDispatcher = XmlOperations.GetNodeValue((XmlNode) xmlDocument.DocumentElement, "agentDispatchers/first");
+              firstDispatcher = XmlOperations.GetNodeValue(xmlDocument.DocumentElement, "agentDispatchers/first");
             }
           }
         }
       }
       catch (Exception ex)
       {
-        result = (Result) new FailedResult(ex);
+        result = new FailedResult(ex);
         ExceptionHandler.HandleException(ex);
       }
       finally
@@ -66,9 +66,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
     public static Result TryGetBoundary(IDbClient dbClient, Guid agentId, out string boundary)
     {
-      Result result = (Result) null;
+      Result result = null;
       boundary = string.Empty;
-      IDataReader reader = (IDataReader) null;
+      IDataReader reader = null;
       try
       {
         using (IDbCommand command = dbClient.GetCommand())
@@ -76,13 +76,13 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
           string str = "SELECT LB.Boundary FROM tblAgent AS AG INNER JOIN tblLicenseBoundary AS LB ON AG.license_id = LB.license_id AND AG.boundaryID = LB.id WHERE ( AG.[ID] = @AgentId)";
           command.CommandType = CommandType.Text;
           command.CommandText = str;
-          command.AddParameterWithValue("AgentId", (object) agentId);
-          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          command.AddParameterWithValue("AgentId", agentId);
+          if (result = dbClient.TryExecuteReader(command, out reader, true))
           {
             if (reader.Read())
             {
               boundary = reader.GetString("Boundary");
-              result = (Result) new DataOKResult(1);
+              result = new DataOKResult(1);
             }
             reader.Close();
           }
@@ -90,7 +90,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
       }
       catch (Exception ex)
       {
-        result = (Result) new FailedResult(ex);
+        result = new FailedResult(ex);
         ExceptionHandler.HandleException(ex);
       }
       finally
@@ -102,51 +102,49 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
     public static Result TryGetPrimaryTeamId(Guid agentId, out Guid primaryTeamId)
     {
-      IDbClient dbClient = (IDbClient) null;
+      IDbClient dbClient = null;
       primaryTeamId = Guid.Empty;
-      Result result1;
+      Result result;
       try
       {
-        Result result2 = ClientPool.TryGetClient(out dbClient);
-        if (!(bool) result2)
-          return result2;
-        result1 = AgentDataAccess.TryGetPrimaryTeamId(dbClient, agentId, out primaryTeamId);
+        Result getClientResult = ClientPool.TryGetClient(out dbClient);
+        if (!getClientResult)
+          return getClientResult;
+        result = AgentDataAccess.TryGetPrimaryTeamId(dbClient, agentId, out primaryTeamId);
       }
       catch (Exception ex)
       {
         ExceptionHandler.HandleException(ex);
-        Result result3 = (Result) new FailedResult(ex);
-        result1 = result3;
-        return result1;
+        return new FailedResult(ex);
       }
       finally
       {
         ClientPool.ReturnClient(ref dbClient);
       }
-      return result1;
+      return result;
     }
 
     public static Result TryGetPrimaryTeamId(IDbClient dbClient, Guid agentId, out Guid primaryTeamId)
     {
-      Result result = (Result) null;
+      Result result = null;
       primaryTeamId = Guid.Empty;
-      IDataReader reader = (IDataReader) null;
+      IDataReader reader = null;
       try
       {
         using (IDbCommand command = dbClient.GetCommand())
         {
           command.CommandType = CommandType.Text;
           command.CommandText = "SELECT [primaryTeamID] FROM [tblAgent] WHERE [ID] = @AgentId";
-          command.AddParameterWithValue("AgentId", (object) agentId);
-          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          command.AddParameterWithValue("AgentId", agentId);
+          if (result = dbClient.TryExecuteReader(command, out reader, true))
           {
-            result = (Result) new DataOKResult(0);
+            result = new DataOKResult(0);
             while (reader.Read())
             {
               if (!reader.IsDBNull("primaryTeamID") && !reader.IsDBNull("license_id"))
               {
                 primaryTeamId = reader.GetGuid("primaryTeamID");
-                result = (Result) new DataOKResult(1);
+                result = new DataOKResult(1);
                 break;
               }
             }
@@ -156,7 +154,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
       }
       catch (Exception ex)
       {
-        result = (Result) new FailedResult(ex);
+        result = new FailedResult(ex);
         ExceptionHandler.HandleException(ex);
       }
       finally
@@ -168,17 +166,17 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
     public static Result TryGetTeams(IDbClient dbClient, Guid agentId, out List<TeamEntity> teams)
     {
-      Result result = (Result) null;
-      teams = (List<TeamEntity>) null;
-      IDataReader reader = (IDataReader) null;
+      Result result = null;
+      teams = null;
+      IDataReader reader = null;
       try
       {
         using (IDbCommand command = dbClient.GetCommand())
         {
           command.CommandType = CommandType.Text;
           command.CommandText = "\r\n                SELECT T.[ID], T.[name], T.[description], T.[isGlobal], T.[isStandard], T.[data], T.[createdByID] \r\n                FROM [tblAgentDispatcher] AS AD \r\n                    LEFT JOIN [tblTeam] AS T \r\n                    ON AD.[dispatcherID] = T.[ID] \r\n                WHERE \r\n                    AD.[agentID] = @AgentId";
-          command.AddParameterWithValue("AgentId", (object) agentId);
-          if ((bool) (result = dbClient.TryExecuteReader(command, out reader, true)))
+          command.AddParameterWithValue("AgentId", agentId);
+          if (result = dbClient.TryExecuteReader(command, out reader, true))
           {
             teams = new List<TeamEntity>();
             while (reader.Read())
@@ -187,13 +185,13 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
               teams.Add(teamEntity);
             }
             reader.Close();
-            result = (Result) new DataOKResult(teams.Count);
+            result = new DataOKResult(teams.Count);
           }
         }
       }
       catch (Exception ex)
       {
-        result = (Result) new FailedResult(ex);
+        result = new FailedResult(ex);
         ExceptionHandler.HandleException(ex);
       }
       finally
@@ -205,21 +203,21 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
     public static Result TrySetPrimaryTeam(IDbClient dbClient, Guid agentId, Guid primaryTeamId)
     {
-      Result result = (Result) null;
+      Result result = null;
       try
       {
         using (IDbCommand command = dbClient.GetCommand())
         {
           command.CommandType = CommandType.Text;
           command.CommandText = "UPDATE [tblAgent] SET [primaryTeamID] = @PrimaryTeamId, [dbVer] = [dbVer] + 1 WHERE [ID] = @AgentId";
-          command.AddParameterWithValue("PrimaryTeamId", (object) primaryTeamId);
-          command.AddParameterWithValue("AgentId", (object) agentId);
+          command.AddParameterWithValue("PrimaryTeamId", primaryTeamId);
+          command.AddParameterWithValue("AgentId", agentId);
           result = dbClient.TryExecute(command, true);
         }
       }
       catch (Exception ex)
       {
-        result = (Result) new FailedResult(ex);
+        result = new FailedResult(ex);
         ExceptionHandler.HandleException(ex);
       }
       return result;
@@ -227,21 +225,21 @@ namespace ELROVAN.AutomationManager.DataAccess.Components
 
     public static Result TryClearPrimaryTeam(IDbClient dbClient, Guid agentId, Guid currentPrimaryTeamId)
     {
-      Result result = (Result) null;
+      Result result = null;
       try
       {
         using (IDbCommand command = dbClient.GetCommand())
         {
           command.CommandType = CommandType.Text;
           command.CommandText = "UPDATE [tblAgent] SET [primaryTeamID] = null, [dbVer] = [dbVer] + 1 WHERE [ID] = @AgentId AND ([primaryTeamID] = @PrimaryTeamId)";
-          command.AddParameterWithValue("PrimaryTeamId", (object) currentPrimaryTeamId);
-          command.AddParameterWithValue("AgentId", (object) agentId);
+          command.AddParameterWithValue("PrimaryTeamId", currentPrimaryTeamId);
+          command.AddParameterWithValue("AgentId", agentId);
           result = dbClient.TryExecute(command, true);
         }
       }
       catch (Exception ex)
       {
-        result = (Result) new FailedResult(ex);
+        result = new FailedResult(ex);
         ExceptionHandler.HandleException(ex);
       }
       return result;

@@ -73,7 +73,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_JOBGUID, jobId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -148,7 +148,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_JOBGUID, jobId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -208,9 +208,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                 else
                     jobs = historyJobs.Concat(activeJobs);
 
-                if(!(bool)historyStatus)
+                if(!historyStatus)
                     status = historyStatus;
-                else if(!(bool)activeStatus)
+                else if(!activeStatus)
                     status = activeStatus;
                 else
                     status = Result.OKResult;
@@ -256,7 +256,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_STOPDATETIME, stopDateTime);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         int count = 0;
                         var jobList = new List<JobUsageEntity>();
@@ -375,7 +375,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_GUIDJOB, jobId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -467,7 +467,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_TASKS_JOBGUID, jobId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -527,7 +527,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = sql;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -584,7 +584,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_FIND_MASTERJOBGUID, masterjobId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         while(reader.Read())
                         {
@@ -637,7 +637,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_AGENTGUID, agentId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -693,7 +693,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_GUIDJOB, jobId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -770,7 +770,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_SCHEDULE_AGENTGUID, agentId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         scheduleEntities = new List<JobScheduleEntity>();
                         while(reader.Read())
@@ -836,7 +836,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_AGENTGUID, agentId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -884,7 +884,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_AGENTGUID, agentId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         while(reader.Read())
                         {
@@ -1076,7 +1076,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                         FinishTasks(dbClient, jobEntity, JobStatusType.Aborted);
 
                         status = TryCalculateJobFinishStatus(dbClient, jobEntity.JobGuid, out resultStatus);
-                        if((bool)status)
+                        if(status)
                         {
                             using(var dbcmd = dbClient.GetCommand())
                             {
@@ -1105,7 +1105,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             {
                 if(transactionStarted && status != null)
                 {
-                    if((bool)status)
+                    if(status)
                         status = dbClient.TryCommitTransaction();
                     else
                         dbClient.RollbackTransaction();
@@ -1142,7 +1142,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                 JobStatusType finishStatus;
                 status = TryCalculateJobFinishStatus(dbClient, jobEntity.JobGuid, out finishStatus);
-                if((bool)status)
+                if(status)
                 {
                     using(var dbcmd = dbClient.GetCommand())
                     {
@@ -1161,7 +1161,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                             dbcmd.AddParameterWithValue(Strings_ACE.PARAM_TASKS, DbType.Binary, DBNull.Value);
 
                         status = dbClient.TryExecute(dbcmd, true);
-                        if((bool)status)
+                        if(status)
                             resultStatus = finishStatus;
                     }
                 }
@@ -1202,7 +1202,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
 
                 JobStatusType finishStatus;
                 status = TryCalculateJobFinishStatus(dbClient, jobEntity.JobGuid, out finishStatus);
-                if((bool)status)
+                if(status)
                 {
                     using(var dbcmd = dbClient.GetCommand())
                     {
@@ -1221,7 +1221,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                             dbcmd.AddParameterWithValue(Strings_ACE.PARAM_TASKS, DbType.Binary, DBNull.Value);
 
                         status = dbClient.TryExecute(dbcmd, true);
-                        if((bool)status)
+                        if(status)
                             resultStatus = finishStatus;
                     }
                 }
@@ -1317,7 +1317,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.AddParameterWithValue(Strings_ACE.PARAM_GUIDJOB, jobId);
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         int rows = 0;
                         while(reader.Read())
@@ -1584,7 +1584,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = Strings_ACE.SQL_SELECT_CHANGESET_JOBS;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         changeSetJobs = new List<AgentJobChangeSetInfo>();
                         while(reader.Read())
@@ -1635,7 +1635,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = Strings_ACE.SQL_SELECT_CHANGESET_JOBS_BY_SEQUENCE;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         changeSetJobs = new List<AgentJobChangeSetInfo>();
                         while(reader.Read())
@@ -1687,7 +1687,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = Strings_ACE.SQL_SELECT_CHANGESET_JOBS_BY_CSN;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         changeSetJobs = new List<AgentJobChangeSetInfo>();
                         while(reader.Read())
@@ -1737,7 +1737,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = Strings_ACE.SQL_SELECT_CHANGESET_JOBHISTORY;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         jobHistory = new List<ChangeSetJobHistoryInfo>();
                         while(reader.Read())
@@ -1801,7 +1801,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = sql;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         if(reader.Read())
                         {
@@ -1858,7 +1858,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = Strings_ACE.SQL_SELECT_SCHEDULED_RUNBOOK_JOBS;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         jobs = new List<AgentJobInfo>();
                         while(reader.Read())
@@ -1917,7 +1917,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = Strings_ACE.SQL_SELECT_SCHEDULED_RUNBOOK_JOBS_SPECIAL_AGENT;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         jobs = new List<AgentJobInfo>();
                         while(reader.Read())
@@ -1976,7 +1976,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
                     dbcmd.CommandText = Strings_ACE.SQL_SELECT_ACTIVE_RUNBOOK_JOBS;
 
                     status = dbClient.TryExecuteReader(dbcmd, out reader, true);
-                    if((bool)status)
+                    if(status)
                     {
                         jobs = new List<AgentJobInfo>();
                         while(reader.Read())
@@ -2068,7 +2068,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Jobs
             }
 
             // Calculate result
-            if((bool)status2 && (bool)status)
+            if(status2 && status)
                 return new DataOKResult(status2.RecordsAffected + status.RecordsAffected);
             else
                 return new FailedResult("Multiple queries failed.");

@@ -38,7 +38,7 @@ IsCancelRequested = 0 AND IsSynchronizedConfig = 1 AND JobProgressState <> 3 AND
                     cmd.CommandText = query;
 
                     result = dbClient.TryExecuteReader(cmd, out reader, true);
-                    if ((bool)result) {
+                    if (result) {
                         masterJobs = new List<MasterJobInfo>();
                         while (reader.Read()) {
                             DateTime dateDue = reader.GetString("NonResponseDate").ToDate(Constants.NullDate);
@@ -152,7 +152,7 @@ IsCancelRequested = 0 AND IsSynchronizedConfig = 1 AND JobProgressState <> 3 AND
                         cmd.CommandText = query.ToString();
 
                         result = dbClient.TryExecuteReader(cmd, out reader, true);
-                        if ((bool)result) {
+                        if (result) {
                             while (reader.Read()) {
                                 Guid masterJobId = reader.GetGuid("MasterJobId");
 
@@ -165,12 +165,12 @@ IsCancelRequested = 0 AND IsSynchronizedConfig = 1 AND JobProgressState <> 3 AND
                         }
                     }
 
-                    if (!(bool)result || pass >= numberOfPasses) {
+                    if (!result || pass >= numberOfPasses) {
                         break;
                     }
                 }
 
-                if ((bool)result) {
+                if (result) {
                     result = new DataOKResult(masterJobIds.Count);
                 }
             } catch (Exception exception) {
@@ -181,7 +181,7 @@ IsCancelRequested = 0 AND IsSynchronizedConfig = 1 AND JobProgressState <> 3 AND
                 dbClient.CloseReader(ref reader);
             }
 
-            if ((bool)result) {
+            if (result) {
                 return result;
             }
 
@@ -288,7 +288,7 @@ WHERE
                         cmd.CommandText = query.ToString();
 
                         result = dbClient.TryExecuteReader(cmd, out reader, true);
-                        if ((bool)result) {
+                        if (result) {
                             while (reader.Read()) {
                                 Guid masterJobId = reader.GetGuid("MasterJobId");
 
@@ -301,12 +301,12 @@ WHERE
                         }
                     }
 
-                    if (!(bool)result || pass >= numberOfPasses) {
+                    if (!result || pass >= numberOfPasses) {
                         break;
                     }
                 }
 
-                if ((bool)result) {
+                if (result) {
                     result = new DataOKResult(masterJobIds.Count);
                 }
             } catch (Exception exception) {
@@ -317,7 +317,7 @@ WHERE
                 dbClient.CloseReader(ref reader);
             }
 
-            if ((bool)result) {
+            if (result) {
                 return result;
             }
 
@@ -343,7 +343,7 @@ WHERE
                     cmd.CommandText = query.ToString();
 
                     result = dbClient.TryExecuteReader(cmd, out reader, true);
-                    if ((bool)result) {
+                    if (result) {
                         while (reader.Read()) {
                             Guid masterJobId = reader.GetGuid("MasterJobId");
 
@@ -356,7 +356,7 @@ WHERE
                     }
                 }
 
-                if ((bool)result) {
+                if (result) {
                     result = new DataOKResult(masterJobIds.Count);
                 }
             } catch (Exception exception) {
@@ -367,7 +367,7 @@ WHERE
                 dbClient.CloseReader(ref reader);
             }
 
-            if ((bool)result) {
+            if (result) {
                 return result;
             }
 

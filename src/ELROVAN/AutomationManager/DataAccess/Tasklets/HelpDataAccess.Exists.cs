@@ -23,9 +23,9 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
                 using (IDbCommand dbCommand = dbClient.GetCommand()) {
                     dbCommand.CommandType = CommandType.Text;
                     dbCommand.CommandText = "SELECT CRC32, FileID FROM HelpFiles WHERE HelpFileGUID = @HelpFileGUID";
-                    dbCommand.AddParameterWithValue("@HelpFileGUID", (object)helpFileId);
+                    dbCommand.AddParameterWithValue("@HelpFileGUID", helpFileId);
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
-                    if ((bool)result) {
+                    if (result) {
                         if (reader.Read()) {
                             exists = true;
                             crc32 = CRC32FromString(reader.GetString("CRC32"));

@@ -35,10 +35,10 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             try {
                 using (IDbCommand dbCommand = dbClient.GetCommand()) {
                     dbCommand.CommandType = CommandType.Text;
-                    dbCommand.AddParameterWithValue("@HelpFileGUID", (object)helpFileId);
+                    dbCommand.AddParameterWithValue("@HelpFileGUID", helpFileId);
                     dbCommand.CommandText = "SELECT FileID FROM HelpFiles WHERE HelpFileGUID = @HelpFileGUID";
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
-                    if ((bool)result) {
+                    if (result) {
                         if (reader.Read()) {
                             fileId = reader.GetGuid("FileID");
                             result = new DataOKResult(1);
@@ -64,16 +64,16 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
                 using (IDbCommand dbCommand = dbClient.GetCommand()) {
                     dbCommand.CommandType = CommandType.Text;
                     dbCommand.CommandText = "SELECT FileName, CRC32, DateTime, FileSize, FileID FROM HelpFiles WHERE HelpFileGUID = @HelpFileGUID";
-                    dbCommand.AddParameterWithValue("@HelpFileGUID", (object)helpFileId);
+                    dbCommand.AddParameterWithValue("@HelpFileGUID", helpFileId);
                     result = dbClient.TryExecuteReader(dbCommand, out reader, true);
-                    if ((bool)result) {
+                    if (result) {
                         if (reader.Read()) {
                             helpFile = new HelpFileEntity();
                             helpFile.HelpFileGUID = helpFileId;
                             helpFile.FileInfo.FileName = reader.GetString("FileName");
-                            uint num = CRC32FromString(reader.GetString("CRC32"));
-                            if (num > 0U)
-                                helpFile.FileInfo.CRC32 = num;
+                            uint crc32 = CRC32FromString(reader.GetString("CRC32"));
+                            if (crc32 > 0U)
+                                helpFile.FileInfo.CRC32 = crc32;
                             helpFile.FileInfo.DateTime = reader.GetString("DateTime").ToDate();
                             helpFile.FileInfo.FileSize = reader.GetLong("FileSize");
                             helpFile.FileInfo.FileID = reader.GetGuid("FileID");
@@ -99,7 +99,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             dbLevelTooLow = false;
             foreach (HelpFileEntity current in helpfiles) {
                 Result result = HelpDataAccess.TrySaveHelpFile(dbClient, current, out dbLevelTooLow);
-                if (!(bool)result)
+                if (!result)
                     return result;
             }
             return Result.OKResult;
@@ -113,7 +113,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             uint existing;
             Guid fileId;
             Result result = HelpDataAccess.TryHelpFileExists(dbClient, helpfile.HelpFileGUID, out exists, out existing, out fileId);
-            if (!(bool)result)
+            if (!result)
                 return result;
             if (exists) {
                 helpfile.FileInfo.FileID = fileId;
@@ -125,7 +125,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
         }
         private static Result TryInsertHelpFile(IDbClient dbClient, HelpFileEntity helpfile) {
             Result result = HelpDataAccess.TrySaveHelpFileBytes(dbClient, helpfile, 0U);
-            if (!(bool)result)
+            if (!result)
                 return result;
             result = null;
             string commandText = "INSERT INTO HelpFiles (HelpFileGUID, FileName, CRC32, DateTime, FileSize, FileID) VALUES (@HelpFileGUID, @FileName, @CRC32, @DateTime, @FileSize, @FileID)";
@@ -139,7 +139,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
         }
         private static Result TryUpdateHelpFile(IDbClient dbClient, HelpFileEntity helpfile, uint existingFileCRC) {
             Result result = HelpDataAccess.TrySaveHelpFileBytes(dbClient, helpfile, existingFileCRC);
-            if (!(bool)result)
+            if (!result)
                 return result;
             result = null;
             string commandText = "UPDATE HelpFiles SET FileName = @FileName, CRC32 = @CRC32, DateTime = @DateTime, FileSize = @FileSize, FileID = @FileID WHERE HelpFileGUID = @HelpFileGUID";
@@ -158,18 +158,18 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             string commandText = "DELETE FROM HelpFiles WHERE HelpFileGUID = @HelpFileGUID";
             using (IDbCommand command = dbClient.GetCommand()) {
                 command.CommandText = commandText;
-                command.AddParameterWithValue("@HelpFileGUID", (object)HelpFileGUID);
+                command.AddParameterWithValue("@HelpFileGUID", HelpFileGUID);
                 result = dbClient.TryExecute(command, true);
             }
             return result;
         }
         private static void AddAddOnSQLSaveParameters(HelpFileEntity helpfile, IDbCommand cmd) {
-            cmd.AddParameterWithValue("@HelpFileGUID", (object)helpfile.HelpFileGUID);
-            cmd.AddParameterWithValue("@FileName", (object)helpfile.FileInfo.FileName);
-            cmd.AddParameterWithValue("@CRC32", (object)helpfile.FileInfo.CRC32.ToString("X8"));
-            cmd.AddParameterWithValue("@DateTime", (object)helpfile.FileInfo.DateTime.ToString("yyyyMMddHHmmss"));
-            cmd.AddParameterWithValue("@FileSize", (object)helpfile.FileInfo.FileSize.ToString());
-            cmd.AddParameterWithValue("@FileID", (object)helpfile.FileInfo.FileID);
+            cmd.AddParameterWithValue("@HelpFileGUID", helpfile.HelpFileGUID);
+            cmd.AddParameterWithValue("@FileName", helpfile.FileInfo.FileName);
+            cmd.AddParameterWithValue("@CRC32", helpfile.FileInfo.CRC32.ToString("X8"));
+            cmd.AddParameterWithValue("@DateTime", helpfile.FileInfo.DateTime.ToString("yyyyMMddHHmmss"));
+            cmd.AddParameterWithValue("@FileSize", helpfile.FileInfo.FileSize.ToString());
+            cmd.AddParameterWithValue("@FileID", helpfile.FileInfo.FileID);
         }
         private static Result TrySaveHelpFileBytes(IDbClient dbClient, HelpFileEntity helpfile, uint existingFileCRC) {
             Result result = null;
@@ -191,13 +191,13 @@ namespace ELROVAN.AutomationManager.DataAccess.Tasklets
             MemoryStream memoryStream = HelpDataAccess.TryGetStreamFromFileBytes(helpfile.HelpFileBytes);
             if (memoryStream == null)
                 return result;
-            bool flag = true;
-            if (isUpdate && !(bool)FilesDataAccess.TryDeleteFile(dbClient, fileId))
-                flag = false;
-            if (flag) {
+            bool canStore = true;
+            if (isUpdate && !FilesDataAccess.TryDeleteFile(dbClient, fileId))
+                canStore = false;
+            if (canStore) {
                 if (!fileId.IsValid())
                     fileId = Guid.NewGuid();
-                if ((bool)FilesDataAccess.TryStoreFile(dbClient, fileId, memoryStream, true)) {
+                if (FilesDataAccess.TryStoreFile(dbClient, fileId, memoryStream, true)) {
                     helpfile.FileInfo.FileID = fileId;
                     result = Result.OKResult;
                 }

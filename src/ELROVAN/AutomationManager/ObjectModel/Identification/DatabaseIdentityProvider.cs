@@ -90,7 +90,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Identification
                     selectCommand.AddParameterWithValue("@ComponentId", currentID.ComponentId);
 
                     result = dbClient.TryExecuteReader(selectCommand, out reader, true);
-                    if ((bool)result)
+                    if (result)
                     {
                         if (reader.Read())
                         {
@@ -118,7 +118,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Identification
                     }
                 }
 
-                if ((bool)result)
+                if (result)
                 {
                     if (validID.IsValid() == false)
                     {
@@ -133,7 +133,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Identification
                         }
                     }
 
-                    if ((bool)result)
+                    if (result)
                     {
                         if (currentID.ComponentId.ToELROVANString().Equals(currentID.UniqueId))
                         {
@@ -188,7 +188,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Identification
 
                     result = dbClient.TryExecuteReader(selectCommand, out reader, true);
                     //Do we find a matching component id ?
-                    if ((bool)result)
+                    if (result)
                     {
                         if (reader.Read())
                         {

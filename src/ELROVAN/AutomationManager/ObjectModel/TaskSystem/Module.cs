@@ -140,7 +140,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
             try
             {
                 Result result = Datastore.ClientPool.TryGetClient(out dbClient);
-                if (!(bool)result)
+                if (!result)
                 {
                     return result;
                 }

@@ -43,7 +43,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
 
                     result = dbClient.TryExecuteReader(command, out reader, true);
 
-                    if ((bool)result)
+                    if (result)
                     {
                         componentFiles = new List<UpdateFileInfo>();
 
@@ -110,7 +110,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
                     result = dbClient.TryExecute(command, true);
                 }
 
-                if ((bool)result)
+                if (result)
                 {
                     progress.Progress = 90;
 
@@ -126,7 +126,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
 
                         result = dbClient.TryExecute(command, true);
 
-                        if ((bool)result)
+                        if (result)
                         {
                             progress.Progress = 100;
 
@@ -159,7 +159,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
 
                 result = TryStoreFile(dbClient, fileGuid, fileInfo);
 
-                if ((bool)result)
+                if (result)
                 {
                     string name, version;
 
@@ -334,7 +334,7 @@ namespace ELROVAN.AutomationManager.Updater.DataAccess
                             }
                         }
 
-                        if ((bool)result)
+                        if (result)
                         {
                             st1 = stopwatch.ElapsedMilliseconds;
 

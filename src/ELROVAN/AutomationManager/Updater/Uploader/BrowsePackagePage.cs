@@ -52,8 +52,7 @@ public partial class BrowsePackagePage : InternalWizardPage
             }
 
             this.txtNuPkgFile.Text = openFileDialog.FileName;
-            bool flag = AddOnImporter.PackageResource.InitializeFromLocation(openFileDialog.FileName);
-            if (!flag)
+            if (!AddOnImporter.PackageResource.InitializeFromLocation(openFileDialog.FileName))
             {
                 MessageBox.Show("Solution package is invalid.", "Package Invalid", MessageBoxButtons.OK, MessageBoxIcon.Hand);
             }

@@ -53,7 +53,7 @@ namespace ELROVAN.AutomationManager.Updater.Uploader
             if (!Directory.Exists(PackageManager.Package.PackageExtractionPath))
                 return;
 
-            MessageBox.Show(string.Format(AddOnImporter.Properties.Resources.ExtractionFolderExists, (object)PackageManager.Package.PackageExtractionPath, (object)Environment.NewLine), "Folder exists", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+            MessageBox.Show(string.Format(AddOnImporter.Properties.Resources.ExtractionFolderExists, PackageManager.Package.PackageExtractionPath, Environment.NewLine), "Folder exists", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         }
 
         private void CheckPackage(object sender, CancelEventArgs cancelEventArgs)

@@ -232,7 +232,7 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
             nextJob = null;
 
             Result result = TryCheckIsValid(dbClient, out bool isValid);
-            if ((bool)result)
+            if (result)
             {
                 if (!isValid)
                 {

@@ -230,7 +230,7 @@ namespace ELROVAN.AutomationManager.Workflows.Schedulers
             else if (lastExecutedTasks == null)
             {
                 result = RunbookJob.TryLoadLastCompletedTasks(dbClient, runbookJobId, out lastTaskCompleted);
-                if (!((bool)result)) return result;
+                if (!result) return result;
             }
 
             ELROVANDiagnostics.Trace("Finishing Runbook.");

@@ -60,7 +60,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 		{
 			Setting setting;
 			Result result = SettingDataAccess.TryGetSetting(dbClient, settingType, Guid.Empty, out setting);
-			if (!(bool)result || result.HasRecordsAffected)
+			if (!result || result.HasRecordsAffected)
 			{
 				return result;
 			}
@@ -71,7 +71,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 		{
 			Setting setting;
 			Result result = SettingDataAccess.TryGetSetting(dbClient, SettingType.ELROVAN_ENCRYPTION_KEY, Guid.Empty, out setting);
-			if (!(bool)result || result.HasRecordsAffected)
+			if (!result || result.HasRecordsAffected)
 			{
 				return result;
 			}

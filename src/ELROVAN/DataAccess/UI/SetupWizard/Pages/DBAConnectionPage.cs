@@ -46,7 +46,7 @@ namespace ELROVAN.DataAccess.UI.SetupWizard.Pages
                 while (!task.Wait(200))
                     Application.DoEvents();
 
-                if ((bool)result)
+                if (result)
                     return true;
                    
                 ShowValidationErrorMessage(string.Format(Resources.DBServerConnectError, result.Error));
