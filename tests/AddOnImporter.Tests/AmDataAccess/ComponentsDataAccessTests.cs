@@ -12,7 +12,7 @@ namespace AddOnImporter.Tests.AmDataAccess
 {
     public class ComponentsDataAccessTests
     {
-        /// <remarks>[ActivityInterface].[Console] is the table ActivityInterface_Console on MySQL (issue 4's MapCommandText).</remarks>
+        /// <remarks>[ActivityInterface].[Console] is the table ActivityInterface_Console on MySQL (MySqlClient's MapCommandText).</remarks>
         [Fact]
         public void DispatchersAgentsConsolesTeamsAndMembersAreRegistered()
         {

@@ -198,7 +198,7 @@ namespace AddOnImporter.Tests.AmDataAccess
             }
         }
 
-        /// <remarks>[Audit].[Log] and [Audit].[Entry] are the tables Audit_Log and Audit_Entry on MySQL (issue 4's MapCommandText).</remarks>
+        /// <remarks>[Audit].[Log] and [Audit].[Entry] are the tables Audit_Log and Audit_Entry on MySQL (MySqlClient's MapCommandText).</remarks>
         [Fact]
         public void AuditEntriesAreWritten()
         {
