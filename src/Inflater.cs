@@ -1,9 +1,9 @@
-internal class ji
+internal class IntList
     {
         private int[] values;
         private int count;
 
-        public int asz
+        public int Count
         {
             get
             {
@@ -20,12 +20,12 @@ internal class ji
             }
         }
 
-        public ji()
+        public IntList()
         {
             values = new int[16];
         }
 
-        public int arb(int value)
+        public int Add(int value)
         {
             if (count == values.Length)
             {
@@ -37,41 +37,41 @@ internal class ji
             return count++;
         }
 
-        public int[] arc()
+        public int[] ToArray()
         {
             int[] result = new int[count];
             System.Array.Copy((System.Array)values, 0, (System.Array)result, 0, count);
             return result;
         }
     }
-internal sealed class jk
+internal sealed class HuffmanNode
     {
-        internal bool arf;
-        internal ushort arh;
-        internal jk ari, arj;
+        internal bool IsInner;
+        internal ushort Symbol;
+        internal HuffmanNode Zero, One;
     }
-internal sealed class jl
+internal sealed class HuffmanTrees
     {
-        internal jk ark, arl;
+        internal HuffmanNode Literals, Distances;
     }
-internal sealed class jm
+internal sealed class Inflater
     {
-        public static void arm(System.IO.Stream input, System.IO.Stream output)
+        public static void Decompress(System.IO.Stream input, System.IO.Stream output)
         {
             byte[] buffer = new byte[4096];
-            jn inflater = new jn(input);
+            Decoder inflater = new Decoder(input);
             int read;
-            while ((read = inflater.arz(buffer, 0, buffer.Length)) > 0)
+            while ((read = inflater.Read(buffer, 0, buffer.Length)) > 0)
             {
                 output.Write(buffer, 0, read);
             }
         }
 
-        public sealed class jn
+        public sealed class Decoder
         {
-            private jm.BitReader reader;
+            private Inflater.BitReader reader;
 
-            private jl trees;
+            private HuffmanTrees trees;
 
             private bool lastBlock;
 
@@ -87,16 +87,16 @@ internal sealed class jm
 
             private bool blockDone;
 
-            private jm.HistoryWindow window = new jm.HistoryWindow(32769);
+            private Inflater.HistoryWindow window = new Inflater.HistoryWindow(32769);
 
             private int blockType = -1, matchDistance = -1;
 
-            public jn(System.IO.Stream stream)
+            public Decoder(System.IO.Stream stream)
             {
-                this.reader = new jm.BitReader(stream);
+                this.reader = new Inflater.BitReader(stream);
             }
 
-            public int arz(byte[] buffer, int offset, int count)
+            public int Read(byte[] buffer, int offset, int count)
             {
                 if (count == 0 || finished)
                 {
@@ -145,15 +145,15 @@ internal sealed class jm
                 else if (blockType == 1)
                 {
                     storedRemaining = 0;
-                    trees = je.apx;
+                    trees = InflateTables.FixedTrees;
                     blockDone = false;
                 }
                 else if (blockType == 5)
                 {
-                    jj[] literalCodes, distanceCodes;
+                    HuffmanCode[] literalCodes, distanceCodes;
                     ReadDynamicTrees(reader, out literalCodes, out distanceCodes);
                     storedRemaining = 0;
-                    trees = je.aqh(literalCodes, distanceCodes);
+                    trees = InflateTables.MakeTrees(literalCodes, distanceCodes);
                     blockDone = false;
                 }
                 blockEnd = reader.BitPosition;
@@ -183,7 +183,7 @@ internal sealed class jm
                     }
                     while (count > 0)
                     {
-                        int symbol = DecodeSymbol(reader, trees.ark);
+                        int symbol = DecodeSymbol(reader, trees.Literals);
                         blockDone = (0x100 == symbol);
                         if (blockDone)
                         {
@@ -198,7 +198,7 @@ internal sealed class jm
                         else if (symbol <= 285)
                         {
                             int length = ReadLength(reader, symbol);
-                            int distance = ReadDistance(reader, trees.arl);
+                            int distance = ReadDistance(reader, trees.Distances);
                             matchDistance = distance;
                             pendingLength = length;
                             CopyMatch(buffer, ref offset, ref count);
@@ -227,38 +227,38 @@ internal sealed class jm
                 window.Write(chunk, 0, remaining);
             }
 
-            public bool asd(int count)
+            public bool Skip(int count)
             {
                 byte[] buffer = new byte[1024];
                 int read;
-                while (count > 0 && (read = arz(buffer, 0, System.Math.Min(1024, count))) > 0)
+                while (count > 0 && (read = Read(buffer, 0, System.Math.Min(1024, count))) > 0)
                 {
                     count -= read;
                 }
                 return count <= 0;
             }
 
-            public void ase()
+            public void SkipToEnd()
             {
                 byte[] buffer = new byte[1024];
-                while (arz(buffer, 0, 1024) > 0)
+                while (Read(buffer, 0, 1024) > 0)
                 {
                 }
             }
 
-            private static int DecodeSymbol(jm.BitReader reader, jk node)
+            private static int DecodeSymbol(Inflater.BitReader reader, HuffmanNode node)
             {
-                while (node != null && node.arf)
+                while (node != null && node.IsInner)
                 {
-                    node = reader.ReadBits(1) > 0 ? node.arj : node.ari;
+                    node = reader.ReadBits(1) > 0 ? node.One : node.Zero;
                 }
-                return (int)node.arh;
+                return (int)node.Symbol;
             }
 
-            private static int ReadLength(jm.BitReader reader, int symbol)
+            private static int ReadLength(Inflater.BitReader reader, int symbol)
             {
                 int baseLength, extraBits;
-                je.aqk(symbol, out baseLength, out extraBits);
+                InflateTables.GetLengthBase(symbol, out baseLength, out extraBits);
                 if (extraBits <= 0)
                 {
                     return baseLength;
@@ -266,11 +266,11 @@ internal sealed class jm
                 return baseLength + reader.ReadBits(extraBits);
             }
 
-            private static int ReadDistance(jm.BitReader reader, jk tree)
+            private static int ReadDistance(Inflater.BitReader reader, HuffmanNode tree)
             {
                 int symbol = DecodeSymbol(reader, tree);
-                int distance = je.aqb[symbol];
-                int extraBits = je.aqc[symbol];
+                int distance = InflateTables.DistanceBases[symbol];
+                int extraBits = InflateTables.DistanceExtraBits[symbol];
                 if (extraBits <= 0)
                 {
                     return distance;
@@ -278,34 +278,34 @@ internal sealed class jm
                 return distance + reader.ReadBits(extraBits);
             }
 
-            private void ReadDynamicTrees(jm.BitReader reader, out jj[] literalCodes, out jj[] distanceCodes)
+            private void ReadDynamicTrees(Inflater.BitReader reader, out HuffmanCode[] literalCodes, out HuffmanCode[] distanceCodes)
             {
                 int literalCount = reader.ReadBits(5) + 257;
                 int distanceCount = reader.ReadBits(5) + 1;
                 int codeLengthCount = reader.ReadBits(4) + 4;
-                int[] order = je.apy;
+                int[] order = InflateTables.CodeLengthOrder;
                 int[] codeLengths = new int[19];
                 for (int index = 0; index < codeLengthCount; index++)
                 {
                     codeLengths[order[index]] = reader.ReadBits(3);
                 }
-                jk codeLengthTree = je.aqi(je.aqf(codeLengths));
+                HuffmanNode codeLengthTree = InflateTables.BuildTree(InflateTables.MakeCodes(codeLengths));
                 int[] lengths = ReadCodeLengths(reader, codeLengthTree, literalCount + distanceCount);
-                literalCodes = new jj[literalCount];
+                literalCodes = new HuffmanCode[literalCount];
                 for (int index = 0; index < literalCount; index++)
                 {
-                    literalCodes[index].are = lengths[index];
+                    literalCodes[index].Length = lengths[index];
                 }
-                je.aqg(literalCodes);
-                distanceCodes = new jj[distanceCount];
+                InflateTables.AssignCodes(literalCodes);
+                distanceCodes = new HuffmanCode[distanceCount];
                 for (int index = 0; index < distanceCount; index++)
                 {
-                    distanceCodes[index].are = lengths[index + literalCount];
+                    distanceCodes[index].Length = lengths[index + literalCount];
                 }
-                je.aqg(distanceCodes);
+                InflateTables.AssignCodes(distanceCodes);
             }
 
-            private static int[] ReadCodeLengths(jm.BitReader reader, jk tree, int count)
+            private static int[] ReadCodeLengths(Inflater.BitReader reader, HuffmanNode tree, int count)
             {
                 int[] lengths = new int[count];
                 int index = 0;
@@ -472,28 +472,28 @@ internal sealed class jm
             }
         }
     }
-internal struct jj
+internal struct HuffmanCode
     {
-        public int ard, are;
+        public int Code, Length;
     }
 /// <summary>
-/// Tables and Huffman tree building of the <see cref="jm"/> inflater (the deflate length/distance tables).
+/// Tables and Huffman tree building of the <see cref="Inflater"/> inflater (the deflate length/distance tables).
 /// </summary>
-internal static class je
+internal static class InflateTables
     {
         /// <summary>Order in which the code lengths of the code length alphabet are stored.</summary>
-        internal static readonly int[] apy = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
+        internal static readonly int[] CodeLengthOrder = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
 
         /// <summary>Base lengths and extra bits of the length symbols 257..285.</summary>
-        private static readonly int[] aqd = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258 };
-        private static readonly int[] aqe = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0 };
+        private static readonly int[] LengthBases = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258 };
+        private static readonly int[] LengthExtraBits = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0 };
 
         /// <summary>Base distances and extra bits of the distance symbols 0..29.</summary>
-        internal static readonly int[] aqb = { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
-        internal static readonly int[] aqc = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
+        internal static readonly int[] DistanceBases = { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
+        internal static readonly int[] DistanceExtraBits = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
 
         /// <summary>The fixed literal/length and distance trees.</summary>
-        internal static readonly jl apx = aqh(aqf(FixedLengths(288)), aqf(FixedLengths(30)));
+        internal static readonly HuffmanTrees FixedTrees = MakeTrees(MakeCodes(FixedLengths(288)), MakeCodes(FixedLengths(30)));
 
         private static int[] FixedLengths(int count)
         {
@@ -505,38 +505,38 @@ internal static class je
             return lengths;
         }
 
-        internal static void aqk(int symbol, out int baseLength, out int extraBits)
+        internal static void GetLengthBase(int symbol, out int baseLength, out int extraBits)
         {
-            baseLength = aqd[symbol - 257];
-            extraBits = aqe[symbol - 257];
+            baseLength = LengthBases[symbol - 257];
+            extraBits = LengthExtraBits[symbol - 257];
         }
 
         /// <summary>Makes the canonical codes for the given code lengths.</summary>
-        internal static jj[] aqf(int[] lengths)
+        internal static HuffmanCode[] MakeCodes(int[] lengths)
         {
-            jj[] codes = new jj[lengths.Length];
+            HuffmanCode[] codes = new HuffmanCode[lengths.Length];
             for (int symbol = 0; symbol < lengths.Length; symbol++)
             {
-                codes[symbol].are = lengths[symbol];
+                codes[symbol].Length = lengths[symbol];
             }
-            aqg(codes);
+            AssignCodes(codes);
             return codes;
         }
 
-        /// <summary>Assigns the canonical code (ard) of every symbol from its length (are).</summary>
-        internal static void aqg(jj[] codes)
+        /// <summary>Assigns the canonical code (Code) of every symbol from its length (Length).</summary>
+        internal static void AssignCodes(HuffmanCode[] codes)
         {
             int maxBits = 0;
             for (int symbol = 0; symbol < codes.Length; symbol++)
             {
-                maxBits = System.Math.Max(maxBits, codes[symbol].are);
+                maxBits = System.Math.Max(maxBits, codes[symbol].Length);
             }
             int[] count = new int[maxBits + 1];
             for (int symbol = 0; symbol < codes.Length; symbol++)
             {
-                if (codes[symbol].are > 0)
+                if (codes[symbol].Length > 0)
                 {
-                    count[codes[symbol].are]++;
+                    count[codes[symbol].Length]++;
                 }
             }
             int[] next = new int[maxBits + 1];
@@ -548,232 +548,50 @@ internal static class je
             }
             for (int symbol = 0; symbol < codes.Length; symbol++)
             {
-                if (codes[symbol].are > 0)
+                if (codes[symbol].Length > 0)
                 {
-                    codes[symbol].ard = next[codes[symbol].are]++;
+                    codes[symbol].Code = next[codes[symbol].Length]++;
                 }
             }
         }
 
-        internal static jl aqh(jj[] literalCodes, jj[] distanceCodes)
+        internal static HuffmanTrees MakeTrees(HuffmanCode[] literalCodes, HuffmanCode[] distanceCodes)
         {
-            return new jl { ark = aqi(literalCodes), arl = aqi(distanceCodes) };
+            return new HuffmanTrees { Literals = BuildTree(literalCodes), Distances = BuildTree(distanceCodes) };
         }
 
-        /// <summary>Builds the decoding tree: ari follows a 0 bit, arj a 1 bit (most significant code bit first).</summary>
-        internal static jk aqi(jj[] codes)
+        /// <summary>Builds the decoding tree: Zero follows a 0 bit, One a 1 bit (most significant code bit first).</summary>
+        internal static HuffmanNode BuildTree(HuffmanCode[] codes)
         {
-            jk root = new jk { arf = true };
+            HuffmanNode root = new HuffmanNode { IsInner = true };
             for (int symbol = 0; symbol < codes.Length; symbol++)
             {
-                int length = codes[symbol].are;
+                int length = codes[symbol].Length;
                 if (length == 0)
                 {
                     continue;
                 }
-                jk node = root;
+                HuffmanNode node = root;
                 for (int bit = length - 1; bit >= 0; bit--)
                 {
-                    bool one = ((codes[symbol].ard >> bit) & 1) != 0;
-                    jk child = one ? node.arj : node.ari;
+                    bool one = ((codes[symbol].Code >> bit) & 1) != 0;
+                    HuffmanNode child = one ? node.One : node.Zero;
                     if (child == null)
                     {
-                        child = new jk { arf = bit > 0 };
+                        child = new HuffmanNode { IsInner = bit > 0 };
                         if (one)
                         {
-                            node.arj = child;
+                            node.One = child;
                         }
                         else
                         {
-                            node.ari = child;
+                            node.Zero = child;
                         }
                     }
                     node = child;
                 }
-                node.arh = (ushort)symbol;
+                node.Symbol = (ushort)symbol;
             }
             return root;
         }
     }
-namespace ELROVAN.AutomationManager.Cache
-{
-    public interface IExternalCachedDataProvider
-    {
-        ELROVAN.AutomationManager.ObjectModel.ComponentProperties.GlobalProperties GlobalProperties { get; }
-        ELROVAN.AutomationManager.ObjectModel.Containers.ModuleFolderTree ModuleFolderTree { get; }
-        ELROVAN.AutomationManager.ObjectModel.Containers.ResourceFolderTree ResourceFolderTree { get; }
-
-        ELROVAN.AutomationManager.ObjectModel.Containers.TeamFolderTree TeamFolderTree { get; }
-
-        ELROVAN.AutomationManager.ObjectModel.Containers.ProjectFolderTree ProjectFolderTree { get; }
-        ELROVAN.AutomationManager.ObjectModel.Containers.RunbookFolderTree RunbookFolderTree { get; }
-
-        ELROVAN.AutomationManager.ObjectModel.Trusts.TrustDictionary TrustRules { get; }
-    }
-}
-namespace ELROVAN.AutomationManager.Common
-{
-    [System.Flags]
-    public enum OSSuite : uint
-    {
-
-        BackOfficeComponentsInstalled = 0x00000004,
-
-        WindowsServerWebEdition = 0x00000400,
-
-        WindowsServerComputeClusterEdition = 0x00004000,
-
-        WindowsServerDatacenterEdition = 0x00000080,
-
-        WindowsServerEnterpriseEdition = 0x00000002,
-
-        WindowsXPEmbedded = 0x00000040,
-
-        WindowsHomeEdition = 0x00000200,
-
-        WindowsSmallBusinessServer = 0x00000001,
-
-        WindowsSmallBusinessRestrictedServer = 0x00000020,
-
-        WindowsStorageServer = 0x00002000
-    }
-    public static class RegConstants
-    {
-        /// <summary>
-        /// Registry path with application-wide settings.
-        /// </summary>
-        public const string DISPATCHER_REGKEY = @"SOFTWARE\ELROVAN\AutomationManager\Dispatcher";
-
-        /// <summary>
-        /// Registry path with application-wide settings about logging.
-        /// </summary>
-        public const string REGISTRYKEY_SOFTWARE_ELROVAN_LOGGINGOPTIONS = @"Software\ELROVAN\LoggingOptions";
-
-        public const string CONSOLE_REGKEY = @"SOFTWARE\ELROVAN\AutomationManager\WMC";
-
-        /// <summary>
-        /// Registry key to store the resource cache path where states will be copied.
-        /// </summary>
-        public const string REG_VALUENAME_RESOURCECACHEPATH = "ResourceCachePath";
-
-        /// <summary>
-        /// Registry key to store the dispatcher port for the master cache.
-        /// </summary>
-        public const string REG_VALUENAME_MASTERCACHE_DISPATCHERPORT = "MasterCacheDispatcherPort";
-
-        /// <summary>
-        /// Registry key to store the dispatcher list for the master cache.
-        /// </summary>
-        public const string REG_VALUENAME_MASTERCACHE_DISPATCHERLIST = "MasterCacheDispatcherList";
-
-        /// <summary>
-        /// Registry key to store the path where transactions will be stored.
-        /// </summary>
-        public const string REG_VALUENAME_TRANSACTIONSPATH = "TransactionsPath";
-
-        /// <summary>
-        /// Registry key to store the segment length for messages.
-        /// </summary>
-        public const string REG_VALUENAME_SEGMENTLENGTH = "SegmentLength";
-
-        /// <summary>
-        /// Registry key to store the maximum simultaneous management connections allowed.
-        /// </summary>
-        public const string REG_VALUENAME_MAXCONNECTIONS = "MaxConnections";
-
-        /// <summary>
-        /// Registry key to store the port used by the dispatcher.
-        /// </summary>
-        public const string REG_VALUENAME_DISPATCHERPORT = "DispatcherPort";
-
-        /// <summary>
-        /// Registry key to store the WebAPI.
-        /// </summary>
-        public const string REG_VALUENAME_WEBAPI = "WebAPI";
-
-        /// <summary>
-        /// Registry key to store the MessagesLoggingFlag.
-        /// </summary>
-        public const string REG_VALUENAME_SAVEMESSAGESLOG = "SaveMessagesLog";
-
-        /// <summary>
-        /// Registry key to store the licensing collection interval.
-        /// </summary>
-        public const string REG_VALUENAME_LICENSING_COLLECTION_INTERVAL = "LicensingCollectionInterval";
-
-        /// <summary>
-        /// Registry key to store the licensing test connection interval.
-        /// </summary>
-        public const string REG_VALUENAME_LICENSING_TEST_CONNECTION_INTERVAL = "LicensingTestConnectionInterval";
-    }
-    [System.Flags]
-    public enum SVType : uint
-    {
-
-        Workstation = 0x00000001,
-
-        Server = 0x00000002,
-
-        SQLServer = 0x00000004,
-
-        DomainCtrl = 0x00000008,
-
-        DomainBakctrl = 0x00000010,
-
-        TimeSource = 0x00000020,
-
-        AFP = 0x00000040,
-
-        Novell = 0x00000080,
-
-        DomainMember = 0x00000100,
-
-        LocalListOnly = 0x40000000,
-
-        PrintQServer = 0x00000200,
-
-        DialinServer = 0x00000400,
-
-        XenixServer = 0x00000800,
-
-        ServerMFPN = 0x00004000,
-
-        NT = 0x00001000,
-
-        WFW = 0x00002000,
-
-        ServerNT = 0x00008000,
-
-        PotentialBrowser = 0x00010000,
-
-        BackupBrowser = 0x00020000,
-
-        MasterBrowser = 0x00040000,
-
-        DomainMaster = 0x00080000,
-
-        DomainEnum = 0x80000000,
-
-        Windows = 0x00400000,
-
-        All = 0x0000FFFF,
-
-        TerminalServer = 0x02000000,
-
-        ClusterNT = 0x01000000,
-
-        ClusterVSNT = 0x04000000
-    }
-
-}
-namespace ELROVAN.AutomationManager.Common.Interfaces
-{
-    public interface ICryptoAlgorithm
-    {
-        GalvoMex.Result DoEncrypt(System.Security.SecureString stringToEncrypt, out string encrypted);
-
-        GalvoMex.Result DoDecrypt(string stringToDecrypt, out System.Security.SecureString decrypted);
-
-        GalvoMex.Result DoDecrypt(byte[] bytesToDecrypt, out System.Security.SecureString decrypted);
-    }
-}
