@@ -30,7 +30,7 @@ internal class IntList
             if (count == values.Length)
             {
                 int[] grown = new int[count * 2];
-                System.Array.Copy((System.Array)values, 0, (System.Array)grown, 0, count);
+                System.Array.Copy(values, 0, grown, 0, count);
                 values = grown;
             }
             values[count] = value;
@@ -40,7 +40,7 @@ internal class IntList
         public int[] ToArray()
         {
             int[] result = new int[count];
-            System.Array.Copy((System.Array)values, 0, (System.Array)result, 0, count);
+            System.Array.Copy(values, 0, result, 0, count);
             return result;
         }
     }
@@ -217,12 +217,12 @@ internal sealed class Inflater
                 byte[] chunk = window.ReadBack(matchDistance, System.Math.Min(remaining, matchDistance));
                 while (remaining > chunk.Length)
                 {
-                    System.Array.Copy((System.Array)chunk, 0, (System.Array)buffer, offset, chunk.Length);
+                    System.Array.Copy(chunk, 0, buffer, offset, chunk.Length);
                     offset += chunk.Length;
                     remaining -= chunk.Length;
                     window.Write(chunk, 0, chunk.Length);
                 }
-                System.Array.Copy((System.Array)chunk, 0, (System.Array)buffer, offset, remaining);
+                System.Array.Copy(chunk, 0, buffer, offset, remaining);
                 offset += remaining;
                 window.Write(chunk, 0, remaining);
             }
@@ -252,7 +252,7 @@ internal sealed class Inflater
                 {
                     node = reader.ReadBits(1) > 0 ? node.One : node.Zero;
                 }
-                return (int)node.Symbol;
+                return node.Symbol;
             }
 
             private static int ReadLength(Inflater.BitReader reader, int symbol)
@@ -430,13 +430,13 @@ internal sealed class Inflater
                 TotalWritten += count;
                 if (count >= Size)
                 {
-                    System.Array.Copy((System.Array)data, offset + count - Size, (System.Array)buffer, 0, Size);
+                    System.Array.Copy(data, offset + count - Size, buffer, 0, Size);
                     position = 0;
                     return;
                 }
                 if (position + count <= Size)
                 {
-                    System.Array.Copy((System.Array)data, offset, (System.Array)buffer, position, count);
+                    System.Array.Copy(data, offset, buffer, position, count);
                     position += count;
                     if (position == Size)
                     {
@@ -447,8 +447,8 @@ internal sealed class Inflater
                 }
                 int firstPart = Size - position;
                 int secondPart = position + count - Size;
-                System.Array.Copy((System.Array)data, offset, (System.Array)buffer, position, firstPart);
-                System.Array.Copy((System.Array)data, offset + firstPart, (System.Array)buffer, 0, secondPart);
+                System.Array.Copy(data, offset, buffer, position, firstPart);
+                System.Array.Copy(data, offset + firstPart, buffer, 0, secondPart);
                 position = secondPart;
             }
 
@@ -460,14 +460,14 @@ internal sealed class Inflater
                     int tail = distance - position;
                     if (tail >= length)
                     {
-                        System.Array.Copy((System.Array)buffer, Size - tail, (System.Array)result, 0, length);
+                        System.Array.Copy(buffer, Size - tail, result, 0, length);
                         return result;
                     }
-                    System.Array.Copy((System.Array)buffer, Size - tail, (System.Array)result, 0, tail);
-                    System.Array.Copy((System.Array)buffer, 0, (System.Array)result, tail, length - tail);
+                    System.Array.Copy(buffer, Size - tail, result, 0, tail);
+                    System.Array.Copy(buffer, 0, result, tail, length - tail);
                     return result;
                 }
-                System.Array.Copy((System.Array)buffer, position - distance, (System.Array)result, 0, length);
+                System.Array.Copy(buffer, position - distance, result, 0, length);
                 return result;
             }
         }

@@ -91,7 +91,7 @@ namespace ELROVAN.OperatingSystem
                                         int operationsCount;
                                         Win32.WriteProcessMemory(
                                             buffers.ProcessHandle, buffers.VBuffer, rawData, rawData.Length, out operationsCount);
-                                        _ = Win32.SendMessage(buffers.VHandle, (uint)LvmInterop.LVM_SETITEMPOSITION32, new IntPtr(i), buffers.VPoint);
+                                        _ = Win32.SendMessage(buffers.VHandle, LvmInterop.LVM_SETITEMPOSITION32, new IntPtr(i), buffers.VPoint);
                                     }
                                     catch (Exception ex)
                                     {
@@ -347,7 +347,7 @@ namespace ELROVAN.OperatingSystem
                     }
 
                     // Get item count
-                    int itemCount = (int)Win32.SendMessage(vHandle, (uint)LvmInterop.LVM_GETITEMCOUNT, IntPtr.Zero, IntPtr.Zero);  
+                    int itemCount = (int)Win32.SendMessage(vHandle, LvmInterop.LVM_GETITEMCOUNT, IntPtr.Zero, IntPtr.Zero);  
                     ELROVANDiagnostics.TraceInfo(string.Format("Icons in the desktop: {0}", itemCount));
                     result.VItemCount = itemCount;
                     result.IsOk = true;

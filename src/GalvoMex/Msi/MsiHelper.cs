@@ -111,7 +111,7 @@ namespace GalvoMex.Msi
         {
             char[] arr = toReverse.ToCharArray();
             Array.Reverse(arr);
-            char[] arr2 = (char[])arr;
+            char[] arr2 = arr;
             byte[] bytes = Encoding.Default.GetBytes(arr2);
             return Encoding.Default.GetString(bytes);
         }

@@ -76,7 +76,7 @@ namespace ELROVAN.AutomationManager.DataAccess
          var fromChar = toReverse.ToCharArray();
          Array.Reverse(fromChar);
          
-         var fromCharReversed = (char[])fromChar;
+         var fromCharReversed = fromChar;
          var fromBytes = System.Text.Encoding.Default.GetBytes(fromCharReversed);
 
          return System.Text.Encoding.Default.GetString(fromBytes);

@@ -597,7 +597,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
 
       if (result != 0)
       {
-        return new FailedResult((Exception)new Win32Exception(result));
+        return new FailedResult(new Win32Exception(result));
       }
       return GalvoMex.Result.OKResult;
     }
@@ -792,7 +792,7 @@ namespace ELROVAN.OperatingSystem.DriveManagement
       {
         shareName = shareName.Replace("\\", "#");
         string key = string.Format(@"{0}\{1}", DriveMapping.REG_MOUNTPOINTS2, shareName);
-        return RegistryOperations.GetString(Microsoft.Win32.RegistryHive.CurrentUser, key, FRIENDLY_NAME_VAL) as string;
+        return RegistryOperations.GetString(Microsoft.Win32.RegistryHive.CurrentUser, key, FRIENDLY_NAME_VAL);
       }
       return null;
     }

@@ -86,12 +86,12 @@ namespace ELROVAN.OperatingSystem.DriveManagement
                     bResult = DefineDosDevice((uint)DDDFlags.DDD_RAW_TARGET_PATH, realLetter, String.Format(@"\??\{0}", TargetPath));
                     if (!bResult)
                     {
-                        bResult = DefineDosDevice((uint)0x0, realLetter, TargetPath);
+                        bResult = DefineDosDevice(0x0, realLetter, TargetPath);
                     }
                 }
                 else
                 {
-                    bResult = DefineDosDevice((uint)0x0, realLetter, TargetPath);
+                    bResult = DefineDosDevice(0x0, realLetter, TargetPath);
                 }
 
                 if (!bResult)

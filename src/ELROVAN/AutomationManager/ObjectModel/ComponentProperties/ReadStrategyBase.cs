@@ -18,14 +18,14 @@ namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
             {
                 if (properties.XmlDoc != null && properties.XmlDoc.DocumentElement != null)
                 {
-                    if (XmlOperations.NodeExist((XmlNode)properties.XmlDoc.DocumentElement, property.Name))
+                    if (XmlOperations.NodeExist(properties.XmlDoc.DocumentElement, property.Name))
                     {
                         //Check 'UseGlobalSettings' only at node level.
-                        if (!XmlOperations.GetBoolAttributeValue((XmlNode)properties.XmlDoc.DocumentElement.SelectSingleNode(property.Name), Resource.Elrovan_common_0801, false))
+                        if (!XmlOperations.GetBoolAttributeValue(properties.XmlDoc.DocumentElement.SelectSingleNode(property.Name), Resource.Elrovan_common_0801, false))
                         {
-                            if (!XmlOperations.GetNodeValue((XmlNode)properties.XmlDoc.DocumentElement, property.Name, property.SpecialValue.ToString()).Equals(property.SpecialValue.ToString()))
+                            if (!XmlOperations.GetNodeValue(properties.XmlDoc.DocumentElement, property.Name, property.SpecialValue.ToString()).Equals(property.SpecialValue.ToString()))
                             {
-                                int intNodeValue = XmlOperations.GetIntNodeValue((XmlNode)properties.XmlDoc.DocumentElement, property.Name, property.DefaultValue);
+                                int intNodeValue = XmlOperations.GetIntNodeValue(properties.XmlDoc.DocumentElement, property.Name, property.DefaultValue);
                                 PropertyOriginType origin = properties.SettingOrigin;
                                 propertyValue = new PropertyValue<int>(intNodeValue, origin);
                                 break;
@@ -48,12 +48,12 @@ namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
             {
                 if (properties.XmlDoc != null && properties.XmlDoc.DocumentElement != null)
                 {
-                    if (XmlOperations.NodeExist((XmlNode)properties.XmlDoc.DocumentElement, property.Name))
+                    if (XmlOperations.NodeExist(properties.XmlDoc.DocumentElement, property.Name))
                     {
                         //Check 'UseGlobalSettings' only at node level.
-                        if (!XmlOperations.GetBoolAttributeValue((XmlNode)properties.XmlDoc.DocumentElement.SelectSingleNode(property.Name), Resource.Elrovan_common_0801, false))
+                        if (!XmlOperations.GetBoolAttributeValue(properties.XmlDoc.DocumentElement.SelectSingleNode(property.Name), Resource.Elrovan_common_0801, false))
                         {
-                            string strNodeValue = XmlOperations.GetNodeValue((XmlNode)properties.XmlDoc.DocumentElement, property.Name, property.SpecialValue);
+                            string strNodeValue = XmlOperations.GetNodeValue(properties.XmlDoc.DocumentElement, property.Name, property.SpecialValue);
                             if (!strNodeValue.Equals(property.SpecialValue))
                             {
                                 propertyValue = new PropertyValue<string>(strNodeValue, properties.SettingOrigin);
@@ -77,12 +77,12 @@ namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
             {
                 if (properties.XmlDoc != null && properties.XmlDoc.DocumentElement != null)
                 {
-                    if (XmlOperations.NodeExist((XmlNode)properties.XmlDoc.DocumentElement, property.Name))
+                    if (XmlOperations.NodeExist(properties.XmlDoc.DocumentElement, property.Name))
                     {
                         //Check 'UseGlobalSettings' only at node level.
-                        if (!XmlOperations.GetBoolAttributeValue((XmlNode)properties.XmlDoc.DocumentElement.SelectSingleNode(property.Name), Resource.Elrovan_common_0801, false))
+                        if (!XmlOperations.GetBoolAttributeValue(properties.XmlDoc.DocumentElement.SelectSingleNode(property.Name), Resource.Elrovan_common_0801, false))
                         {
-                            if (!XmlOperations.GetNodeValue((XmlNode)properties.XmlDoc.DocumentElement, property.Name, property.SpecialValue.ToString()).Equals(property.SpecialValue.ToString()))
+                            if (!XmlOperations.GetNodeValue(properties.XmlDoc.DocumentElement, property.Name, property.SpecialValue.ToString()).Equals(property.SpecialValue.ToString()))
                             {
                                 T enumNodeValueFromStringNode = XmlOperations.GetEnumNodeValueFromStringNode<T>(properties.XmlDoc.DocumentElement, property.Name, property.DefaultValue, false);
                                 PropertyOriginType origin = properties.SettingOrigin;

@@ -292,14 +292,14 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
 			switch ($"{Operator}")
 			{
 				case CompareOperator.EQUALS:
-					var is_equal = (sysinfo & systemFunction).Equals((long)systemFunction);
+					var is_equal = (sysinfo & systemFunction).Equals(systemFunction);
 
 					match = is_equal;
 
 					break;
 
 				case CompareOperator.NOTEQUALS:
-					var is_not_equal = !(sysinfo & systemFunction).Equals((long)systemFunction);
+					var is_not_equal = !(sysinfo & systemFunction).Equals(systemFunction);
 
 					match = is_not_equal;
 

@@ -40,7 +40,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Expressions
                 if (_FullAgent == null)
                     break;
 
-                ipFQDN = (string)_FullAgent;
+                ipFQDN = _FullAgent;
 
                 #region assinged variables
                 if (string.IsNullOrEmpty(ipFQDN.Trim()))

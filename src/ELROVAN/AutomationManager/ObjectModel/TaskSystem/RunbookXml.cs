@@ -142,7 +142,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                 GalvoMex.XmlOperations.SetNodeValue(task, AMFields.DESCRIPTION, project.Description);
                 if (((project.Properties != null) && (project.Properties.DocumentElement != null)))
                 {
-                    task.AppendChild(task.OwnerDocument.ImportNode((XmlNode) project.Properties.DocumentElement, true));
+                    task.AppendChild(task.OwnerDocument.ImportNode(project.Properties.DocumentElement, true));
                 }
 
                 break;
@@ -300,7 +300,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
                 {
                     foreach (IParameter p in outputParameters)
                     {
-                        XmlNode outputNode = GalvoMex.XmlOperations.CreateNode((XmlNode)outputParametersDoc.DocumentElement, "Output");
+                        XmlNode outputNode = GalvoMex.XmlOperations.CreateNode(outputParametersDoc.DocumentElement, "Output");
                         GalvoMex.XmlOperations.SetNodeValue(outputNode, AMFields.NAME, p.Name);
 
                         Enums.ParameterType paramType = p.ParameterType;

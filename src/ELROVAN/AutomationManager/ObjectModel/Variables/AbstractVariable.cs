@@ -67,7 +67,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Variables
         protected AbstractVariable(XmlNode xml)
         {
             this.Xml = xml;
-            this._value = (VariableValue) VariableValue.Create<T>(this.Xml.SelectSingleNode("Value"));
+            this._value = VariableValue.Create<T>(this.Xml.SelectSingleNode("Value"));
             this._valueXml = this._value != null ? this._value.Xml : null;
         }
 

@@ -445,7 +445,7 @@ namespace ELROVAN.AutomationManager.Updater.Shared
             List<string> list = new List<string>();
             if (Directory.Exists(dir))
             {
-                list.AddRange((IEnumerable<string>)Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
+                list.AddRange(Directory.GetFiles(dir, "*", SearchOption.AllDirectories));
             }
 
             return list;

@@ -153,7 +153,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
             string description = XmlOperations.GetNodeValue(jobTemplateNode, ELEMENT_DESCRIPTION);
             JobInvoker invoker = null;
 
-            XmlNode invokerNode = (XmlNode)jobTemplateNode.SelectSingleNode(ELEMENT_INVOKER);
+            XmlNode invokerNode = jobTemplateNode.SelectSingleNode(ELEMENT_INVOKER);
 
             if (invokerNode != null)
             {
@@ -162,7 +162,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
             WhatSettings what = null;
 
-            XmlNode whatNode = (XmlNode)jobTemplateNode.SelectSingleNode(ELEMENT_WHAT);
+            XmlNode whatNode = jobTemplateNode.SelectSingleNode(ELEMENT_WHAT);
 
             if (whatNode != null)
             {
@@ -171,7 +171,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
             WhenSettings when = null;
 
-            XmlNode whenNode = (XmlNode)jobTemplateNode.SelectSingleNode(ELEMENT_WHEN);
+            XmlNode whenNode = jobTemplateNode.SelectSingleNode(ELEMENT_WHEN);
 
             if (whenNode != null)
             {
@@ -180,7 +180,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Scheduling.Templates
 
             WhoSettings who = null;
 
-            XmlNode whoNode = (XmlNode)jobTemplateNode.SelectSingleNode(ELEMENT_WHO);
+            XmlNode whoNode = jobTemplateNode.SelectSingleNode(ELEMENT_WHO);
 
             if (whoNode != null)
             {
