@@ -395,8 +395,10 @@ internal sealed class Inflater
 
             internal void ReadBytes(byte[] buffer, int offset, int count)
             {
-                int read = stream.Read(buffer, offset, count);
-                BitPosition += read << 3;
+                int read, total = 0;
+                while (total < count && (read = stream.Read(buffer, offset + total, count - total)) > 0)
+                    total += read;
+                BitPosition += total << 3;
             }
         }
         private sealed class HistoryWindow

@@ -13,7 +13,7 @@ namespace GalvoMex
         /// </summary>
         /// <typeparam name="T">Type of event argument</typeparam>
         /// <param name="handler">Event handler that is to be accessed</param>
-        public static void RemoveCallers<T>(EventHandler<T> handler) where T : EventArgs
+        public static void RemoveCallers<T>(ref EventHandler<T> handler) where T : EventArgs
         {
             // Should not throw
             if (handler == null)

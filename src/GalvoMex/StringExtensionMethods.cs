@@ -878,6 +878,7 @@ namespace GalvoMex {
 			}
 			catch (Exception ex) {
                 ExceptionHandler.HandleException(ex);
+                throw;
 			}
 			return retval;
 		}

@@ -5,6 +5,7 @@ using ELROVAN.AutomationManager.DataAccess.Common;
 using ELROVAN.AutomationManager.DataAccess.Tables;
 using ELROVAN.AutomationManager.Enums;
 using MasterJob = ELROVAN.AutomationManager.DataAccess.Tables.Tables.MasterJob;
+using JobStatsHistory = ELROVAN.AutomationManager.DataAccess.Tables.Tables.JobStatsHistory;
 using ELROVAN.DataAccess.DbClient;
 using GalvoMex;
 using Xunit;
@@ -97,6 +98,27 @@ namespace AddOnImporter.Tests.DataAccessCore
                     Assert.True(result, result.Error);
                     result = new MasterJob().TryUpdateTable(client, 38);
                     Assert.True(result, result.Error);
+                }
+                finally
+                {
+                    ClientPool.ReturnClient(ref client);
+                }
+            }
+        }
+
+        /// <summary>The job statistics history table's definition with its indexes, the first on its key columns.</summary>
+        [Fact]
+        public void JobStatsHistoryTableIsCreatedWithItsIndexes()
+        {
+            using (var db = new TestDatabase())
+            {
+                Assert.True(ClientPool.TryGetClient(out IDbClient client));
+                try
+                {
+                    SqlDialectTests.Execute(client, "DROP TABLE tblJobStatsHistory"); // the shipped schema's table, not this definition's
+                    Result result = new JobStatsHistory().TryCreateTable(client);
+                    Assert.True(result, result.Error);
+                    Assert.True(client.TryIndexExists("tblJobStatsHistory", "tblJobStatsHistory_PK", out bool exists) && exists);
                 }
                 finally
                 {

@@ -124,5 +124,15 @@ namespace AddOnImporter.Tests.Foundation
             Assert.Throws<ArgumentOutOfRangeException>(() => new TimeOfDay(24, 0));
             Assert.Throws<ArgumentOutOfRangeException>(() => new TimeOfDay(12, 0, 60));
         }
+
+        [Fact]
+        public void RemoveCallersDetachesEverySubscriberOfTheEvent()
+        {
+            int calls = 0;
+            EventHandler<EventArgs> changed = (sender, e) => calls++;
+            changed += (sender, e) => calls++;
+            EventOperations.RemoveCallers(ref changed);
+            Assert.Null(changed);
+        }
     }
 }

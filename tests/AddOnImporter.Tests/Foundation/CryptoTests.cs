@@ -102,6 +102,18 @@ namespace AddOnImporter.Tests.Foundation
                 Assert.Equal(0xCBF43926u, crc.CRCValue);
             }
             Assert.Equal("secret text", "secret text".Encrypt("password").Decrypt("password"));
+            Assert.ThrowsAny<Exception>(() => "secret text".Encrypt("password").Decrypt("another"));
+
+            // a stored block read from a stream that gives one byte a call
+            var output = new System.IO.MemoryStream();
+            Inflater.Decompress(new ByteAtATimeStream(new byte[] { 0x09, 0xA1, 0x2D, (byte)'h', (byte)'e', (byte)'l', (byte)'l', (byte)'o' }), output);
+            Assert.Equal("hello", Encoding.ASCII.GetString(output.ToArray()));
+        }
+
+        private sealed class ByteAtATimeStream : System.IO.MemoryStream
+        {
+            public ByteAtATimeStream(byte[] data) : base(data) { }
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 1));
         }
     }
 }

@@ -72,6 +72,8 @@ namespace AddOnImporter.Tests.ObjectModel
 
                     Assert.True(Team.TryLoad(client, top, out Team team));
                     Assert.Equal("Top", team.Name);
+                    Assert.True(Team.TryLoadAll(client, Guid.NewGuid().ToString(), out List<Team> none));
+                    Assert.Empty(none);
                     Assert.True(team.TryGetAllMembersRecursive(client, out MemberList members));
                     Assert.Equal(new[] { "PC3", "Sub", "pc1", "pc2" }, members.Select(m => m.Name).OrderBy(n => n, StringComparer.Ordinal));
                     Assert.True(team.TryGetResultingAgents(client, out AgentMemberList resulting));

@@ -49,6 +49,8 @@ namespace AddOnImporter.Tests.ObjectModel
             Assert.Equal("NONE AGENT_SETTING", Show(agent.SnapshotSkip));                           // set nowhere: the default
             Assert.Equal("5000 GLOBAL_SETTING", Show(dispatcher.SpeedWDS2WAS));
             Assert.Equal("PRELOAD DISPATCHER_SETTING", Show(dispatcher.DispatcherCacheTiming));
+            Assert.True(agent.Equals(new AgentProperties(team, Entity(""))));
+            Assert.False(agent.Equals(new AgentProperties(team, Entity("<DispatcherRecovery>RETRY</DispatcherRecovery>"))));
 
             agent.ReadStrategy = new ReadForceInheritStrategy();
             Assert.Equal("2000 TEAM_SETTING", Show(agent.SpeedWDS2WAS));

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using ELROVAN.AutomationManager.Entities.Repository;
+using ELROVAN.AutomationManager.ObjectModel.Scheduling.Jobs;
 using ELROVAN.AutomationManager.ObjectModel.TaskSystem;
 using ELROVAN.AutomationManager.ObjectModel.TaskSystem.Parameters;
 using GalvoMex;
@@ -109,6 +110,31 @@ namespace AddOnImporter.Tests.ObjectModel
             Assert.Equal("word D:\\word", parameters["app"].Values.Value1 + " " + parameters["path"].Values.Value1);
             Assert.False(parameters["app"].NoInput);
             Assert.False(parameters["path"].NoInput);
+        }
+
+        // A runbook loaded from its master job: the values of a job container, the third too, reach the module's parameter.
+        [Fact]
+        public void RunbookFromItsMasterJobTakesTheValuesOfItsJobContainers()
+        {
+            Guid masterJob = Guid.NewGuid();
+            string tasks = $"<Tasks><job><guid>{JobId}</guid><JobInstanceGuid>{JobId}</JobInstanceGuid><Who type=\"modules\"><Name>first</Name></Who>" + JobTasks() +
+                $"<jobcontainer type=\"module\" guid=\"{ModuleId}\" jobguid=\"{JobId}\"><name>app</name><type>0</type><value1>word</value1><value2>2</value2><value3>3</value3></jobcontainer></job></Tasks>";
+            using (var db = new TestDatabase())
+            {
+                db.RunScript("INSERT INTO tblMasterJob (Guid, Status, Name, Module_Guid, Module_Name, ScheduleDateTime, IsRunBook, Tasks) VALUES " +
+                             $"('{masterJob}', 1, 'Office', '{RunbookId}', 'Office', '20240101120000', 1, CONVERT('{tasks}' USING utf16le));\n");
+                ComponentsTests.WithClient(client =>
+                {
+                    Assert.True(MasterJobSchema.TryLoad(client, masterJob, out MasterJobSchema schema));
+                    Result result = Runbook.TryCreate(client, schema, out Runbook runbook);
+                    Assert.True(result, result.Error);
+                    var ecosystem = new TaskEcosystem();
+                    ecosystem.AddMember(runbook);
+                    var app = ecosystem.AllModulesRecursive.Single().Parameters.Single(p => p.Name == "app");
+                    Assert.Equal(new[] { "word", "2", "3" }, new[] { app.Values.Value1, app.Values.Value2, app.Values.Value3 });
+                    return 0;
+                });
+            }
         }
 
         [Fact]

@@ -129,7 +129,7 @@ namespace AddOnImporter.Tests.Workflows
                 Rows.Execute("DELETE FROM PersistedSetting");
                 Assert.True(principal.TryGetAccessInfo(out IAccessInfo again));
                 Assert.Same(access, again);
-                Assert.True(principal.IsInRole("anything"));
+                Assert.False(principal.IsInRole("anything"));
             }
         }
     }

@@ -138,8 +138,8 @@ namespace ELROVAN.AutomationManager.ObjectModel.ComponentProperties
             try
             {
                 if (agentProperties != null)
-                    if ((!DispatcherRecovery.Equals(agentProperties.DispatcherRecovery)) ||
-                        (!RetrieveCompleteDispatcherList.Equals(agentProperties.RetrieveCompleteDispatcherList)))
+                    if ((DispatcherRecovery.Equals(agentProperties.DispatcherRecovery)) &&
+                        (RetrieveCompleteDispatcherList.Equals(agentProperties.RetrieveCompleteDispatcherList)))
                         hasOverlaps = true;
             }
             catch (Exception ex)

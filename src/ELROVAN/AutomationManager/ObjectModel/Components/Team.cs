@@ -332,7 +332,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.Components
             IDataReader reader = null;
             try
             {
-                List<TeamEntity> teamEntityList = null;
+                List<TeamEntity> teamEntityList = new List<TeamEntity>();
                 if (string.IsNullOrEmpty(teamId))
                     result = TeamDataAccess.TryGetDataList(dbClient, out teamEntityList);
                 else

@@ -709,7 +709,7 @@ namespace ELROVAN.AutomationManager.ObjectModel.TaskSystem
 				Type = XmlOperations.GetIntNodeValue(xmlParameter, "type"),
 				Value1 = XmlOperations.GetNodeValue(xmlParameter, "value1"),
 				Value2 = XmlOperations.GetNodeValue(xmlParameter, "value2"),
-				Value3 = XmlOperations.GetNodeValue(xmlParameter, "values3"),
+				Value3 = XmlOperations.GetNodeValue(xmlParameter, "value3"),
 				TaskContainerGuid = XmlOperations.GetGuidNodeValue(xmlParameter, "jobcontainerguid").ToELROVANString(),
 				TaskContainerType = XmlOperations.GetNodeValue(xmlParameter, "jobcontainertype")
 			};

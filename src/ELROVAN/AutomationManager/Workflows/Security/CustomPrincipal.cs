@@ -25,7 +25,7 @@ namespace ELROVAN.AutomationManager.Workflows.Security
 
         public bool IsInRole(string role)
         {
-            return true;
+            return false;
         }
 
         public Result TryGetAccessInfo(out IAccessInfo accessInfo)

@@ -21,7 +21,7 @@ namespace ELROVAN.AutomationManager.DataAccess.Tables.Tables
 				int revision = 61;
 				return new List<DbCreateTableIndex>(3)
 				{
-					new DbCreateTableIndex(TableName, "", "", revision),
+					new DbCreateTableIndex(TableName, PrimaryKeyName, PrimaryKeyColumns, revision),
 					new DbCreateTableIndex(TableName, "IX_JobStatsHistory_DTR", "dtReported", revision),
 					new DbCreateTableIndex(TableName, "IX_JobStatsHistory_UProcess", "uJobs", revision)
 				};
